@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using UnityEngine;
+
+public class StorageHandler : MonoBehaviour
+{
+	/// <summary>
+	/// Writes persistentDataPath/fileName.bin and replaces any existing file. Exceptions reach the
+	/// caller.
+	/// </summary>
+	public static void SaveData(object objectToSave, string fileName)
+	{
+		string path = Application.persistentDataPath + "/" + fileName + ".bin";
+		BinaryFormatter binaryFormatter = new BinaryFormatter();
+		FileStream fileStream = new FileStream(path, FileMode.Create);
+		binaryFormatter.Serialize(fileStream, objectToSave);
+		fileStream.Close();
+	}
+
+	/// <summary>
+	/// Returns null for a missing file, an empty file or any read error. Errors are only logged.
+	/// </summary>
+	public static object LoadData(string fileName)
+	{
+		string text = Application.persistentDataPath + "/" + fileName + ".bin";
+		try
+		{
+			if (File.Exists(text))
+			{
+				BinaryFormatter binaryFormatter = new BinaryFormatter();
+				FileStream fileStream = new FileStream(text, FileMode.Open);
+				if (fileStream.Length == 0L)
+				{
+					fileStream.Close();
+					return null;
+				}
+				object result = binaryFormatter.Deserialize(fileStream);
+				fileStream.Close();
+				return result;
+			}
+		}
+		catch (Exception ex)
+		{
+			Debug.Log("Load data exception: " + ex.Message);
+			return null;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// No extension is appended here, unlike LoadData, so fileName must include it.
+	/// </summary>
+	public static byte[] LoadFile(string fileName)
+	{
+		string text = Application.persistentDataPath + "/" + fileName;
+		try
+		{
+			if (File.Exists(text))
+			{
+				FileStream fileStream = new FileStream(text, FileMode.Open);
+				byte[] array = new byte[fileStream.Length];
+				int num = (int)fileStream.Length;
+				int num2 = 0;
+				// Read may return fewer bytes than asked for, so it loops. A zero read stops early
+				// and leaves the rest of the array zeroed.
+				while (num > 0)
+				{
+					int num3 = fileStream.Read(array, num2, num);
+					if (num3 == 0)
+					{
+						break;
+					}
+					num2 += num3;
+					num -= num3;
+				}
+				fileStream.Close();
+				return array;
+			}
+		}
+		catch (Exception ex)
+		{
+			Debug.Log("Load data exception: " + ex.Message);
+			return null;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// A missing file is a no-op, and delete errors are only logged.
+	/// </summary>
+	public static void DeleteFile(string fileName)
+	{
+		string text = Application.persistentDataPath + "/" + fileName;
+		try
+		{
+			if (File.Exists(text))
+			{
+				File.Delete(text);
+			}
+		}
+		catch (Exception ex)
+		{
+			Debug.Log("Load data exception: " + ex.Message);
+		}
+	}
+
+	/// <summary>
+	/// Appends .txt and overwrites any existing file.
+	/// </summary>
+	public static void WriteString(string fileName, string text)
+	{
+		StreamWriter streamWriter = new StreamWriter(Application.persistentDataPath + "/" + fileName + ".txt");
+		streamWriter.Write(text);
+		streamWriter.Close();
+	}
+
+	public static string ReadString(string fileName)
+	{
+		string text = Application.persistentDataPath + "/" + fileName + ".txt";
+		// A missing file gives an empty string, not null.
+		if (!File.Exists(text))
+		{
+			return "";
+		}
+		StreamReader streamReader = new StreamReader(text);
+		string result = streamReader.ReadToEnd();
+		streamReader.Close();
+		return result;
+	}
+
+	public static List<string> GetSavedFiles()
+	{
+		List<string> list = new List<string>();
+		// Names only, without path, covering every file in persistentDataPath.
+		FileInfo[] files = new DirectoryInfo(Application.persistentDataPath).GetFiles("*.*");
+		foreach (FileInfo fileInfo in files)
+		{
+			list.Add(fileInfo.Name);
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// Unlike DeleteFile, exceptions from Delete reach the caller.
+	/// </summary>
+	public static void RemoveFile(string fileName)
+	{
+		string text = Application.persistentDataPath + "/" + fileName;
+		if (File.Exists(text))
+		{
+			File.Delete(text);
+			Debug.LogWarning("File " + text + " deleted");
+		}
+	}
+}

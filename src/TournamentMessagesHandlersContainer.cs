@@ -1,0 +1,6 @@
+/// <summary>
+/// Singleton anchor only; it declares no members of its own.
+/// </summary>
+public class TournamentMessagesHandlersContainer : SingletonBehaviour<TournamentMessagesHandlersContainer>
+{
+}
