@@ -59,7 +59,7 @@ public class Dice : MonoBehaviour {
 	}
 
 	[ContextMenu("Opaque")]
-	public void Opaque(bool firstPlayer, bool useMask)
+	public void Opaque(bool firstPlayer, bool useMask = false)
 	{
 		opaque = true;
 		if (useMask)

@@ -25,13 +25,16 @@ public enum CommissionType
 public enum ChipColor
 {
     White = 0,
-    Black = 1
+    Black = 1,
+    Yellow = 1
 }
 
 public enum BoardType
 {
     OldBoard = 0,
-    WoodenBoard = 1
+    WoodenBoard = 1,
+    BaseBoard = 0,
+    Backgammon = 0
 }
 
 public enum GameType

@@ -105,6 +105,7 @@ public class FullRegistrationScreen : ScreenComponent
 			else
 			{
 				mobileNumberField.Interactable = true;
+				sendSmsButton.gameObject.SetActive(true);
 				Debug.Log("Phone sent error " + dataSetServerResponse.code);
 				// Throws KeyNotFoundException for a code that has no entry in
 				// ResponseCodesMessages.

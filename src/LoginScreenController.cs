@@ -30,7 +30,7 @@ public class LoginScreenController : ScreenComponent
 
         countrySelectionList.Clear();
         // Any language other than Russian falls back to the English list.
-        formatsList = JsonUtility.FromJson<MobileFormats>(LocalizationManager.GetLanguage() == AvailableLanguages.Russian ? mobileFormatsJson.text : mobileFormatsJsonEng.text);
+        formatsList = JsonUtility.FromJson<MobileFormats>(LocalizationManager.GetLanguage() == Languages.Russian ? mobileFormatsJson.text : mobileFormatsJsonEng.text);
         // The first entry becomes the default, so the JSON must hold at least one format or this
         // throws.
         mobileNumberField.SetFormat(formatsList.formats[0].code, formatsList.formats[0].format);

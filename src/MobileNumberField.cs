@@ -52,6 +52,10 @@ public class MobileNumberField : MonoBehaviour
 		if (string.IsNullOrEmpty(number))
 		{
 			numberInputField.text = "";
+			if (mobileNumberChanged != null)
+			{
+				mobileNumberChanged("");
+			}
 			return;
 		}
 		else

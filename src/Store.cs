@@ -6,6 +6,12 @@ using UnityEngine.UI;
 /// </summary>
 public class Store : ScreenComponent
 {
+    public static class TabType
+    {
+        public const int GOLD = 0;
+        public const int CRYSTAL = 1;
+    }
+
     [SerializeField]
     private Button timeBankStore;
     [SerializeField]

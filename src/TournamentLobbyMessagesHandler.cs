@@ -56,7 +56,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	{
 		// Registering in Start means the handler methods marked with AMQPMessageHandler get no
 		// messages that arrive before this object's first frame.
-		SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this);
+		SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 4);
 	}
 
 	private void Update()

@@ -126,7 +126,7 @@ namespace HighLowGame
 			// to the same game sends the same salt.
 			if (gameSalt.gameId != gameId)
 			{
-				gameSalt.salt = salt = RngController.GenSalt(32);
+				gameSalt.salt = salt = global::RngController.GenSalt(32);
 				gameSalt.gameId = gameId;
 				PlayerPrefs.SetString("gameSalt", JsonUtility.ToJson(gameSalt));
 				PlayerPrefs.Save();
@@ -292,7 +292,7 @@ namespace HighLowGame
 			ShowDices();
 
 			// The shared salt is the concatenation of both players' salts, first player first.
-			RngController.GameRngSalt = game.firstPlayerSalt + game.secondPlayerSalt;
+			global::RngController.GameRngSalt = game.firstPlayerSalt + game.secondPlayerSalt;
 			var opponentRngHash = (localPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash);
 			var localPlayerRngHash = (localPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash);
 			// Numbers are sent only once both hashes exist and local numbers have been generated.
@@ -833,7 +833,7 @@ namespace HighLowGame
 		{
 			if (ApplicationSettings.GetAutoRandomOption())
 			{
-				RngValueSelected(RngController.GetRandomChars(1000));
+				RngValueSelected(global::RngController.GetRandomChars(1000));
 				return;
 			}
 
@@ -870,7 +870,7 @@ namespace HighLowGame
 				// sent.
 				if (String.IsNullOrEmpty(val))
 				{
-					val = RngController.GetRandomChars(UnityEngine.Random.Range(1, 1000));
+					val = global::RngController.GetRandomChars(UnityEngine.Random.Range(1, 1000));
 				}
 
 				randomInput.Hide(false);

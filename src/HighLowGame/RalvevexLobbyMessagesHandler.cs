@@ -148,19 +148,6 @@ namespace HighLowGame
         }
 
         /// <summary>
-        /// For success, content is the game id; the tournament fields are filled only for code
-        /// 1055.
-        /// </summary>
-        private class NewGameDataMessage : GameMessageData
-        {
-            public long content;
-
-            public string tournament_name;
-            public long tournament_id;
-            public long tournament_start;
-        }
-
-        /// <summary>
         /// Pings stop for good once a maintenance notice has set routerUnderConstruction.
         /// </summary>
         public void SendLobbyPing()

@@ -12,7 +12,7 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this);
+            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 1);
         }
 
         private void OnDestroy()

@@ -259,7 +259,7 @@ namespace HighLowGame
             gameOverPopup.GetComponentInChildren<Text>().text = message;
         }
 
-        public void AnimateMoney(bool first, float value, bool auto, bool withSound = false)
+        public void AnimateMoney(bool first, float value, bool auto = false, bool withSound = false)
         {
             if (first)
                 firstPlayerMoneyAnimation.Animate(value, auto, withSound);

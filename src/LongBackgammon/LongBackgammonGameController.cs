@@ -1117,7 +1117,7 @@ namespace LongBackgammon
 		{
 			// Cells are scanned in this player's own order, and the first set of moves precomputed
 			// for its top chip is played.
-			List<int> indices = game.firstPlayerIsMoving ? game.boardData.firstPlayerCellsIndicesOrder : game.boardData.secondPlayerCellsIndicesOrder;
+			int[] indices = game.firstPlayerIsMoving ? game.boardData.firstPlayerCellsIndicesOrder : game.boardData.secondPlayerCellsIndicesOrder;
 			foreach (int cellIndex in indices)
 			{
 

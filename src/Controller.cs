@@ -1,0 +1,4 @@
+// HighLowGame/GameController.cs imports this namespace but uses no type from it.
+namespace Controller
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a class whose [AMQPMessageHandler] methods AMQPMessagesMainHandler may register.
+/// </summary>
+public interface IAMQPMessageHandler
+{
+}

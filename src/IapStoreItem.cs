@@ -1,0 +1,6 @@
+/// <summary>
+/// A store item bought through IStoreController.Purchase.
+/// </summary>
+public class IapStoreItem
+{
+}

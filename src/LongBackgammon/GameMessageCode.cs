@@ -1,0 +1,20 @@
+namespace LongBackgammon
+{
+    /// <summary>
+    /// Action ids the long-backgammon game scene sends; they are the ids the short game sends for
+    /// the same requests.
+    /// </summary>
+    public enum GameMessageCode
+    {
+        LONG_BACKGAMMON_PLAYER_CONNECTED = 1003,
+        LONG_BACKGAMMON_PING_REQUEST = 1010,
+        LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED = 1016,
+        LONG_BACKGAMMON_LOCAL_PLAYER_REVENGE_CONFIRM = 1025,
+        LONG_BACKGAMMON_LOCAL_PLAYER_REVENGE_DECLINE = 1026,
+        LONG_BACKGAMMON_LOCAL_PLAYER_DOUBLE_CONFIRM = 1027,
+        LONG_BACKGAMMON_LOCAL_PLAYER_DOUBLE_DECLINE = 1028,
+        LONG_BACKGAMMON_LOCAL_PLAYER_REDOUBLE_REQUEST = 1033,
+        LONG_BACKGAMMON_LOCAL_PLAYER_SPECTATOR_QUIT_REQUEST = 1035,
+        LONG_BACKGAMMON_LOCAL_PLAYER_DOUBLE_REQUEST = 1038
+    }
+}

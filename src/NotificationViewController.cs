@@ -1,0 +1,4 @@
+// LongBackgammonLobbyMessageHandler imports this namespace but uses no type from it.
+namespace NotificationViewController
+{
+}

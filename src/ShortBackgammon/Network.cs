@@ -1,0 +1,4 @@
+// ShortBackgammonGameController imports this namespace but uses no type from it.
+namespace ShortBackgammon.Network
+{
+}

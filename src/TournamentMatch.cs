@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// A game of a tournament stage; matchId is its game id.
+/// </summary>
+[Serializable]
+public class TournamentMatch
+{
+    public long matchId;
+}
