@@ -483,7 +483,6 @@ namespace UnityEngine
             invokes.Clear();
             foreach (var co in coroutines) co.done = true;
             coroutines.Clear();
-            pendingLoads.Clear();
             Input.Clear();
         }
 
