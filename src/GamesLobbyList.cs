@@ -3,10 +3,26 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The lobby view the games lists share: currency tabs, the room list, the create, filter and
-/// subscription buttons, and the loading and empty-list notes.
+/// subscription buttons, and the loading and empty-list notes. It shows the list of the selected
+/// game type, and its create and filter buttons open that type's popups.
 /// </summary>
 public class GamesLobbyList : MonoBehaviour
 {
+    /// <summary>
+    /// A Constants.GameTypes value; -1 when none is selected.
+    /// </summary>
+    public int selectedGameType = -1;
+
+    /// <summary>
+    /// By game type, RALVEVEX first: each type's games list, create popup and filter popup (none for
+    /// RALVEVEX, whose list hides the filter button).
+    /// </summary>
+    public GamesList[] gamesLists;
+
+    public PopupComponent[] createGamePopups;
+
+    public PopupComponent[] filterPopups;
+
     public TabsController tabsController;
 
     public Transform roomListParent;
@@ -27,6 +43,20 @@ public class GamesLobbyList : MonoBehaviour
     /// Shown only while the lobby is connected.
     /// </summary>
     public GameObject[] objects;
+
+    private void Start()
+    {
+        createGameButton.onClick.AddListener(() => createGamePopups[selectedGameType - 1].Show());
+        filterButton.GetComponent<Button>().onClick.AddListener(() => filterPopups[selectedGameType - 1].Show());
+    }
+
+    private void OnEnable()
+    {
+        for (int i = 0; i < gamesLists.Length; i++)
+        {
+            gamesLists[i].gameObject.SetActive(i == selectedGameType - 1);
+        }
+    }
 
     public void SetObjectsVisibility(bool visible)
     {

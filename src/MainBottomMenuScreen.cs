@@ -1,10 +1,34 @@
 /// <summary>
-/// The main menu's bottom bar, which opens the menu's screens.
+/// The main menu's bottom bar, which opens the menu's screens one at a time.
 /// </summary>
 public class MainBottomMenuScreen : ScreenComponent
 {
+    private ScreenComponent shownScreen;
+
     public void ShowStore()
     {
-        ScreensController.GetScreen<Store>().Show();
+        ShowScreen(ScreensController.GetScreen<Store>());
+    }
+
+    public void ShowClubs()
+    {
+        ShowScreen(ScreensController.GetScreen<ClubsScreenController>());
+    }
+
+    /// <summary>
+    /// Hides the screen shown before and shows this one; null only hides. Showing the clubs screen
+    /// again steps back inside it.
+    /// </summary>
+    public void ShowScreen(ScreenComponent screen)
+    {
+        if (shownScreen != null && shownScreen != screen)
+        {
+            shownScreen.Hide();
+        }
+        shownScreen = screen;
+        if (screen != null)
+        {
+            screen.Show();
+        }
     }
 }

@@ -2,6 +2,7 @@
 /// Reply to creating or joining a game. For success, content is the game id; the tournament fields
 /// are filled only for code 1055.
 /// </summary>
+[System.Serializable]
 public class NewGameDataMessage : GameMessageData
 {
     public long content;

@@ -116,7 +116,7 @@ public static class Game
         return line.Substring(line.LastIndexOf(' ') + 1);
     }
 
-    private static string Post(HttpClient http, string path, string json)
+    public static string Post(HttpClient http, string path, string json)
     {
         var response = http.PostAsync(ServerUrl + "/api/" + path, new StringContent(json, Encoding.UTF8, "application/json")).Result;
         return response.Content.ReadAsStringAsync().Result;

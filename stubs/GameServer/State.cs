@@ -1,9 +1,15 @@
-// Stand-in for the game's server: its state, in memory, built from the clients' own requests.
+// Stand-in for the game's server: its state, in memory, built from the clients' own requests
+// and the operator's data file (data.json).
 using System.Security.Cryptography;
 
 namespace GameServer;
 
 public record GoodsItem(long product_type, long product_id, int product_count, string product_expiry_date);
+
+/// <summary>The operator's data file: its clubs, and the starting money of some phones.</summary>
+public record DataFile(List<ClubData> clubs, List<UserData> users);
+public record ClubData(long club_id, string name, string info, int percent, bool subclub, List<string> agent_phones);
+public record UserData(string phone, float gold, float diamonds, List<object> subscriptions);
 
 public class User
 {
@@ -22,17 +28,74 @@ public class User
     public List<object> Subscriptions = new();
 
     public string Queue => "user-" + Id;
+
+    /// <summary>Currency 1 is diamonds, 2 gold.</summary>
+    public float Money(int currency) => currency == 1 ? Diamonds : Gold;
+}
+
+public class Club
+{
+    public long Id;
+    public string Hash, Name, Info;
+    public int Percent;
+    public bool Subclub;
+    public Dictionary<long, ClubMember> Members = new();
+    /// <summary>The phones whose users are the club's agents from their sign-up on.</summary>
+    public List<string> AgentPhones = new();
+}
+
+/// <summary>Relation is "creator", "agent" or "user".</summary>
+public class ClubMember
+{
+    public string Relation;
+    public float Balance;
+}
+
+/// <summary>Type 1 is HighLow, 2 long and 3 short backgammon; Created is the NEW_GAME message.</summary>
+public class Game
+{
+    public long Id;
+    public int Type, Status, Currency;
+    public float Rate;
+    public string GameState = "OpponentWaiting";
+    public bool Visible = true;
+    public Message Created;
+    public List<Participant> Participants = new();
+
+    public User Creator => Participants[0].User;
+}
+
+public class Participant
+{
+    public User User;
+    public string Nickname, Avatar;
+    public bool Gamer, Initiator;
+    public long ClubId;
+    public float Balance;
 }
 
 public class ServerState
 {
     public const float DailyGold = 100;
+    public const float ClubPriceDiamonds = 100000;
 
     readonly object sync = new();
     readonly Dictionary<string, string> smsCodes = new();
     readonly Dictionary<string, User> usersByPhone = new();
     readonly Dictionary<string, User> usersByHash = new();
-    long lastUserId;
+    readonly Dictionary<string, UserData> startMoney;
+    readonly List<Club> clubs;
+    readonly List<Game> games = new();
+    readonly Dictionary<int, HashSet<User>> lobbyWatchers = new() { [1] = new(), [2] = new(), [3] = new() };
+    long lastUserId, lastGameId;
+
+    public ServerState(DataFile data)
+    {
+        startMoney = data.users.ToDictionary(u => u.phone);
+        clubs = data.clubs.Select(c => new Club { Id = c.club_id, Name = c.name, Info = c.info, Percent = c.percent, Subclub = c.subclub, AgentPhones = c.agent_phones ?? new(), Hash = NewHash() }).ToList();
+    }
+
+    static string NewHash() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 
     /// <summary>Makes a new 4-digit code for the phone; it replaces any code sent before.</summary>
     public string SendCode(string phone)
@@ -52,7 +115,11 @@ public class ServerState
             if (!usersByPhone.TryGetValue(phone, out var user))
             {
                 long id = ++lastUserId;
-                user = new User { Id = id, Phone = phone, Name = "Player" + id, Hash = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant() };
+                user = new User { Id = id, Phone = phone, Name = "Player" + id, Hash = NewHash() };
+                if (startMoney.TryGetValue(phone, out var money))
+                    (user.Gold, user.Diamonds, user.Subscriptions) = (money.gold, money.diamonds, money.subscriptions ?? new());
+                foreach (var club in clubs.Where(c => c.AgentPhones.Contains(phone)))
+                    club.Members[user.Id] = new ClubMember { Relation = "agent" };
                 usersByPhone[phone] = user;
                 usersByHash[user.Hash] = user;
             }
@@ -82,6 +149,125 @@ public class ServerState
             user.LastLoginDay = DateTime.Today;
             user.Gold += DailyGold;
             return true;
+        }
+    }
+
+    public List<(Club club, string relation)> ClubsOf(User user)
+    {
+        lock (sync)
+            return clubs.Where(c => c.Members.ContainsKey(user.Id)).Select(c => (c, c.Members[user.Id].Relation)).ToList();
+    }
+
+    public int JoinClub(User user, long clubId, long agentId)
+    {
+        lock (sync)
+        {
+            var club = clubs.Find(c => c.Id == clubId);
+            if (club == null)
+                return ResponseCodes.CLUB_NOT_EXISTS;
+            if (agentId != 0 && !(club.Members.TryGetValue(agentId, out var agent) && agent.Relation != "user"))
+                return ResponseCodes.AGENT_NOT_EXISTS;
+            if (club.Members.ContainsKey(user.Id))
+                return ResponseCodes.DUPLICATE_CLUB_USER;
+            club.Members[user.Id] = new ClubMember { Relation = "user" };
+            return ResponseCodes.OK;
+        }
+    }
+
+    public (int code, long clubId) CreateClub(User user, string name, string info)
+    {
+        lock (sync)
+        {
+            if (string.IsNullOrEmpty(name))
+                return (ResponseCodes.EMPTY_CLUB_NAME, 0);
+            if (clubs.Any(c => c.Members.TryGetValue(user.Id, out var m) && m.Relation == "creator"))
+                return (ResponseCodes.CANNOT_CREATE_MORE_ONE_CLUB, 0);
+            if (user.Diamonds < ClubPriceDiamonds)
+                return (ResponseCodes.NO_FUNDS_CREATE_CLUB, 0);
+            var club = new Club { Id = clubs.Select(c => c.Id).DefaultIfEmpty().Max() + 1, Name = name, Info = info, Hash = NewHash() };
+            club.Members[user.Id] = new ClubMember { Relation = "creator" };
+            clubs.Add(club);
+            return (ResponseCodes.OK, club.Id);
+        }
+    }
+
+    /// <summary>Null when no club has that hash; 0 for a user who is not a member.</summary>
+    public float? Balance(User user, string clubHash)
+    {
+        lock (sync)
+        {
+            var club = clubs.Find(c => c.Hash == clubHash);
+            return club == null ? null : club.Members.TryGetValue(user.Id, out var m) ? m.Balance : 0;
+        }
+    }
+
+    /// <summary>The active games of the type; the user is sent the lobby updates of that type from now on.</summary>
+    public List<Game> WatchLobby(User user, int type)
+    {
+        lock (sync)
+        {
+            lobbyWatchers[type].Add(user);
+            return games.Where(g => g.Type == type && g.Status == 0).ToList();
+        }
+    }
+
+    public List<User> LobbyWatchers(int type)
+    {
+        lock (sync)
+            return lobbyWatchers[type].ToList();
+    }
+
+    /// <summary>Null when the rate is above the user's money in the game's currency.</summary>
+    public Game CreateGame(User user, int type, Message m)
+    {
+        lock (sync)
+        {
+            var game = new Game { Type = type, Created = m, Rate = type == 1 ? m.bank : m.start_rate, Currency = type == 1 ? m.currencyCode : m.currency_code };
+            if (game.Rate > user.Money(game.Currency))
+                return null;
+            game.Id = ++lastGameId;
+            game.Participants.Add(NewParticipant(user, m, game, true, true));
+            games.Add(game);
+            return game;
+        }
+    }
+
+    /// <summary>Adds the user to the game as its opponent (gamer) or as a spectator.</summary>
+    public (int code, Game game) JoinGame(User user, int type, Message m, bool gamer)
+    {
+        lock (sync)
+        {
+            var game = games.Find(g => g.Id == m.game_id && g.Type == type);
+            if (game == null)
+                return (ResponseCodes.GAME_NOT_EXISTS, null);
+            if (gamer && game.GameState != "OpponentWaiting")
+                return (ResponseCodes.GAME_NOT_EXISTS_OR_STARTED, game);
+            if (gamer && game.Creator == user)
+                return (ResponseCodes.DUPLICATE_USER_IN_GAME, game);
+            if (gamer && game.Rate > user.Money(game.Currency))
+                return (ResponseCodes.NO_FUNDS, game);
+            // The client's RabbitResponseCodesMessage tells 1049 as a private room.
+            if (!gamer && game.Created.private_game)
+                return (1049, game);
+            if (gamer)
+                game.GameState = "OpponentConfirmation";
+            game.Participants.Add(NewParticipant(user, m, game, gamer, false));
+            return (ResponseCodes.OK, game);
+        }
+    }
+
+    static Participant NewParticipant(User user, Message m, Game game, bool gamer, bool initiator) =>
+        new() { User = user, Nickname = m.nickname, Avatar = m.avatar, Gamer = gamer, Initiator = initiator, ClubId = m.club_id, Balance = user.Money(game.Currency) };
+
+    /// <summary>The game, when the user created it and its opponent waits for confirmation; else null.</summary>
+    public Game ConfirmPlayer(User user, int type, long gameId)
+    {
+        lock (sync)
+        {
+            var game = games.Find(g => g.Id == gameId && g.Type == type && g.GameState == "OpponentConfirmation" && g.Creator == user);
+            if (game != null)
+                game.GameState = type == 1 ? "OpponentRoll" : "FirstMoveDiceGeneration";
+            return game;
         }
     }
 }

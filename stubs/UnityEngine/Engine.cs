@@ -68,10 +68,13 @@ namespace UnityEngine
         internal static SceneData SceneOf(GameObject g) { return g.transform.root.gameObject.sceneData; }
         internal static List<Transform> RootsOf(GameObject g) { return SceneOf(g)?.roots ?? new List<Transform>(); }
 
+        // Siblings of the same name (e.g. a list's rows) are told apart by their place among them: name#2.
         internal static string PathOf(GameObject g)
         {
             var parent = g.transform.parent;
-            return parent == null ? g.name : PathOf(parent.gameObject) + "/" + g.name;
+            if (parent == null) return g.name;
+            var twins = parent.children.Where(c => !c.destroyed && c.gameObject.name == g.name).ToList();
+            return PathOf(parent.gameObject) + "/" + g.name + (twins.Count > 1 ? "#" + (twins.IndexOf(g.transform) + 1) : "");
         }
 
         static IEnumerable<GameObject> Tree(GameObject g, bool includeInactive)
@@ -450,17 +453,23 @@ namespace UnityEngine
 
         static bool Running(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
 
-        internal static void Frame()
+        // Start runs before a behaviour's first Update, and so before the input of the frame reaches it.
+        internal static void RunStarts()
         {
-            Time.BeginFrame();
-            Input.BeginFrame();
-            ProcessLoads();
             foreach (var mb in Behaviours())
                 if (Running(mb) && mb.awoken && !mb.started)
                 {
                     mb.started = true;
                     if (Call(mb, "Start") is IEnumerator routine) StartCoroutine(mb, routine);
                 }
+        }
+
+        internal static void Frame()
+        {
+            Time.BeginFrame();
+            Input.BeginFrame();
+            ProcessLoads();
+            RunStarts();
             foreach (var mb in Behaviours()) if (Running(mb) && mb.started) Call(mb, "Update");
             RunCoroutines(false);
             RunInvokes();

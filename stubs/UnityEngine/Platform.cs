@@ -85,8 +85,9 @@ namespace UnityEngine
         }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static bool isMobilePlatform { get { return false; } }
+        // The device stand-in is a phone, the game's own platform.
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+        public static bool isMobilePlatform { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0";
         public static void Quit() { EngineHost.QuitRequested = true; }

@@ -1,0 +1,224 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The games lobby of each game type inside a club: its lists, filters and create popups, joining and
+/// watching, with other players sending their own messages to the game server stand-in.
+/// </summary>
+public class LobbyTests
+{
+    /// <summary>
+    /// Opens the games list of that type (its game-type button) in club 101.
+    /// </summary>
+    public static void OpenLobby(string hash, string typeButton)
+    {
+        ClubsTests.OpenClubs(hash, 101);
+        Assert.True(Game.Shows("clubItem(Clone)"));
+        Game.Do("tap enterClubButton");
+        Assert.True(Game.Shows(typeButton));
+        Game.Do("tap " + typeButton);
+        Assert.True(EngineHost.RunUntil(() => AMQPConnectionManager.Instance.IsConnected, 20));
+    }
+
+    private static bool ActiveScene(string name)
+    {
+        return EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == name, 10);
+    }
+
+    /// <summary>
+    /// The path of the shown row whose rate is that.
+    /// </summary>
+    private static string Row(string rate)
+    {
+        Assert.True(Game.Shows("/startRate \"" + rate + "<"));
+        return Regex.Match(EngineHost.Screen(), @"(\S*rooms/[^/\s]+)/startRate """ + rate + "<").Groups[1].Value;
+    }
+
+    private static bool Gone(string rate)
+    {
+        return EngineHost.RunUntil(() => !EngineHost.Screen().Contains("/startRate \"" + rate + "<"), 5);
+    }
+
+    /// <summary>
+    /// Gives the open filter its three errors in turn; it is left with a rate of at most 5, the
+    /// cube range 4 to 4 and the points 5 to 5.
+    /// </summary>
+    private static void FilterErrors(string filter)
+    {
+        Game.Do("type " + filter + "/minRateInput 6");
+        Game.Do("type " + filter + "/maxRateInput 5");
+        Game.Do("tap " + filter + "/applyFilterButton");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Popups.MinRateGreater") + "\""));
+        Game.Do("tap okButton");
+        Game.Do("type " + filter + "/minRateInput ");
+        Game.Do("tap " + filter + "/proschetFromButton");
+        Game.Do("tap " + filter + "/proschetToButton");
+        Game.Do("tap " + filter + "/applyFilterButton");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Popups.MinCalculationGreater") + "\""));
+        Game.Do("tap okButton");
+        for (int i = 0; i < 4; i++)
+        {
+            Game.Do("tap " + filter + "/proschetFromButton");
+        }
+        Game.Do("tap " + filter + "/pointsCountMinButton");
+        Game.Do("tap " + filter + "/pointsCountMaxButton");
+        Game.Do("tap " + filter + "/applyFilterButton");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Popups.MinPointsCountGreater") + "\""));
+        Game.Do("tap okButton");
+        Game.Do("tap " + filter + "/pointsCountMaxButton");
+    }
+
+    private static string Text(string key)
+    {
+        return LocalizationManager.LangDictionary[key];
+    }
+
+    [Fact]
+    public void ShortBackgammonLobbyListsByCurrencyLiveAndThroughItsFilter()
+    {
+        using var other = new Player("+79005552001");
+        other.Send("incoming-sb", "\"action_id\":1022");
+        other.WaitFor(1022);
+        other.CreateBackgammon("incoming-sb", 21, GameCurrencyCode.GOLD);
+        OpenLobby(Game.SignUp("+79005552002"), "shortBackgammonGameButton");
+        Row("21");
+
+        Game.Do("tap diamondsTab");
+        Assert.True(Gone("21"));
+        long cheap = other.CreateBackgammon("incoming-sb", 3, GameCurrencyCode.DIAMONDS);
+        other.CreateBackgammon("incoming-sb", 9, GameCurrencyCode.DIAMONDS);
+        Assert.EndsWith("#2", Row("9"));
+        Assert.EndsWith("#1", Row("3"));
+
+        Game.Do("tap filterButton");
+        FilterErrors("ShortBackgammonGamesFilter");
+        Game.Do("tap ShortBackgammonGamesFilter/applyFilterButton");
+        Assert.True(Gone("9"));
+        Row("3");
+        Assert.Contains("\"MaxRate\":5", PlayerPrefs.GetString("SBGamesFilterData"));
+        Assert.Contains("filterIsEnabled \"filter on\"", EngineHost.Screen());
+        Game.Do("tap filterButton");
+        Game.Do("tap ShortBackgammonGamesFilter/resetFilterButton");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Popups.FilterWasReset") + "\""));
+        Row("9");
+
+        // Taken by a third player, the game leaves the list.
+        using var third = new Player("+79005552003");
+        third.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + cheap + ",\"currency_code\":1");
+        string joined = third.WaitFor(3);
+        Assert.True(joined.Contains("\"success\":true"), joined);
+        Assert.True(Gone("3"));
+        Row("9");
+    }
+
+    [Fact]
+    public void LongBackgammonAndHighLowLobbiesListTheirOwnGames()
+    {
+        using var other = new Player("+79005552011");
+        other.CreateBackgammon("incoming-lb", 7, GameCurrencyCode.DIAMONDS);
+        other.Send("incoming", "\"action_id\":2,\"bank\":6,\"movesCount\":5,\"currencyCode\":1");
+        other.WaitFor(2);
+        OpenLobby(Game.SignUp("+79005552012"), "backgammonGameButton");
+        Game.Do("tap diamondsTab");
+        Row("7");
+        Assert.Null(Object.FindObjectOfType<ShortBackgammon.ShortBackgammonGamesList>());
+
+        Game.Do("tap filterButton");
+        FilterErrors("GamesFilter");
+        Game.Do("tap GamesFilter/applyFilterButton");
+        Assert.True(Gone("7"));
+        Assert.Contains("\"MaxRate\":5", PlayerPrefs.GetString("GamesFilterData"));
+
+        Game.Do("tap panelClub/backButton");
+        Game.Do("tap ralvevexGameButton");
+        Game.Do("tap diamondsTab");
+        Assert.True(Game.Shows("highLowGame(Clone)/bankText \"6\""));
+        Assert.DoesNotContain("filterButton", EngineHost.Screen());
+    }
+
+    [Fact]
+    public void CreateAGameOfEachTypeFromItsPopup()
+    {
+        using var watcher = new Player("+79005552021");
+        watcher.Send("incoming-lb", "\"action_id\":1022");
+        watcher.WaitFor(1022);
+        string hash = Game.SignUp("+79005552022");
+        OpenLobby(hash, "shortBackgammonGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameShortBackgammonPopup/rateInput 100000");
+        Game.Do("tap CreateGameShortBackgammonPopup/createButton");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("ResponseCodes.NO_FUNDS") + "\""));
+        Game.Do("tap okButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameShortBackgammonPopup/rateInput 15");
+        Game.Do("tap CreateGameShortBackgammonPopup/createButton");
+        Assert.True(ActiveScene("ShortBackgammonGameScene"));
+        Assert.NotEqual("", PlayerPrefs.GetString("lastShortBackgammonGameId"));
+
+        OpenLobby(hash, "backgammonGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameLongBackgammonPopup/rateInput 25");
+        Game.Do("type CreateGameLongBackgammonPopup/rateFactorInput 8");
+        Game.Do("tap CreateGameLongBackgammonPopup/createButton");
+        Assert.True(ActiveScene("LongBackgammonGameScene"));
+        string update = watcher.WaitFor(11);
+        Assert.Contains("\"startRate\":25", update);
+        Assert.Contains("\"maxRateFactor\":8", update);
+        Assert.Contains("\"game_id\":" + PlayerPrefs.GetString("lastLongBackgammonGameId") + ",", update);
+
+        OpenLobby(hash, "ralvevexGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameHighLowPopup/rateInput 5");
+        Game.Do("type CreateGameHighLowPopup/movesCountInput 3");
+        Game.Do("tap CreateGameHighLowPopup/createButton");
+        Assert.True(ActiveScene("HighLowGameScene"));
+        Assert.NotEqual("", PlayerPrefs.GetString("lastHighLowGameId"));
+    }
+
+    [Fact]
+    public void JoinAWaitingGameWatchOneInProgressAndARefusedJoin()
+    {
+        using var first = new Player("+79005552031");
+        using var second = new Player("+79005552032");
+        long waiting = first.CreateBackgammon("incoming-sb", 12, GameCurrencyCode.GOLD);
+        long playing = second.CreateBackgammon("incoming-sb", 13, GameCurrencyCode.GOLD);
+        long secret = second.CreateBackgammon("incoming-sb", 14, GameCurrencyCode.GOLD, ",\"private_game\":true");
+        foreach (long game in new[] { playing, secret })
+        {
+            first.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + game + ",\"currency_code\":2");
+            first.WaitFor(3);
+            second.Send("incoming-sb", "\"action_id\":1012,\"game_id\":" + game);
+        }
+        string hash = Game.SignUp("+79005552033");
+        OpenLobby(hash, "shortBackgammonGameButton");
+        Game.Do("tap " + Row("14"));
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Clubs.PrivateRoom") + "\""));
+        Game.Do("tap okButton");
+
+        Game.Do("tap " + Row("12"));
+        Assert.True(Game.Shows("ConfirmDialog/messageText \"" + Text("Clubs.StartParty") + "?\""));
+        second.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + waiting + ",\"currency_code\":2");
+        second.WaitFor(3);
+        Game.Do("tap confirmButton");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Different.UnableToConnectGame") + waiting));
+        Assert.Equal("menu", SceneManager.GetActiveScene().name);
+        Game.Do("tap okButton");
+        Assert.True(Gone("12"));
+        Assert.DoesNotContain("(disabled)", EngineHost.Screen());
+
+        Game.Do("tap " + Row("13"));
+        Assert.True(Game.Shows("ConfirmDialog/messageText \"" + Text("Clubs.EnterAsObserver") + "?\""));
+        Game.Do("tap confirmButton");
+        Assert.True(ActiveScene("ShortBackgammonGameScene"));
+        Assert.Equal(playing.ToString(), PlayerPrefs.GetString("lastShortBackgammonSpectatorGameId"));
+
+        long open = first.CreateBackgammon("incoming-sb", 11, GameCurrencyCode.GOLD);
+        OpenLobby(hash, "shortBackgammonGameButton");
+        Game.Do("tap " + Row("11"));
+        Game.Do("tap confirmButton");
+        Assert.True(ActiveScene("ShortBackgammonGameScene"));
+        Assert.Equal(open.ToString(), PlayerPrefs.GetString("lastShortBackgammonGameId"));
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using RabbitMQ.Client;
+using RabbitMQ.Client.Events;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Another player beside the game under test: signed up and logged in over HTTP, sending its
+/// messages to the broker and reading the replies on its own queue, as the game does.
+/// </summary>
+public sealed class Player : IDisposable
+{
+    public readonly string Hash;
+    public readonly long Id;
+    private readonly IConnection connection;
+    private readonly IModel channel;
+    private readonly BlockingCollection<string> received = new BlockingCollection<string>();
+
+    public Player(string phone)
+    {
+        Hash = Game.SignUp(phone);
+        using var http = new HttpClient();
+        var login = JsonUtility.FromJson<SetLoginTimeResponse>(Game.Post(http, "service/client/login", "{\"user_hash\":\"" + Hash + "\"}"));
+        Id = long.Parse(login.content.rabbit_queue.Substring("user-".Length));
+        connection = new ConnectionFactory { HostName = "localhost" }.CreateConnection();
+        channel = connection.CreateModel();
+        var consumer = new EventingBasicConsumer(channel);
+        consumer.Received += (sender, e) => received.Add(Encoding.UTF8.GetString(e.Body));
+        channel.BasicConsume(login.content.rabbit_queue, true, consumer);
+    }
+
+    /// <summary>
+    /// Publishes a message with this player's hash and id to a lobby's routing key.
+    /// </summary>
+    public void Send(string routingKey, string fields)
+    {
+        string json = "{\"user_hash\":\"" + Hash + "\",\"user_id\":" + Id + ",\"nickname\":\"Player" + Id + "\"," + fields + "}";
+        channel.BasicPublish("direct-incoming", routingKey, null, Encoding.UTF8.GetBytes(json));
+    }
+
+    /// <summary>
+    /// The next message with that action id, skipping others.
+    /// </summary>
+    public string WaitFor(int actionId, float seconds = 10)
+    {
+        while (received.TryTake(out string json, TimeSpan.FromSeconds(seconds)))
+        {
+            if (Regex.IsMatch(json, "\"action_id\":" + actionId + "\\b"))
+            {
+                return json;
+            }
+        }
+        Assert.Fail("no message " + actionId);
+        return null;
+    }
+
+    /// <summary>
+    /// Creates a backgammon game on that lobby and returns its id.
+    /// </summary>
+    public long CreateBackgammon(string routingKey, float rate, int currency, string more = "")
+    {
+        Send(routingKey, "\"action_id\":2,\"start_rate\":" + rate + ",\"max_rate_factor\":4,\"currency_code\":" + currency + more);
+        return long.Parse(Regex.Match(WaitFor(2), "\"content\":\"?(\\d+)").Groups[1].Value);
+    }
+
+    public void Dispose()
+    {
+        connection.Dispose();
+    }
+}
