@@ -106,4 +106,25 @@ public class ClubsTests
         Game.Do("tap enterClubButton");
         Assert.True(Game.Shows("InfoPopup/messageText \"" + LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION2"] + "\""));
     }
+
+    [Fact]
+    public void ClubsAreOrderedCreatorAgentOtherAndTheFirstIsSelected()
+    {
+        // The data file makes this phone an agent of club 102 and gives it the diamonds for a club.
+        string hash = Game.SignUp("+79000000002");
+        using (var http = new System.Net.Http.HttpClient())
+        {
+            Game.Post(http, "service/clubs/create_club", "{\"user_hash\":\"" + hash + "\",\"name\":\"Own Club\",\"info\":\"\"}");
+        }
+        OpenClubs(hash, 101);
+        Assert.True(Game.Shows("clubItem(Clone)#3/userStateIcon/label \"member\""));
+        string screen = EngineHost.Screen();
+        Assert.Contains("clubItem(Clone)#1/createIconIcon/label \"creator\"", screen);
+        Assert.Contains("clubItem(Clone)#1/clubNameText \"Own Club\"", screen);
+        Assert.Contains("clubItem(Clone)#2/agentIconIcon/label \"agent\"", screen);
+        Assert.Contains("clubItem(Clone)#2/clubNameText \"Night Club\"", screen);
+        Assert.Contains("clubItem(Clone)#3/clubNameText \"Backgammon Club\"", screen);
+        Assert.Contains("clubsScroll/clubInfo/nameText \"Own Club\"", screen);
+        Assert.Contains("clubsScroll/clubInfo/creatorIcon/label", screen);
+    }
 }

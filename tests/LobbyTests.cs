@@ -1,4 +1,10 @@
+using System;
+using Object = UnityEngine.Object;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
+using LongBackgammon;
+using ShortBackgammon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -17,7 +23,7 @@ public class LobbyTests
         ClubsTests.OpenClubs(hash, 101);
         Assert.True(Game.Shows("clubItem(Clone)"));
         Game.Do("tap enterClubButton");
-        Assert.True(Game.Shows(typeButton));
+        Assert.True(Game.Shows(typeButton), EngineHost.Screen());
         Game.Do("tap " + typeButton);
         Assert.True(EngineHost.RunUntil(() => AMQPConnectionManager.Instance.IsConnected, 20));
     }
@@ -220,5 +226,114 @@ public class LobbyTests
         Game.Do("tap confirmButton");
         Assert.True(ActiveScene("ShortBackgammonGameScene"));
         Assert.Equal(open.ToString(), PlayerPrefs.GetString("lastShortBackgammonGameId"));
+    }
+
+    [Fact]
+    public void SubscriptionBadgeCountsTheSelectedGameTypesSubscriptions()
+    {
+        // The data file gives this phone two short and one long backgammon subscription.
+        OpenLobby(Game.SignUp("+79000000003"), "shortBackgammonGameButton");
+        Game.Do("tap diamondsTab");
+        Assert.True(Game.Shows("subscribtionButton/badge/count \"2\""));
+        Game.Do("tap panelClub/backButton");
+        Game.Do("tap backgammonGameButton");
+        Game.Do("tap diamondsTab");
+        Assert.True(Game.Shows("subscribtionButton/badge/count \"1\""));
+    }
+
+    [Fact]
+    public void CreatePopupCyclesTheCapAndComposesTheGame()
+    {
+        using var watcher = new Player("+79005552041");
+        watcher.Send("incoming-sb", "\"action_id\":1022");
+        watcher.WaitFor(1022);
+        string hash = Game.SignUp("+79005552042");
+        OpenLobby(hash, "shortBackgammonGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameShortBackgammonPopup/rateInput 2");
+        Assert.True(Game.Shows("CreateGameShortBackgammonPopup/proschet \"" + Text("Calculation") + "\\n24\""));
+        Game.Do("tap CreateGameShortBackgammonPopup/doublingToggle");
+        foreach (int cap in new[] { 8, 16, 32, 64, 4, 8 })
+        {
+            Game.Do("tap daviButton");
+            Assert.Contains("toggles2/daviCount \"x" + cap + "\"", EngineHost.Screen());
+        }
+        Game.Do("tap jacobyToggle");
+        Game.Do("tap CreateGameShortBackgammonPopup/createButton");
+        Assert.True(ActiveScene("ShortBackgammonGameScene"));
+        string game = watcher.WaitFor(11);
+        Assert.True(game.Contains("\"currency\":2,"), game);
+        Assert.Contains("\"maxRateFactor\":8,", game);
+        Assert.Contains("\"jacobyRule\":true,", game);
+        Assert.Contains("\"maxPoints\":0}", game);
+
+        // A match: diamonds, the slider's odd points, and without doubling a cap of 1.
+        OpenLobby(hash, "shortBackgammonGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("tap matchTab");
+        Game.Do("type CreateGameShortBackgammonPopup/rateInput 2");
+        Assert.Equal("slid Canvas/Popups/CreateGameShortBackgammonPopup/matchPointsContainer/pointsSlider/slider to 6", EngineHost.Command("slide pointsSlider/slider 6"));
+        Game.Do("tap CreateGameShortBackgammonPopup/createButton");
+        Assert.True(ActiveScene("ShortBackgammonGameScene"));
+        game = watcher.WaitFor(11);
+        Assert.Contains("\"currency\":1,", game);
+        Assert.Contains("\"maxRateFactor\":1,", game);
+        Assert.Contains("\"jacobyRule\":false,", game);
+        Assert.Contains("\"maxPoints\":7}", game);
+        Assert.Equal(GameCurrencyCode.DIAMONDS, PlayerPrefs.GetInt("sb_currency"));
+    }
+
+    private static SBLobbyGame Lobby(long id, float rate, string state = "OpponentWaiting", int factor = 4, int points = 0, int currency = 1)
+    {
+        return JsonUtility.FromJson<SBLobbyGame>("{\"game_id\":" + id + ",\"status\":0,\"visible\":true,\"currency\":" + currency + ",\"startRate\":" + rate
+            + ",\"maxRateFactor\":" + factor + ",\"gameState\":\"" + state + "\",\"matchData\":{\"maxPoints\":" + points + "},\"participants\":[{\"user_id\":1,\"gamer\":true,\"initiator\":true}]}");
+    }
+
+    [Fact]
+    public void BackgammonLobbyCachesDropEndedConfirmingAndHiddenGamesByIdAndCurrency()
+    {
+        Game.Start();
+        var shortLobby = Object.FindObjectOfType<ShortBackgammonLobbyMessageHandler>();
+        var longLobby = Object.FindObjectOfType<LongBackgammonLobbyMessageHandler>();
+        foreach (var (merge, cache) in new (Action<SBLobbyGame[]>, List<SBLobbyGame>)[] { (shortLobby.OnRoomListUpdate, shortLobby.cachedGames), (longLobby.OnRoomListUpdate, longLobby.cachedGames) })
+        {
+            merge(new[] { Lobby(1, 5), Lobby(1, 6, currency: 2), Lobby(2, 7) });
+            merge(new[] { Lobby(1, 8) });
+            Assert.Equal(new[] { 6f, 7f, 8f }, cache.ConvertAll(g => g.startRate).ToArray());
+
+            var ended = Lobby(2, 7);
+            ended.status = 1;
+            var hidden = Lobby(1, 6, currency: 2);
+            hidden.visible = false;
+            merge(new[] { ended, Lobby(1, 8, "OpponentConfirmation"), hidden });
+            Assert.Empty(cache);
+        }
+    }
+
+    [Fact]
+    public void ShortBackgammonListOrdersWaitingGamesFirstAndAppliesItsSavedFilter()
+    {
+        OpenLobby(Game.SignUp("+79005552051"), "shortBackgammonGameButton");
+        Game.Do("tap diamondsTab");
+        var lobby = Object.FindObjectOfType<ShortBackgammonLobbyMessageHandler>();
+        // No frame runs from here on, so the server's next lobby reply cannot replace these games.
+        lobby.OnRoomListUpdate(new[] { Lobby(9000, 41, "PlayerMove"), Lobby(9002, 42), Lobby(9001, 43), Lobby(9003, 44, factor: 1), Lobby(9004, 45, points: 5), Lobby(9005, 46, currency: 2) });
+        var order = new List<int>();
+        foreach (var rate in new[] { "43", "42", "44", "41" })
+        {
+            order.Add(int.Parse(Row(rate).Substring(Row(rate).LastIndexOf('#') + 1)));
+        }
+        Assert.Equal(order.ToArray(), order.ToArray().OrderBy(i => i));
+        Assert.DoesNotContain("startRate \"46<", EngineHost.Screen());
+
+        var filter = new ShortBackgammonGamesFilterData { Enabled = true, NoDoubling = false, InProcess = false, PointsCountMin = 7 };
+        PlayerPrefs.SetString("SBGamesFilterData", JsonUtility.ToJson(filter));
+        Object.FindObjectOfType<GamesLobbyList>().UpdateRooms();
+        string screen = EngineHost.Screen();
+        Assert.Contains("startRate \"42<", screen);
+        Assert.Contains("startRate \"43<", screen);
+        Assert.DoesNotContain("startRate \"41<", screen);
+        Assert.DoesNotContain("startRate \"44<", screen);
+        Assert.DoesNotContain("startRate \"45", screen);
     }
 }
