@@ -85,8 +85,6 @@ public class LobbyTests
     public void ShortBackgammonLobbyListsByCurrencyLiveAndThroughItsFilter()
     {
         using var other = new Player("+79005552001");
-        other.Send("incoming-sb", "\"action_id\":1022");
-        other.WaitFor(1022);
         other.CreateBackgammon("incoming-sb", 21, GameCurrencyCode.GOLD);
         OpenLobby(Game.SignUp("+79005552002"), "shortBackgammonGameButton");
         Row("21");
@@ -148,8 +146,7 @@ public class LobbyTests
     public void CreateAGameOfEachTypeFromItsPopup()
     {
         using var watcher = new Player("+79005552021");
-        watcher.Send("incoming-lb", "\"action_id\":1022");
-        watcher.WaitFor(1022);
+        watcher.WatchLobby("incoming-lb");
         string hash = Game.SignUp("+79005552022");
         OpenLobby(hash, "shortBackgammonGameButton");
         Game.Do("tap createGameButton");
@@ -245,8 +242,7 @@ public class LobbyTests
     public void CreatePopupCyclesTheCapAndComposesTheGame()
     {
         using var watcher = new Player("+79005552041");
-        watcher.Send("incoming-sb", "\"action_id\":1022");
-        watcher.WaitFor(1022);
+        watcher.WatchLobby("incoming-sb");
         string hash = Game.SignUp("+79005552042");
         OpenLobby(hash, "shortBackgammonGameButton");
         Game.Do("tap createGameButton");

@@ -59,6 +59,15 @@ public sealed class Player : IDisposable
     }
 
     /// <summary>
+    /// Pings that lobby, so that the server sends this player the lobby's updates.
+    /// </summary>
+    public void WatchLobby(string routingKey)
+    {
+        Send(routingKey, "\"action_id\":1022");
+        WaitFor(1022);
+    }
+
+    /// <summary>
     /// Creates a backgammon game on that lobby and returns its id.
     /// </summary>
     public long CreateBackgammon(string routingKey, float rate, int currency, string more = "")
