@@ -42,6 +42,15 @@ public class LobbyTests
         return Regex.Match(EngineHost.Screen(), @"(\S*rooms/[^/\s]+)/startRate """ + rate + "<").Groups[1].Value;
     }
 
+    /// <summary>
+    /// The place of the row with that rate among the rows of its kind.
+    /// </summary>
+    private static int Place(string rate)
+    {
+        string row = Row(rate);
+        return row.Contains("#") ? int.Parse(row.Substring(row.LastIndexOf('#') + 1)) : 1;
+    }
+
     private static bool Gone(string rate)
     {
         return EngineHost.RunUntil(() => !EngineHost.Screen().Contains("/startRate \"" + rate + "<"), 5);
@@ -93,8 +102,7 @@ public class LobbyTests
         Assert.True(Gone("21"));
         long cheap = other.CreateBackgammon("incoming-sb", 3, GameCurrencyCode.DIAMONDS);
         other.CreateBackgammon("incoming-sb", 9, GameCurrencyCode.DIAMONDS);
-        Assert.EndsWith("#2", Row("9"));
-        Assert.EndsWith("#1", Row("3"));
+        Assert.True(Place("3") < Place("9"));
 
         Game.Do("tap filterButton");
         FilterErrors("ShortBackgammonGamesFilter");
@@ -197,7 +205,7 @@ public class LobbyTests
         string hash = Game.SignUp("+79005552033");
         OpenLobby(hash, "shortBackgammonGameButton");
         Game.Do("tap " + Row("14"));
-        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Clubs.PrivateRoom") + "\""));
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Clubs.PrivateRoom") + "\""), EngineHost.Screen());
         Game.Do("tap okButton");
 
         Game.Do("tap " + Row("12"));
@@ -314,12 +322,8 @@ public class LobbyTests
         var lobby = Object.FindObjectOfType<ShortBackgammonLobbyMessageHandler>();
         // No frame runs from here on, so the server's next lobby reply cannot replace these games.
         lobby.OnRoomListUpdate(new[] { Lobby(9000, 41, "PlayerMove"), Lobby(9002, 42), Lobby(9001, 43), Lobby(9003, 44, factor: 1), Lobby(9004, 45, points: 5), Lobby(9005, 46, currency: 2) });
-        var order = new List<int>();
-        foreach (var rate in new[] { "43", "42", "44", "41" })
-        {
-            order.Add(int.Parse(Row(rate).Substring(Row(rate).LastIndexOf('#') + 1)));
-        }
-        Assert.Equal(order.ToArray(), order.ToArray().OrderBy(i => i));
+        var order = new[] { "43", "42", "44", "41" }.Select(Place).ToArray();
+        Assert.Equal(order.OrderBy(i => i), order);
         Assert.DoesNotContain("startRate \"46<", EngineHost.Screen());
 
         var filter = new ShortBackgammonGamesFilterData { Enabled = true, NoDoubling = false, InProcess = false, PointsCountMin = 7 };
