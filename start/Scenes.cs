@@ -4,6 +4,7 @@
 using HighLowGame;
 using LongBackgammon;
 using ShortBackgammon;
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,7 +23,7 @@ public static class Scenes
     {
         EngineHost.RegisterScene("menu", Menu);
         // The game scenes come with their own work; until then they hold no objects.
-        EngineHost.RegisterScene("ShortBackgammonGameScene", () => { });
+        EngineHost.RegisterScene("ShortBackgammonGameScene", ShortBackgammonGame);
         EngineHost.RegisterScene("LongBackgammonGameScene", () => { });
         EngineHost.RegisterScene("HighLowGameScene", () => { });
     }
@@ -123,6 +124,146 @@ public static class Scenes
         Child<Text>(connectionError.gameObject, "messageText").gameObject.AddComponent<TextLocalization>().stringName = "InternetConnectionError";
         Child<TournamentPrizePopupController>(popups, "TournamentPrizePopupController", false);
         Clubs(canvas, popups);
+    }
+
+    // The short backgammon game: its controller and handlers (game type 3), the board with its 24 points,
+    // and the popups of both board designs.
+    private static void ShortBackgammonGame()
+    {
+        var game = Child(null, "Game");
+        var controller = game.AddComponent<ShortBackgammonGameController>();
+        game.AddComponent<BackgammonGameMessageHandler>().gameType = 3;
+        game.AddComponent<BackgammonPingMessageHandler>().gameType = 3;
+        game.AddComponent<BackgammonRngMessagesHandler>().gameType = 3;
+        game.AddComponent<SoundSheduler>();
+        var canvas = Child(null, "Canvas");
+        canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+        canvas.AddComponent<UIRaycaster>();
+        var ui = canvas.AddComponent<UIController>();
+        controller.randomInput = Child<RandomInput>(canvas, "randomInput", false);
+        controller.randomSliderOld = Child<RandomSlider>(canvas, "randomSliderOld", false);
+        controller.randomSliderNew = Child<RandomSlider>(canvas, "randomSliderNew", false);
+        // Popups and spectator controls the UI shows when they are needed.
+        ui.tPrizePopup = Child<TournamentPrizePopupController>(canvas, "tPrizePopup", false);
+        ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
+        EngineHost.Set(ui, "marsInfoPopup", Child<MarsInfoPopup>(canvas, "marsInfoPopup", false));
+        var popups = Child<GamePopupController>(canvas, "Popups");
+        ui.gamePopupController = popups;
+        BothDesigns(popups);
+        var boards = Child<BoardsController>(canvas, "Boards");
+        ui.boardsController = boards;
+        boards.sbGameController = controller;
+        EngineHost.Leave(boards, "lbGameController");
+        BothDesigns(boards, "topPlayerDicePositions", "bottomPlayerDicePositions", "middlePlayerDicePositions");
+        var menu = boards.ingameMenu = Child<IngameMenu>(canvas, "IngameMenu", false);
+        var rngInput = Child<CanvasGroup>(menu.gameObject, "rngInput").gameObject.AddComponent<Toggle>();
+        rngInput.gameObject.AddComponent<CanvasGroup>();
+        EngineHost.Set(menu, "rngInputToggle", rngInput);
+        boards.board = controller.board = Board(boards.gameObject);
+        // The buttons the scene wires to the controller, each with its label.
+        var buttons = new (string field, UnityEngine.Events.UnityAction action)[]
+        {
+            ("undoButton", controller.UndoButtonAction), ("menuButton", controller.MenuButtonAction), ("menuButtonNew", controller.MenuButtonAction),
+            ("doublingButton", null), ("doublingButtonNew", null), ("bottomPlayerTimeBankButton", controller.TimeBankButtonAction),
+            ("bottomPlayerTimeBankButtonNew", controller.TimeBankButtonAction), ("ExitButtonSpectatorNew", controller.ExitButtonAction),
+        };
+        foreach (var (field, action) in buttons)
+        {
+            // A time bank button shows and hides with its own container.
+            var button = Child<Button>(field.StartsWith("bottomPlayerTimeBank") ? Child(canvas, field + "Container") : canvas, field, field != "ExitButtonSpectatorNew");
+            Child<Text>(button.gameObject, "label");
+            if (action != null)
+            {
+                button.onClick.AddListener(action);
+            }
+            EngineHost.Set(ui, field, button);
+        }
+        var dice = controller.diceController = Child<ShortBackgammonDiceController>(boards.gameObject, "Dice");
+        foreach (var field in new[] { "dice1", "dice2", "dice3", "dice4" })
+        {
+            EngineHost.Set(dice, field, Faces(Child<Dice>(dice.gameObject, field, false), 6));
+        }
+        ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), 6);
+    }
+
+    // Each array of one component a board design gets one object, which serves both designs.
+    private static void BothDesigns(Component owner, params string[] fields)
+    {
+        foreach (var field in owner.GetType().GetFields())
+        {
+            var element = field.FieldType.GetElementType();
+            if ((fields.Length == 0 || Array.IndexOf(fields, field.Name) >= 0) && field.FieldType.IsArray && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
+            {
+                var child = Child(owner.gameObject, field.Name, false);
+                object value = element == typeof(GameObject) ? child : child.AddComponent(element);
+                var both = Array.CreateInstance(element, 2);
+                both.SetValue(value, 0);
+                both.SetValue(value, 1);
+                field.SetValue(owner, both);
+            }
+        }
+    }
+
+    private static Board Board(GameObject parent)
+    {
+        var board = Child<Board>(parent, "Board");
+        var points = Child(board.gameObject, "points");
+        EngineHost.Set(board, "firstPlayerParts", new[] { points });
+        EngineHost.Set(board, "secondPlayerParts", new GameObject[0]);
+        for (int i = 1; i <= 24; i++)
+        {
+            Cell<CellView>(points, "cell" + i.ToString("D2"));
+        }
+        EngineHost.Set(board, "topBar", Cell<BoardBarView>(board.gameObject, "topBar"));
+        EngineHost.Set(board, "bottomBar", Cell<BoardBarView>(board.gameObject, "bottomBar"));
+        var prefabs = Child(board.gameObject, "Prefabs", false);
+        var chip = Child<Image>(prefabs, "chip").gameObject.AddComponent<ChipView>();
+        EngineHost.Set(chip, "image", chip.GetComponent<Image>());
+        EngineHost.Set(chip, "selection", Label(chip.gameObject, "selection", "selected", false).gameObject);
+        foreach (var field in new[] { "whiteChip", "whiteChipNew" })
+        {
+            EngineHost.Set(chip, field, Sprite("white"));
+        }
+        foreach (var field in new[] { "blackChip", "blackChipNew" })
+        {
+            EngineHost.Set(chip, field, Sprite("black"));
+        }
+        EngineHost.Set(board, "chipPrefab", chip);
+        return board;
+    }
+
+    // A point (or a bar): its highlight triangle, the circle of a possible move and its chip count.
+    private static T Cell<T>(GameObject parent, string name) where T : CellView
+    {
+        var cell = Child<Image>(parent, name).gameObject.AddComponent<T>();
+        var triangle = cell.triangle = Child<Image>(cell.gameObject, "triangle").gameObject;
+        triangle.GetComponent<Image>().sprite = Sprite("target");
+        triangle.GetComponent<Image>().enabled = false;
+        triangle.AddComponent<Animator>();
+        var count = Child<Image>(cell.gameObject, "chipsCount", false);
+        EngineHost.Set(cell, "chipsCountText", Child<Text>(count.gameObject, "text"));
+        foreach (var circle in new[] { "circle", "circle2" })
+        {
+            var image = Child<Image>(cell.gameObject, circle);
+            image.sprite = Sprite("movable");
+            image.enabled = false;
+            EngineHost.Set(cell, circle, image);
+        }
+        return cell;
+    }
+
+    // A die or the doubling cube: one turn of its model for each face.
+    private static T Faces<T>(T die, int faces) where T : Component
+    {
+        EngineHost.Set(die, "rotations", new System.Collections.Generic.List<Quaternion>(new Quaternion[faces]));
+        return die;
+    }
+
+    private static Sprite Sprite(string name)
+    {
+        var sprite = UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        sprite.name = name;
+        return sprite;
     }
 
     // The clubs screen, the club panel with the game-type picker and the games lobby, and their popups.

@@ -125,12 +125,10 @@ namespace ShortBackgammon
         [AMQPMessageHandler(MessageID = 1040)]
         public void RngError(string json)
         {
-            // Looks up the short controller whatever gc is; the message is shown only when auto
-            // random is off and the slider's panel is hidden.
-            var controller = FindObjectOfType<ShortBackgammonGameController>();
-            if (!ApplicationSettings.GetAutoRandomOption() && !controller.uiController.rndSlider.transform.parent.gameObject.activeInHierarchy)
+            // The message is shown only when auto random is off and the slider's panel is hidden.
+            if (!ApplicationSettings.GetAutoRandomOption() && !gc.uiController.rndSlider.transform.parent.gameObject.activeInHierarchy)
             {
-                controller.uiController.ShowRngErrorMessage();
+                gc.uiController.ShowRngErrorMessage();
             }
         }
     }

@@ -139,6 +139,9 @@ namespace ShortBackgammon
             // The join message carries the salt that goes into the shared RNG seed.
             SendGameMessage(1003, salt);
 
+            // Start runs again for a rematch, so the listeners are added once only.
+            uiController.DoubleButton.onClick.RemoveListener(DoubleButtonAction);
+            uiController.DoubleButtonNew.onClick.RemoveListener(DoubleButtonAction);
             uiController.DoubleButton.onClick.AddListener(DoubleButtonAction);
             uiController.DoubleButtonNew.onClick.AddListener(DoubleButtonAction);
         }

@@ -84,9 +84,10 @@ public class Broker
     }
 
     /// <summary>Sends a message straight to a player's own queue (default exchange).</summary>
-    public void Publish(string queue, object message)
+    public void Publish(string queue, object message) => PublishJson(queue, JsonSerializer.Serialize(message));
+
+    public void PublishJson(string queue, string json)
     {
-        string json = JsonSerializer.Serialize(message);
         lock (sync)
         {
             if (channel == null)

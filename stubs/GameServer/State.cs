@@ -61,6 +61,8 @@ public class Game
     public bool Visible = true;
     public Message Created;
     public List<Participant> Participants = new();
+    /// <summary>The short backgammon game played at this table (type 3), made on its first message.</summary>
+    public ShortTable Short;
 
     public User Creator => Participants[0].User;
 }
@@ -268,6 +270,72 @@ public class ServerState
             if (game != null)
                 game.GameState = type == 1 ? "OpponentRoll" : "FirstMoveDiceGeneration";
             return game;
+        }
+    }
+
+    public Game FindGame(long id, int type)
+    {
+        lock (sync)
+            return games.Find(g => g.Id == id && g.Type == type);
+    }
+
+    public List<Game> GamesOfType(int type)
+    {
+        lock (sync)
+            return games.Where(g => g.Type == type).ToList();
+    }
+
+    /// <summary>A game the user plays that has not ended, for the login reply.</summary>
+    public Game RunningGame(User user)
+    {
+        lock (sync)
+            return games.LastOrDefault(g => g.Status == 0 && g.Participants.Any(p => p.Gamer && p.User == user));
+    }
+
+    public void Leave(Game game, User user)
+    {
+        lock (sync)
+            game.Participants.RemoveAll(p => p.User == user);
+    }
+
+    /// <summary>A new game with the same settings and players, for a rematch.</summary>
+    public Game Rematch(Game old)
+    {
+        lock (sync)
+        {
+            var game = new Game { Id = ++lastGameId, Type = old.Type, Created = old.Created, Rate = old.Rate, Currency = old.Currency, Visible = old.Visible, GameState = "StartingAfterRevenge" };
+            foreach (var p in old.Participants.Where(p => p.Gamer))
+                game.Participants.Add(new Participant { User = p.User, Nickname = p.Nickname, Avatar = p.Avatar, Gamer = true, Initiator = p.Initiator, ClubId = p.ClubId, Balance = p.User.Money(old.Currency) });
+            games.Add(game);
+            return game;
+        }
+    }
+
+    /// <summary>The club's percent of the creator's club, as a fraction, on diamond games; 0 on gold.</summary>
+    public float Commission(Game game)
+    {
+        lock (sync)
+        {
+            var club = clubs.Find(c => c.Id == game.Participants[0].ClubId);
+            return game.Currency == 1 && club != null ? club.Percent / 100f : 0;
+        }
+    }
+
+    /// <summary>The loser pays loss; the winner gets gain (loss less the commission).</summary>
+    public void Pay(User loser, User winner, int currency, float loss, float gain)
+    {
+        lock (sync)
+        {
+            if (currency == 1)
+            {
+                loser.Diamonds -= loss;
+                winner.Diamonds += gain;
+            }
+            else
+            {
+                loser.Gold -= loss;
+                winner.Gold += gain;
+            }
         }
     }
 }

@@ -483,6 +483,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             pendingLoads.Clear();
+            left.Clear();
             foreach (var s in LoadedScenes().ToList())
                 foreach (var root in s.roots.ToArray()) DestroyNow(root.gameObject);
             scenes.Clear();
@@ -609,11 +610,14 @@ namespace UnityEngine
             FillFields(c, c, 0);
         }
 
+        internal static readonly HashSet<(object, string)> left = new HashSet<(object, string)>();
+
         static void FillFields(object target, Component owner, int depth)
         {
             foreach (var f in SerializedFields(target.GetType()))
             {
                 var value = f.GetValue(target);
+                if (left.Contains((target, f.Name))) continue;
                 if (value == null || (value is Object o && o.destroyed))
                 {
                     value = MakeValue(f.FieldType, f.Name, owner, depth);

@@ -29,14 +29,29 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
+        // A tap on an object that is not a button: the pointer goes down on it for one frame and up the next.
+        static GameObject pendingTap;
+        static int tapFrames;
+        internal static GameObject PointerTarget { get; private set; }
+        public static bool GetMouseButton(int button) { return button == 0 && tapFrames == 2; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && tapFrames == 2; }
+        public static bool GetMouseButtonUp(int button) { return button == 0 && tapFrames == 1; }
 
         internal static void Press(KeyCode key) { lock (pending) pending.Add(key); }
-        internal static void BeginFrame() { lock (pending) { down.UnionWith(pending); pending.Clear(); } }
+        internal static void Tap(GameObject target) { lock (pending) pendingTap = target; }
+        internal static void BeginFrame()
+        {
+            lock (pending)
+            {
+                down.UnionWith(pending);
+                pending.Clear();
+                if (pendingTap != null && tapFrames == 0) { PointerTarget = pendingTap; pendingTap = null; tapFrames = 3; }
+            }
+            if (tapFrames > 0) tapFrames--;
+            if (tapFrames == 0) PointerTarget = null;
+        }
         internal static void EndFrame() { down.Clear(); }
-        internal static void Clear() { lock (pending) pending.Clear(); down.Clear(); }
+        internal static void Clear() { lock (pending) { pending.Clear(); pendingTap = null; } down.Clear(); tapFrames = 0; PointerTarget = null; }
     }
 
     public enum KeyCode { None, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, UpArrow = 273, DownArrow, RightArrow, LeftArrow }

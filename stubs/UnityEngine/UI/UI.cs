@@ -188,8 +188,11 @@ namespace UnityEngine.UI
 
     public class GraphicRaycaster : UIBehaviour
     {
-        // Nothing is drawn, so a point hits nothing.
-        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        // Nothing is drawn: the pointer hits only the object a tap names, while it is down or coming up.
+        public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            if (Input.PointerTarget != null) resultAppendList.Add(new RaycastResult { gameObject = Input.PointerTarget });
+        }
     }
 
     public interface IMeshModifier
