@@ -135,7 +135,7 @@ public static class Scenes
         game.AddComponent<BackgammonGameMessageHandler>().gameType = 3;
         game.AddComponent<BackgammonPingMessageHandler>().gameType = 3;
         game.AddComponent<BackgammonRngMessagesHandler>().gameType = 3;
-        game.AddComponent<SoundSheduler>();
+        Sounds(game);
         var canvas = Child(null, "Canvas");
         canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
         canvas.AddComponent<UIRaycaster>();
@@ -172,16 +172,31 @@ public static class Scenes
             // A time bank button shows and hides with its own container.
             var button = Child<Button>(field.StartsWith("bottomPlayerTimeBank") ? Child(canvas, field + "Container") : canvas, field, field != "ExitButtonSpectatorNew");
             Child<Text>(button.gameObject, "label");
+            if (field.StartsWith("doublingButton"))
+            {
+                button.gameObject.AddComponent<Canvas>();
+            }
             if (action != null)
             {
                 button.onClick.AddListener(action);
             }
             EngineHost.Set(ui, field, button);
         }
+        // A timer shows its fill and its seconds.
+        foreach (var field in new[] { "topTimerGameObject", "bottomTimerGameObject", "topTimerGameObjectNew", "bottomTimerGameObjectNew" })
+        {
+            var timer = Child(canvas, field);
+            Child<Image>(timer, "fill");
+            Child<Text>(timer, "time");
+            EngineHost.Set(ui, field, timer);
+        }
         var dice = controller.diceController = Child<ShortBackgammonDiceController>(boards.gameObject, "Dice");
         foreach (var field in new[] { "dice1", "dice2", "dice3", "dice4" })
         {
-            EngineHost.Set(dice, field, Faces(Child<Dice>(dice.gameObject, field, false), 6));
+            var die = Faces(Child<Dice>(dice.gameObject, field, false), 6);
+            EngineHost.Set(die, "defaultMaterials", new[] { new Material(), new Material() });
+            EngineHost.Set(die, "transparentMaterials", new[] { new Material(), new Material() });
+            EngineHost.Set(dice, field, die);
         }
         ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), 6);
     }
@@ -195,7 +210,8 @@ public static class Scenes
             if ((fields.Length == 0 || Array.IndexOf(fields, field.Name) >= 0) && field.FieldType.IsArray && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
             {
                 var child = Child(owner.gameObject, field.Name, false);
-                object value = element == typeof(GameObject) ? child : child.AddComponent(element);
+                // A popup that is only an object shows its name in place of its text.
+                object value = element == typeof(GameObject) ? Label(child, "label", field.Name).transform.parent.gameObject : child.AddComponent(element);
                 var both = Array.CreateInstance(element, 2);
                 both.SetValue(value, 0);
                 both.SetValue(value, 1);
@@ -252,10 +268,25 @@ public static class Scenes
         return cell;
     }
 
+    // The game's sounds: silent clips of the names and lengths the code plays; nothing is heard.
+    private static void Sounds(GameObject parent)
+    {
+        var sounds = Child(parent, "Sounds");
+        foreach (var name in new[] { "lose", "money", "soundConfetti", "timer-almost-end", "timer-begin", "wrongChip", "xylophone_affirm" })
+        {
+            Child<AudioSource>(sounds, name).clip = AudioClip.Create(name, 44100, 1, 44100, false);
+        }
+        var sheduler = sounds.AddComponent<SoundSheduler>();
+        EngineHost.Set(sheduler, "diceClip", AudioClip.Create("dice", 15 * 44100, 1, 44100, false));
+        EngineHost.Set(sheduler, "chipDiscardClip", AudioClip.Create("chipDiscard", 10 * 44100, 1, 44100, false));
+        EngineHost.Set(sheduler, "timerExpireClip", AudioClip.Create("timerExpire", 44100, 1, 44100, false));
+    }
+
     // A die or the doubling cube: one turn of its model for each face.
     private static T Faces<T>(T die, int faces) where T : Component
     {
         EngineHost.Set(die, "rotations", new System.Collections.Generic.List<Quaternion>(new Quaternion[faces]));
+        die.gameObject.AddComponent<Animator>();
         return die;
     }
 
