@@ -155,6 +155,7 @@ public static class Scenes
         boards.sbGameController = controller;
         EngineHost.Leave(boards, "lbGameController");
         BothDesigns(boards, "topPlayerDicePositions", "bottomPlayerDicePositions", "middlePlayerDicePositions");
+        boards.infoPanels = new System.Collections.Generic.List<GameObject> { Child<OldBoardInfo>(boards.gameObject, "OldBoardInfo").gameObject, Child<NewBoardInfo>(boards.gameObject, "NewBoardInfo").gameObject };
         var menu = boards.ingameMenu = Child<IngameMenu>(canvas, "IngameMenu", false);
         var rngInput = Child<CanvasGroup>(menu.gameObject, "rngInput").gameObject.AddComponent<Toggle>();
         rngInput.gameObject.AddComponent<CanvasGroup>();

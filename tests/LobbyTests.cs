@@ -36,7 +36,7 @@ public class LobbyTests
     /// <summary>
     /// The path of the shown row whose rate is that.
     /// </summary>
-    private static string Row(string rate)
+    public static string Row(string rate)
     {
         Assert.True(Game.Shows("/startRate \"" + rate + "<"));
         return Regex.Match(EngineHost.Screen(), @"(\S*rooms/[^/\s]+)/startRate """ + rate + "<").Groups[1].Value;

@@ -20,6 +20,11 @@ public sealed class Player : IDisposable
     private readonly IModel channel;
     private readonly BlockingCollection<string> received = new BlockingCollection<string>();
 
+    /// <summary>
+    /// Sees each message as it arrives, before WaitFor does.
+    /// </summary>
+    public Action<string> Received;
+
     public Player(string phone)
     {
         Hash = Game.SignUp(phone);
@@ -29,7 +34,12 @@ public sealed class Player : IDisposable
         connection = new ConnectionFactory { HostName = "localhost" }.CreateConnection();
         channel = connection.CreateModel();
         var consumer = new EventingBasicConsumer(channel);
-        consumer.Received += (sender, e) => received.Add(Encoding.UTF8.GetString(e.Body));
+        consumer.Received += (sender, e) =>
+        {
+            string json = Encoding.UTF8.GetString(e.Body);
+            Received?.Invoke(json);
+            received.Add(json);
+        };
         channel.BasicConsume(login.content.rabbit_queue, true, consumer);
     }
 

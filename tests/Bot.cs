@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ShortBackgammon;
+using UnityEngine;
+
+/// <summary>
+/// A short backgammon player beside the game under test: it enters a game with its salt, rolls by
+/// commit and reveal, and moves a legal chip on its turn, as the game's controller does.
+/// </summary>
+public sealed class Bot : IDisposable
+{
+    public readonly Player Player;
+    public ShortBackgammonGame Last;
+    private readonly string salt = RngController.GenSalt(32);
+    private long gameId;
+    private string secret = "";
+
+    public Bot(string phone)
+    {
+        Player = new Player(phone);
+        Player.Received = OnMessage;
+    }
+
+    public void Enter(long gameId)
+    {
+        this.gameId = gameId;
+        Send(1003, salt);
+    }
+
+    public void Send(int action, string content, int code = 0)
+    {
+        Player.Send("incoming-sb", "\"action_id\":" + action + ",\"game_id\":" + gameId + ",\"currency\":2,\"content\":\"" + content + "\",\"code\":" + code);
+    }
+
+    private bool First => Last.initiatorId == Player.Id;
+
+    private void OnMessage(string json)
+    {
+        if (json.Contains("\"action_id\":1019,") && Last != null)
+        {
+            secret = RngController.GetRandomChars(12);
+            Send(1001, Hash(secret, Last.firstPlayerSalt + Last.secondPlayerSalt), JsonUtility.FromJson<GameMessageData>(json).code);
+        }
+        else if (json.Contains("\"action_id\":1009,"))
+        {
+            var game = Last = JsonUtility.FromJson<UpdateShortGameMessageData>(json).content;
+            if (secret != "" && game.firstPlayerRngHash != "" && game.secondPlayerRngHash != "")
+            {
+                Send(1002, secret, game.rngGenIndex);
+                secret = "";
+            }
+            if (game.status == 0 && game.gameState == "PlayerMove" && game.firstPlayerIsMoving == First && game.diceNumbers > 0)
+            {
+                Move(game);
+            }
+        }
+    }
+
+    // The hash the game commits to: its secret with both players' salts, hashed 65 times.
+    private static string Hash(string secret, string salt)
+    {
+        string hash = RngController.Hash256(secret + salt);
+        for (int i = 0; i < 64; i++)
+        {
+            hash = RngController.Hash256(hash + secret + salt);
+        }
+        return hash;
+    }
+
+    private void Move(ShortBackgammonGame game)
+    {
+        var board = game.boardData;
+        bool first = game.firstPlayerIsMoving;
+        var dice = GameUtil.GetDiceNumbers(game.diceNumbers);
+        var moves = new List<ChipMove>();
+        if (ShortBackgammonRules.HasChipsOnBar(board, first))
+        {
+            moves.AddRange(ShortBackgammonRules.GetDropChipFromBarMoves(board, dice, first));
+        }
+        else
+        {
+            bool all = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(board, dice, first);
+            foreach (var cell in board.cellsData)
+            {
+                if (!cell.IsEmpty && board.chipsData[cell.LastChipIndex].chipColor == (first ? 0 : 1) && ShortBackgammonRules.StartFindAvailableMoves(board, dice, first, cell.index, out var chains, all))
+                {
+                    moves.AddRange(chains.Select(c => c[0]));
+                }
+            }
+        }
+        var move = moves.FirstOrDefault();
+        if (move == null)
+        {
+            return;
+        }
+        int chip = move.startCell == -2 ? board.chipsData.First(c => c.cellIndex == -2 && c.chipColor == (first ? 0 : 1)).chipIndex : board.cellsData[move.startCell].LastChipIndex;
+        Player.Send("incoming-sb", "\"action_id\":" + (move.endCell == -1 ? 1036 : 1023) + ",\"game_id\":" + gameId + ",\"currency\":2,\"chipIndex\":" + chip + ",\"toCellIndex\":" + move.endCell);
+    }
+
+    public void Dispose()
+    {
+        Player.Dispose();
+    }
+}

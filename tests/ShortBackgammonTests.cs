@@ -1,0 +1,88 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The short backgammon game scene, the game under test against a bot that plays by the game's own
+/// rules, with the game server stand-in between them.
+/// </summary>
+public class ShortBackgammonTests
+{
+    private static string Text(string key)
+    {
+        return LocalizationManager.LangDictionary[key];
+    }
+
+    /// <summary>
+    /// The game under test creates a game from the lobby and the bot joins and enters it.
+    /// </summary>
+    private static long CreateAndLetJoin(string phone, Bot bot)
+    {
+        LobbyTests.OpenLobby(Game.SignUp(phone), "shortBackgammonGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameShortBackgammonPopup/rateInput 5");
+        Game.Do("tap CreateGameShortBackgammonPopup/createButton");
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
+        long gameId = long.Parse(PlayerPrefs.GetString("lastShortBackgammonGameId"));
+        bot.Player.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
+        Assert.Contains("\"success\":true", bot.Player.WaitFor(3));
+        bot.Enter(gameId);
+        Assert.True(Game.Shows("remotePlayerConfirmPopups/playerName \"Player" + bot.Player.Id + "\""));
+        return gameId;
+    }
+
+    [Fact]
+    public void TheCreatorDeclinesOrAcceptsTheJoinerAndTheDeclinedPlayerIsTold()
+    {
+        using var bot = new Bot("+79005553001");
+        long gameId = CreateAndLetJoin("+79005553002", bot);
+        Game.Do("tap remotePlayerConfirmPopups/declineButton");
+        bot.Player.WaitFor(1013);
+
+        bot.Player.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
+        bot.Player.WaitFor(3);
+        bot.Enter(gameId);
+        Assert.True(Game.Shows("remotePlayerConfirmPopups/confirmButton"));
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("NameText \"Player" + bot.Player.Id + "\""));
+        string screen = EngineHost.Screen();
+        Assert.Contains("points/cell01/chip(Clone)#2 [white]", screen);
+        Assert.Contains("points/cell24/chip(Clone)#2 [black]", screen);
+        Assert.Contains("points/cell19/chipsCount/text \"5\"", screen);
+
+        // Declined by the bot's game, the player is back in the menu and told why.
+        using var creator = new Bot("+79005553003");
+        long other = creator.Player.CreateBackgammon("incoming-sb", 5, GameCurrencyCode.GOLD);
+        creator.Enter(other);
+        LobbyTests.OpenLobby(Game.SignUp("+79005553004"), "shortBackgammonGameButton");
+        Game.Do("tap " + LobbyTests.Row("5") );
+        Game.Do("tap confirmButton");
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
+        creator.Send(1013, "");
+        Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Opponent") + " " + Text("LongBackgammon.DeclinedOffer") + "\""));
+        Assert.Equal("menu", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void BothRollAndThePlayerMovesAChipToAHighlightedPoint()
+    {
+        using var bot = new Bot("+79005553011");
+        CreateAndLetJoin("+79005553012", bot);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+
+        // The bot plays its own turns; the player's turn shows its movable points.
+        Assert.True(Game.Shows("circle2 [movable]", 30));
+        string from = Regex.Match(EngineHost.Screen(), @"points/(cell\d\d)/circle2 \[movable\]").Groups[1].Value;
+        int before = Regex.Matches(EngineHost.Screen(), "points/" + from + "/chip").Count;
+        string chip = Regex.Matches(EngineHost.Screen(), @"points/" + from + @"/(chip\(Clone\)(#\d+)?) ").Last().Groups[1].Value;
+        Game.Do("tap " + from + "/" + chip);
+        Assert.True(Game.Shows("triangle [target]"));
+        string to = Regex.Match(EngineHost.Screen(), @"points/(cell\d\d)/triangle \[target\]").Groups[1].Value;
+        Game.Do("tap points/" + to);
+        Assert.True(EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "points/" + from + "/chip").Count == before - 1, 10));
+        Assert.Contains("points/" + to + "/chip", EngineHost.Screen());
+        Assert.Null(Game.WaitForLog("\"action_id\":1041", 0));
+    }
+}
