@@ -194,12 +194,13 @@ public static class Scenes
         var dice = controller.diceController = Child<ShortBackgammonDiceController>(boards.gameObject, "Dice");
         foreach (var field in new[] { "dice1", "dice2", "dice3", "dice4" })
         {
-            var die = Faces(Child<Dice>(dice.gameObject, field, false), 6);
+            var die = Faces(Child<Dice>(dice.gameObject, field, false), "1", "2", "3", "4", "5", "6");
+            EngineHost.Set(die, "diceMesh", die.GetComponentInChildren<MeshRenderer>(true));
             EngineHost.Set(die, "defaultMaterials", new[] { new Material(), new Material() });
             EngineHost.Set(die, "transparentMaterials", new[] { new Material(), new Material() });
             EngineHost.Set(dice, field, die);
         }
-        ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), 6);
+        ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), "2", "4", "8", "16", "32", "64");
     }
 
     // Each array of one component a board design gets one object, which serves both designs.
@@ -283,10 +284,19 @@ public static class Scenes
         EngineHost.Set(sheduler, "timerExpireClip", AudioClip.Create("timerExpire", 44100, 1, 44100, false));
     }
 
-    // A die or the doubling cube: one turn of its model for each face.
-    private static T Faces<T>(T die, int faces) where T : Component
+    // A die or the doubling cube: its model, whose faces are children placed along their outward
+    // directions, and for each face the turn that shows it to the camera.
+    private static T Faces<T>(T die, params string[] faces) where T : Component
     {
-        EngineHost.Set(die, "rotations", new System.Collections.Generic.List<Quaternion>(new Quaternion[faces]));
+        var model = Child<MeshRenderer>(die.gameObject, "model");
+        var directions = new[] { new Vector3(0, 0, -1), new Vector3(0, 1, 0), new Vector3(1, 0, 0), new Vector3(-1, 0, 0), new Vector3(0, -1, 0), new Vector3(0, 0, 1) };
+        var turns = new[] { Quaternion.Euler(0, 0, 0), Quaternion.Euler(-90, 0, 0), Quaternion.Euler(0, 90, 0), Quaternion.Euler(0, -90, 0), Quaternion.Euler(90, 0, 0), Quaternion.Euler(0, 180, 0) };
+        for (int i = 0; i < faces.Length; i++)
+        {
+            Child(model.gameObject, faces[i]).transform.localPosition = directions[i];
+        }
+        EngineHost.Set(die, "rotations", new System.Collections.Generic.List<Quaternion>(turns));
+        EngineHost.Set(die, "dice", model.transform);
         die.gameObject.AddComponent<Animator>();
         return die;
     }

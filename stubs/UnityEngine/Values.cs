@@ -60,6 +60,19 @@ namespace UnityEngine
         Vector3 euler;
         public static Quaternion identity { get { return new Quaternion(); } }
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return new Quaternion { euler = Vector3.Lerp(a.euler, b.euler, t) }; }
+        public static Quaternion Euler(float x, float y, float z) { return new Quaternion { euler = new Vector3(x, y, z) }; }
+        public Vector3 eulerAngles { get { return euler; } }
+
+        // Turns the point about z, then x, then y, as Unity applies Euler angles.
+        public static Vector3 operator *(Quaternion q, Vector3 p)
+        {
+            double r(float degrees) => degrees * Math.PI / 180;
+            double cz = Math.Cos(r(q.euler.z)), sz = Math.Sin(r(q.euler.z)), cx = Math.Cos(r(q.euler.x)), sx = Math.Sin(r(q.euler.x)), cy = Math.Cos(r(q.euler.y)), sy = Math.Sin(r(q.euler.y));
+            double x = p.x * cz - p.y * sz, y = p.x * sz + p.y * cz, z = p.z;
+            (y, z) = (y * cx - z * sx, y * sx + z * cx);
+            (x, z) = (x * cy + z * sy, -x * sy + z * cy);
+            return new Vector3((float)x, (float)y, (float)z);
+        }
         public static bool operator ==(Quaternion a, Quaternion b) { return a.euler == b.euler; }
         public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
         public override bool Equals(object o) { return o is Quaternion q && this == q; }
