@@ -140,9 +140,9 @@ public static class Scenes
         canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
         canvas.AddComponent<UIRaycaster>();
         var ui = canvas.AddComponent<UIController>();
-        controller.randomInput = Child<RandomInput>(canvas, "randomInput", false);
-        controller.randomSliderOld = Child<RandomSlider>(canvas, "randomSliderOld", false);
-        controller.randomSliderNew = Child<RandomSlider>(canvas, "randomSliderNew", false);
+        // The random input and sliders show and hide with their own panels.
+        controller.randomInput = ui.rndInput = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
+        controller.randomSliderOld = controller.randomSliderNew = Child<RandomSlider>(Child(canvas, "randomSliderPanel", false), "randomSlider");
         // Popups and spectator controls the UI shows when they are needed.
         ui.tPrizePopup = Child<TournamentPrizePopupController>(canvas, "tPrizePopup", false);
         ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
@@ -150,6 +150,7 @@ public static class Scenes
         var popups = Child<GamePopupController>(canvas, "Popups");
         ui.gamePopupController = popups;
         BothDesigns(popups);
+        popups.randomSliders = new[] { controller.randomSliderNew, controller.randomSliderNew };
         var boards = Child<BoardsController>(canvas, "Boards");
         ui.boardsController = boards;
         boards.sbGameController = controller;
@@ -160,6 +161,9 @@ public static class Scenes
         var rngInput = Child<CanvasGroup>(menu.gameObject, "rngInput").gameObject.AddComponent<Toggle>();
         rngInput.gameObject.AddComponent<CanvasGroup>();
         EngineHost.Set(menu, "rngInputToggle", rngInput);
+        popups.inGameMenus = new[] { menu.gameObject, menu.gameObject };
+        menu.exitButton = Child<Button>(menu.gameObject, "exitButton");
+        menu.exitButton.onClick.AddListener(controller.ExitButtonAction);
         boards.board = controller.board = Board(boards.gameObject);
         // The buttons the scene wires to the controller, each with its label.
         var buttons = new (string field, UnityEngine.Events.UnityAction action)[]
@@ -279,6 +283,12 @@ public static class Scenes
             Child<AudioSource>(sounds, name).clip = AudioClip.Create(name, 44100, 1, 44100, false);
         }
         var sheduler = sounds.AddComponent<SoundSheduler>();
+        foreach (var source in new[] { "diceSource", "chipDiscardSource", "timerExpireSource", "gong" })
+        {
+            var audio = Child<AudioSource>(sounds, source);
+            audio.clip = AudioClip.Create(source, 44100, 1, 44100, false);
+            EngineHost.Set(sheduler, source, audio);
+        }
         EngineHost.Set(sheduler, "diceClip", AudioClip.Create("dice", 15 * 44100, 1, 44100, false));
         EngineHost.Set(sheduler, "chipDiscardClip", AudioClip.Create("chipDiscard", 10 * 44100, 1, 44100, false));
         EngineHost.Set(sheduler, "timerExpireClip", AudioClip.Create("timerExpire", 44100, 1, 44100, false));

@@ -85,4 +85,51 @@ public class ShortBackgammonTests
         Assert.Contains("points/" + to + "/chip", EngineHost.Screen());
         Assert.Null(Game.WaitForLog("\"action_id\":1041", 0));
     }
+
+    /// <summary>
+    /// The game under test and the bot play a game of rate 5 that the player then gives up.
+    /// </summary>
+    private static void GiveUp(Bot bot, string phone)
+    {
+        CreateAndLetJoin(phone, bot);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("circle2 [movable]", 30));
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        // Early in the game the loser has chips in the winner's home: a backgammon.
+        Assert.True(Game.Shows("giveUpConfirmDialogs/messageText \"" + Text("Different.ShureGiveUp") + "\\n" + Text("Different.CountedDefeat") + " " + Text("Different.Coke") + "\""));
+        Game.Do("tap giveUpConfirmDialogs/confirmButton");
+        Assert.True(Game.Shows("playerWinPopups/revengeButton"));
+    }
+
+    [Fact]
+    public void GivingUpEndsTheGameWithItsLossFactorForBoth()
+    {
+        using var bot = new Bot("+79005553021");
+        GiveUp(bot, "+79005553022");
+        Assert.True(EngineHost.RunUntil(() => bot.Last.status == 1, 10));
+        Assert.Equal(bot.Player.Id, bot.Last.winnerId);
+        Assert.Equal(3, bot.Last.lossFactor);
+        Assert.True(EngineHost.RunUntil(() => UserDataManager.Instance.gold == 1100 - 15, 10), UserDataManager.Instance.gold.ToString());
+    }
+
+    [Fact]
+    public void ARematchAcceptedStartsANewGameAndARefusedOneIsTold()
+    {
+        using var bot = new Bot("+79005553031");
+        GiveUp(bot, "+79005553032");
+        long first = bot.Last.game_id;
+        Game.Do("tap playerWinPopups/revengeButton");
+        Assert.True(EngineHost.RunUntil(() => bot.Last.gameState.EndsWith("Revenge"), 10));
+        bot.Send(1025, "");
+        Assert.True(Game.Shows("gameIdText \"" + Text("GameID") + ": " + (first + 1) + "\""));
+        Assert.Equal((first + 1).ToString(), PlayerPrefs.GetString("lastShortBackgammonGameId"));
+
+        using var other = new Bot("+79005553033");
+        GiveUp(other, "+79005553034");
+        Game.Do("tap playerWinPopups/revengeButton");
+        Assert.True(EngineHost.RunUntil(() => other.Last.gameState.EndsWith("Revenge"), 10));
+        other.Send(1026, "");
+        Assert.True(Game.Shows(Text("OpponentRefused")));
+    }
 }

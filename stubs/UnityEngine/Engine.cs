@@ -644,6 +644,8 @@ namespace UnityEngine
                 }
                 var child = NewChild(owner, fieldName);
                 var c = AddComponent(child, t);
+                // A button comes with its label, as Unity makes one.
+                if (c is UI.Button) AddComponent(NewChild(c, "Text"), typeof(UI.Text));
                 foreach (var x in child.components.ToArray()) FillComponent(x);
                 return c;
             }
