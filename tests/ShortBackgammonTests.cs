@@ -54,10 +54,10 @@ public class ShortBackgammonTests
 
         // Declined by the bot's game, the player is back in the menu and told why.
         using var creator = new Bot("+79005553003");
-        long other = creator.Player.CreateBackgammon("incoming-sb", 5, GameCurrencyCode.GOLD);
+        long other = creator.Player.CreateBackgammon("incoming-sb", 8, GameCurrencyCode.GOLD);
         creator.Enter(other);
         LobbyTests.OpenLobby(Game.SignUp("+79005553004"), "shortBackgammonGameButton");
-        Game.Do("tap " + LobbyTests.Row("5") );
+        Game.Do("tap " + LobbyTests.Row("8"));
         Game.Do("tap confirmButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
         creator.Send(1013, "");
@@ -131,5 +131,30 @@ public class ShortBackgammonTests
         Assert.True(EngineHost.RunUntil(() => other.Last.gameState.EndsWith("Revenge"), 10));
         other.Send(1026, "");
         Assert.True(Game.Shows(Text("OpponentRefused")));
+    }
+
+    [Fact]
+    public void ASpectatorWatchesTheMovesAndLeavesForTheMenu()
+    {
+        using var first = new Bot("+79005553041");
+        using var second = new Bot("+79005553042");
+        long gameId = first.Player.CreateBackgammon("incoming-sb", 7, GameCurrencyCode.GOLD);
+        first.Enter(gameId);
+        second.Player.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
+        second.Player.WaitFor(3);
+        second.Enter(gameId);
+        Assert.True(EngineHost.RunUntil(() => first.Last?.gameState == "OpponentConfirmation", 10));
+        first.Send(1012, "");
+
+        LobbyTests.OpenLobby(Game.SignUp("+79005553043"), "shortBackgammonGameButton");
+        Game.Do("tap " + LobbyTests.Row("7"));
+        Game.Do("tap confirmButton");
+        Assert.True(Game.Shows("ExitButtonSpectatorNew", 15));
+        Assert.True(Game.Shows("player2NameText \"Player" + first.Player.Id + "\""));
+        Assert.True(EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "PipsText \"167\"").Count < 2, 30));
+
+        Game.Do("tap ExitButtonSpectatorNew");
+        Game.Do("tap confirmButton");
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "menu", 10));
     }
 }
