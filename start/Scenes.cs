@@ -140,6 +140,7 @@ public static class Scenes
         canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
         canvas.AddComponent<UIRaycaster>();
         var ui = canvas.AddComponent<UIController>();
+        OwnTimers(ui);
         // The random input and sliders show and hide with their own panels.
         controller.randomInput = ui.rndInput = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
         controller.randomSliderOld = controller.randomSliderNew = Child<RandomSlider>(Child(canvas, "randomSliderPanel", false), "randomSlider");
@@ -217,13 +218,29 @@ public static class Scenes
             {
                 var child = Child(owner.gameObject, field.Name, false);
                 // A popup that is only an object shows its name in place of its text.
-                object value = element == typeof(GameObject) ? Label(child, "label", field.Name).transform.parent.gameObject : child.AddComponent(element);
+                object value = element == typeof(GameObject) ? Label(child, "label", field.Name).transform.parent.gameObject : OwnTimers(child.AddComponent(element));
                 var both = Array.CreateInstance(element, 2);
                 both.SetValue(value, 0);
                 both.SetValue(value, 1);
                 field.SetValue(owner, both);
             }
         }
+    }
+
+    // Each timer of a component is its own: a dialog's countdown is not the move timer.
+    private static Component OwnTimers(Component owner)
+    {
+        for (var type = owner.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+        {
+            foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                if (typeof(TextTimer).IsAssignableFrom(field.FieldType) && field.GetValue(owner) == null)
+                {
+                    field.SetValue(owner, Child(owner.gameObject, field.Name).AddComponent(field.FieldType));
+                }
+            }
+        }
+        return owner;
     }
 
     private static Board Board(GameObject parent)

@@ -59,7 +59,8 @@ public class ShortBackgammonTests
         LobbyTests.OpenLobby(Game.SignUp("+79005553004"), "shortBackgammonGameButton");
         Game.Do("tap " + LobbyTests.Row("8"));
         Game.Do("tap confirmButton");
-        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
+        // Declined once the game has entered: its handlers are listening by then.
+        Assert.True(EngineHost.RunUntil(() => creator.Last?.participants.Count(p => p.connected) == 2, 10));
         creator.Send(1013, "");
         Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Opponent") + " " + Text("LongBackgammon.DeclinedOffer") + "\""));
         Assert.Equal("menu", SceneManager.GetActiveScene().name);
