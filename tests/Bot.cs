@@ -13,6 +13,7 @@ public sealed class Bot : IDisposable
     public readonly Player Player;
     public ShortBackgammonGame Last;
     private readonly string salt = RngController.GenSalt(32);
+    private readonly System.Threading.Timer pings;
     private long gameId;
     private string secret = "";
 
@@ -20,6 +21,8 @@ public sealed class Bot : IDisposable
     {
         Player = new Player(phone);
         Player.Received = OnMessage;
+        // The game pings every 2 seconds while in a game.
+        pings = new System.Threading.Timer(state => { if (gameId != 0) Send(1010, ""); }, null, 2000, 2000);
     }
 
     public void Enter(long gameId)
@@ -100,6 +103,7 @@ public sealed class Bot : IDisposable
 
     public void Dispose()
     {
+        pings.Dispose();
         Player.Dispose();
     }
 }

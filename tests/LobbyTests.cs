@@ -200,6 +200,11 @@ public class LobbyTests
         {
             first.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + game + ",\"currency_code\":2");
             first.WaitFor(3);
+            // Both enter the game, as the game scene does, before the creator confirms.
+            foreach (var player in new[] { first, second })
+            {
+                player.Send("incoming-sb", "\"action_id\":1003,\"game_id\":" + game + ",\"content\":\"salt" + player.Id + "\"");
+            }
             second.Send("incoming-sb", "\"action_id\":1012,\"game_id\":" + game);
         }
         string hash = Game.SignUp("+79005552033");
