@@ -217,8 +217,16 @@ public static class Scenes
             if ((fields.Length == 0 || Array.IndexOf(fields, field.Name) >= 0) && field.FieldType.IsArray && (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element)))
             {
                 var child = Child(owner.gameObject, field.Name, false);
-                // A popup that is only an object shows its name in place of its text.
-                object value = element == typeof(GameObject) ? Label(child, "label", field.Name).transform.parent.gameObject : OwnTimers(child.AddComponent(element));
+                object value = child;
+                if (element == typeof(GameObject))
+                {
+                    // A popup that is only an object shows its name in place of its text.
+                    Label(child, "label", field.Name);
+                }
+                else
+                {
+                    value = OwnTimers(child.AddComponent(element));
+                }
                 var both = Array.CreateInstance(element, 2);
                 both.SetValue(value, 0);
                 both.SetValue(value, 1);
