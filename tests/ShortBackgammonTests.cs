@@ -1,6 +1,8 @@
 using System.Linq;
+using ShortBackgammon;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -157,5 +159,70 @@ public class ShortBackgammonTests
         Game.Do("tap ExitButtonSpectatorNew");
         Game.Do("tap confirmButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "menu", 10));
+    }
+
+    /// <summary>
+    /// An update of one roll by colour 0: the commitments to both numbers, the numbers revealed so
+    /// far and the board.
+    /// </summary>
+    private static ShortBackgammonGame Update(long gameId, int index, string first, string second, string firstRevealed, ShortBackgammonBoardData board)
+    {
+        return new ShortBackgammonGame
+        {
+            game_id = gameId, rngGenIndex = index, firstPlayerIsMoving = true, boardData = board,
+            firstPlayerRngHash = RngController.HashForSecretString(first), secondPlayerRngHash = RngController.HashForSecretString(second),
+            gameRngData = new GameRngData { rng_string_ini_user = firstRevealed, rng_string_join_user = second },
+        };
+    }
+
+    private static ShortBackgammonBoardData Moved(ShortBackgammonBoardData board, int chip, int cell)
+    {
+        var copy = board.Copy();
+        copy.MoveChipToCell(chip, cell);
+        return copy;
+    }
+
+    private static string Warning(long gameId, PlayerWarningResults result)
+    {
+        return Game.WaitForLog("\"action_id\":1041,.*\"game_id\":" + gameId + ",.*\"content\":\"" + (int)result + "\"", 2);
+    }
+
+    [Fact]
+    public void AStaleUpdateIsDroppedAndTheRngCheckerFlagsAReusedDieAndATamperedRevealButNotABearOff()
+    {
+        using var bot = new Bot("+79005553051");
+        long gameId = CreateAndLetJoin("+79005553052", bot);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("NameText \"Player" + bot.Player.Id + "\""));
+        var controller = Object.FindObjectOfType<ShortBackgammonGameController>();
+        var stale = JsonUtility.FromJson<ShortBackgammonGame>(JsonUtility.ToJson(controller.game));
+        stale.currentServerTime -= 1000;
+        controller.UpdateGameState(stale);
+        Assert.NotSame(stale, controller.game);
+
+        // Both numbers revealed give the dice 3 and 5 (in either order).
+        int n = 0;
+        while (!RngController.GetRNG("a" + n, "b").OrderBy(d => d).SequenceEqual(new[] { 3, 5 }))
+        {
+            n++;
+        }
+        string first = "a" + n;
+        var checker = Object.FindObjectOfType<ShortBackgammonRngChecker>();
+        // Chips 0 and 1 on 21, chip 2 on 18: 1 is borne off with the 3, 2 moves the 5, then 0
+        // would be borne off with the 3 once more.
+        var start = ShortBackgammonRulesTests.Board((0, 21, 2), (0, 18, 1), (0, 22, 12), (1, 0, 15));
+        var bornOff = Moved(start, 1, -1);
+        var moved = Moved(bornOff, 2, 23);
+        foreach (var board in new[] { start, bornOff, moved })
+        {
+            checker.GameUpdated(Update(gameId, 1000, first, "b", first, board));
+        }
+        Assert.Null(Warning(gameId, PlayerWarningResults.FailedMovesCheck));
+        checker.GameUpdated(Update(gameId, 1000, first, "b", first, Moved(moved, 0, -1)));
+        Assert.NotNull(Warning(gameId, PlayerWarningResults.FailedMovesCheck));
+
+        checker.GameUpdated(Update(gameId, 1001, first, "b", "", moved));
+        checker.GameUpdated(Update(gameId, 1001, first, "b", first + "x", moved));
+        Assert.NotNull(Warning(gameId, PlayerWarningResults.FailedNumbersComparison));
     }
 }

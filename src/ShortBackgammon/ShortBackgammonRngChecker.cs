@@ -140,9 +140,9 @@ namespace ShortBackgammon {
             if (historyItem.dices != null)  {
                 List<DiceNumber> usedNumbers = new List<DiceNumber>();
                 foreach (ChipData chip in game.boardData.chipsData) {
-                    // Only chips that are on a cell (not -1) in both the previous and current
-                    // state are compared.
-                    if (chip.cellIndex != -1 && lastGame.boardData.chipsData[chip.chipIndex].cellIndex != -1) {
+                    // Chips off the board (-1) in both the previous and current state are
+                    // skipped; a chip borne off or brought back is checked below.
+                    if (chip.cellIndex != -1 || lastGame.boardData.chipsData[chip.chipIndex].cellIndex != -1) {
                         var curIndex = chip.cellIndex;
                         var lastIndex = lastGame.boardData.chipsData[chip.chipIndex].cellIndex;
 
@@ -165,9 +165,10 @@ namespace ShortBackgammon {
                             }
 
                             bool isIdentified = false;
-                            // The step count is the chip's position in the mover's cell order plus
-                            // one. For example, position 2 gives 3 steps.
-                            int chipSteps  = (Array.IndexOf((lastGame.firstPlayerIsMoving ? lastGame.boardData.firstPlayerCellsIndicesOrder : lastGame.boardData.secondPlayerCellsIndicesOrder), lastIndex) + 1);
+                            // The step count is the chip's distance to the end of the mover's cell
+                            // order. For example, position 21 of 24 gives 3 steps.
+                            int[] order = lastGame.firstPlayerIsMoving ? lastGame.boardData.firstPlayerCellsIndicesOrder : lastGame.boardData.secondPlayerCellsIndicesOrder;
+                            int chipSteps  = order.Length - Array.IndexOf(order, lastIndex);
 
                             DiceNumber maxNumber = null;
                             List<DiceNumber> findedNumber = new List<DiceNumber>();
@@ -188,11 +189,11 @@ namespace ShortBackgammon {
                                     }
                                 }
 
-                                sum += 1;
+                                sum += availableDiceNumber.Value;
                                 if (sum == chipSteps) {
                                     for (int j = 0; j <= i; j++) {
-                                        findedNumber.Add(availableDiceNumbers[i]);
-                                        checkedNumbers.Add(availableDiceNumbers[i]);
+                                        findedNumber.Add(availableDiceNumbers[j]);
+                                        checkedNumbers.Add(availableDiceNumbers[j]);
                                     }
 
                                     isIdentified = true;
@@ -200,7 +201,7 @@ namespace ShortBackgammon {
                                 }
                             }
 
-                            if (maxNumber != null) {
+                            if (!isIdentified && maxNumber != null) {
                                 isIdentified = true;
                                 findedNumber.Add(maxNumber);
                                 checkedNumbers.Add(maxNumber);

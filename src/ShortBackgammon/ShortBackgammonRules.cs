@@ -279,7 +279,7 @@ namespace ShortBackgammon
             {
                 foreach (var chipDataInList in boardData.chipsData)
                 {
-                    if (chipDataInList.cellIndex == -2)
+                    if (chipDataInList.cellIndex == -2 && chipDataInList.chipColor == (firstPlayer ? 0 : 1))
                     {
                         chipData = chipDataInList;
                         break;

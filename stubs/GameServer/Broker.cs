@@ -17,6 +17,7 @@ public class Broker
     public Action<string, string> Received;
 
     readonly object sync = new();
+    readonly HashSet<string> declared = new();
     IModel channel;
 
     public Broker(string host, string user, string password)
@@ -77,10 +78,18 @@ public class Broker
     }
 
     /// <summary>A player's own queue: durable, kept between connections. Declared later if not yet connected.</summary>
+    /// <summary>
+    /// The queue is durable, so a queue of the same name from an earlier server run may still hold
+    /// that run's messages: they are purged the first time this run declares it.
+    /// </summary>
     public void DeclareUserQueue(string queue)
     {
         lock (sync)
+        {
             channel?.QueueDeclare(queue, true, false, false, null);
+            if (channel != null && declared.Add(queue))
+                channel.QueuePurge(queue);
+        }
     }
 
     /// <summary>Sends a message straight to a player's own queue (default exchange).</summary>
