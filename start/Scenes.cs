@@ -148,6 +148,10 @@ public static class Scenes
         ui.tPrizePopup = Child<TournamentPrizePopupController>(canvas, "tPrizePopup", false);
         ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
         EngineHost.Set(ui, "marsInfoPopup", Child<MarsInfoPopup>(canvas, "marsInfoPopup", false));
+        // The notice ("No moves") is a text that an animation shows for a moment.
+        var notification = Child<Text>(canvas, "notificationText");
+        notification.gameObject.AddComponent<Animator>();
+        EngineHost.Set(ui, "notificationText", notification);
         var popups = Child<GamePopupController>(canvas, "Popups");
         ui.gamePopupController = popups;
         BothDesigns(popups);
@@ -180,7 +184,9 @@ public static class Scenes
             Child<Text>(button.gameObject, "label");
             if (field.StartsWith("doublingButton"))
             {
+                // Closed until the game opens it before the player's own roll.
                 button.gameObject.AddComponent<Canvas>();
+                button.interactable = false;
             }
             if (action != null)
             {
@@ -188,11 +194,10 @@ public static class Scenes
             }
             EngineHost.Set(ui, field, button);
         }
-        // A timer shows its fill and its seconds.
+        // A timer is its fill image, with its seconds on it; a stopped TextTimer hides it.
         foreach (var field in new[] { "topTimerGameObject", "bottomTimerGameObject", "topTimerGameObjectNew", "bottomTimerGameObjectNew" })
         {
-            var timer = Child(canvas, field);
-            Child<Image>(timer, "fill");
+            var timer = Child<Image>(canvas, field).gameObject;
             Child<Text>(timer, "time");
             EngineHost.Set(ui, field, timer);
         }
@@ -303,7 +308,7 @@ public static class Scenes
     private static void Sounds(GameObject parent)
     {
         var sounds = Child(parent, "Sounds");
-        foreach (var name in new[] { "lose", "money", "soundConfetti", "timer-almost-end", "timer-begin", "wrongChip", "xylophone_affirm" })
+        foreach (var name in new[] { "lose", "money", "soundConfetti", "timer-almost-end", "timer-begin", "wrongChip", "xylophone_affirm", "onbar1", "onbar2", "onbar3", "onbar4" })
         {
             Child<AudioSource>(sounds, name).clip = AudioClip.Create(name, 44100, 1, 44100, false);
         }

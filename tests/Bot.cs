@@ -12,6 +12,8 @@ public sealed class Bot : IDisposable
 {
     public readonly Player Player;
     public ShortBackgammonGame Last;
+    /// <summary>Offers a double before its next roll.</summary>
+    public bool DoubleBeforeRoll;
     private readonly string salt = RngController.GenSalt(32);
     private readonly System.Threading.Timer pings;
     private long gameId;
@@ -48,6 +50,11 @@ public sealed class Bot : IDisposable
         else if (json.Contains("\"action_id\":1009,"))
         {
             var game = Last = JsonUtility.FromJson<UpdateShortGameMessageData>(json).content;
+            if (DoubleBeforeRoll && game.status == 0 && game.gameState == "DiceGeneration" && game.firstPlayerIsMoving == First)
+            {
+                DoubleBeforeRoll = false;
+                Send(1038, "");
+            }
             if (secret != "" && game.firstPlayerRngHash != "" && game.secondPlayerRngHash != "")
             {
                 Send(1002, secret, game.rngGenIndex);

@@ -20,11 +20,15 @@ public class ShortBackgammonTests
     /// <summary>
     /// The game under test creates a game from the lobby and the bot joins and enters it.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot)
+    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false)
     {
         LobbyTests.OpenLobby(Game.SignUp(phone), "shortBackgammonGameButton");
         Game.Do("tap createGameButton");
         Game.Do("type CreateGameShortBackgammonPopup/rateInput 5");
+        if (doubling)
+        {
+            Game.Do("tap CreateGameShortBackgammonPopup/doublingToggle");
+        }
         Game.Do("tap CreateGameShortBackgammonPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
         long gameId = long.Parse(PlayerPrefs.GetString("lastShortBackgammonGameId"));
@@ -68,25 +72,75 @@ public class ShortBackgammonTests
         Assert.Equal("menu", SceneManager.GetActiveScene().name);
     }
 
+    /// <summary>
+    /// Taps the top chip of the first point that can move, then its first target, and waits until
+    /// the board shows the move; returns the target point.
+    /// </summary>
+    private static string MoveAChip()
+    {
+        string from = Regex.Match(EngineHost.Screen(), @"Board/((points/cell\d\d|topBar|bottomBar))/circle2 \[movable\]").Groups[1].Value;
+        int before = Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count;
+        string chip = Regex.Matches(EngineHost.Screen(), @"Board/" + from + @"/(chip\(Clone\)(#\d+)?) ").Last().Groups[1].Value;
+        Game.Do("tap Board/" + from + "/" + chip);
+        Assert.True(Game.Shows("triangle [target]"));
+        string to = Regex.Match(EngineHost.Screen(), @"points/(cell\d\d)/triangle \[target\]").Groups[1].Value;
+        Game.Do("tap points/" + to);
+        Assert.True(EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count == before - 1, 10));
+        return to;
+    }
+
+    /// <summary>
+    /// The player moves on each of its turns until done.
+    /// </summary>
+    private static bool PlayUntil(System.Func<bool> done)
+    {
+        return EngineHost.RunUntil(() =>
+        {
+            if (!done() && EngineHost.Screen().Contains("circle2 [movable]"))
+            {
+                MoveAChip();
+            }
+            return done();
+        }, 60);
+    }
+
     [Fact]
     public void BothRollAndThePlayerMovesAChipToAHighlightedPoint()
     {
         using var bot = new Bot("+79005553011");
-        CreateAndLetJoin("+79005553012", bot);
+        long gameId = CreateAndLetJoin("+79005553012", bot);
         Game.Do("tap remotePlayerConfirmPopups/confirmButton");
 
         // The bot plays its own turns; the player's turn shows its movable points.
         Assert.True(Game.Shows("circle2 [movable]", 30));
-        string from = Regex.Match(EngineHost.Screen(), @"points/(cell\d\d)/circle2 \[movable\]").Groups[1].Value;
-        int before = Regex.Matches(EngineHost.Screen(), "points/" + from + "/chip").Count;
-        string chip = Regex.Matches(EngineHost.Screen(), @"points/" + from + @"/(chip\(Clone\)(#\d+)?) ").Last().Groups[1].Value;
-        Game.Do("tap " + from + "/" + chip);
-        Assert.True(Game.Shows("triangle [target]"));
-        string to = Regex.Match(EngineHost.Screen(), @"points/(cell\d\d)/triangle \[target\]").Groups[1].Value;
-        Game.Do("tap points/" + to);
-        Assert.True(EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "points/" + from + "/chip").Count == before - 1, 10));
+        string to = MoveAChip();
         Assert.Contains("points/" + to + "/chip", EngineHost.Screen());
-        Assert.Null(Game.WaitForLog("\"action_id\":1041", 0));
+        Assert.Null(Game.WaitForLog("\"action_id\":1041,.*\"game_id\":" + gameId + ",", 0));
+    }
+
+    [Fact]
+    public void ADoubleAcceptedDoublesTheRateAndTheCubeAndADoubleDeclinedLosesTheGame()
+    {
+        using var bot = new Bot("+79005553061");
+        CreateAndLetJoin("+79005553062", bot, true);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        // The double button is open for a moment before the player's own roll.
+        Assert.True(PlayUntil(() => Regex.IsMatch(EngineHost.Screen(), @"doublingButtonNew \[button\]$", RegexOptions.Multiline)));
+        Game.Do("tap Canvas/doublingButtonNew");
+        Assert.True(Game.Shows("doublingConfirmDialogFrom/messageText \"10\""));
+        Game.Do("tap doublingConfirmDialogFrom/confirmButton");
+        Assert.True(EngineHost.RunUntil(() => bot.Last.gameState == "FirstPlayerDoubling", 10));
+        bot.Send(1027, "");
+        Assert.True(Game.Shows("rateText \"10\""));
+        Assert.Contains("doubleDice/model [2]", EngineHost.Screen());
+
+        // The cube is the bot's now: it doubles before its roll and the player declines.
+        bot.DoubleBeforeRoll = true;
+        Assert.True(PlayUntil(() => EngineHost.Screen().Contains("doublingConfirmDialogs/messageText \"20\"")));
+        Game.Do("tap doublingConfirmDialogs/declineButton");
+        Assert.True(Game.Shows("playerWinPopups/revengeButton"));
+        Assert.Equal(bot.Player.Id, bot.Last.winnerId);
+        Assert.True(EngineHost.RunUntil(() => UserDataManager.Instance.gold == 1100 - 10, 10), UserDataManager.Instance.gold.ToString());
     }
 
     /// <summary>

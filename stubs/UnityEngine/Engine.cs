@@ -110,8 +110,9 @@ namespace UnityEngine
 
         internal static IEnumerable<Component> InChildren(GameObject g, Type type, bool includeInactive)
         {
-            if (!includeInactive && !g.activeInHierarchy) return Enumerable.Empty<Component>();
-            return Tree(g, includeInactive).SelectMany(x => x.components.Where(c => !c.destroyed && type.IsInstanceOfType(c)));
+            // The object itself is always searched; its children only while active (activeSelf).
+            if (g.destroyed) return Enumerable.Empty<Component>();
+            return new[] { g }.Concat(g.transform.children.ToArray().SelectMany(c => Tree(c.gameObject, includeInactive))).SelectMany(x => x.components.Where(c => !c.destroyed && type.IsInstanceOfType(c)));
         }
 
         internal static IEnumerable<Component> InParent(GameObject g, Type type, bool includeInactive)
