@@ -148,10 +148,16 @@ public static class Scenes
         ui.tPrizePopup = Child<TournamentPrizePopupController>(canvas, "tPrizePopup", false);
         ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
         EngineHost.Set(ui, "marsInfoPopup", Child<MarsInfoPopup>(canvas, "marsInfoPopup", false));
-        // The notice ("No moves") is a text that an animation shows for a moment.
+        // The notice ("No moves") and the time bank's "+ 20 sec" are texts that an animation
+        // shows for a moment.
         var notification = Child<Text>(canvas, "notificationText");
         notification.gameObject.AddComponent<Animator>();
         EngineHost.Set(ui, "notificationText", notification);
+        foreach (var field in new[] { "topPlayerTimeBankAnimationText", "topPlayerTimeBankAnimationTextNew", "bottomPlayerTimeBankAnimationText", "bottomPlayerTimeBankAnimationTextNew" })
+        {
+            var animation = Child<Animator>(canvas, field.Replace("Text", ""));
+            EngineHost.Set(ui, field, Child<Text>(animation.gameObject, "text"));
+        }
         var popups = Child<GamePopupController>(canvas, "Popups");
         ui.gamePopupController = popups;
         BothDesigns(popups);
@@ -179,8 +185,8 @@ public static class Scenes
         };
         foreach (var (field, action) in buttons)
         {
-            // A time bank button shows and hides with its own container.
-            var button = Child<Button>(field.StartsWith("bottomPlayerTimeBank") ? Child(canvas, field + "Container") : canvas, field, field != "ExitButtonSpectatorNew");
+            // A time bank button shows and hides with its own container, hidden until the game shows it.
+            var button = Child<Button>(field.StartsWith("bottomPlayerTimeBank") ? Child(canvas, field + "Container", false) : canvas, field, field != "ExitButtonSpectatorNew");
             Child<Text>(button.gameObject, "label");
             if (field.StartsWith("doublingButton"))
             {

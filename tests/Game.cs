@@ -38,6 +38,7 @@ public static class Game
                 var info = new ProcessStartInfo("dotnet", "GameServer.dll --http " + serverUrl)
                 {
                     WorkingDirectory = AppContext.BaseDirectory,
+                    RedirectStandardInput = true,
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                 };
@@ -71,6 +72,17 @@ public static class Game
             System.Threading.Thread.Sleep(50);
         }
         return null;
+    }
+
+    /// <summary>
+    /// The test's own purchase: the game server stand-in adds a good (type 1 a time bank) to the
+    /// user of that phone; it gives none otherwise.
+    /// </summary>
+    public static void AddGoods(string phone, int productType, int count)
+    {
+        _ = ServerUrl;
+        server.StandardInput.WriteLine("goods " + phone + " " + productType + " " + count);
+        Assert.NotNull(WaitForLog(Regex.Escape("Goods for " + phone + ": type " + productType + " x" + count + " -> True"), 10));
     }
 
     public static void Start(string dataFolder = null, Action<string> prepare = null)

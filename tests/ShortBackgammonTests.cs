@@ -20,9 +20,14 @@ public class ShortBackgammonTests
     /// <summary>
     /// The game under test creates a game from the lobby and the bot joins and enters it.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false)
+    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false, int timeBanks = 0)
     {
-        LobbyTests.OpenLobby(Game.SignUp(phone), "shortBackgammonGameButton");
+        string hash = Game.SignUp(phone);
+        if (timeBanks > 0)
+        {
+            Game.AddGoods(phone, 1, timeBanks);
+        }
+        LobbyTests.OpenLobby(hash, "shortBackgammonGameButton");
         Game.Do("tap createGameButton");
         Game.Do("type CreateGameShortBackgammonPopup/rateInput 5");
         if (doubling)
@@ -141,6 +146,28 @@ public class ShortBackgammonTests
         Assert.True(Game.Shows("playerWinPopups/revengeButton"));
         Assert.Equal(bot.Player.Id, bot.Last.winnerId);
         Assert.True(EngineHost.RunUntil(() => UserDataManager.Instance.gold == 1100 - 10, 10), UserDataManager.Instance.gold.ToString());
+    }
+
+    [Fact]
+    public void TheTimeBankButtonShowsOnlyWithABoughtTimeBankAndAddsTwentySeconds()
+    {
+        using var bot = new Bot("+79005553071");
+        CreateAndLetJoin("+79005553072", bot);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("circle2 [movable]", 30));
+        Assert.DoesNotContain("TimeBankButton", EngineHost.Screen());
+
+        using var other = new Bot("+79005553073");
+        CreateAndLetJoin("+79005553074", other, timeBanks: 1);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("circle2 [movable]", 30));
+        Assert.True(Game.Shows("bottomPlayerTimeBankButtonNew [button]"));
+        long before = other.Last.participants.First(p => p.user_id != other.Player.Id).moveEndTime;
+        Game.Do("tap bottomPlayerTimeBankButtonNew");
+        Assert.True(Game.Shows("bottomPlayerTimeBankAnimationNew/text \"+ 20 " + Text("Sec")));
+        Assert.Equal(0, UserDataManager.Instance.TimeBanksCount);
+        Assert.True(EngineHost.RunUntil(() => other.Last.participants.First(p => p.user_id != other.Player.Id).moveEndTime == before + 20000, 10));
+        Assert.DoesNotContain("TimeBankButton", EngineHost.Screen());
     }
 
     /// <summary>

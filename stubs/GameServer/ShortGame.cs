@@ -19,7 +19,7 @@ public class ShortTable
 public class ShortGames
 {
     /// <summary>Milliseconds: a move, each player's time bank, a bought time bank, and the silence that counts as a disconnect.</summary>
-    public const long MoveTime = 30000, TimeBank = 60000, BoughtTime = 30000, PingTimeout = 10000;
+    public const long MoveTime = 30000, TimeBank = 60000, BoughtTime = 20000, PingTimeout = 10000;
 
     readonly ServerState state;
     readonly Broker broker;

@@ -129,6 +129,21 @@ public class ServerState
         }
     }
 
+    /// <summary>
+    /// A good the user of that phone has bought (type 1 a time bank); false for an unknown phone.
+    /// Only the tests' own call adds one: the server gives no goods.
+    /// </summary>
+    public bool AddGoods(string phone, long productType, int count)
+    {
+        lock (sync)
+        {
+            if (!usersByPhone.TryGetValue(phone, out var user))
+                return false;
+            user.Goods.Add(new GoodsItem(productType, productType, count, "0"));
+            return true;
+        }
+    }
+
     public User Find(string hash)
     {
         lock (sync)
