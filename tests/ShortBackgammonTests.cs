@@ -170,6 +170,26 @@ public class ShortBackgammonTests
         Assert.DoesNotContain("TimeBankButton", EngineHost.Screen());
     }
 
+    [Fact]
+    public void TheOpponentsDisconnectShowsItsCountdownAndARestartedClientReturnsToItsGame()
+    {
+        var bot = new Bot("+79005553081");
+        long gameId = CreateAndLetJoin("+79005553082", bot);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("NameText \"Player" + bot.Player.Id + "\""));
+        // The bot quits: no more pings.
+        bot.Dispose();
+        Assert.True(Game.Shows("playerDisconnectedPopups/timerOld/messageText \"Player" + bot.Player.Id + Text("LongBackgammon.PlayerDisconnected") + "\"", 20));
+        Assert.Matches(@"playerDisconnectedPopups/timerOld/Text ""0:[0-5]\d""", EngineHost.Screen());
+
+        // The player quits too and starts again with its data: the login names the game, which it
+        // enters again.
+        Game.Start(Application.persistentDataPath);
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 20));
+        Assert.True(Game.Shows("gameIdText \"" + Text("GameID") + ": " + gameId + "\""));
+        Assert.True(Game.Shows("playerDisconnectedPopups/timerOld/messageText", 20));
+    }
+
     /// <summary>
     /// The game under test and the bot play a game of rate 5 that the player then gives up.
     /// </summary>
