@@ -20,7 +20,7 @@ public class ShortBackgammonTests
     /// <summary>
     /// The game under test creates a game from the lobby and the bot joins and enters it.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false, int timeBanks = 0)
+    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false, int timeBanks = 0, int matchPoints = 0)
     {
         string hash = Game.SignUp(phone);
         if (timeBanks > 0)
@@ -33,6 +33,12 @@ public class ShortBackgammonTests
         if (doubling)
         {
             Game.Do("tap CreateGameShortBackgammonPopup/doublingToggle");
+        }
+        if (matchPoints > 0)
+        {
+            // The points slider reads its value as the odd number of points at or above it.
+            Game.Do("tap matchTab");
+            Game.Do("slide pointsSlider/slider " + (matchPoints - 1));
         }
         Game.Do("tap CreateGameShortBackgammonPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
@@ -188,6 +194,32 @@ public class ShortBackgammonTests
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 20));
         Assert.True(Game.Shows("gameIdText \"" + Text("GameID") + ": " + gameId + "\""));
         Assert.True(Game.Shows("playerDisconnectedPopups/timerOld/messageText", 20));
+    }
+
+    [Fact]
+    public void AMatchGameGivenUpShowsTheScoreTheNextGameStartsAndGivingUpTheMatchEndsIt()
+    {
+        using var bot = new Bot("+79005553091");
+        CreateAndLetJoin("+79005553092", bot, matchPoints: 5);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("circle2 [movable]", 30));
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        Game.Do("tap gaveUpConfirmDialogMatches/endGameButton");
+        // Given up early, the game counts three points: a backgammon.
+        Assert.True(Game.Shows("winMatcGamePopups/messageText \"Player" + bot.Player.Id + "\\n" + Text("Wins") + " 3 point.\\n" + Text("SCORE") + " 0:3\""));
+        Game.Do("tap winMatcGamePopups/okButton");
+        Assert.True(EngineHost.RunUntil(() => bot.Last.matchData.gameCount == 1 && bot.Last.gameState == "PlayerMove", 20));
+        Assert.True(Game.Shows("points/cell19/chipsCount/text \"5\""));
+
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        Game.Do("tap gaveUpConfirmDialogMatches/endMatchButton");
+        Assert.True(Game.Shows("confirmDialog/messageText \"" + Text("Different.ShureGiveUp") + "\\n" + Text("Different.MatchDefeat") + ".\""));
+        Game.Do("tap confirmDialog/confirmButton");
+        Assert.True(Game.Shows("playerWinPopups/revengeButton"));
+        Assert.True(EngineHost.RunUntil(() => bot.Last.status == 1, 10));
+        Assert.Equal(bot.Player.Id, bot.Last.winnerId);
     }
 
     /// <summary>
