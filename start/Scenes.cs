@@ -287,6 +287,24 @@ public static class Scenes
             EngineHost.Set(chip, field, Sprite("black"));
         }
         EngineHost.Set(board, "chipPrefab", chip);
+        // The trays of borne-off chips: a tap on a tray bears the selected chip off there, its
+        // highlight shows when that is a target, and a chip image shows for each chip borne off.
+        foreach (var field in new[] { "topDiscardChips", "bottomDiscardChips", "topDiscardChipsNew", "bottomDiscardChipsNew" })
+        {
+            var tray = Child<Image>(board.gameObject, field).gameObject.AddComponent<DiscardedChips>();
+            var highlight = Child<Image>(tray.gameObject, "highlightImage", false);
+            highlight.sprite = Sprite("target");
+            EngineHost.Set(tray, "highlightImage", highlight.gameObject);
+            var images = Child<RectTransform>(tray.gameObject, "images");
+            for (int i = 0; i < 15; i++)
+            {
+                Child<Image>(images.gameObject, "chip").color = new Color(1f, 1f, 1f, 0f);
+            }
+            EngineHost.Set(tray, "images", images);
+            EngineHost.Set(tray, "whiteChip", Sprite("white"));
+            EngineHost.Set(tray, "blackChip", Sprite("black"));
+            EngineHost.Set(board, field, tray);
+        }
         return board;
     }
 

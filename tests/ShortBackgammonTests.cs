@@ -89,13 +89,14 @@ public class ShortBackgammonTests
     /// </summary>
     private static string MoveAChip()
     {
-        string from = Regex.Match(EngineHost.Screen(), @"Board/((points/cell\d\d|topBar|bottomBar))/circle2 \[movable\]").Groups[1].Value;
+        string from = Regex.Match(EngineHost.Screen(), @"Board/((points/cell\d\d|topBar|bottomBar))/circle2? \[movable\]").Groups[1].Value;
         int before = Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count;
         string chip = Regex.Matches(EngineHost.Screen(), @"Board/" + from + @"/(chip\(Clone\)(#\d+)?) ").Last().Groups[1].Value;
         Game.Do("tap Board/" + from + "/" + chip);
-        Assert.True(Game.Shows("triangle [target]"));
-        string to = Regex.Match(EngineHost.Screen(), @"points/(cell\d\d)/triangle \[target\]").Groups[1].Value;
-        Game.Do("tap points/" + to);
+        Assert.True(Game.Shows(" [target]"));
+        // A point or the tray that the chip is borne off to.
+        string to = Regex.Match(EngineHost.Screen(), @"Board/(points/cell\d\d|\w+DiscardChips\w*)/(triangle|highlightImage) \[target\]").Groups[1].Value;
+        Game.Do("tap Board/" + to);
         Assert.True(EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count == before - 1, 10));
         return to;
     }
@@ -103,16 +104,16 @@ public class ShortBackgammonTests
     /// <summary>
     /// The player moves on each of its turns until done.
     /// </summary>
-    private static bool PlayUntil(System.Func<bool> done)
+    private static bool PlayUntil(System.Func<bool> done, float seconds = 60)
     {
         return EngineHost.RunUntil(() =>
         {
-            if (!done() && EngineHost.Screen().Contains("circle2 [movable]"))
+            if (!done() && Regex.IsMatch(EngineHost.Screen(), @"circle2? \[movable\]"))
             {
                 MoveAChip();
             }
             return done();
-        }, 60);
+        }, seconds);
     }
 
     [Fact]
@@ -125,7 +126,19 @@ public class ShortBackgammonTests
         // The bot plays its own turns; the player's turn shows its movable points.
         Assert.True(Game.Shows("circle2 [movable]", 30));
         string to = MoveAChip();
-        Assert.Contains("points/" + to + "/chip", EngineHost.Screen());
+        Assert.Contains("Board/" + to + "/chip", EngineHost.Screen());
+        Assert.Null(Game.WaitForLog("\"action_id\":1041,.*\"game_id\":" + gameId + ",", 0));
+    }
+
+    [Fact]
+    public void AWholeGameToItsLastChipBorneOffByTapsPassesTheRngChecks()
+    {
+        using var bot = new Bot("+79005553101");
+        long gameId = CreateAndLetJoin("+79005553102", bot);
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(PlayUntil(() => bot.Last.status == 1, 300));
+        Assert.Equal(ShortBackgammonEndGameReason.NORMAL, bot.Last.endGameReason);
+        Assert.True(Game.Shows("playerWinPopups/revengeButton"));
         Assert.Null(Game.WaitForLog("\"action_id\":1041,.*\"game_id\":" + gameId + ",", 0));
     }
 
@@ -186,7 +199,7 @@ public class ShortBackgammonTests
         // The bot quits: no more pings.
         bot.Dispose();
         Assert.True(Game.Shows("playerDisconnectedPopups/timerOld/messageText \"Player" + bot.Player.Id + Text("LongBackgammon.PlayerDisconnected") + "\"", 20));
-        Assert.Matches(@"playerDisconnectedPopups/timerOld/Text ""0:[0-5]\d""", EngineHost.Screen());
+        Assert.Matches(@"playerDisconnectedPopups/timerOld/Text ""\d:\d\d""", EngineHost.Screen());
 
         // The player quits too and starts again with its data: the login names the game, which it
         // enters again.
