@@ -141,9 +141,8 @@ public static class Scenes
         canvas.AddComponent<UIRaycaster>();
         var ui = canvas.AddComponent<UIController>();
         OwnTimers(ui);
-        // The random input and sliders show and hide with their own panels.
+        // The random input shows and hides with its own panel.
         controller.randomInput = ui.rndInput = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
-        controller.randomSliderOld = controller.randomSliderNew = Child<RandomSlider>(Child(canvas, "randomSliderPanel", false), "randomSlider");
         // Popups and spectator controls the UI shows when they are needed.
         ui.tPrizePopup = Child<TournamentPrizePopupController>(canvas, "tPrizePopup", false);
         ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
@@ -161,7 +160,12 @@ public static class Scenes
         var popups = Child<GamePopupController>(canvas, "Popups");
         ui.gamePopupController = popups;
         BothDesigns(popups);
-        popups.randomSliders = new[] { controller.randomSliderNew, controller.randomSliderNew };
+        // The slider of a roll is in its overlay, which shows and hides with it (and a double hides).
+        var overlay = Child(popups.gameObject, "randomSliderOverlay", false);
+        var slider = Child<RandomSlider>(overlay, "randomSlider");
+        slider.randomSliderOverlayGO = overlay;
+        popups.randomSliders = new[] { slider, slider };
+        controller.randomSliderOld = controller.randomSliderNew = slider;
         var boards = Child<BoardsController>(canvas, "Boards");
         ui.boardsController = boards;
         boards.sbGameController = controller;

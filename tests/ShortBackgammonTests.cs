@@ -85,7 +85,7 @@ public class ShortBackgammonTests
 
     /// <summary>
     /// Taps the top chip of the first point that can move, then its first target, and waits until
-    /// the board shows the move; returns the target point.
+    /// the board shows the move; returns the target, or null when no move was made.
     /// </summary>
     private static string MoveAChip()
     {
@@ -93,12 +93,15 @@ public class ShortBackgammonTests
         int before = Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count;
         string chip = Regex.Matches(EngineHost.Screen(), @"Board/" + from + @"/(chip\(Clone\)(#\d+)?) ").Last().Groups[1].Value;
         Game.Do("tap Board/" + from + "/" + chip);
-        Assert.True(Game.Shows(" [target]"));
+        // The board may have changed since it was read: then there is no target, and no move.
+        if (!Game.Shows(" [target]", 3))
+        {
+            return null;
+        }
         // A point or the tray that the chip is borne off to.
         string to = Regex.Match(EngineHost.Screen(), @"Board/(points/cell\d\d|\w+DiscardChips\w*)/(triangle|highlightImage) \[target\]").Groups[1].Value;
         Game.Do("tap Board/" + to);
-        Assert.True(EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count == before - 1, 10));
-        return to;
+        return EngineHost.RunUntil(() => Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count == before - 1, 10) ? to : null;
     }
 
     /// <summary>
@@ -126,6 +129,7 @@ public class ShortBackgammonTests
         // The bot plays its own turns; the player's turn shows its movable points.
         Assert.True(Game.Shows("circle2 [movable]", 30));
         string to = MoveAChip();
+        Assert.NotNull(to);
         Assert.Contains("Board/" + to + "/chip", EngineHost.Screen());
         Assert.Null(Game.WaitForLog("\"action_id\":1041,.*\"game_id\":" + gameId + ",", 0));
     }
