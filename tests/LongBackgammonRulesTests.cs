@@ -12,30 +12,15 @@ public class LongBackgammonRulesTests
 {
     private static LongBackgammonBoardData Board(params (int color, int cell, int count)[] stacks)
     {
-        var board = new LongBackgammonBoardData
+        return ShortBackgammonRulesTests.Fill(new LongBackgammonBoardData
         {
-            chipsData = new List<ChipData>(),
-            cellsData = Enumerable.Range(0, 24).Select(i => new CellData(i, new List<int>())).ToList(),
             firstPlayerCellsIndicesOrder = Enumerable.Range(0, 24).ToArray(),
             secondPlayerCellsIndicesOrder = Enumerable.Range(12, 12).Concat(Enumerable.Range(0, 12)).ToArray(),
             firstPlayerHouseIndices = new[] { 18, 19, 20, 21, 22, 23 },
             secondPlayerHouseIndices = new[] { 6, 7, 8, 9, 10, 11 },
             firstPlayerHeadIndex = 0,
             secondPlayerHeadIndex = 12,
-        };
-        foreach (var (color, cell, count) in stacks.OrderBy(s => s.color))
-        {
-            for (int i = 0; i < count; i++)
-            {
-                int chip = board.chipsData.Count;
-                board.chipsData.Add(new ChipData { chipIndex = chip, chipColor = color, cellIndex = cell });
-                if (cell >= 0)
-                {
-                    board.cellsData[cell].chips.Add(chip);
-                }
-            }
-        }
-        return board;
+        }, stacks);
     }
 
     private static List<DiceNumber> Dice(params int[] values)

@@ -15,15 +15,22 @@ public class ShortBackgammonRulesTests
     /// </summary>
     public static ShortBackgammonBoardData Board(params (int color, int cell, int count)[] stacks)
     {
-        var board = new ShortBackgammonBoardData
+        return Fill(new ShortBackgammonBoardData
         {
-            chipsData = new List<ChipData>(),
-            cellsData = Enumerable.Range(0, 24).Select(i => new CellData(i, new List<int>())).ToList(),
             firstPlayerCellsIndicesOrder = Enumerable.Range(0, 24).ToArray(),
             secondPlayerCellsIndicesOrder = Enumerable.Range(0, 24).Reverse().ToArray(),
             firstPlayerHouseIndices = new[] { 18, 19, 20, 21, 22, 23 },
             secondPlayerHouseIndices = new[] { 5, 4, 3, 2, 1, 0 },
-        };
+        }, stacks);
+    }
+
+    /// <summary>
+    /// Gives a board its 24 cells and the chips of the stacks, colour 0's first.
+    /// </summary>
+    public static T Fill<T>(T board, (int color, int cell, int count)[] stacks) where T : BackgammonBoardData
+    {
+        board.chipsData = new List<ChipData>();
+        board.cellsData = Enumerable.Range(0, 24).Select(i => new CellData(i, new List<int>())).ToList();
         foreach (var (color, cell, count) in stacks.OrderBy(s => s.color))
         {
             for (int i = 0; i < count; i++)
