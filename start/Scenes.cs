@@ -23,8 +23,8 @@ public static class Scenes
     {
         EngineHost.RegisterScene("menu", Menu);
         // The game scenes come with their own work; until then they hold no objects.
-        EngineHost.RegisterScene("ShortBackgammonGameScene", ShortBackgammonGame);
-        EngineHost.RegisterScene("LongBackgammonGameScene", () => { });
+        EngineHost.RegisterScene("ShortBackgammonGameScene", () => BackgammonGame<ShortBackgammonGameController>(3, c => c.ExitButtonAction));
+        EngineHost.RegisterScene("LongBackgammonGameScene", () => BackgammonGame<LongBackgammonGameController>(2, c => c.ExitButtonAction));
         EngineHost.RegisterScene("HighLowGameScene", () => { });
     }
 
@@ -126,15 +126,15 @@ public static class Scenes
         Clubs(canvas, popups);
     }
 
-    // The short backgammon game: its controller and handlers (game type 3), the board with its 24 points,
-    // and the popups of both board designs.
-    private static void ShortBackgammonGame()
+    // A backgammon game, short (game type 3) or long (2): its controller and handlers, the board with its
+    // 24 points, and the popups of both board designs.
+    private static void BackgammonGame<T>(int gameType, Func<T, UnityEngine.Events.UnityAction> exit) where T : BackgammonGameController
     {
         var game = Child(null, "Game");
-        var controller = game.AddComponent<ShortBackgammonGameController>();
-        game.AddComponent<BackgammonGameMessageHandler>().gameType = 3;
-        game.AddComponent<BackgammonPingMessageHandler>().gameType = 3;
-        game.AddComponent<BackgammonRngMessagesHandler>().gameType = 3;
+        var controller = game.AddComponent<T>();
+        game.AddComponent<BackgammonGameMessageHandler>().gameType = gameType;
+        game.AddComponent<BackgammonPingMessageHandler>().gameType = gameType;
+        game.AddComponent<BackgammonRngMessagesHandler>().gameType = gameType;
         Sounds(game);
         var canvas = Child(null, "Canvas");
         canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
@@ -168,8 +168,9 @@ public static class Scenes
         controller.randomSliderOld = controller.randomSliderNew = slider;
         var boards = Child<BoardsController>(canvas, "Boards");
         ui.boardsController = boards;
-        boards.sbGameController = controller;
-        EngineHost.Leave(boards, "lbGameController");
+        boards.sbGameController = controller as ShortBackgammonGameController;
+        boards.lbGameController = controller as LongBackgammonGameController;
+        EngineHost.Leave(boards, gameType == 3 ? "lbGameController" : "sbGameController");
         BothDesigns(boards, "topPlayerDicePositions", "bottomPlayerDicePositions", "middlePlayerDicePositions");
         boards.infoPanels = new System.Collections.Generic.List<GameObject> { Child<OldBoardInfo>(boards.gameObject, "OldBoardInfo").gameObject, Child<NewBoardInfo>(boards.gameObject, "NewBoardInfo").gameObject };
         var menu = boards.ingameMenu = Child<IngameMenu>(canvas, "IngameMenu", false);
@@ -178,14 +179,14 @@ public static class Scenes
         EngineHost.Set(menu, "rngInputToggle", rngInput);
         popups.inGameMenus = new[] { menu.gameObject, menu.gameObject };
         menu.exitButton = Child<Button>(menu.gameObject, "exitButton");
-        menu.exitButton.onClick.AddListener(controller.ExitButtonAction);
+        menu.exitButton.onClick.AddListener(exit(controller));
         boards.board = controller.board = Board(boards.gameObject);
         // The buttons the scene wires to the controller, each with its label.
         var buttons = new (string field, UnityEngine.Events.UnityAction action)[]
         {
             ("undoButton", controller.UndoButtonAction), ("menuButton", controller.MenuButtonAction), ("menuButtonNew", controller.MenuButtonAction),
             ("doublingButton", null), ("doublingButtonNew", null), ("bottomPlayerTimeBankButton", controller.TimeBankButtonAction),
-            ("bottomPlayerTimeBankButtonNew", controller.TimeBankButtonAction), ("ExitButtonSpectatorNew", controller.ExitButtonAction),
+            ("bottomPlayerTimeBankButtonNew", controller.TimeBankButtonAction), ("ExitButtonSpectatorNew", exit(controller)),
         };
         foreach (var (field, action) in buttons)
         {
