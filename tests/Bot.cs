@@ -82,24 +82,7 @@ public sealed class Bot : IDisposable
     {
         var board = game.boardData;
         bool first = game.firstPlayerIsMoving;
-        var dice = GameUtil.GetDiceNumbers(game.diceNumbers);
-        var moves = new List<ChipMove>();
-        if (ShortBackgammonRules.HasChipsOnBar(board, first))
-        {
-            moves.AddRange(ShortBackgammonRules.GetDropChipFromBarMoves(board, dice, first));
-        }
-        else
-        {
-            bool all = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(board, dice, first);
-            foreach (var cell in board.cellsData)
-            {
-                if (!cell.IsEmpty && board.chipsData[cell.LastChipIndex].chipColor == (first ? 0 : 1) && ShortBackgammonRules.StartFindAvailableMoves(board, dice, first, cell.index, out var chains, all))
-                {
-                    moves.AddRange(chains.Select(c => c[0]));
-                }
-            }
-        }
-        var move = moves.FirstOrDefault();
+        var move = GameServer.ShortGames.Chains(game).Select(c => c[0]).FirstOrDefault();
         if (move == null)
         {
             return;

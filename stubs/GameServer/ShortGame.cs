@@ -193,7 +193,7 @@ public class ShortGames
     }
 
     /// <summary>The mover's legal move chains with the dice left, as the client finds them.</summary>
-    static List<List<ChipMove>> Chains(ShortBackgammonGame g)
+    public static List<List<ChipMove>> Chains(ShortBackgammonGame g)
     {
         var b = g.boardData;
         bool first = g.firstPlayerIsMoving;
