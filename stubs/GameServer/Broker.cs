@@ -77,10 +77,10 @@ public class Broker
             channel.BasicAck(e.DeliveryTag, false);
     }
 
-    /// <summary>A player's own queue: durable, kept between connections. Declared later if not yet connected.</summary>
     /// <summary>
-    /// The queue is durable, so a queue of the same name from an earlier server run may still hold
-    /// that run's messages: they are purged the first time this run declares it.
+    /// A player's own queue: durable, kept between connections. Declared later if not yet connected.
+    /// A queue of the same name from an earlier server run may still hold that run's messages: they
+    /// are purged the first time this run declares it.
     /// </summary>
     public void DeclareUserQueue(string queue)
     {
