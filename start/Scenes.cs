@@ -5,6 +5,7 @@ using HighLowGame;
 using LongBackgammon;
 using ShortBackgammon;
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -180,6 +181,11 @@ public static class Scenes
         popups.inGameMenus = new[] { menu.gameObject, menu.gameObject };
         menu.exitButton = Child<Button>(menu.gameObject, "exitButton");
         menu.exitButton.onClick.AddListener(exit(controller));
+        // The menu's board choices switch the board design.
+        menu.oldBoard = Child<Toggle>(menu.gameObject, "oldBoard");
+        menu.oldBoard.onValueChanged.AddListener(isOn => boards.SetBoardView(0));
+        menu.newBoard = Child<Toggle>(menu.gameObject, "newBoard");
+        menu.newBoard.onValueChanged.AddListener(isOn => boards.SetBoardView(1));
         boards.board = controller.board = Board(boards.gameObject);
         // The buttons the scene wires to the controller, each with its label.
         var buttons = new (string field, UnityEngine.Events.UnityAction action)[]
@@ -271,12 +277,15 @@ public static class Scenes
     {
         var board = Child<Board>(parent, "Board");
         var points = Child(board.gameObject, "points");
-        EngineHost.Set(board, "firstPlayerParts", new[] { points });
-        EngineHost.Set(board, "secondPlayerParts", new GameObject[0]);
-        for (int i = 1; i <= 24; i++)
+        var cells = new GameObject[24];
+        for (int i = 0; i < 24; i++)
         {
-            Cell<CellView>(points, "cell" + i.ToString("D2"));
+            cells[i] = Cell<CellView>(points, "cell" + (i + 1).ToString("D2")).gameObject;
         }
+        // Each point is a part. The long game's second player sees the board turned by half, with
+        // its own head where the first player sees the first head.
+        EngineHost.Set(board, "firstPlayerParts", cells);
+        EngineHost.Set(board, "secondPlayerParts", cells.Skip(12).Concat(cells.Take(12)).ToArray());
         EngineHost.Set(board, "topBar", Cell<BoardBarView>(board.gameObject, "topBar"));
         EngineHost.Set(board, "bottomBar", Cell<BoardBarView>(board.gameObject, "bottomBar"));
         var prefabs = Child(board.gameObject, "Prefabs", false);

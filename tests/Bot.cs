@@ -5,22 +5,25 @@ using ShortBackgammon;
 using UnityEngine;
 
 /// <summary>
-/// A short backgammon player beside the game under test: it enters a game with its salt, rolls by
+/// A short or long backgammon player beside the game under test: it enters a game with its salt, rolls by
 /// commit and reveal, and moves a legal chip on its turn, as the game's controller does.
 /// </summary>
 public sealed class Bot : IDisposable
 {
     public readonly Player Player;
-    public ShortBackgammonGame Last;
+    public BackgammonGame Last;
     /// <summary>Offers a double before its next roll.</summary>
     public bool DoubleBeforeRoll;
     private readonly string salt = RngController.GenSalt(32);
     private readonly System.Threading.Timer pings;
+    private readonly string queue;
     private long gameId;
     private string secret = "";
 
-    public Bot(string phone)
+    /// <summary>A bot of the game whose queue is given: "incoming-sb" (short) or "incoming-lb" (long).</summary>
+    public Bot(string phone, string queue = "incoming-sb")
     {
+        this.queue = queue;
         Player = new Player(phone);
         Player.Received = OnMessage;
         // The game pings every 2 seconds while in a game.
@@ -35,7 +38,7 @@ public sealed class Bot : IDisposable
 
     public void Send(int action, string content, int code = 0)
     {
-        Player.Send("incoming-sb", "\"action_id\":" + action + ",\"game_id\":" + gameId + ",\"currency\":2,\"content\":\"" + content + "\",\"code\":" + code);
+        Player.Send(queue, "\"action_id\":" + action + ",\"game_id\":" + gameId + ",\"currency\":2,\"content\":\"" + content + "\",\"code\":" + code);
     }
 
     private bool First => Last.initiatorId == Player.Id;
@@ -49,7 +52,7 @@ public sealed class Bot : IDisposable
         }
         else if (json.Contains("\"action_id\":1009,"))
         {
-            var game = Last = JsonUtility.FromJson<UpdateShortGameMessageData>(json).content;
+            var game = Last = queue == "incoming-lb" ? JsonUtility.FromJson<UpdateLongGameMessageData>(json).content : JsonUtility.FromJson<UpdateShortGameMessageData>(json).content;
             if (DoubleBeforeRoll && game.status == 0 && game.gameState == "DiceGeneration" && game.firstPlayerIsMoving == First)
             {
                 DoubleBeforeRoll = false;
@@ -78,17 +81,17 @@ public sealed class Bot : IDisposable
         return hash;
     }
 
-    private void Move(ShortBackgammonGame game)
+    private void Move(BackgammonGame game)
     {
-        var board = game.boardData;
+        BackgammonBoardData board = game is LongBackgammonGame l ? l.boardData : ((ShortBackgammonGame)game).boardData;
         bool first = game.firstPlayerIsMoving;
-        var move = GameServer.ShortGames.Chains(game).Select(c => c[0]).FirstOrDefault();
+        var move = GameServer.BackgammonGames.Chains(game).Select(c => c[0]).FirstOrDefault();
         if (move == null)
         {
             return;
         }
         int chip = move.startCell == -2 ? board.chipsData.First(c => c.cellIndex == -2 && c.chipColor == (first ? 0 : 1)).chipIndex : board.cellsData[move.startCell].LastChipIndex;
-        Player.Send("incoming-sb", "\"action_id\":" + (move.endCell == -1 ? 1036 : 1023) + ",\"game_id\":" + gameId + ",\"currency\":2,\"chipIndex\":" + chip + ",\"toCellIndex\":" + move.endCell);
+        Player.Send(queue, "\"action_id\":" + (move.endCell == -1 ? 1036 : 1023) + ",\"game_id\":" + gameId + ",\"currency\":2,\"chipIndex\":" + chip + ",\"toCellIndex\":" + move.endCell);
     }
 
     public void Dispose()

@@ -87,7 +87,7 @@ public class ShortBackgammonTests
     /// Taps the top chip of the first point that can move, then its first target, and waits until
     /// the board shows the move; returns the target, or null when no move was made.
     /// </summary>
-    private static string MoveAChip()
+    internal static string MoveAChip()
     {
         string from = Regex.Match(EngineHost.Screen(), @"Board/((points/cell\d\d|topBar|bottomBar))/circle2? \[movable\]").Groups[1].Value;
         int before = Regex.Matches(EngineHost.Screen(), "Board/" + from + "/chip").Count;
@@ -107,7 +107,7 @@ public class ShortBackgammonTests
     /// <summary>
     /// The player moves on each of its turns until done.
     /// </summary>
-    private static bool PlayUntil(System.Func<bool> done, float seconds = 60)
+    internal static bool PlayUntil(System.Func<bool> done, float seconds = 60)
     {
         return EngineHost.RunUntil(() =>
         {

@@ -61,8 +61,8 @@ public class Game
     public bool Visible = true;
     public Message Created;
     public List<Participant> Participants = new();
-    /// <summary>The short backgammon game played at this table (type 3), made on its first message.</summary>
-    public ShortTable Short;
+    /// <summary>The backgammon game played at this table (type 2 or 3), made on its first message.</summary>
+    public BackgammonTable Table;
 
     public User Creator => Participants[0].User;
 }

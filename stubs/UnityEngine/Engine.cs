@@ -469,7 +469,10 @@ namespace UnityEngine
         {
             Time.BeginFrame();
             Input.BeginFrame();
+            // An object a loading scene destroys (a singleton's copy in its Awake) is gone before
+            // the frame's Start and Update.
             ProcessLoads();
+            FlushDestroys();
             RunStarts();
             foreach (var mb in Behaviours()) if (Running(mb) && mb.started) Call(mb, "Update");
             RunCoroutines(false);
@@ -478,6 +481,7 @@ namespace UnityEngine
             RunCoroutines(true);
             FlushDestroys();
             ProcessLoads();
+            FlushDestroys();
             Input.EndFrame();
         }
 

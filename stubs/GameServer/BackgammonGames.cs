@@ -1,22 +1,40 @@
-// Part of the stand-in for the game's server: short backgammon (game type 3, queue "incoming-sb").
-// Holds each table's ShortBackgammonGame, applies what the two players ask for with the client's own
-// rules, and sends the snapshots (1009) to the players and the connected spectators. The dice come
+// Part of the stand-in for the game's server: short backgammon (game type 3, queue "incoming-sb") and
+// long backgammon (game type 2, queue "incoming-lb"). Holds each table's game, applies what the two
+// players ask for with the client's own rules, and sends the snapshots (1009) to the players and the
+// connected spectators. The dice come
 // from the players' own commit and reveal (1019, 1001, 1002), as the client's RNG checker verifies them.
+using LongBackgammon;
 using ShortBackgammon;
 using SbParticipant = ShortBackgammon.Participant;
 
 namespace GameServer;
 
 /// <summary>A table's game, the boards and dice before each move of the turn (for undo), and one delayed step.</summary>
-public class ShortTable
+public class BackgammonTable
 {
-    public ShortBackgammonGame G;
-    public List<(ShortBackgammonBoardData board, int dice)> Undo = new();
+    public BackgammonGame G;
+    public List<(BackgammonBoardData board, int dice)> Undo = new();
     public long DueAt;
     public Action Due;
+
+    public bool Long => G is LongBackgammonGame;
+
+    public BackgammonBoardData Board
+    {
+        get => G is LongBackgammonGame l ? l.boardData : ((ShortBackgammonGame)G).boardData;
+        set
+        {
+            if (G is LongBackgammonGame l)
+                l.boardData = (LongBackgammonBoardData)value;
+            else
+                ((ShortBackgammonGame)G).boardData = (ShortBackgammonBoardData)value;
+        }
+    }
+
+    public BackgammonBoardData CopyBoard() => Board is LongBackgammonBoardData l ? l.Copy() : ((ShortBackgammonBoardData)Board).Copy();
 }
 
-public class ShortGames
+public class BackgammonGames
 {
     /// <summary>Milliseconds: a move, each player's time bank, a bought time bank, and the silence that counts as a disconnect.</summary>
     public const long MoveTime = 30000, TimeBank = 60000, BoughtTime = 20000, PingTimeout = 10000;
@@ -27,7 +45,7 @@ public class ShortGames
     readonly object sync = new();
     readonly Timer timer;
 
-    public ShortGames(ServerState state, Broker broker, Action<Game> updateLobby)
+    public BackgammonGames(ServerState state, Broker broker, Action<Game> updateLobby)
     {
         this.state = state;
         this.broker = broker;
@@ -39,20 +57,23 @@ public class ShortGames
 
     static readonly string[] Rolling = { "FirstMoveDiceGeneration", "DiceGeneration" };
 
-    /// <summary>The standard start: colour 0 (the initiator) moves from cell 0 to 23, colour 1 from 23 to 0.</summary>
-    static ShortBackgammonBoardData StartBoard()
+    /// <summary>
+    /// The standard start. Short: colour 0 (the initiator) moves from cell 0 to 23, colour 1 from 23 to 0.
+    /// Long: both go the same way round from their heads, colour 0 from cell 0 to 23, colour 1 from 12 to 11.
+    /// </summary>
+    static BackgammonBoardData StartBoard(bool isLong)
     {
-        var b = new ShortBackgammonBoardData
-        {
-            chipsData = new(),
-            cellsData = Enumerable.Range(0, 24).Select(i => new CellData(i, new List<int>())).ToList(),
-            firstPlayerCellsIndicesOrder = Enumerable.Range(0, 24).ToArray(),
-            secondPlayerCellsIndicesOrder = Enumerable.Range(0, 24).Reverse().ToArray(),
-            firstPlayerHouseIndices = new[] { 18, 19, 20, 21, 22, 23 },
-            secondPlayerHouseIndices = new[] { 5, 4, 3, 2, 1, 0 }
-        };
+        BackgammonBoardData b = isLong ? new LongBackgammonBoardData { firstPlayerHeadIndex = 0, secondPlayerHeadIndex = 12 } : new ShortBackgammonBoardData();
+        b.chipsData = new();
+        b.cellsData = Enumerable.Range(0, 24).Select(i => new CellData(i, new List<int>())).ToList();
+        b.firstPlayerCellsIndicesOrder = Enumerable.Range(0, 24).ToArray();
+        b.secondPlayerCellsIndicesOrder = isLong ? Enumerable.Range(12, 12).Concat(Enumerable.Range(0, 12)).ToArray() : Enumerable.Range(0, 24).Reverse().ToArray();
+        b.firstPlayerHouseIndices = new[] { 18, 19, 20, 21, 22, 23 };
+        b.secondPlayerHouseIndices = isLong ? new[] { 6, 7, 8, 9, 10, 11 } : new[] { 5, 4, 3, 2, 1, 0 };
         int chip = 0;
-        foreach (var (color, cell, count) in new[] { (0, 0, 2), (0, 11, 5), (0, 16, 3), (0, 18, 5), (1, 23, 2), (1, 12, 5), (1, 7, 3), (1, 5, 5) })
+        var start = isLong ? new[] { (0, 0, 15), (1, 12, 15) }
+            : new[] { (0, 0, 2), (0, 11, 5), (0, 16, 3), (0, 18, 5), (1, 23, 2), (1, 12, 5), (1, 7, 3), (1, 5, 5) };
+        foreach (var (color, cell, count) in start)
             for (int i = 0; i < count; i++)
             {
                 b.chipsData.Add(new ChipData { chipIndex = chip, chipColor = color, cellIndex = cell });
@@ -61,25 +82,28 @@ public class ShortGames
         return b;
     }
 
-    /// <summary>The table's game, made on first use; its participants follow the lobby game's.</summary>
-    ShortTable Table(Game game)
+    T NewGame<T>(Game game) where T : BackgammonGame, new()
     {
-        if (game.Short == null)
+        var m = game.Created;
+        return new T
         {
-            var m = game.Created;
-            game.Short = new ShortTable
-            {
-                G = new ShortBackgammonGame
-                {
-                    game_id = game.Id, status = 0, gameState = game.GameState, startRate = game.Rate, rateFactor = 1, maxRateFactor = Math.Max(1, m.max_rate_factor),
-                    currency = game.Currency, initiatorId = game.Creator.Id, privateGame = m.private_game, visible = game.Visible, jacobyRule = m.jacoby_rule,
-                    beaverRule = m.beaver_rule, autoDoubleRule = m.auto_double_rule, matchData = new MatchData { maxPoints = m.points }, moveTime = MoveTime,
-                    gameTimeBank = TimeBank, commission = state.Commission(game), participants = new(), tournamentPlayers = new(), tournamentData = new(),
-                    gameRngData = new(), boardData = StartBoard(), firstPlayerSalt = "", secondPlayerSalt = ""
-                }
-            };
+            game_id = game.Id, status = 0, gameState = game.GameState, startRate = game.Rate, rateFactor = 1, maxRateFactor = Math.Max(1, m.max_rate_factor),
+            currency = game.Currency, initiatorId = game.Creator.Id, privateGame = m.private_game, visible = game.Visible, jacobyRule = m.jacoby_rule,
+            beaverRule = m.beaver_rule, autoDoubleRule = m.auto_double_rule, matchData = new MatchData { maxPoints = m.points }, moveTime = MoveTime,
+            gameTimeBank = TimeBank, commission = state.Commission(game), participants = new(), tournamentPlayers = new(), tournamentData = new(),
+            gameRngData = new(), firstPlayerSalt = "", secondPlayerSalt = ""
+        };
+    }
+
+    /// <summary>The table's game, made on first use; its participants follow the lobby game's.</summary>
+    BackgammonTable Table(Game game)
+    {
+        if (game.Table == null)
+        {
+            game.Table = new BackgammonTable { G = game.Type == 2 ? NewGame<LongBackgammonGame>(game) : NewGame<ShortBackgammonGame>(game) };
+            game.Table.Board = StartBoard(game.Type == 2);
         }
-        var g = game.Short.G;
+        var g = game.Table.G;
         if (g.gameState == "OpponentWaiting" || g.gameState == "OpponentConfirmation")
             g.gameState = game.GameState;
         g.participants.RemoveAll(x => !game.Participants.Any(p => p.User.Id == x.user_id));
@@ -90,15 +114,15 @@ public class ShortGames
                 g.participants.Add(sp = new SbParticipant { user_id = p.User.Id, nickname = p.Nickname, avatar = p.Avatar, gamer = p.Gamer, initiator = p.Initiator, club_id = p.ClubId, gameTimeBank = TimeBank, lastPingTime = Now });
             sp.balance = p.User.Money(game.Currency);
         }
-        return game.Short;
+        return game.Table;
     }
 
-    static SbParticipant Gamer(ShortBackgammonGame g, bool first) => g.participants.Find(p => p.gamer && p.initiator == first);
+    static SbParticipant Gamer(BackgammonGame g, bool first) => g.participants.Find(p => p.gamer && p.initiator == first);
 
     static User UserOf(Game game, SbParticipant p) => game.Participants.Find(x => x.User.Id == p.user_id)?.User;
 
     void Send(Game game, User user, int action, bool success, int code, string content) =>
-        broker.Publish(user.Queue, new { action_id = action, game_type = 3, current_server_time = Now, game_id = game.Id, success, code, content });
+        broker.Publish(user.Queue, new { action_id = action, game_type = game.Type, current_server_time = Now, game_id = game.Id, success, code, content });
 
     void SendAll(Game game, int action, string content)
     {
@@ -108,13 +132,15 @@ public class ShortGames
 
     void Snapshot(Game game)
     {
-        var t = game.Short;
+        var t = game.Table;
         var g = t.G;
         g.undoAvailable = g.gameState == "PlayerMove" && t.Undo.Count > 0;
         g.currentServerTime = Now;
         game.GameState = g.gameState;
         game.Status = g.status;
-        string json = UnityEngine.JsonUtility.ToJson(new UpdateShortGameMessageData { action_id = AMQPMessagesCodes.UPDATE_GAME, game_type = 3, current_server_time = g.currentServerTime, content = g });
+        string json = UnityEngine.JsonUtility.ToJson(g is LongBackgammonGame l
+            ? new UpdateLongGameMessageData { action_id = AMQPMessagesCodes.UPDATE_GAME, game_type = game.Type, current_server_time = g.currentServerTime, content = l }
+            : new UpdateShortGameMessageData { action_id = AMQPMessagesCodes.UPDATE_GAME, game_type = game.Type, current_server_time = g.currentServerTime, content = (ShortBackgammonGame)g });
         foreach (var p in game.Participants)
             if (p.Gamer || g.participants.Find(x => x.user_id == p.User.Id)?.connected == true)
                 broker.PublishJson(p.User.Queue, json);
@@ -122,28 +148,28 @@ public class ShortGames
 
     void AskRng(Game game)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         foreach (var p in g.participants.Where(p => p.gamer && (p.initiator ? g.firstPlayerRngHash : g.secondPlayerRngHash) == ""))
-            broker.Publish(UserOf(game, p).Queue, new { action_id = AMQPMessagesCodes.SHOW_RNG_SLIDER, game_type = 3, current_server_time = Now, game_id = game.Id, code = g.rngGenIndex, content = 1f });
+            broker.Publish(UserOf(game, p).Queue, new { action_id = AMQPMessagesCodes.SHOW_RNG_SLIDER, game_type = game.Type, current_server_time = Now, game_id = game.Id, code = g.rngGenIndex, content = 1f });
     }
 
     /// <summary>A new roll: both players commit (1001) and then reveal (1002) their random strings.</summary>
     void Roll(Game game, bool firstRoll)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         g.rngGenIndex++;
         g.firstPlayerRngHash = g.secondPlayerRngHash = "";
         g.gameRngData = new GameRngData();
         g.diceNumbers = 0;
         g.gameState = firstRoll ? "FirstMoveDiceGeneration" : "DiceGeneration";
-        game.Short.Undo.Clear();
+        game.Table.Undo.Clear();
         Snapshot(game);
         AskRng(game);
     }
 
     bool Start(Game game)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         bool waiting = g.gameState == "StartingAfterRevenge" || g.gameState == "FirstMoveDiceGeneration" && g.rngGenIndex == 0;
         if (!waiting || g.firstPlayerSalt == "" || g.secondPlayerSalt == "")
             return false;
@@ -161,7 +187,7 @@ public class ShortGames
 
     void Rolled(Game game)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         var d = RngController.GetRNG(g.gameRngData.rng_string_ini_user, g.gameRngData.rng_string_join_user);
         g.gameRngData.rng_result = d[0] * 10 + d[1];
         if (g.gameState == "FirstMoveDiceGeneration")
@@ -181,6 +207,12 @@ public class ShortGames
             g.firstPlayerIsMoving = d[0] > d[1];
         }
         g.diceNumbers = d[0] == d[1] ? d[0] * 1111 : d[0] * 10 + d[1];
+        if (g is LongBackgammonGame lg)
+        {
+            // A player's first roll of double three, four or six may take two chips off the head.
+            var lb = lg.boardData;
+            lb.twoChipsCanBeMovingFromHead = (g.firstPlayerIsMoving ? lb.firstPlayerMovesCount : lb.secondPlayerMovesCount) == 0 && d[0] == d[1] && d[0] is 3 or 4 or 6;
+        }
         g.gameState = "PlayerMove";
         Gamer(g, g.firstPlayerIsMoving).moveEndTime = Now + MoveTime;
         Snapshot(game);
@@ -193,33 +225,40 @@ public class ShortGames
     }
 
     /// <summary>The mover's legal move chains with the dice left, as the client finds them.</summary>
-    public static List<List<ChipMove>> Chains(ShortBackgammonGame g)
+    public static List<List<ChipMove>> Chains(BackgammonGame game)
     {
-        var b = g.boardData;
-        bool first = g.firstPlayerIsMoving;
-        var dice = GameUtil.GetDiceNumbers(g.diceNumbers);
+        bool first = game.firstPlayerIsMoving;
+        var dice = GameUtil.GetDiceNumbers(game.diceNumbers);
         var result = new List<List<ChipMove>>();
         if (dice.Count == 0)
             return result;
-        if (ShortBackgammonRules.HasChipsOnBar(b, first))
+        BackgammonBoardData board = game is LongBackgammonGame l ? l.boardData : ((ShortBackgammonGame)game).boardData;
+        var longBoard = board as LongBackgammonBoardData;
+        var shortBoard = board as ShortBackgammonBoardData;
+        if (shortBoard != null && ShortBackgammonRules.HasChipsOnBar(shortBoard, first))
         {
-            result.AddRange(ShortBackgammonRules.GetDropChipFromBarMoves(b, dice, first).Select(m => new List<ChipMove> { m }));
+            result.AddRange(ShortBackgammonRules.GetDropChipFromBarMoves(shortBoard, dice, first).Select(m => new List<ChipMove> { m }));
             return result;
         }
-        bool all = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(b, dice, first);
-        foreach (var cell in b.cellsData)
-            if (!cell.IsEmpty && b.chipsData[cell.LastChipIndex].chipColor == (first ? 0 : 1)
-                && ShortBackgammonRules.StartFindAvailableMoves(b, dice, first, cell.index, out var chains, all))
+        bool all = longBoard != null ? LongBackgammonRules.CanRealizeAllDice(longBoard, dice, first) : ShortBackgammonRules.CanRealizeAllDiceFromOneCell(shortBoard, dice, first);
+        foreach (var cell in board.cellsData)
+        {
+            if (cell.IsEmpty || board.chipsData[cell.LastChipIndex].chipColor != (first ? 0 : 1))
+                continue;
+            List<List<ChipMove>> chains;
+            if (longBoard != null ? LongBackgammonRules.FindAvailableMoves(longBoard, dice, first, cell.index, out chains, all)
+                : ShortBackgammonRules.StartFindAvailableMoves(shortBoard, dice, first, cell.index, out chains, all))
                 result.AddRange(chains);
+        }
         return result;
     }
 
     /// <summary>Moves the chip to the cell (-1: borne off) along the shortest legal chain that gets there.</summary>
     void Move(Game game, int chipIndex, int toCell)
     {
-        var t = game.Short;
+        var t = game.Table;
         var g = t.G;
-        var b = g.boardData;
+        var b = t.Board;
         int color = g.firstPlayerIsMoving ? 0 : 1;
         if (chipIndex < 0 || chipIndex >= b.chipsData.Count || b.chipsData[chipIndex].chipColor != color)
             return;
@@ -232,18 +271,25 @@ public class ShortGames
         }
         if (steps == null)
             return;
-        t.Undo.Add((b.Copy(), g.diceNumbers));
+        t.Undo.Add((t.CopyBoard(), g.diceNumbers));
         var dice = GameUtil.GetDices(g.diceNumbers).ToList();
         foreach (var s in steps)
         {
             b.MoveChipToCell(chipIndex, s.endCell);
             dice.Remove(s.diceNumber);
+            if (b is LongBackgammonBoardData lb && s.startCell == (g.firstPlayerIsMoving ? lb.firstPlayerHeadIndex : lb.secondPlayerHeadIndex))
+            {
+                if (g.firstPlayerIsMoving)
+                    lb.firstPlayerChipsRemovedFromTheHead++;
+                else
+                    lb.secondPlayerChipsRemovedFromTheHead++;
+            }
         }
         g.diceNumbers = dice.Count == 0 ? 0 : int.Parse(string.Concat(dice));
         if (b.chipsData.All(c => c.chipColor != color || c.cellIndex == -1))
         {
             t.Undo.Clear();
-            EndGame(game, g.firstPlayerIsMoving, ShortBackgammonEndGameReason.NORMAL, GameUtil.GetPlayerLossFactor(g, !g.firstPlayerIsMoving));
+            EndGame(game, g.firstPlayerIsMoving, ShortBackgammonEndGameReason.NORMAL, LossFactor(g, !g.firstPlayerIsMoving));
             return;
         }
         if (g.diceNumbers == 0 || Chains(g).Count == 0)
@@ -256,13 +302,38 @@ public class ShortGames
         Snapshot(game);
     }
 
+    static int LossFactor(BackgammonGame g, bool firstLoses) =>
+        g is LongBackgammonGame l ? GameUtil.GetPlayerLossFactor(l, firstLoses) : GameUtil.GetPlayerLossFactor((ShortBackgammonGame)g, firstLoses);
+
+    /// <summary>
+    /// The end reason as the game's client reads it: the short game's codes, or for a long game the
+    /// BackgammonErrorCode of the same case.
+    /// </summary>
+    static int Reason(BackgammonGame g, int reason) => g is not LongBackgammonGame ? reason : reason switch
+    {
+        ShortBackgammonEndGameReason.CANCEL_BY_INITIATOR => (int)BackgammonErrorCode.GAME_CANCELED_OPPONENT_DISCONNECTED,
+        ShortBackgammonEndGameReason.FIRST_PLAYER_GAVE_UP or ShortBackgammonEndGameReason.SECOND_PLAYER_GAVE_UP => (int)BackgammonErrorCode.GAME_WIN_BY_GIVE_UP_REQUEST,
+        ShortBackgammonEndGameReason.FIRST_PLAYER_TIME_OUT or ShortBackgammonEndGameReason.SECOND_PLAYER_TIME_OUT or ShortBackgammonEndGameReason.FIRST_PLAYER_LEFT_GAME
+            or ShortBackgammonEndGameReason.SECOND_PLAYER_LEFT_GAME => (int)BackgammonErrorCode.GAME_WIN_TIME_UP,
+        _ => reason
+    };
+
     void EndTurn(Game game)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         var mover = Gamer(g, g.firstPlayerIsMoving);
         long now = Now;
         if (now > mover.moveEndTime)
             mover.gameTimeBank = Math.Max(0, mover.gameTimeBank - (now - mover.moveEndTime));
+        if (g is LongBackgammonGame l)
+        {
+            // The turn's head count starts again, and the mover has made a move more.
+            l.boardData.firstPlayerChipsRemovedFromTheHead = l.boardData.secondPlayerChipsRemovedFromTheHead = 0;
+            if (g.firstPlayerIsMoving)
+                l.boardData.firstPlayerMovesCount++;
+            else
+                l.boardData.secondPlayerMovesCount++;
+        }
         g.firstPlayerIsMoving = !g.firstPlayerIsMoving;
         Roll(game, false);
     }
@@ -270,7 +341,7 @@ public class ShortGames
     /// <summary>Ends the game (or a game of a match) for the winner; money moves when a single game or the match ends.</summary>
     void EndGame(Game game, bool firstWins, int reason, int lossFactor, bool wholeMatch = false)
     {
-        var t = game.Short;
+        var t = game.Table;
         var g = t.G;
         var winner = Gamer(g, firstWins);
         var loser = Gamer(g, !firstWins);
@@ -278,7 +349,7 @@ public class ShortGames
         if (!match && g.jacobyRule && g.rateFactor == 1)
             lossFactor = 1;
         g.winnerId = winner.user_id;
-        g.endGameReason = reason;
+        g.endGameReason = Reason(g, reason);
         g.lossFactor = lossFactor;
         t.Undo.Clear();
         t.Due = null;
@@ -309,10 +380,10 @@ public class ShortGames
 
     void NextMatchGame(Game game)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         if (g.status != 0 || g.gameState != "MatchGameEnded")
             return;
-        g.boardData = StartBoard();
+        game.Table.Board = StartBoard(game.Table.Long);
         g.rateFactor = 1;
         g.lastDoubleByFirstPlayer = g.autoDoubleWasUsed = g.beaverWasUsed = false;
         g.lossFactor = 0;
@@ -324,10 +395,10 @@ public class ShortGames
 
     void Cancel(Game game)
     {
-        var g = game.Short.G;
+        var g = game.Table.G;
         g.status = 2;
-        g.endGameReason = ShortBackgammonEndGameReason.CANCEL_BY_INITIATOR;
-        game.Short.Due = null;
+        g.endGameReason = Reason(g, ShortBackgammonEndGameReason.CANCEL_BY_INITIATOR);
+        game.Table.Due = null;
         Snapshot(game);
         updateLobby(game);
     }
@@ -340,8 +411,8 @@ public class ShortGames
             return;
         Send(game, joiner.User, AMQPMessagesCodes.DECLINE_PLAYER, true, ResponseCodes.OK, "");
         state.Leave(game, joiner.User);
-        game.GameState = game.Short.G.gameState = "OpponentWaiting";
-        game.Short.G.secondPlayerSalt = "";
+        game.GameState = game.Table.G.gameState = "OpponentWaiting";
+        game.Table.G.secondPlayerSalt = "";
         Table(game);
         Snapshot(game);
         updateLobby(game);
@@ -349,8 +420,8 @@ public class ShortGames
 
     void Later(Game game, long ms, Action action)
     {
-        game.Short.DueAt = Now + ms;
-        game.Short.Due = action;
+        game.Table.DueAt = Now + ms;
+        game.Table.Due = action;
     }
 
     /// <summary>After the initiator confirmed the opponent (1012), the first roll starts once both salts are in.</summary>
@@ -364,12 +435,12 @@ public class ShortGames
         }
     }
 
-    /// <summary>The game of a type-3 message from one of its participants; false when it is not such a message.</summary>
-    public bool Handle(User user, Message m)
+    /// <summary>The game of a backgammon (type 2 or 3) message from one of its participants; false when it is not such a message.</summary>
+    public bool Handle(User user, int type, Message m)
     {
         lock (sync)
         {
-            var game = state.FindGame(m.game_id, 3);
+            var game = state.FindGame(m.game_id, type);
             if (game == null || !game.Participants.Any(x => x.User == user))
                 return false;
             var t = Table(game);
@@ -412,6 +483,10 @@ public class ShortGames
                     bool ended = p.gamer && g.status != 0;
                     Send(game, user, m.action_id, !ended, ResponseCodes.OK, ended ? (g.winnerId == user.Id ? "true" : "false") : "");
                     break;
+                case AMQPMessagesCodes.CANCEL_GAME:
+                    if (first && (g.gameState == "OpponentWaiting" || g.gameState == "OpponentConfirmation"))
+                        Cancel(game);
+                    break;
                 case AMQPMessagesCodes.DECLINE_PLAYER:
                     if (first && g.gameState == "OpponentConfirmation")
                         RemoveJoiner(game);
@@ -453,7 +528,8 @@ public class ShortGames
                 case AMQPMessagesCodes.UNDO_MOVE:
                     if (mover && g.status == 0 && g.gameState == "PlayerMove" && t.Undo.Count > 0)
                     {
-                        (g.boardData, g.diceNumbers) = t.Undo[^1];
+                        (var board, g.diceNumbers) = t.Undo[^1];
+                        t.Board = board;
                         t.Undo.RemoveAt(t.Undo.Count - 1);
                         Snapshot(game);
                     }
@@ -467,7 +543,7 @@ public class ShortGames
                         Cancel(game);
                     else
                         EndGame(game, !first, first ? ShortBackgammonEndGameReason.FIRST_PLAYER_GAVE_UP : ShortBackgammonEndGameReason.SECOND_PLAYER_GAVE_UP,
-                            GameUtil.GetPlayerLossFactor(g, first), m.content == "match");
+                            LossFactor(g, first), m.content == "match");
                     break;
                 case AMQPMessagesCodes.REQUEST_DOUBLE:
                     bool owner = g.rateFactor == 1 || g.autoDoubleWasUsed || g.lastDoubleByFirstPlayer != first;
@@ -488,7 +564,7 @@ public class ShortGames
                         break;
                     if (m.action_id == AMQPMessagesCodes.DECLINE_DOUBLE)
                     {
-                        EndGame(game, !first, ShortBackgammonEndGameReason.NORMAL, 1);
+                        EndGame(game, !first, t.Long ? (int)BackgammonErrorCode.GAME_WIN_BY_DOUBLING_GAVE_UP : ShortBackgammonEndGameReason.NORMAL, 1);
                         break;
                     }
                     if (m.action_id == AMQPMessagesCodes.REQUEST_REDOUBLE)
@@ -555,7 +631,7 @@ public class ShortGames
                     }
                     var next = state.Rematch(game);
                     Table(next);
-                    Later(next, 30000, () => { if (next.Short.G.gameState == "StartingAfterRevenge") Cancel(next); });
+                    Later(next, 30000, () => { if (next.Table.G.gameState == "StartingAfterRevenge") Cancel(next); });
                     foreach (var x in next.Participants)
                         Send(game, x.User, m.action_id, true, ResponseCodes.OK, next.Id.ToString());
                     updateLobby(next);
@@ -580,7 +656,7 @@ public class ShortGames
     {
         lock (sync)
         {
-            foreach (var game in state.GamesOfType(3).Where(x => x.Short != null))
+            foreach (var game in state.GamesOfType(2).Concat(state.GamesOfType(3)).Where(x => x.Table != null))
             {
                 try
                 {
@@ -618,14 +694,14 @@ public class ShortGames
                     {
                         int reason = lost.connected ? (lost.initiator ? ShortBackgammonEndGameReason.FIRST_PLAYER_TIME_OUT : ShortBackgammonEndGameReason.SECOND_PLAYER_TIME_OUT)
                             : lost.initiator ? ShortBackgammonEndGameReason.FIRST_PLAYER_LEFT_GAME : ShortBackgammonEndGameReason.SECOND_PLAYER_LEFT_GAME;
-                        EndGame(game, !lost.initiator, reason, GameUtil.GetPlayerLossFactor(g, lost.initiator));
+                        EndGame(game, !lost.initiator, reason, LossFactor(g, lost.initiator));
                     }
                     else if (changed)
                         Snapshot(game);
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine($"Short game {game.Id} tick failed: {e.Message}");
+                    Console.WriteLine($"Backgammon game {game.Id} tick failed: {e.Message}");
                 }
             }
         }
