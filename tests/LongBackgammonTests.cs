@@ -21,7 +21,7 @@ public class LongBackgammonTests
     /// The game under test creates a long game of rate 10 from the lobby (with doubling up to
     /// maxRateFactor) and the bot joins and enters it.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot, int maxRateFactor = 1, int timeBanks = 0)
+    private static long CreateAndLetJoin(string phone, Bot bot, int maxRateFactor = 1, int timeBanks = 0, int matchPoints = 0)
     {
         string hash = Game.SignUp(phone);
         if (timeBanks > 0)
@@ -36,6 +36,7 @@ public class LongBackgammonTests
         {
             Game.Do("tap CreateGameLongBackgammonPopup/beaverToggle");
         }
+        Game.Do("type CreateGameLongBackgammonPopup/pointsInput " + matchPoints);
         Game.Do("tap CreateGameLongBackgammonPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "LongBackgammonGameScene", 10));
         long gameId = long.Parse(PlayerPrefs.GetString("lastLongBackgammonGameId"));
@@ -142,6 +143,29 @@ public class LongBackgammonTests
         bot.Send(1025, "");
         Assert.True(Game.Shows("gameIdText \"" + Text("GameID") + ": " + (first + 1) + "\""));
         Assert.Equal((first + 1).ToString(), PlayerPrefs.GetString("lastLongBackgammonGameId"));
+    }
+
+    [Fact]
+    public void AMatchGameGivenUpCountsTwoPointsAndGivingUpTheMatchEndsIt()
+    {
+        using var bot = new Bot("+79005554101", "incoming-lb");
+        CreateAndLetJoin("+79005554102", bot, matchPoints: 3);
+        Confirm();
+        Assert.Contains("NewBoardInfo/matchText \"3 point Match\"", EngineHost.Screen());
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        Game.Do("tap gaveUpConfirmDialogMatches/endGameButton");
+        Assert.True(Game.Shows("winMatcGamePopups/messageText \"Player" + bot.Player.Id + "\\n" + Text("Wins") + " 2 points.\\n" + Text("SCORE") + " 0:2\""));
+        Game.Do("tap winMatcGamePopups/okButton");
+        Assert.True(EngineHost.RunUntil(() => bot.Last.matchData.gameCount == 1 && bot.Last.gameState == "PlayerMove", 20));
+
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        Game.Do("tap gaveUpConfirmDialogMatches/endMatchButton");
+        Game.Do("tap confirmDialog/confirmButton");
+        Assert.True(Game.Shows("playerWinPopups/scoreText \"0:2\""));
+        Assert.True(EngineHost.RunUntil(() => bot.Last.status == 1, 10));
+        Assert.Equal(bot.Player.Id, bot.Last.winnerId);
     }
 
     [Fact]

@@ -28,6 +28,8 @@ namespace LongBackgammon
             float.TryParse(rateInput.text, NumberStyles.Float, CultureInfo.InvariantCulture, out float rate);
             int.TryParse(rateFactorInput.text, out int rateFactor);
             int.TryParse(pointsInput.text, out int points);
+            // The game scene reads the match length of the game it enters, as after a join.
+            GameUtil.SetLBMatchPoints(points);
             FindObjectOfType<LongBackgammonLobbyMessageHandler>().CreateGame(rate, rateFactor, beaverToggle.isOn, privateGameToggle.isOn, currencyToggle.SelectedCurrency, points);
             Hide();
         }
