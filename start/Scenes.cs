@@ -23,10 +23,9 @@ public static class Scenes
     public static void Register()
     {
         EngineHost.RegisterScene("menu", Menu);
-        // The game scenes come with their own work; until then they hold no objects.
         EngineHost.RegisterScene("ShortBackgammonGameScene", () => BackgammonGame<ShortBackgammonGameController>(3, c => c.ExitButtonAction));
         EngineHost.RegisterScene("LongBackgammonGameScene", () => BackgammonGame<LongBackgammonGameController>(2, c => c.ExitButtonAction));
-        EngineHost.RegisterScene("HighLowGameScene", () => { });
+        EngineHost.RegisterScene("HighLowGameScene", HighLow);
     }
 
     private static GameObject Child(GameObject parent, string name, bool active = true)
@@ -230,6 +229,106 @@ public static class Scenes
         ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), "2", "4", "8", "16", "32", "64");
     }
 
+    // The HighLow game (game type 1): its controller and handlers, the two seats with their names,
+    // money, dice and timers, the rate slider, the bet buttons, the game's buttons and the popups.
+    private static void HighLow()
+    {
+        var game = Child(null, "Game");
+        var controller = game.AddComponent<HighLowGame.GameController>();
+        game.AddComponent<GameMessagesHandler>();
+        game.AddComponent<PingMessageHandler>();
+        game.AddComponent<RngMessagesHandler>();
+        Sounds(game);
+        var canvas = Child(null, "Canvas");
+        canvas.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+        var ui = canvas.AddComponent<HighLowGame.UIController>();
+        controller.ui = ui;
+        ui.gameController = controller;
+        foreach (var seat in new[] { "first", "second" })
+        {
+            // A seat's money is a text that counts to its new amount.
+            var money = Label(canvas, seat + "PlayerMoneyText", "0");
+            var animation = money.gameObject.AddComponent<MoneyChangedAnimation>();
+            EngineHost.Set(animation, "moneyText", money);
+            EngineHost.Set(ui, seat + "PlayerMoneyText", money);
+            EngineHost.Set(ui, seat + "PlayerMoneyAnimation", animation);
+            var dice = Child<DiceController>(canvas, seat + "PlayerDiceController");
+            foreach (var field in new[] { "dice1", "dice2" })
+            {
+                var die = Faces(Child<Dice>(dice.gameObject, field), "1", "2", "3", "4", "5", "6");
+                EngineHost.Set(die, "diceMesh", die.GetComponentInChildren<MeshRenderer>(true));
+                EngineHost.Set(die, "defaultMaterials", new[] { new Material(), new Material() });
+                EngineHost.Set(die, "transparentMaterials", new[] { new Material(), new Material() });
+                EngineHost.Set(dice, field, die);
+            }
+            EngineHost.Set(controller, seat + "PlayerDiceController", dice);
+        }
+        // The roll's slider is in its overlay, which its hide animation closes.
+        var overlay = Child<RandomSliderOverlay>(canvas, "randomSliderOverlay", false);
+        var slider = Child<RandomSlider>(overlay.gameObject, "randomSlider");
+        slider.randomSliderOverlayGO = overlay.gameObject;
+        slider.animator = overlay.gameObject.AddComponent<Animator>();
+        EngineHost.AnimationEvent(slider.animator, "show", false, "OnHideAnimationEnd");
+        EngineHost.Set(controller, "randomSlider", slider);
+        EngineHost.Set(controller, "randomInput", Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput"));
+        // Each popup starts hidden and is closed by the end of its hide animation; a popup that is
+        // only an object shows its name.
+        foreach (var field in typeof(HighLowGame.UIController).GetFields())
+        {
+            if (typeof(Popup).IsAssignableFrom(field.FieldType))
+            {
+                var type = field.Name == "opponentDisconnectedPopup" ? typeof(OpponentDisconnectedPopup) : field.FieldType;
+                var popup = (Popup)Child(canvas, field.Name, false).AddComponent(type);
+                if (type == typeof(Popup))
+                {
+                    Label(popup.gameObject, "label", field.Name);
+                }
+                if (popup is GameOverPopup)
+                {
+                    // The game-over message is the popup's first text.
+                    Label(popup.gameObject, "message", "");
+                }
+                EngineHost.AnimationEvent(popup.GetComponent<Animator>(), "show", false, "OnHideAnimationEnd");
+                field.SetValue(ui, OwnTimers(popup));
+            }
+        }
+        // The rate slider is its own slider, so the end of a drag reaches it.
+        ui.rateSlider = Child<RateSlider>(canvas, "rateSlider");
+        EngineHost.Set(ui.rateSlider, "slider", ui.rateSlider.gameObject.AddComponent<Slider>());
+        foreach (var field in new[] { "minusButton", "plusButton" })
+        {
+            EngineHost.Set(ui.rateSlider, field, Child<Image>(ui.rateSlider.gameObject, field).gameObject.AddComponent<HoldButton>());
+        }
+        var notification = ui.topNotification = Child<TopNotification>(canvas, "topNotification", false);
+        EngineHost.AnimationEvent(notification.gameObject.AddComponent<Animator>(), "show", false, "OnHideAnimationEnd");
+        ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
+        ui.gameOverPopup.revengeButton = Tap(ui.gameOverPopup.gameObject, "revengeButton", controller.RevengeRequest);
+        ui.gameOverPopup.exitButton = Tap(ui.gameOverPopup.gameObject, "exitButton", controller.ExitToMenu);
+        foreach (var info in new[] { "firstPlayerInfo", "secondPlayerInfo" })
+        {
+            var panel = Child<GameoverPopupUserInfo>(ui.gameOverPopup.gameObject, info);
+            panel.gameOverPopup = ui.gameOverPopup;
+            panel.firstField = info == "firstPlayerInfo";
+            foreach (var field in new[] { "playerBalance", "playerBalanceDelta" })
+            {
+                var text = Label(panel.gameObject, field, "0");
+                EngineHost.Set(text.gameObject.AddComponent<MoneyChangedAnimation>(), "moneyText", text);
+                EngineHost.Set(panel, field, text);
+            }
+            EngineHost.Set(ui.gameOverPopup, info, panel);
+        }
+        Child<Button>(canvas, "exitGameButton").gameObject.AddComponent<ExitGameButton>();
+        Child<Button>(canvas, "addMoneyButton").gameObject.AddComponent<AddMoneyButton>();
+        var options = Child<HighLowGameOptionsScreen>(canvas, "HighLowGameOptionsScreen", false);
+        EngineHost.AnimationEvent(options.GetComponent<Animator>(), "show", false, "OnHideAnimationEnd");
+        // The random input's toggle is in a row of its own, which shows only with its purchase.
+        var rngInput = Child<Toggle>(Child(options.gameObject, "rngInputRow"), "rngInputToggle");
+        rngInput.gameObject.AddComponent<CanvasGroup>();
+        EngineHost.Set(options, "rngInputToggle", rngInput);
+        Tap(canvas, "optionsButton", options.Show);
+        OwnTimers(controller);
+    }
+
     // Each array of one component a board design gets one object, which serves both designs.
     private static void BothDesigns(Component owner, params string[] fields)
     {
@@ -346,7 +445,7 @@ public static class Scenes
     private static void Sounds(GameObject parent)
     {
         var sounds = Child(parent, "Sounds");
-        foreach (var name in new[] { "lose", "money", "soundConfetti", "timer-almost-end", "timer-begin", "wrongChip", "xylophone_affirm", "onbar1", "onbar2", "onbar3", "onbar4" })
+        foreach (var name in new[] { "lose", "money", "soundConfetti", "timer-almost-end", "timer-begin", "wrongChip", "xylophone_affirm", "onbar1", "onbar2", "onbar3", "onbar4", "highLowWin", "highLowLose" })
         {
             Child<AudioSource>(sounds, name).clip = AudioClip.Create(name, 44100, 1, 44100, false);
         }

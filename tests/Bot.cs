@@ -5,13 +5,15 @@ using ShortBackgammon;
 using UnityEngine;
 
 /// <summary>
-/// A short or long backgammon player beside the game under test: it enters a game with its salt, rolls by
-/// commit and reveal, and moves a legal chip on its turn, as the game's controller does.
+/// A short or long backgammon or a HighLow player beside the game under test: it enters a game with
+/// its salt, rolls by commit and reveal, and moves a legal chip (or bets 1 on High) on its turn, as
+/// the game's controller does.
 /// </summary>
 public sealed class Bot : IDisposable
 {
     public readonly Player Player;
     public BackgammonGame Last;
+    public HighLowGame.Game LastHighLow;
     /// <summary>Offers a double before its next roll.</summary>
     public bool DoubleBeforeRoll;
     private readonly string salt = RngController.GenSalt(32);
@@ -20,7 +22,7 @@ public sealed class Bot : IDisposable
     private long gameId;
     private string secret = "";
 
-    /// <summary>A bot of the game whose queue is given: "incoming-sb" (short) or "incoming-lb" (long).</summary>
+    /// <summary>A bot of the game whose queue is given: "incoming-sb" (short), "incoming-lb" (long) or "incoming" (HighLow).</summary>
     public Bot(string phone, string queue = "incoming-sb")
     {
         this.queue = queue;
@@ -45,10 +47,20 @@ public sealed class Bot : IDisposable
 
     private void OnMessage(string json)
     {
-        if (json.Contains("\"action_id\":1019,") && Last != null)
+        if (json.Contains("\"action_id\":1019,") && (Last != null || LastHighLow != null))
         {
             secret = RngController.GetRandomChars(12);
-            Send(1001, Hash(secret, Last.firstPlayerSalt + Last.secondPlayerSalt), JsonUtility.FromJson<GameMessageData>(json).code);
+            string salts = Last != null ? Last.firstPlayerSalt + Last.secondPlayerSalt : LastHighLow.firstPlayerSalt + LastHighLow.secondPlayerSalt;
+            Send(1001, Hash(secret, salts), JsonUtility.FromJson<GameMessageData>(json).code);
+        }
+        else if (json.Contains("\"action_id\":1009,") && queue == "incoming")
+        {
+            var game = LastHighLow = JsonUtility.FromJson<HighLowGame.UpdateGameMessageData>(json).content;
+            Reveal(game.firstPlayerRngHash, game.secondPlayerRngHash, game.rngGenIndex);
+            if (game.status == 0 && game.gameState == "Bet" && game.firstPlayerIsMoving == (game.initiatorId == Player.Id))
+            {
+                Player.Send(queue, "\"action_id\":1005,\"game_id\":" + gameId + ",\"currency\":2,\"rate\":1,\"highSelected\":true");
+            }
         }
         else if (json.Contains("\"action_id\":1009,"))
         {
@@ -58,15 +70,21 @@ public sealed class Bot : IDisposable
                 DoubleBeforeRoll = false;
                 Send(1038, "");
             }
-            if (secret != "" && game.firstPlayerRngHash != "" && game.secondPlayerRngHash != "")
-            {
-                Send(1002, secret, game.rngGenIndex);
-                secret = "";
-            }
+            Reveal(game.firstPlayerRngHash, game.secondPlayerRngHash, game.rngGenIndex);
             if (game.status == 0 && game.gameState == "PlayerMove" && game.firstPlayerIsMoving == First && game.diceNumbers > 0)
             {
                 Move(game);
             }
+        }
+    }
+
+    // Once both players have committed, the bot reveals its random string.
+    private void Reveal(string firstHash, string secondHash, int index)
+    {
+        if (secret != "" && firstHash != "" && secondHash != "")
+        {
+            Send(1002, secret, index);
+            secret = "";
         }
     }
 

@@ -1063,9 +1063,9 @@ namespace HighLowGame
 			var lowWinNum = 0;
 			var highWinNum = 0;
 
-			// Counts two-dice combinations strictly above the rolled sum d (low bet wins) and
-			// strictly below it (high bet wins); a tie counts for neither. Example: d = 7 gives 15
-			// combinations on each side, so both payouts equal the bet.
+			// Counts two-dice combinations strictly above the rolled sum d (a low bet loses) and
+			// strictly below it (a high bet loses); a tie counts for neither. Example: d = 7 gives
+			// 15 combinations on each side, so both payouts equal the bet.
 			for (var j = 2; j < 13; j++)
 			{
 				if (j > d)
@@ -1078,10 +1078,11 @@ namespace HighLowGame
 				}
 			}
 
-			// Each payout is the ratio of the opposite side's probability to its own, times the
-			// bet. Example: d = 4 gives low 33 and high 3 combinations, so bet 10 pays low 10*3/33
-			// = 0.90 and high 10*33/3 = 110. For d = 2 or 12 one count is zero and the float
-			// division yields infinity or zero rather than throwing.
+			// Each payout is the ratio of the side's losing probability to its winning one, times
+			// the bet. Example: d = 4 gives 30 combinations above and 3 below, so bet 10 pays low
+			// 10*30/3 = 100 (99.99 once the float is truncated) and high 10*3/30 = 1. For d = 2 or
+			// 12 one count is zero and the float division yields infinity or zero rather than
+			// throwing.
 			var probL = (float) lowWinNum / 36;
 			var probH = (float) highWinNum / 36;
 			data[0] = Truncate(probL / probH * bet);

@@ -44,9 +44,10 @@ namespace HighLowGame
             // Starts from the pre-game balance: balance 150 with delta 50 shows 100, then animates
             // to 150.
             playerBalance.text = (balance - balanceDelta).Amount(2);
-            if (playerBalanceDelta.gameObject.activeInHierarchy)
+            if (showBalanceDelta)
             {
                 // The delta animation parses this text as its start value, so it must be a number.
+                // It is reset while the popup is still hidden, so each game starts from 0.
                 playerBalanceDelta.text = "0";
             }
 

@@ -133,10 +133,9 @@ namespace HighLowGame
                         arrowDownFirstPlayer.SetActive(!game.highSelected);
                         if (game.gameState == "Result") {
                             // The mover wins by choosing high and rolling above, or low and
-                            // rolling below; equal values lose. This compares the raw rng_result
-                            // values, not the digit sums shown above.
-                            bool playerWin = game.highSelected && game.gameRngData.rng_result_2 > game.gameRngData.rng_result_1 ||
-                                          !game.highSelected && game.gameRngData.rng_result_2 < game.gameRngData.rng_result_1;
+                            // rolling below, by the dice sums shown above; equal sums lose.
+                            bool playerWin = game.highSelected && firstPlayerRoll > secondPlayerRoll ||
+                                          !game.highSelected && firstPlayerRoll < secondPlayerRoll;
                             firstPlayerRate.text = (playerWin ? LocalizationManager.LangDictionary["Winning"] : LocalizationManager.LangDictionary["LoseL"]) + ": " +
                                                 (playerWin ? game.winning : game.playerRate);
                         } else
@@ -146,8 +145,8 @@ namespace HighLowGame
                         arrowUpSecondPlayer.SetActive(game.highSelected);
                         arrowDownSecondPlayer.SetActive(!game.highSelected);
                         if (game.gameState == "Result") {
-                            bool playerWin = game.highSelected && game.gameRngData.rng_result_2 > game.gameRngData.rng_result_1 ||
-                                          !game.highSelected && game.gameRngData.rng_result_2 < game.gameRngData.rng_result_1;
+                            bool playerWin = game.highSelected && secondPlayerRoll > firstPlayerRoll ||
+                                          !game.highSelected && secondPlayerRoll < firstPlayerRoll;
                             secondPlayerRate.text = (playerWin ? LocalizationManager.LangDictionary["Winning"] : LocalizationManager.LangDictionary["LoseL"]) + ": " +
                                                  (playerWin ? game.winning : game.playerRate);
                         } else

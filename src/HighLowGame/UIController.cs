@@ -254,9 +254,9 @@ namespace HighLowGame
                     break;
             }
 
-            // Writes into the first active Text under gameOverPopup, so the message label must
-            // come first in its hierarchy.
-            gameOverPopup.GetComponentInChildren<Text>().text = message;
+            // Writes into the first Text under gameOverPopup, which is still hidden here, so the
+            // message label must come first in its hierarchy.
+            gameOverPopup.GetComponentInChildren<Text>(true).text = message;
         }
 
         public void AnimateMoney(bool first, float value, bool auto = false, bool withSound = false)

@@ -177,7 +177,8 @@ public class BackgammonGames
         return true;
     }
 
-    static string HashFor(string secret, string salt)
+    /// <summary>The commitment to a random string: the client's RngController.HashForSecretString with the game's salt.</summary>
+    public static string HashFor(string secret, string salt)
     {
         string result = RngController.Hash256(secret + salt);
         for (int i = 0; i < 64; i++)

@@ -63,6 +63,8 @@ public class Game
     public List<Participant> Participants = new();
     /// <summary>The backgammon game played at this table (type 2 or 3), made on its first message.</summary>
     public BackgammonTable Table;
+    /// <summary>The HighLow game played at this table (type 1), made on its first message.</summary>
+    public HighLowTable HighLow;
 
     public User Creator => Participants[0].User;
 }

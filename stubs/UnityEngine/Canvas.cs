@@ -47,11 +47,18 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class Material : Object { }
 
-    // Holds the parameters it is given; there are no animations to play.
+    // Holds the parameters it is given; there are no animations to play. An animation event that
+    // the scene declares (EngineHost.AnimationEvent) is called as its clip would end it.
     public class Animator : Behaviour
     {
         readonly System.Collections.Generic.Dictionary<string, object> parameters = new System.Collections.Generic.Dictionary<string, object>();
-        public void SetBool(string name, bool value) { parameters[name] = value; }
+        internal readonly System.Collections.Generic.List<(string parameter, bool value, string function)> events = new System.Collections.Generic.List<(string, bool, string)>();
+        public void SetBool(string name, bool value)
+        {
+            parameters[name] = value;
+            foreach (var e in events.ToArray())
+                if (e.parameter == name && e.value == value) Engine.SendMessage(gameObject, e.function);
+        }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out var v) && v is bool b && b; }
         public void SetInteger(string name, int value) { parameters[name] = value; }
         public void SetTrigger(string name) { parameters[name] = true; }

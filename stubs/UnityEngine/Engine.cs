@@ -220,6 +220,13 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
         }
 
+        // Calls the method by name on each behaviour of the object, as an animation event does.
+        internal static void SendMessage(GameObject g, string method)
+        {
+            foreach (var mb in g.components.OfType<MonoBehaviour>().ToArray())
+                if (!mb.destroyed) Call(mb, method);
+        }
+
         static void AwakeAndEnable(MonoBehaviour mb)
         {
             var g = mb.gameObject;

@@ -1,0 +1,218 @@
+using HighLowGame;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The HighLow game scene, the game under test against a bot that bets 1 on High on its moves,
+/// with the game server stand-in between them.
+/// </summary>
+public class HighLowTests
+{
+    private static string Text(string key)
+    {
+        return LocalizationManager.LangDictionary[key];
+    }
+
+    /// <summary>
+    /// The game under test creates a game with a bank of 100 and 4 moves from the lobby, and the
+    /// bot joins and enters it.
+    /// </summary>
+    private static long CreateAndLetJoin(string phone, Bot bot, int moves = 4)
+    {
+        LobbyTests.OpenLobby(Game.SignUp(phone), "ralvevexGameButton");
+        Game.Do("tap createGameButton");
+        Game.Do("type CreateGameHighLowPopup/rateInput 100");
+        Game.Do("type CreateGameHighLowPopup/movesCountInput " + moves);
+        Game.Do("tap CreateGameHighLowPopup/createButton");
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "HighLowGameScene", 10));
+        long gameId = long.Parse(PlayerPrefs.GetString("lastHighLowGameId"));
+        Join(bot, gameId);
+        Assert.True(Game.Shows("playerConfirmationPopup/nickname \"Player" + bot.Player.Id + "\""));
+        return gameId;
+    }
+
+    private static void Join(Bot bot, long gameId)
+    {
+        bot.Player.Send("incoming", "\"action_id\":3,\"game_id\":" + gameId);
+        Assert.Contains("\"success\":true", bot.Player.WaitFor(3));
+        bot.Enter(gameId);
+    }
+
+    /// <summary>
+    /// Confirms the bot and waits for the player's first bet: its opponent, the bot, has rolled.
+    /// </summary>
+    private static void Start()
+    {
+        Game.Do("tap playerConfirmationPopup/confirmButton");
+        Assert.True(Game.Shows("firstPlayerMoneyText \"100\"", 20));
+        Assert.True(Game.Shows("secondPlayerDicesText", 20));
+    }
+
+    [Fact]
+    public void TheCreatorDeclinesOrConfirmsTheJoinerAndTheGameStartsWithBothBanks()
+    {
+        using var bot = new Bot("+79005555001", "incoming");
+        long gameId = CreateAndLetJoin("+79005555002", bot);
+        Game.Do("tap playerConfirmationPopup/declineButton");
+        bot.Player.WaitFor(1013);
+
+        Join(bot, gameId);
+        Assert.True(Game.Shows("playerConfirmationPopup/confirmButton"));
+        Start();
+        Assert.True(Game.Shows("secondPlayerMoneyText \"100\""));
+        Assert.Contains("movesIndexText \"" + Text("Move") + " 1" + Text("From") + "4\"", EngineHost.Screen());
+    }
+
+    [Fact]
+    public void TheMoverSetsTheRateWhichTheOpponentSeesBetsAndTheResultMovesTheMoney()
+    {
+        using var bot = new Bot("+79005555011", "incoming");
+        CreateAndLetJoin("+79005555012", bot);
+        Start();
+        Game.Do("tap rateSlider/plusButton");
+        Assert.Contains("\"content\":2", bot.Player.WaitFor(1004));
+        Game.Do("slide rateSlider 5");
+        Assert.Contains("\"content\":5", bot.Player.WaitFor(1004));
+        var controller = Object.FindObjectOfType<GameController>();
+        float win = GameController.CalculateWin(5, controller.SecondPlayerDices)[1];
+        Assert.True(Game.Shows("highRateWinText \"" + win.Amount() + "\""));
+        Game.Do("tap hiButton");
+        // The player's roll decides: a win pays the high winning, a loss costs the rate.
+        Assert.True(Game.Shows("winPopup/money", 20));
+        bool won = controller.FirstPlayerDices > controller.SecondPlayerDices;
+        Assert.True(Game.Shows("firstPlayerMoneyText \"" + (won ? 100 + win : 95).Amount() + "\""));
+        Assert.True(Game.Shows("movesIndexText \"" + Text("Move") + " 2" + Text("From") + "4\"", 20));
+    }
+
+    /// <summary>
+    /// The player bets High on each of its moves until done.
+    /// </summary>
+    private static bool PlayUntil(System.Func<bool> done, float seconds = 60)
+    {
+        var controller = Object.FindObjectOfType<GameController>();
+        return EngineHost.RunUntil(() =>
+        {
+            if (!done() && controller.game.gameState == "Bet" && controller.LocalPlayerIsMoving && controller.HighWin > 0)
+            {
+                Game.Do("tap hiButton");
+                EngineHost.Run(1);
+            }
+            return done();
+        }, seconds);
+    }
+
+    [Fact]
+    public void APlayerBelowItsBankAddsMoneyWithinItsRange()
+    {
+        using var bot = new Bot("+79005555021", "incoming");
+        CreateAndLetJoin("+79005555022", bot, 20);
+        Start();
+        var controller = Object.FindObjectOfType<GameController>();
+        Assert.True(PlayUntil(() => controller.game.firstPlayerAmount < 100 && controller.game.gameState == "Bet", 200));
+        float amount = controller.game.firstPlayerAmount;
+        Game.Do("tap addMoneyButton");
+        Assert.True(Game.Shows("addMoneyPopup/addButton"));
+        // The whole units up to the bank; the amount is topped up to the bank.
+        Assert.True(Game.Shows("addMoneyPopup/moneySlider [slider " + (100 - (int)amount) + "]"));
+        Game.Do("tap addMoneyPopup/addButton");
+        Assert.True(EngineHost.RunUntil(() => controller.game.firstPlayerAmount == 100, 10));
+        Assert.True(EngineHost.RunUntil(() => System.Math.Abs(bot.LastHighLow.firstPlayerReservedAmount - (200 - amount)) < 0.01f, 10));
+    }
+
+    [Fact]
+    public void AfterTheLastMoveTheGameOverPopupShowsBothPlayersAndARevengeStartsANewGame()
+    {
+        using var bot = new Bot("+79005555031", "incoming");
+        long gameId = CreateAndLetJoin("+79005555032", bot, 2);
+        Start();
+        Assert.True(PlayUntil(() => EngineHost.Screen().Contains("gameOverPopup/revengeButton [button]"), 120));
+        string screen = EngineHost.Screen();
+        Assert.Contains("gameOverPopup/message \"" + Text("EndedUpMoves") + "\"", screen);
+        Assert.Contains("gameOverPopup/moves \"" + Text("MoveB") + "\\n2/2\"", screen);
+        bool won = bot.LastHighLow.firstPlayerAmount > bot.LastHighLow.secondPlayerAmount;
+        Assert.Contains("firstPlayerInfo/playerReason \"" + Text(won ? "Wins2" : "Loses") + "\"", screen);
+        Assert.Contains("secondPlayerInfo/playerName \"Player" + bot.Player.Id + "\"", screen);
+
+        Game.Do("tap gameOverPopup/revengeButton");
+        Assert.True(EngineHost.RunUntil(() => bot.LastHighLow.gameState == "InitiatorRevenge", 10));
+        bot.Send(1025, "");
+        long next = long.Parse(Regex.Match(bot.Player.WaitFor(1025), "\"content\":\"(\\d+)").Groups[1].Value);
+        Assert.Equal(gameId + 1, next);
+        bot.Enter(next);
+        Assert.True(Game.Shows("gameIdText \"ID: " + next + "\""));
+        Assert.True(Game.Shows("firstPlayerMoneyText \"100\"", 20));
+    }
+
+    [Fact]
+    public void LeavingMidGameLosesTheAmountInTheGameToTheOpponent()
+    {
+        using var bot = new Bot("+79005555041", "incoming");
+        CreateAndLetJoin("+79005555042", bot);
+        Start();
+        Game.Do("tap exitGameButton");
+        Assert.True(Game.Shows("exitPopup/balance \"100\""));
+        Game.Do("tap exitPopup/confirmButton");
+        Assert.True(Game.Shows("gameOverPopup/message \"" + Text("FirstPlayerLeft") + "\"", 10));
+        Assert.Contains("firstPlayerInfo/playerReason \"" + Text("LeftTheGame") + "\"", EngineHost.Screen());
+        Assert.Equal(200, bot.LastHighLow.secondPlayerAmount);
+        Assert.Equal(HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME, bot.LastHighLow.endGameReason);
+    }
+
+    [Fact]
+    public void TheOpponentsDisconnectShowsItsPopupWithItsTimer()
+    {
+        var bot = new Bot("+79005555051", "incoming");
+        CreateAndLetJoin("+79005555052", bot);
+        Start();
+        bot.Dispose();
+        Assert.True(Game.Shows("opponentDisconnectedPopup/disconnectTimer", 20));
+    }
+
+    [Fact]
+    public void TheOptionsAreKeptAndTheRandomInputRowShowsOnlyWithItsPurchase()
+    {
+        using var bot = new Bot("+79005555061", "incoming");
+        CreateAndLetJoin("+79005555062", bot);
+        Start();
+        Game.Do("tap optionsButton");
+        Assert.True(Game.Shows("HighLowGameOptionsScreen/autoAddMoneyToggle [ ]"));
+        Assert.DoesNotContain("rngInputRow", EngineHost.Screen());
+        Game.Do("tap HighLowGameOptionsScreen/autoAddMoneyToggle");
+        Game.Do("tap HighLowGameOptionsScreen/vibrateToggle");
+        Assert.True(ApplicationSettings.GetAutoAddMoneyOption());
+        Assert.Equal(ApplicationSettings.GetVibrateOption(), EngineHost.Screen().Contains("vibrateToggle [x]"));
+        Assert.True(Game.Shows("addMoneyButton/buttonText \"" + Text("AutoBuy") + "\""));
+    }
+
+    [Fact]
+    public void AGameInTheLobbyShowsTheMoversWinOrLossByTheSumsOfTheDice()
+    {
+        using var first = new Bot("+79005555071", "incoming");
+        using var second = new Bot("+79005555072", "incoming");
+        first.Player.Send("incoming", "\"action_id\":2,\"bank\":100,\"movesCount\":4,\"currencyCode\":2");
+        long gameId = long.Parse(Regex.Match(first.Player.WaitFor(2), "\"content\":(\\d+)").Groups[1].Value);
+        first.Enter(gameId);
+        Join(second, gameId);
+        Assert.True(EngineHost.RunUntil(() => first.LastHighLow?.gameState == "OpponentConfirmation", 10));
+        first.Send(1012, "");
+        LobbyTests.OpenLobby(Game.SignUp("+79005555073"), "ralvevexGameButton");
+        Assert.True(EngineHost.RunUntil(() => first.LastHighLow.gameState == "Result", 30));
+        var game = first.LastHighLow;
+        // The first move is the creator's, a bet of 1 on High.
+        bool won = game.gameRngData.rng_result_2 / 10 + game.gameRngData.rng_result_2 % 10 > game.gameRngData.rng_result_1 / 10 + game.gameRngData.rng_result_1 % 10;
+        string row = @"highLowGameInProcess\(Clone\)(#\d+)?/firstPlayerRate " + Regex.Escape("\"" + (won ? Text("Winning") + ": " + game.winning : Text("LoseL") + ": 1") + "\"");
+        Assert.True(EngineHost.RunUntil(() => Regex.IsMatch(EngineHost.Screen(), row), 10));
+    }
+
+    [Fact]
+    public void TheWinsOfABetAreTheFairOddsOfTheOpponentsRollTruncatedToCents()
+    {
+        Assert.Equal(new[] { 10f, 10f }, GameController.CalculateWin(10, 7));
+        // Against a 4, Low wins only on 2 or 3 (3 of 36 rolls) and pays 30 to 3; High pays 3 to 30.
+        Assert.Equal(new[] { 99.99f, 1f }, GameController.CalculateWin(10, 4));
+        Assert.Equal(3.14f, GameController.Truncate(3.149f));
+        Assert.Equal(-3.14f, GameController.Truncate(-3.149f));
+    }
+}
