@@ -361,7 +361,10 @@ public class HighLowGames
                     }
                     Snapshot(game, AMQPMessagesCodes.ADD_MONEY);
                     if (g.gameState == (first ? "InitiatorReplenishment" : "JoinReplenishment"))
+                    {
+                        game.HighLow.Due = null;
                         NextMove(game);
+                    }
                     break;
                 case AMQPMessagesCodes.ADD_MONEY_DECLINE:
                     if (g.status == 0 && g.gameState == (first ? "InitiatorReplenishment" : "JoinReplenishment"))
