@@ -292,6 +292,11 @@ public static class Scenes
                 field.SetValue(ui, OwnTimers(popup));
             }
         }
+        // The bet buttons carry the groups that open and close them when a bet is affordable.
+        ui.hiButton = Child<Button>(canvas, "hiButton");
+        ui.loButton = Child<Button>(canvas, "loButton");
+        EngineHost.Set(controller, "highButtonCanvasGroup", ui.hiButton.gameObject.AddComponent<CanvasGroup>());
+        EngineHost.Set(controller, "lowButtonCanvasGroup", ui.loButton.gameObject.AddComponent<CanvasGroup>());
         // The rate slider is its own slider, so the end of a drag reaches it.
         ui.rateSlider = Child<RateSlider>(canvas, "rateSlider");
         EngineHost.Set(ui.rateSlider, "slider", ui.rateSlider.gameObject.AddComponent<Slider>());

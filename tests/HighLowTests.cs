@@ -76,12 +76,16 @@ public class HighLowTests
         Game.Do("slide rateSlider 5");
         Assert.Contains("\"content\":5", bot.Player.WaitFor(1004));
         var controller = Object.FindObjectOfType<GameController>();
-        float win = GameController.CalculateWin(5, controller.SecondPlayerDices)[1];
-        Assert.True(Game.Shows("highRateWinText \"" + win.Amount() + "\""));
-        Game.Do("tap hiButton");
-        // The player's roll decides: a win pays the high winning, a loss costs the rate.
+        float[] wins = GameController.CalculateWin(5, controller.SecondPlayerDices);
+        Assert.True(Game.Shows("highRateWinText \"" + wins[1].Amount() + "\""));
+        // A side whose winning the opponent's 100 cannot pay is closed.
+        bool high = wins[1] <= 100;
+        Assert.Equal(wins[0] > 100, EngineHost.Screen().Contains("loButton [button] (disabled)"));
+        Game.Do(high ? "tap hiButton" : "tap loButton");
+        float win = wins[high ? 1 : 0];
+        // The player's roll decides: a win pays the winning, a loss costs the rate.
         Assert.True(Game.Shows("winPopup/money", 20));
-        bool won = controller.FirstPlayerDices > controller.SecondPlayerDices;
+        bool won = high ? controller.FirstPlayerDices > controller.SecondPlayerDices : controller.FirstPlayerDices < controller.SecondPlayerDices;
         Assert.True(Game.Shows("firstPlayerMoneyText \"" + (won ? 100 + win : 95).Amount() + "\""));
         Assert.True(Game.Shows("movesIndexText \"" + Text("Move") + " 2" + Text("From") + "4\"", 20));
     }
