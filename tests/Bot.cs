@@ -53,7 +53,7 @@ public sealed class Bot : IDisposable
             string salts = Last != null ? Last.firstPlayerSalt + Last.secondPlayerSalt : LastHighLow.firstPlayerSalt + LastHighLow.secondPlayerSalt;
             Send(1001, Hash(secret, salts), JsonUtility.FromJson<GameMessageData>(json).code);
         }
-        else if (json.Contains("\"action_id\":1009,") && queue == "incoming")
+        else if ((json.Contains("\"action_id\":1009,") || json.Contains("\"action_id\":1011,")) && queue == "incoming")
         {
             var game = LastHighLow = JsonUtility.FromJson<HighLowGame.UpdateGameMessageData>(json).content;
             Reveal(game.firstPlayerRngHash, game.secondPlayerRngHash, game.rngGenIndex);

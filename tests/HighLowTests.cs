@@ -114,7 +114,8 @@ public class HighLowTests
         CreateAndLetJoin("+79005555022", bot, 20);
         Start();
         var controller = Object.FindObjectOfType<GameController>();
-        Assert.True(PlayUntil(() => controller.game.firstPlayerAmount < 100 && controller.game.gameState == "Bet", 200));
+        // On its own move, so that no result changes the amount meanwhile.
+        Assert.True(PlayUntil(() => controller.game.firstPlayerAmount < 100 && controller.game.gameState == "Bet" && controller.LocalPlayerIsMoving, 200));
         float amount = controller.game.firstPlayerAmount;
         Game.Do("tap addMoneyButton");
         Assert.True(Game.Shows("addMoneyPopup/addButton"));

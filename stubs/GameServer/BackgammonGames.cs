@@ -10,12 +10,10 @@ using SbParticipant = ShortBackgammon.Participant;
 namespace GameServer;
 
 /// <summary>A table's game, the boards and dice before each move of the turn (for undo), and one delayed step.</summary>
-public class BackgammonTable
+public class BackgammonTable : GameTable
 {
     public BackgammonGame G;
     public List<(BackgammonBoardData board, int dice)> Undo = new();
-    public long DueAt;
-    public Action Due;
 
     public bool Long => G is LongBackgammonGame;
 
@@ -34,26 +32,14 @@ public class BackgammonTable
     public BackgammonBoardData CopyBoard() => Board is LongBackgammonBoardData l ? l.Copy() : ((ShortBackgammonBoardData)Board).Copy();
 }
 
-public class BackgammonGames
+public class BackgammonGames : GameTables
 {
     /// <summary>Milliseconds: a move, each player's time bank, a bought time bank, and the silence that counts as a disconnect.</summary>
     public const long MoveTime = 30000, TimeBank = 60000, BoughtTime = 20000, PingTimeout = 10000;
 
-    readonly ServerState state;
-    readonly Broker broker;
-    readonly Action<Game> updateLobby;
-    readonly object sync = new();
-    readonly Timer timer;
-
-    public BackgammonGames(ServerState state, Broker broker, Action<Game> updateLobby)
+    public BackgammonGames(ServerState state, Broker broker, Action<Game> updateLobby) : base(state, broker, updateLobby)
     {
-        this.state = state;
-        this.broker = broker;
-        this.updateLobby = updateLobby;
-        timer = new Timer(_ => Tick(), null, 500, 500);
     }
-
-    static long Now => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
     static readonly string[] Rolling = { "FirstMoveDiceGeneration", "DiceGeneration" };
 
@@ -419,11 +405,7 @@ public class BackgammonGames
         updateLobby(game);
     }
 
-    void Later(Game game, long ms, Action action)
-    {
-        game.Table.DueAt = Now + ms;
-        game.Table.Due = action;
-    }
+    void Later(Game game, long ms, Action action) => Later(game.Table, ms, action);
 
     /// <summary>After the initiator confirmed the opponent (1012), the first roll starts once both salts are in.</summary>
     public void Confirmed(Game game)
@@ -652,8 +634,7 @@ public class BackgammonGames
         }
     }
 
-    /// <summary>Delayed steps, the move timer and the players' disconnects.</summary>
-    void Tick()
+    protected override void Tick()
     {
         lock (sync)
         {
@@ -663,12 +644,7 @@ public class BackgammonGames
                 {
                     var t = Table(game);
                     var g = t.G;
-                    if (t.Due != null && Now >= t.DueAt)
-                    {
-                        var due = t.Due;
-                        t.Due = null;
-                        due();
-                    }
+                    RunDue(t);
                     long now = Now;
                     bool changed = false;
                     foreach (var p in g.participants.Where(x => x.connected && now - x.lastPingTime > PingTimeout))

@@ -10,33 +10,19 @@ using HLParticipant = HighLowGame.Participant;
 namespace GameServer;
 
 /// <summary>A table's game, one delayed step, and the players who were away when it ended.</summary>
-public class HighLowTable
+public class HighLowTable : GameTable
 {
     public HLGame G;
-    public long DueAt;
-    public Action Due;
     public HashSet<long> Away = new();
 }
 
-public class HighLowGames
+public class HighLowGames : GameTables
 {
     const long PingTimeout = 10000;
 
-    readonly ServerState state;
-    readonly Broker broker;
-    readonly Action<Game> updateLobby;
-    readonly object sync = new();
-    readonly Timer timer;
-
-    public HighLowGames(ServerState state, Broker broker, Action<Game> updateLobby)
+    public HighLowGames(ServerState state, Broker broker, Action<Game> updateLobby) : base(state, broker, updateLobby)
     {
-        this.state = state;
-        this.broker = broker;
-        this.updateLobby = updateLobby;
-        timer = new Timer(_ => Tick(), null, 500, 500);
     }
-
-    static long Now => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
     /// <summary>The table's game, made on first use; its participants follow the lobby game's.</summary>
     HighLowTable Table(Game game)
@@ -219,11 +205,7 @@ public class HighLowGames
         Snapshot(game, AMQPMessagesCodes.END_GAME);
     }
 
-    void Later(Game game, long ms, Action action)
-    {
-        game.HighLow.DueAt = Now + ms;
-        game.HighLow.Due = action;
-    }
+    void Later(Game game, long ms, Action action) => Later(game.HighLow, ms, action);
 
     /// <summary>After the initiator confirmed the opponent (1012), the game starts once both salts are in.</summary>
     public void Confirmed(Game game)
@@ -430,8 +412,7 @@ public class HighLowGames
         }
     }
 
-    /// <summary>Delayed steps and the players' disconnects.</summary>
-    void Tick()
+    protected override void Tick()
     {
         lock (sync)
         {
@@ -440,12 +421,7 @@ public class HighLowGames
                 try
                 {
                     var t = game.HighLow;
-                    if (t.Due != null && Now >= t.DueAt)
-                    {
-                        var due = t.Due;
-                        t.Due = null;
-                        due();
-                    }
+                    RunDue(t);
                     var lost = t.G.participants.Where(x => x.connected && Now - x.lastPingTime > PingTimeout).ToList();
                     lost.ForEach(x => x.connected = false);
                     if (lost.Count > 0 && t.G.status == 0)
