@@ -163,6 +163,13 @@ public class HighLowTests
         Assert.Contains("firstPlayerInfo/playerReason \"" + Text("LeftTheGame") + "\"", EngineHost.Screen());
         Assert.Equal(200, bot.LastHighLow.secondPlayerAmount);
         Assert.Equal(HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME, bot.LastHighLow.endGameReason);
+        // Each end reason has its text; any other keeps "GameOver2".
+        var ui = Object.FindObjectOfType<HighLowGame.UIController>();
+        foreach (var (reason, key) in new[] { (1, "EndedUpMoves"), (3, "FirstRanOutFunds"), (4, "SecondRanOutFunds"), (5, "FirstNoMoneyForMove"), (6, "SecondNoMoneyForMove"), (8, "SecondPlayerLeft"), (2, "GameOver2") })
+        {
+            ui.SetEndGameMessage(reason);
+            Assert.Contains("gameOverPopup/message \"" + Text(key) + "\"", EngineHost.Screen());
+        }
     }
 
     [Fact]
