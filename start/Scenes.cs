@@ -220,11 +220,7 @@ public static class Scenes
         var dice = controller.diceController = Child<ShortBackgammonDiceController>(boards.gameObject, "Dice");
         foreach (var field in new[] { "dice1", "dice2", "dice3", "dice4" })
         {
-            var die = Faces(Child<Dice>(dice.gameObject, field, false), "1", "2", "3", "4", "5", "6");
-            EngineHost.Set(die, "diceMesh", die.GetComponentInChildren<MeshRenderer>(true));
-            EngineHost.Set(die, "defaultMaterials", new[] { new Material(), new Material() });
-            EngineHost.Set(die, "transparentMaterials", new[] { new Material(), new Material() });
-            EngineHost.Set(dice, field, die);
+            EngineHost.Set(dice, field, Die(dice.gameObject, field, false));
         }
         ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), "2", "4", "8", "16", "32", "64");
     }
@@ -255,11 +251,7 @@ public static class Scenes
             var dice = Child<DiceController>(canvas, seat + "PlayerDiceController");
             foreach (var field in new[] { "dice1", "dice2" })
             {
-                var die = Faces(Child<Dice>(dice.gameObject, field), "1", "2", "3", "4", "5", "6");
-                EngineHost.Set(die, "diceMesh", die.GetComponentInChildren<MeshRenderer>(true));
-                EngineHost.Set(die, "defaultMaterials", new[] { new Material(), new Material() });
-                EngineHost.Set(die, "transparentMaterials", new[] { new Material(), new Material() });
-                EngineHost.Set(dice, field, die);
+                EngineHost.Set(dice, field, Die(dice.gameObject, field, true));
             }
             EngineHost.Set(controller, seat + "PlayerDiceController", dice);
         }
@@ -464,6 +456,16 @@ public static class Scenes
         EngineHost.Set(sheduler, "diceClip", AudioClip.Create("dice", 15 * 44100, 1, 44100, false));
         EngineHost.Set(sheduler, "chipDiscardClip", AudioClip.Create("chipDiscard", 10 * 44100, 1, 44100, false));
         EngineHost.Set(sheduler, "timerExpireClip", AudioClip.Create("timerExpire", 44100, 1, 44100, false));
+    }
+
+    // A die: its six faces, and the materials it is drawn with, opaque or transparent.
+    private static Dice Die(GameObject parent, string name, bool active)
+    {
+        var die = Faces(Child<Dice>(parent, name, active), "1", "2", "3", "4", "5", "6");
+        EngineHost.Set(die, "diceMesh", die.GetComponentInChildren<MeshRenderer>(true));
+        EngineHost.Set(die, "defaultMaterials", new[] { new Material(), new Material() });
+        EngineHost.Set(die, "transparentMaterials", new[] { new Material(), new Material() });
+        return die;
     }
 
     // A die or the doubling cube: its model, whose faces are children placed along their outward

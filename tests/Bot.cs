@@ -38,6 +38,14 @@ public sealed class Bot : IDisposable
         Send(1003, salt);
     }
 
+    /// <summary>Joins the game as its opponent and enters it.</summary>
+    public void Join(long gameId)
+    {
+        Player.Send(queue, "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
+        Xunit.Assert.Contains("\"success\":true", Player.WaitFor(3));
+        Enter(gameId);
+    }
+
     public void Send(int action, string content, int code = 0)
     {
         Player.Send(queue, "\"action_id\":" + action + ",\"game_id\":" + gameId + ",\"currency\":2,\"content\":\"" + content + "\",\"code\":" + code);

@@ -28,16 +28,9 @@ public class HighLowTests
         Game.Do("tap CreateGameHighLowPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "HighLowGameScene", 10));
         long gameId = long.Parse(PlayerPrefs.GetString("lastHighLowGameId"));
-        Join(bot, gameId);
+        bot.Join(gameId);
         Assert.True(Game.Shows("playerConfirmationPopup/nickname \"Player" + bot.Player.Id + "\""));
         return gameId;
-    }
-
-    private static void Join(Bot bot, long gameId)
-    {
-        bot.Player.Send("incoming", "\"action_id\":3,\"game_id\":" + gameId);
-        Assert.Contains("\"success\":true", bot.Player.WaitFor(3));
-        bot.Enter(gameId);
     }
 
     /// <summary>
@@ -58,7 +51,7 @@ public class HighLowTests
         Game.Do("tap playerConfirmationPopup/declineButton");
         bot.Player.WaitFor(1013);
 
-        Join(bot, gameId);
+        bot.Join(gameId);
         Assert.True(Game.Shows("playerConfirmationPopup/confirmButton"));
         Start();
         Assert.True(Game.Shows("secondPlayerMoneyText \"100\""));
@@ -206,7 +199,7 @@ public class HighLowTests
         first.Player.Send("incoming", "\"action_id\":2,\"bank\":100,\"movesCount\":4,\"currencyCode\":2");
         long gameId = long.Parse(Regex.Match(first.Player.WaitFor(2), "\"content\":(\\d+)").Groups[1].Value);
         first.Enter(gameId);
-        Join(second, gameId);
+        second.Join(gameId);
         Assert.True(EngineHost.RunUntil(() => first.LastHighLow?.gameState == "OpponentConfirmation", 10));
         first.Send(1012, "");
         LobbyTests.OpenLobby(Game.SignUp("+79005555073"), "ralvevexGameButton");

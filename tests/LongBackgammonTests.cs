@@ -40,16 +40,9 @@ public class LongBackgammonTests
         Game.Do("tap CreateGameLongBackgammonPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "LongBackgammonGameScene", 10));
         long gameId = long.Parse(PlayerPrefs.GetString("lastLongBackgammonGameId"));
-        Join(bot, gameId);
+        bot.Join(gameId);
         Assert.True(Game.Shows("remotePlayerConfirmPopups/playerName \"Player" + bot.Player.Id + "\""));
         return gameId;
-    }
-
-    private static void Join(Bot bot, long gameId)
-    {
-        bot.Player.Send("incoming-lb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
-        Assert.Contains("\"success\":true", bot.Player.WaitFor(3));
-        bot.Enter(gameId);
     }
 
     private static void Confirm()
@@ -66,7 +59,7 @@ public class LongBackgammonTests
         Game.Do("tap remotePlayerConfirmPopups/declineButton");
         bot.Player.WaitFor(1013);
 
-        Join(bot, gameId);
+        bot.Join(gameId);
         Assert.True(Game.Shows("remotePlayerConfirmPopups/confirmButton"));
         Game.Do("tap remotePlayerConfirmPopups/confirmButton");
         Assert.True(Game.Shows("NameText \"Player" + bot.Player.Id + "\""));
@@ -262,7 +255,7 @@ public class LongBackgammonTests
         var second = new Bot("+79005554082", "incoming-lb");
         long gameId = first.Player.CreateBackgammon("incoming-lb", 7, GameCurrencyCode.GOLD);
         first.Enter(gameId);
-        Join(second, gameId);
+        second.Join(gameId);
         Assert.True(EngineHost.RunUntil(() => first.Last?.gameState == "OpponentConfirmation", 10));
         first.Send(1012, "");
 

@@ -43,9 +43,7 @@ public class ShortBackgammonTests
         Game.Do("tap CreateGameShortBackgammonPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ShortBackgammonGameScene", 10));
         long gameId = long.Parse(PlayerPrefs.GetString("lastShortBackgammonGameId"));
-        bot.Player.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
-        Assert.Contains("\"success\":true", bot.Player.WaitFor(3));
-        bot.Enter(gameId);
+        bot.Join(gameId);
         Assert.True(Game.Shows("remotePlayerConfirmPopups/playerName \"Player" + bot.Player.Id + "\""));
         return gameId;
     }
@@ -58,9 +56,7 @@ public class ShortBackgammonTests
         Game.Do("tap remotePlayerConfirmPopups/declineButton");
         bot.Player.WaitFor(1013);
 
-        bot.Player.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
-        bot.Player.WaitFor(3);
-        bot.Enter(gameId);
+        bot.Join(gameId);
         Assert.True(Game.Shows("remotePlayerConfirmPopups/confirmButton"));
         Game.Do("tap remotePlayerConfirmPopups/confirmButton");
         Assert.True(Game.Shows("NameText \"Player" + bot.Player.Id + "\""));
@@ -293,9 +289,7 @@ public class ShortBackgammonTests
         using var second = new Bot("+79005553042");
         long gameId = first.Player.CreateBackgammon("incoming-sb", 7, GameCurrencyCode.GOLD);
         first.Enter(gameId);
-        second.Player.Send("incoming-sb", "\"action_id\":3,\"game_id\":" + gameId + ",\"currency_code\":2");
-        second.Player.WaitFor(3);
-        second.Enter(gameId);
+        second.Join(gameId);
         Assert.True(EngineHost.RunUntil(() => first.Last?.gameState == "OpponentConfirmation", 10));
         first.Send(1012, "");
 

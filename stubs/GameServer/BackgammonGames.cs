@@ -592,10 +592,9 @@ public class BackgammonGames : GameTables
                     if (!p.gamer || g.status != 1 || g.gameState != "GameEnded")
                         break;
                     var other = Gamer(g, !first);
-                    if (other == null || !other.connected)
-                        Send(game, user, m.action_id, false, ResponseCodes.GAME_NOT_EXISTS, "");
-                    else if (game.Participants.Where(x => x.Gamer).Any(x => x.User.Money(game.Currency) < game.Rate))
-                        Send(game, user, m.action_id, false, ResponseCodes.NO_FUNDS, "");
+                    int refusal = RevengeRefusal(game, other?.connected == true);
+                    if (refusal != ResponseCodes.OK)
+                        Send(game, user, m.action_id, false, refusal, "");
                     else
                     {
                         g.gameState = first ? "InitiatorRevenge" : "JoinRevenge";

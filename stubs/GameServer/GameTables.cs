@@ -47,6 +47,15 @@ public abstract class GameTables
         }
     }
 
+    /// <summary>
+    /// Why a revenge (1024) can't be offered: the other player is gone, or a player has less than
+    /// the game's rate; OK when it can.
+    /// </summary>
+    protected static int RevengeRefusal(Game game, bool otherConnected) =>
+        !otherConnected ? ResponseCodes.GAME_NOT_EXISTS
+        : game.Participants.Where(x => x.Gamer).Any(x => x.User.Money(game.Currency) < game.Rate) ? ResponseCodes.NO_FUNDS
+        : ResponseCodes.OK;
+
     /// <summary>Delayed steps, timers and the players' disconnects.</summary>
     protected abstract void Tick();
 }

@@ -379,10 +379,9 @@ public class HighLowGames : GameTables
                     var other = g.participants.Find(x => x.gamer && x.initiator != first);
                     if (!p.gamer || g.status != 1 || g.gameState != "GameEnded")
                         break;
-                    if (other == null || !other.connected)
-                        Send(user, m.action_id, false, ResponseCodes.GAME_NOT_EXISTS, "");
-                    else if (game.Participants.Where(x => x.Gamer).Any(x => x.User.Money(game.Currency) < game.Rate))
-                        Send(user, m.action_id, false, ResponseCodes.NO_FUNDS, "");
+                    int refusal = RevengeRefusal(game, other?.connected == true);
+                    if (refusal != ResponseCodes.OK)
+                        Send(user, m.action_id, false, refusal, "");
                     else
                     {
                         g.gameState = first ? "InitiatorRevenge" : "JoinRevenge";
