@@ -11,6 +11,15 @@ public enum TournamentMatchStatus
     Canceled = 3
 }
 
+public enum TournamentStatus
+{
+    UnStart = 0,
+    InProcess = 1,
+    Finished = 2,
+    OnBreak = 3,
+    Canceled = 4
+}
+
 public enum CommissionType
 {
     General = 0,

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using EnhancedUI;
 using EnhancedUI.EnhancedScroller;
 using DG.Tweening;
 using System.Collections;

@@ -8,13 +8,29 @@ public class MenuPopupsController : MonoBehaviour
     /// </summary>
     public static bool showPlayerDeclineGamePopup;
 
+    private TournamentLobbyMessagesHandler tMessagesHandler;
+
     private void Start()
     {
+        // The tournament messages (registration, rebuy, reminders, delay, cancel) show in the menu's
+        // InfoPopup, as they do in a game scene's.
+        tMessagesHandler = FindObjectOfType<TournamentLobbyMessagesHandler>();
+        tMessagesHandler.showInfoPopup += ShowTournamentInfoPopup;
         if (showPlayerDeclineGamePopup)
         {
             showPlayerDeclineGamePopup = false;
             ShowInfoPopup(LocalizationManager.LangDictionary["Notification"], LocalizationManager.LangDictionary["Opponent"] + " " + LocalizationManager.LangDictionary["LongBackgammon.DeclinedOffer"], null, 0);
         }
+    }
+
+    private void OnDestroy()
+    {
+        tMessagesHandler.showInfoPopup -= ShowTournamentInfoPopup;
+    }
+
+    private void ShowTournamentInfoPopup(string header, string message, float closeDelay, Action onClose)
+    {
+        ShowInfoPopup(header, message, onClose, closeDelay);
     }
 
     public void ShowInfoPopup(string header, string message, Action onClose, float closeDelay)

@@ -434,7 +434,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			{
 				// Minutes are rounded up past 30 seconds: 4 min 40 s shows as 5, and 4 min 20 s
 				// shows as 4.
-				string text = $"{value.Minutes + ((value.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
+				string text = $"{(int)value.TotalMinutes + ((value.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
 				string message = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + text + "\n" + LocalizationManager.LangDictionary["GameType"] + ": " + ((tMessageData.content.game_type == 2) ? LocalizationManager.LangDictionary["Longgammon"] : LocalizationManager.LangDictionary["Backgammon"]) + "\n" + LocalizationManager.LangDictionary["ConfirmParticipationInTheTournament"];
 				// Both first-dialog buttons open a second confirmation. Inside it, "continue"
 				// unregisters from the tournament and "go" starts the tournament timer on the
@@ -489,24 +489,24 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			if (longGameController != null && longGameController.uiController.playerWinPopup.gameObject.activeInHierarchy && !longGameController.uiController.playerWinPopup.animationDone)
 			{
 				PlayerWinPopup playerWinPopup = longGameController.uiController.playerWinPopup;
-				// Uses += so each last reminder adds another subscription to the same popup;
-				// nothing here removes them.
-				playerWinPopup.tournamentLastReminder += tournamentLastReminder;
-				playerWinPopup.ts_start = tMessageData.content.ts_start;
+				// Set, not added: a popup reused for the next game (a rematch) raises only the latest
+				// reminder, once.
+				playerWinPopup.tournamentLastReminder = tournamentLastReminder;
+				playerWinPopup.ts_start = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
 				playerWinPopup.tournamentName = tMessageData.content.tournamentName;
 			}
 			else if (shortGameController != null && shortGameController.uiController.playerWinPopup.gameObject.activeInHierarchy && !shortGameController.uiController.playerWinPopup.animationDone)
 			{
 				PlayerWinPopup playerWinPopup2 = shortGameController.uiController.playerWinPopup;
-				playerWinPopup2.tournamentLastReminder += tournamentLastReminder;
-				playerWinPopup2.ts_start = tMessageData.content.ts_start;
+				playerWinPopup2.tournamentLastReminder = tournamentLastReminder;
+				playerWinPopup2.ts_start = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
 				playerWinPopup2.tournamentName = tMessageData.content.tournamentName;
 			}
 			else if (gameController != null && gameController.ui.gameOverPopup.gameObject.activeInHierarchy && (!gameController.ui.gameOverPopup.firstTransitionDone || !gameController.ui.gameOverPopup.secondTransitionDone))
 			{
 				GameOverPopup gameOverPopup = gameController.ui.gameOverPopup;
-				gameOverPopup.tournamentLastReminder += tournamentLastReminder;
-				gameOverPopup.ts_start = tMessageData.content.ts_start;
+				gameOverPopup.tournamentLastReminder = tournamentLastReminder;
+				gameOverPopup.ts_start = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
 				gameOverPopup.tournamentName = tMessageData.content.tournamentName;
 			}
 			else
@@ -529,13 +529,13 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 				string text2;
 				// Under one hour only minutes are shown. The 59-minute case goes to the hour
 				// branch so that 59 min 40 s rolls over to 1h0m instead of reading 60m.
-				if (value.Hours == 0 && value.Minutes != 59)
+				if ((int)value.TotalHours == 0 && value.Minutes != 59)
 				{
 					text2 = $"{value.Minutes + ((value.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
 				}
 				else
 				{
-					int num = value.Hours;
+					int num = (int)value.TotalHours;
 					int num2 = value.Minutes;
 					if (value.Minutes == 59 && value.Seconds > 30)
 					{

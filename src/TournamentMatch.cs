@@ -7,4 +7,8 @@ using System;
 public class TournamentMatch
 {
     public long matchId;
+    public TournamentMatchStatus status;
+    public string firstPlayerName;
+    public string secondPlayerName;
+    public long winnerId;
 }

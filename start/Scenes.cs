@@ -124,6 +124,7 @@ public static class Scenes
         Child<Text>(connectionError.gameObject, "messageText").gameObject.AddComponent<TextLocalization>().stringName = "InternetConnectionError";
         Child<TournamentPrizePopupController>(popups, "TournamentPrizePopupController", false);
         Clubs(canvas, popups);
+        TournamentHistory(canvas, bottomMenu);
     }
 
     // A backgammon game, short (game type 3) or long (2): its controller and handlers, the board with its
@@ -538,6 +539,7 @@ public static class Scenes
         clubs.CashCommision = Child<CashCommissionHistoryController>(club.gameObject, "CashCommision", false).gameObject;
         clubs.Manage = Child<ManageClub>(club.gameObject, "Manage", false).gameObject;
         club.inClubScreens = new[] { types.gameObject, lobby.gameObject, club.tournamentHall, club.tournamentLobby, clubs.Replenishment, clubs.CashTransfers, clubs.CashCommision, clubs.Manage };
+        Tournaments(club, prefabs, popups);
 
         // The lobby: currency tabs, its buttons and one list for each game type.
         lobby.tabsController = Tabs(lobby.gameObject, "goldTab", "diamondsTab");
@@ -600,6 +602,68 @@ public static class Scenes
         CycleButtons(shortFilter.gameObject, shortFilter.ChangeProschetFrom, shortFilter.ChangeProschetTo, shortFilter.ChangePointCountMin, shortFilter.ChangePointCountMax);
         lobby.filterPopups = new PopupComponent[] { null, filter, shortFilter };
         Child<JoinGamePopup>(popups, "JoinGamePopup", false);
+    }
+
+    // The club's tournament hall and lobby (info, structure with a tour's games, reward), and the
+    // registration popup.
+    private static void Tournaments(ClubController club, GameObject prefabs, GameObject popups)
+    {
+        var hall = club.tournamentHall.AddComponent<TournamentHallList>();
+        EngineHost.Set(hall, "rowPrefab", Row(prefabs, "tournamentRow"));
+        var lobby = club.tournamentLobby.AddComponent<TournamentLobbyController>();
+        EngineHost.Set(hall, "lobby", lobby);
+        var button = Child<Button>(club.tournamentLobby, "registrationButton", false);
+        EngineHost.Set(lobby, "registrationButton", button);
+        EngineHost.Set(lobby, "registrationButtonText", Child<Text>(button.gameObject, "label"));
+        Icon(lobby, "diamondButtonReg", "diamonds");
+        EngineHost.Set(lobby, "loadingIndicator", Label(club.tournamentLobby, "loadingIndicator", "Loading...", false).gameObject);
+        EngineHost.Set(lobby, "tabsController", Tabs(club.tournamentLobby, "infoTab", "structureTab", "rewardTab"));
+        EngineHost.Set(lobby, "tabsTexts", new GameObject[0]);
+        var info = Child<TournamentLobbyInfo>(club.tournamentLobby, "info");
+        var structure = Child<TournamentLobbyStructure>(club.tournamentLobby, "structure", false);
+        var reward = Child<TournamentLobbyReward>(club.tournamentLobby, "reward", false);
+        var tour = Child<TournamentTourStructure>(club.tournamentLobby, "tour", false);
+        foreach (var view in new Component[] { info, structure, reward })
+        {
+            EngineHost.Set(view, "lobby", lobby);
+        }
+        EngineHost.Set(lobby, "lobbyInfo", info);
+        EngineHost.Set(lobby, "lobbyStructure", structure);
+        EngineHost.Set(lobby, "lobbyReward", reward);
+        EngineHost.Set(lobby, "tourStrucure", tour);
+        EngineHost.Set(structure, "tourStructure", tour);
+        EngineHost.Set(structure, "rowPrefab", Row(prefabs, "tourRow"));
+        EngineHost.Set(tour, "rowPrefab", Row(prefabs, "matchRow"));
+        EngineHost.Set(reward, "rowPrefab", Label(prefabs, "rewardRow", ""));
+        Child<TournamentRegistrationPopup>(popups, "TournamentRegistrationPopup", false);
+    }
+
+    // A list row: a button with its label.
+    private static Button Row(GameObject prefabs, string name)
+    {
+        var row = Child<Button>(prefabs, name);
+        Child<Text>(row.gameObject, "label");
+        return row;
+    }
+
+    // The tournament history, opened from the bottom menu: the tournaments played, then the games of one.
+    private static void TournamentHistory(GameObject canvas, MainBottomMenuScreen bottomMenu)
+    {
+        var prefabs = Child(canvas, "HistoryPrefabs", false);
+        var history = Child<TournamentHistoryController>(canvas, "TournamentHistory", false);
+        Tap(bottomMenu.gameObject, "tournamentHistoryButton", () => history.gameObject.SetActive(true));
+        Tap(history.gameObject, "closeButton", () => history.gameObject.SetActive(false));
+        var item = Prefab<TournamentHistoryItem>(prefabs, "tournamentHistoryItem");
+        EngineHost.Set(item, "button", item.GetComponent<Button>());
+        EngineHost.Set(history, "cellViewPrefab", item);
+        EngineHost.Set(history, "loadingIndicator", Label(history.gameObject, "loadingIndicator", "Loading...", false).gameObject);
+        EngineHost.Set(history, "textNoHistory", Label(history.gameObject, "textNoHistory", "No tournaments", false).gameObject);
+        var games = history.tHistory = Child<TournamentHistoryGamesList>(canvas, "TournamentHistoryGames", false);
+        var rng = history.tGameRngHistory = Child<TournamentGameRngHistory>(canvas, "TournamentGameRngHistory", false);
+        EngineHost.Set(games, "tGameRngHistory", rng);
+        EngineHost.Set(games, "itemPrefab", Child<TournamentGameHistoryItem>(prefabs, "tournamentGame").gameObject);
+        EngineHost.Set(games, "loadingIndicator", Label(games.gameObject, "loadingIndicator", "Loading...", false).gameObject);
+        Tap(games.gameObject, "closeButton", () => { games.gameObject.SetActive(false); history.gameObject.SetActive(true); });
     }
 
     // A filter's buttons that step the cube and the points ranges.

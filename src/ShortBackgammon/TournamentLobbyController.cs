@@ -212,9 +212,10 @@ namespace ShortBackgammon
                         }
                     }
 
-                    // Rebuy costs the maximum rebuy amount minus the player's balance, truncated
-                    // to an int. For example, a maximum of 100 with a balance of 30.7 gives 100 −
-                    // 30 = 70. A player not listed as a participant pays the full maximum.
+                    // Rebuy costs the maximum rebuy amount minus the player's balance, rounded
+                    // to the nearest int (a half to the even one). For example, a maximum of 100
+                    // with a balance of 30.7 gives 100 − 31 = 69. A player not listed as a
+                    // participant pays the full maximum.
                     rebuyCost = thisPlayer == null
                         ? tournament.maxReBuyCost
                         : tournament.maxReBuyCost - System.Convert.ToInt32(thisPlayer.balance);

@@ -76,7 +76,7 @@ public class BackgammonGames : GameTables
             game_id = game.Id, status = 0, gameState = game.GameState, startRate = game.Rate, rateFactor = 1, maxRateFactor = Math.Max(1, m.max_rate_factor),
             currency = game.Currency, initiatorId = game.Creator.Id, privateGame = m.private_game, visible = game.Visible, jacobyRule = m.jacoby_rule,
             beaverRule = m.beaver_rule, autoDoubleRule = m.auto_double_rule, matchData = new MatchData { maxPoints = m.points }, moveTime = MoveTime,
-            gameTimeBank = TimeBank, commission = state.Commission(game), participants = new(), tournamentPlayers = new(), tournamentData = new(),
+            gameTimeBank = TimeBank, commission = state.Commission(game), participants = new(), tournamentPlayers = new(), tournamentData = game.Tournament ?? new(),
             gameRngData = new(), firstPlayerSalt = "", secondPlayerSalt = ""
         };
     }

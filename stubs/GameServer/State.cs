@@ -7,7 +7,7 @@ namespace GameServer;
 public record GoodsItem(long product_type, long product_id, int product_count, string product_expiry_date);
 
 /// <summary>The operator's data file: its clubs, and the starting money of some phones.</summary>
-public record DataFile(List<ClubData> clubs, List<UserData> users);
+public record DataFile(List<ClubData> clubs, List<UserData> users, List<TournamentEntry> tournaments);
 public record ClubData(long club_id, string name, string info, int percent, bool subclub, List<string> agent_phones);
 public record UserData(string phone, float gold, float diamonds, List<object> subscriptions);
 
@@ -65,6 +65,8 @@ public class Game
     public BackgammonTable Table;
     /// <summary>The HighLow game played at this table (type 1), made on its first message.</summary>
     public HighLowTable HighLow;
+    /// <summary>The tournament of a tournament's game; null otherwise.</summary>
+    public TournamentData Tournament;
 
     public User Creator => Participants[0].User;
 }
@@ -287,6 +289,16 @@ public class ServerState
             if (game != null)
                 game.GameState = type == 1 ? "OpponentRoll" : "FirstMoveDiceGeneration";
             return game;
+        }
+    }
+
+    /// <summary>A tournament's game, made by the tournament with its players.</summary>
+    public void AddGame(Game game)
+    {
+        lock (sync)
+        {
+            game.Id = ++lastGameId;
+            games.Add(game);
         }
     }
 
