@@ -85,6 +85,17 @@ public static class Game
         Assert.NotNull(WaitForLog(Regex.Escape("Goods for " + phone + ": type " + productType + " x" + count + " -> True"), 10));
     }
 
+    /// <summary>
+    /// The test's own tournament, as the game server stand-in's data file gives one (its start in
+    /// seconds from now).
+    /// </summary>
+    public static void AddTournament(string json)
+    {
+        _ = ServerUrl;
+        server.StandardInput.WriteLine("tournament " + json);
+        Assert.NotNull(WaitForLog(Regex.Escape("Tournament added: " + json), 10));
+    }
+
     public static void Start(string dataFolder = null, Action<string> prepare = null)
     {
         EngineHost.Reset();
