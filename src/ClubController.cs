@@ -34,6 +34,11 @@ public class ClubController : MonoBehaviour
     public long ClubId { get; set; }
 
     /// <summary>
+    /// The user's balance in this club, as GetBalanceParticipant last read it.
+    /// </summary>
+    public float Amount => UserDataManager.Instance.participantMoney;
+
+    /// <summary>
     /// The club's avatar in the panel's header; the roles do not change it.
     /// </summary>
     public void SetAvatar(string avatar, bool agent = false, bool creator = false)

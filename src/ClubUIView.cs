@@ -13,6 +13,8 @@ public class ClubUIView : MonoBehaviour
     public AvatarLoader avatarLoader;
     public GameObject defaultClubIcon;
 
+    public Badge unreadMessagesBadge;
+
     public ClubModel clubModel;
 
     private long clubId;
@@ -40,7 +42,7 @@ public class ClubUIView : MonoBehaviour
         // recognised, and any other value shows the plain user icon.
         bool isAgentRelations = clubModel.relation.Equals("agent");
         bool isCreatorRelations = clubModel.relation.Equals("creator");
-        UserDataManager.Instance.GetUnreadMessagesCountForClub(clubModel.club_id, clubModel.messages_ids);
+        unreadMessagesBadge.Number = UserDataManager.Instance.GetUnreadMessagesCountForClub(clubModel.club_id, clubModel.messages_ids);
 
         // With an empty avatar, the default club icon is shown and nothing is loaded.
         if(!string.IsNullOrEmpty(clubModel.avatar))

@@ -258,8 +258,10 @@ public class ClubsScreenController : ScreenComponent
                 }
                 , httpError =>
                 {
-                    // On HTTP failure the join button is not restored here, and the list is not
+                    // On HTTP failure the join button is restored for the next try; the list is not
                     // reloaded.
+                    joinCLubButton.gameObject.SetActive(true);
+                    joinCLubLoadingIndicator.SetActive(false);
                     HideJoinClubPopup();
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], httpError);
                 }

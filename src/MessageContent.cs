@@ -34,6 +34,7 @@ public class MessageContent : MonoBehaviour
         // sender holds a role string; "owner" and "agent" are the values checked here.
         sender = messageItem.sender;
         messageId = messageItem.id;
+        only_agents = messageItem.OnlyAgents;
         ClubController clubController = GetComponentInParent<ClubController>();
         bool isOwner = clubController.creator;
         bool isAgent = clubController.agent;
@@ -46,7 +47,7 @@ public class MessageContent : MonoBehaviour
 
     public void EditMessage()
     {
-        // only_agents is never assigned in this class, so the edit form always receives false.
+        // The message's audience goes to the form, so an edit keeps it unless the author changes it.
         PopupsController.GetPopup<MessageForm>().EditMessage(messageId, subject.text, message.text, only_agents, sender == "owner");
     }
 }

@@ -22,6 +22,7 @@ public class MessagesListItem : EnhancedScrollerCellView
     public string Date { get; private set; }
     public string Subject { get; private set; }
     public string Message { get; private set; }
+    public bool OnlyAgents { get; private set; }
 
     private void Start()
     {
@@ -37,6 +38,7 @@ public class MessagesListItem : EnhancedScrollerCellView
         Date = date;
         Subject = subject;
         Message = message;
+        OnlyAgents = onlyAgents;
 
         avatarLoader.LoadAvatar(avatar);
         fromText.text = senderName;

@@ -42,8 +42,9 @@ public class TransferUIView : EnhancedScrollerCellView
         AmountText .text = amount>0?("+"+ Math.Abs(Math.Round(amount, 2))): ("-"+ Math.Abs(Math.Round(amount, 2)));
         AmountText.color = (amount > 0) ? Color.green : Color.red;
         // Cleared first so a reused cell does not keep the previous avatar while the new one
-        // loads.
+        // loads; the path is cleared too, or the same avatar would not be loaded again.
         avatarLoader.LoadAvatar(null);
+        avatarLoader.avatarPath = null;
         avatarLoader.LoadAvatar(trueData ? avatar : referal_avatar);
     }
 }

@@ -538,6 +538,7 @@ public static class Scenes
         clubs.CashCommision = Child<CashCommissionHistoryController>(club.gameObject, "CashCommision", false).gameObject;
         clubs.Manage = Child<ManageClub>(club.gameObject, "Manage", false).gameObject;
         club.inClubScreens = new[] { types.gameObject, lobby.gameObject, club.tournamentHall, club.tournamentLobby, clubs.Replenishment, clubs.CashTransfers, clubs.CashCommision, clubs.Manage };
+        ClubInside(clubs, club, prefabs, popups);
 
         // The lobby: currency tabs, its buttons and one list for each game type.
         lobby.tabsController = Tabs(lobby.gameObject, "goldTab", "diamondsTab");
@@ -600,6 +601,109 @@ public static class Scenes
         CycleButtons(shortFilter.gameObject, shortFilter.ChangeProschetFrom, shortFilter.ChangeProschetTo, shortFilter.ChangePointCountMin, shortFilter.ChangePointCountMax);
         lobby.filterPopups = new PopupComponent[] { null, filter, shortFilter };
         Child<JoinGamePopup>(popups, "JoinGamePopup", false);
+    }
+
+    // Inside a club: its menu with the unread messages' badge, the message board and its form.
+    private static void ClubInside(ClubsScreenController clubs, ClubController club, GameObject prefabs, GameObject popups)
+    {
+        var clubItem = clubs.prefabClubItem.GetComponent<ClubUIView>();
+        clubItem.unreadMessagesBadge = UnreadBadge(clubItem.gameObject);
+        var menu = Child<ClubMenu>(club.gameObject, "ClubMenu");
+        EngineHost.Set(menu, "unreadedMessagesBadge", UnreadBadge(Tap(menu.gameObject, "messagesButton", () => club.ShowInClubScreen("Messages")).gameObject));
+        var admin = new[] { Tap(menu.gameObject, "subclubsButton", () => club.ShowInClubScreen("Subclubs")).gameObject, Tap(menu.gameObject, "manageButton", () => club.ShowInClubScreen("Manage")).gameObject };
+        EngineHost.Set(club.GetComponent<ClubMenuButtonsController>(), "adminButtons", admin);
+
+        var panel = Child<MessagesPanel>(club.gameObject, "Messages", false);
+        var list = panel.messagesList = Child<MessagesList>(panel.gameObject, "MessagesList");
+        list.clubMenu = menu;
+        list.scroller = Child<EnhancedUI.EnhancedScroller.EnhancedScroller>(list.gameObject, "messages");
+        var item = Prefab<MessagesListItem>(prefabs, "messageItem", "avatarLoader");
+        EngineHost.Set(item, "button", item.GetComponent<Button>());
+        Label(item.gameObject, "unreadMark", "unread");
+        list.cellViewPrefab = item;
+        list.textNoHistory = Label(list.gameObject, "textNoHistory", "No messages", false).gameObject;
+        list.loadingIndicator = Label(list.gameObject, "loadingIndicator", "Loading...", false).gameObject;
+        panel.messageContent = Child<MessageContent>(panel.gameObject, "MessageContent", false);
+        EngineHost.Set(panel.messageContent, "avatarLoader", Child<AvatarLoader>(panel.messageContent.gameObject, "avatar"));
+        var form = Child<MessageForm>(popups, "MessageForm", false);
+        var audience = Child<ToggleGroup>(form.gameObject, "audience");
+        foreach (var toggle in new[] { "allToggles", "agentsToggles" })
+        {
+            var audienceToggle = Child<Toggle>(audience.gameObject, toggle);
+            audienceToggle.group = audience;
+            EngineHost.Set(form, toggle, audienceToggle);
+        }
+        Tap(form.gameObject, "closeButton", form.Hide);
+
+        var subclubs = Child<ClubSubclubs>(club.gameObject, "Subclubs", false);
+        subclubs.prefabSubclub = Prefab<SubclubItem>(prefabs, "subclubItem", "avatarLoader");
+        subclubs.content = Child<RectTransform>(subclubs.gameObject, "content");
+        subclubs.noSubclubs = Label(subclubs.gameObject, "noSubclubs", "No sub-clubs", false).gameObject;
+        subclubs.loadingIndicator = Label(subclubs.gameObject, "loadingIndicator", "Loading...", false).gameObject;
+        Child<ClubDetailPopup>(popups, "ClubDetailPopup", false);
+        club.inClubScreens = club.inClubScreens.Append(panel.gameObject).Append(subclubs.gameObject).ToArray();
+
+        // The management screen; its back button leaves the club for the club list.
+        var manage = clubs.Manage.GetComponent<ManageClub>();
+        var main = Child(manage.gameObject, "mainContent");
+        EngineHost.Set(manage, "mainContent", main);
+        EngineHost.Set(manage, "removeClubButton", Child<Button>(main, "removeClubButton"));
+        EngineHost.Set(manage, "statisticButton", Child<Button>(main, "statisticButton"));
+        EngineHost.Set(manage, "backButton", Tap(manage.gameObject, "backButton", () => { club.gameObject.SetActive(false); clubs.OnEnable(); }));
+        ManageStatistic(manage, prefabs);
+        Child<DatePicker>(popups, "DatePicker", false);
+
+        var history = Child<ClubOperationHistory>(club.gameObject, "OperationHistory", false);
+        clubs.clubOperationHistory = history;
+        Tap(menu.gameObject, "operationHistoryButton", () => club.ShowInClubScreen("OperationHistory"));
+        history.scroller = Child<EnhancedUI.EnhancedScroller.EnhancedScroller>(history.gameObject, "operations");
+        history.textNoHistory = Label(history.gameObject, "textNoHistory", "No operations", false).gameObject;
+        history.loadingIndicator = Label(history.gameObject, "loadingIndicator", "Loading...", false).gameObject;
+        var operation = Prefab<ClubOperationHistoryItem>(prefabs, "operationItem");
+        foreach (var field in new[] { "commissionHistory", "commissionTournament", "gameCompensation", "masterclubCommission", "selfOperation", "tRebuyHistoryItem", "tRegistrationHistory", "winningHistoryItem" })
+        {
+            EngineHost.Set(operation, field, Child(operation.gameObject, field, false).AddComponent(typeof(ClubOperationHistoryItem).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType));
+        }
+        var transfer = Child<TransferUIView>(operation.gameObject, "transferView", false);
+        transfer.avatarLoader = Child<AvatarLoader>(transfer.gameObject, "avatar");
+        EngineHost.Set(operation, "transferView", transfer);
+        history.cellViewPrefab = operation;
+        club.inClubScreens = club.inClubScreens.Append(history.gameObject).ToArray();
+
+        var remove = Child<ClubRemoveConfirmationPopup>(popups, "ClubRemoveConfirmationPopup", false);
+        Label(remove.gameObject, "messageText", "Type the club's ID to delete it");
+        Tap(remove.gameObject, "closeButton", remove.Hide);
+    }
+
+    // The club's statistics on the management screen: the dates, the game type, the totals and the chart.
+    private static void ManageStatistic(ManageClub manage, GameObject prefabs)
+    {
+        var statistic = Child<ManageClubMainContent>(manage.gameObject, "statistic", false);
+        EngineHost.Set(manage, "statistic", statistic.gameObject);
+        statistic.manageClub = manage;
+        var popup = Child<ManageChartValuePopup>(prefabs, "chartValuePopup");
+        popup.text = Child<Text>(popup.gameObject, "text");
+        var chart = Child<AwesomeCharts.LineChart>(statistic.gameObject, "chart");
+        EngineHost.Set(chart, "valuePopupPrefab", popup);
+        EngineHost.Set(statistic, "chart", chart);
+        var gameType = Child<Dropdown>(statistic.gameObject, "gameTypeDropdown");
+        gameType.options = new[] { " All games", " HighLow", " Long backgammon", " Нарды короткие" }.Select(o => new Dropdown.OptionData(o)).ToList();
+        EngineHost.Set(statistic, "gameTypeDropdown", gameType);
+        var tabs = Child<Dropdown>(statistic.gameObject, "chartDropdown");
+        tabs.options = new[] { "Games and wins", "Rake" }.Select(o => new Dropdown.OptionData(o)).ToList();
+        EngineHost.Set(statistic, "dropdownController", tabs.gameObject.AddComponent<DropdownController>());
+        EngineHost.Set(statistic, "gamesLegend", Label(statistic.gameObject, "gamesLegend", "games / wins").gameObject);
+        EngineHost.Set(statistic, "rakeLegend", Label(statistic.gameObject, "rakeLegend", "rake").gameObject);
+        EngineHost.Set(statistic, "loadingIndicator", Label(statistic.gameObject, "loadingIndicator", "Loading...", false).gameObject);
+        EngineHost.Set(statistic, "noDataText", Label(statistic.gameObject, "noDataText", "No data", false).gameObject);
+    }
+
+    private static Badge UnreadBadge(GameObject parent)
+    {
+        var badge = Child<Badge>(parent, "unreadBadge");
+        EngineHost.Set(badge, "text", Child<Text>(badge.gameObject, "count"));
+        EngineHost.Set(badge, "icon", Label(badge.gameObject, "icon", "new").gameObject);
+        return badge;
     }
 
     // A filter's buttons that step the cube and the points ranges.

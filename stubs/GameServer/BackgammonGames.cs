@@ -357,6 +357,7 @@ public class BackgammonGames : GameTables
         float rate = match ? g.startRate : g.startRate * g.rateFactor;
         float loss = match ? g.startRate : rate * lossFactor;
         state.Pay(UserOf(game, loser), UserOf(game, winner), game.Currency, loss, loss - g.commission * (rate + loss));
+        state.Played(game, UserOf(game, winner), UserOf(game, loser), loss, loss - g.commission * (rate + loss));
         foreach (var p in g.participants)
             p.balance = game.Participants.Find(x => x.User.Id == p.user_id).User.Money(game.Currency);
         g.status = 1;

@@ -8,7 +8,7 @@ public record GoodsItem(long product_type, long product_id, int product_count, s
 
 /// <summary>The operator's data file: its clubs, and the starting money of some phones.</summary>
 public record DataFile(List<ClubData> clubs, List<UserData> users);
-public record ClubData(long club_id, string name, string info, int percent, bool subclub, List<string> agent_phones);
+public record ClubData(long club_id, string name, string info, int percent, bool subclub, List<string> agent_phones, long master_id);
 public record UserData(string phone, float gold, float diamonds, List<object> subscriptions);
 
 public class User
@@ -39,9 +39,12 @@ public class Club
     public string Hash, Name, Info;
     public int Percent;
     public bool Subclub;
+    /// <summary>The club this one is a sub-club of, 0 for none.</summary>
+    public long MasterId;
     public Dictionary<long, ClubMember> Members = new();
     /// <summary>The phones whose users are the club's agents from their sign-up on.</summary>
     public List<string> AgentPhones = new();
+    public List<ClubMessage> Messages = new();
 }
 
 /// <summary>Relation is "creator", "agent" or "user".</summary>
@@ -78,7 +81,7 @@ public class Participant
     public float Balance;
 }
 
-public class ServerState
+public partial class ServerState
 {
     public const float DailyGold = 100;
     public const float ClubPriceDiamonds = 100000;
@@ -96,7 +99,7 @@ public class ServerState
     public ServerState(DataFile data)
     {
         startMoney = data.users.ToDictionary(u => u.phone);
-        clubs = data.clubs.Select(c => new Club { Id = c.club_id, Name = c.name, Info = c.info, Percent = c.percent, Subclub = c.subclub, AgentPhones = c.agent_phones ?? new(), Hash = NewHash() }).ToList();
+        clubs = data.clubs.Select(c => new Club { Id = c.club_id, Name = c.name, Info = c.info, Percent = c.percent, Subclub = c.subclub, AgentPhones = c.agent_phones ?? new(), MasterId = c.master_id, Hash = NewHash() }).ToList();
     }
 
     static string NewHash() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
