@@ -159,7 +159,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                             time = time.AddSeconds(Convert.ToDouble(model.ts_end) / 1000);
                             // A zero change counts as a win. Currency code 1 maps to Diamond, and
                             // any other code to Gold.
-                            gamesData.Add(new GameHistoryData(GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, initiatorOpponentId.ToString(), initiatorBalanceChange >= 0, Math.Abs(initiatorBalanceChange).Amount(2), model.currency == 1 ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
+                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, initiatorOpponentId.ToString(), initiatorBalanceChange >= 0, Math.Abs(initiatorBalanceChange).Amount(2), model.currency == 1 ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
                         }
                     }
 
@@ -225,7 +225,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
         Debug.Log("Click on item with game type: " + item.gameType);
         Debug.Log(item.email_confirmed);
         // Ralvevex games open their round transactions; all other games open their move list.
-        if (item.gameType == GameType.Ralvevex)
+        if (item.gameType == (int)GameType.Ralvevex)
         {
             GetComponentInParent<MovesHistoryController>().OpenTransactionList(item);
             return;

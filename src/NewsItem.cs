@@ -36,7 +36,7 @@ public class NewsItem : EnhancedScrollerCellView
 
     public void SetAvatar(string path)
     {
-        avatarLoader.avatarPath = path;
+        avatarLoader.LoadAvatar(path);
     }
 
     private void ShowSingleNews()

@@ -14,7 +14,7 @@ public class PrivacyPolicyButton : MonoBehaviour
 
     private void Click()
     {
-        if (LocalizationManager.language == SystemLanguage.Russian)
+        if (LocalizationManager.language == Languages.Russian)
             Application.OpenURL("https://policy-host.example/PrivacyPolicy.pdf");
         else
             Application.OpenURL("https://policy-host.example/PrivacyPolicyEng.pdf");

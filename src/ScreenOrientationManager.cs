@@ -9,4 +9,12 @@ public static class ScreenOrientationManager
     {
         Screen.orientation = ScreenOrientation.LandscapeLeft;
     }
+
+    /// <summary>
+    /// The menu is used upright.
+    /// </summary>
+    public static void SetPortraitOrientation()
+    {
+        Screen.orientation = ScreenOrientation.Portrait;
+    }
 }

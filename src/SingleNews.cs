@@ -65,7 +65,7 @@ public class SingleNews : MonoBehaviour
                 {
                     Subject = dataSetServerResponse.content[0].news_head;
                     Message = dataSetServerResponse.content[0].news_text;
-                    avatarLoader.avatarPath = dataSetServerResponse.content[0].news_picture;
+                    avatarLoader.LoadAvatar(dataSetServerResponse.content[0].news_picture);
                 }
 
                 avatarLoader.LoadAvatar(avatarLoader.avatarPath);

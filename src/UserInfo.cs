@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The signed-in player's credentials. The hash is kept in PlayerPrefs "user_hash"; the broker
@@ -15,4 +16,35 @@ public class UserInfo : MonoBehaviour
     public static string RabbitLogin;
     public static string RabbitPassword;
     public static string SelfQueue;
+    public static string buildVersion = "1";
+
+    // The user's name and avatar as the menu shows them, filled from the user's data.
+    public Text nameText;
+    public AvatarLoader avatarLoader;
+
+    public string Name
+    {
+        get { return nameText.text; }
+        set { nameText.text = value; }
+    }
+
+    private void OnEnable()
+    {
+        SingletonBehaviour<UserDataManager>.Instance.userDataUpdated += FillInfo;
+        FillInfo();
+    }
+
+    private void OnDisable()
+    {
+        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        {
+            SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= FillInfo;
+        }
+    }
+
+    private void FillInfo()
+    {
+        Name = SingletonBehaviour<UserDataManager>.Instance.userName;
+        avatarLoader.LoadAvatar(SingletonBehaviour<UserDataManager>.Instance.avatar);
+    }
 }

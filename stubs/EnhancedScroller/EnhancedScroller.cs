@@ -1,8 +1,10 @@
 // Stand-in for the EnhancedScroller asset (EnhancedUI.EnhancedScroller): a scroller that asks its
 // delegate for every cell and keeps them all as children of its object, in order; nothing is
-// scrolled or recycled.
+// recycled. A slider on its object is its scroll bar: a slide to 1 scrolls to the end.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace EnhancedUI.EnhancedScroller
 {
@@ -19,19 +21,52 @@ namespace EnhancedUI.EnhancedScroller
         public int cellIndex;
     }
 
-    public class EnhancedScroller : MonoBehaviour
+    public delegate void ScrollerScrollingChangedDelegate(EnhancedScroller scroller, bool scrolling);
+
+    public class EnhancedScroller : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         public IEnhancedScrollerDelegate Delegate { get; set; }
+        public ScrollerScrollingChangedDelegate scrollerScrollingChanged;
 
-        private readonly List<EnhancedScrollerCellView> cellViews = new List<EnhancedScrollerCellView>();
+        // Every cell is shown, so the last one is always in view.
+        public int EndDataIndex { get { return cellViews.Count - 1; } }
 
-        public void ReloadData()
+        public float NormalizedScrollPosition
+        {
+            get { var bar = GetComponent<Slider>(); return bar == null ? 0 : bar.value; }
+        }
+
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            scrollerScrollingChanged?.Invoke(this, true);
+        }
+
+        public void OnPointerUp(PointerEventData eventData)
+        {
+            scrollerScrollingChanged?.Invoke(this, false);
+        }
+
+        public void ReloadData(float scrollPositionFactor)
+        {
+            ReloadData();
+            var bar = GetComponent<Slider>();
+            if (bar != null) bar.value = scrollPositionFactor;
+        }
+
+        public void ClearAll()
         {
             foreach (var cellView in cellViews)
             {
                 Destroy(cellView.gameObject);
             }
             cellViews.Clear();
+        }
+
+        private readonly List<EnhancedScrollerCellView> cellViews = new List<EnhancedScrollerCellView>();
+
+        public void ReloadData()
+        {
+            ClearAll();
             if (Delegate == null)
             {
                 return;

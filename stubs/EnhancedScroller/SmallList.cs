@@ -23,6 +23,11 @@ namespace EnhancedUI
             items.Add(item);
         }
 
+        public void Insert(T item, int index)
+        {
+            items.Insert(index, item);
+        }
+
         public void Clear()
         {
             items.Clear();
