@@ -22,6 +22,13 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
     private Dropdown gameTypeDropdown;
 
     string club_hash = "";
+    // The game type of each option, kept when an option is removed.
+    List<int> optionGameTypes;
+
+    int SelectedGameType
+    {
+        get { return optionGameTypes[gameTypeDropdown.value]; }
+    }
 
     protected override void Start()
     {
@@ -33,6 +40,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
         // If the user's game types lack 3, the option whose text matches exactly, including the
         // leading space, is removed from the dropdown.
         var gameTypes = SingletonBehaviour<UserDataManager>.Instance.game_types.ToList();
+        optionGameTypes = Enumerable.Range(0, gameTypeDropdown.options.Count).ToList();
         if (!gameTypes.Contains(3))
         {
             for (int i = 0; i < gameTypeDropdown.options.Count; i++)
@@ -40,6 +48,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                 if (gameTypeDropdown.options[i].text == " Нарды короткие")
                 {
                     gameTypeDropdown.options.RemoveAt(i);
+                    optionGameTypes.RemoveAt(i);
                 }
             }
         }
@@ -98,9 +107,9 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
             GamesServerResponse historyFromServer = JsonUtility.FromJson<GamesServerResponse>(response);
             foreach (HistoryModel model in historyFromServer.content)
             {
-                // Dropdown value 0 keeps every game type; any other value must equal
+                // The option of game type 0 keeps every game type; any other must equal
                 // model.game_type.
-                if (gameTypeDropdown.value == 0 || model.game_type == gameTypeDropdown.value)
+                if (SelectedGameType == 0 || model.game_type == SelectedGameType)
                 {
                     string match_score = "";
                     if (!string.IsNullOrEmpty(model.match_score))
@@ -125,7 +134,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                 historyFromServer = JsonUtility.FromJson<GamesServerResponse>(response1);
                 foreach (HistoryModel model in historyFromServer.content)
                 {
-                    if (gameTypeDropdown.value == 0 || model.game_type == gameTypeDropdown.value)
+                    if (SelectedGameType == 0 || model.game_type == SelectedGameType)
                     {
                         DateTime time = new DateTime(1970, 1, 1, 0, 0, 0);
                         time = time.AddSeconds(Convert.ToDouble(model.ts_end) / 1000);
@@ -133,9 +142,9 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                     }
                 }
 
-                // With value 1 the results of both earlier services are dropped, and only the
+                // With game type 1 the results of both earlier services are dropped, and only the
                 // Ralvevex games added below remain.
-                if(gameTypeDropdown.value == 1)
+                if(SelectedGameType == 1)
                 {
                     gamesData.Clear();
                 }
@@ -144,8 +153,8 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                 {
                     Debug.Log(response2);
                     loadingIndicator.SetActive(false);
-                    // Ralvevex games are added only for dropdown values 0 and 1.
-                    if (gameTypeDropdown.value == 0 || gameTypeDropdown.value == 1)
+                    // Ralvevex games are added only for the options of game types 0 and 1.
+                    if (SelectedGameType == 0 || SelectedGameType == 1)
                     {
                         long userId = SingletonBehaviour<UserDataManager>.Instance.id;
                         RalvevexGamesServerResponse ralvevexHistoryFromServer = JsonUtility.FromJson<RalvevexGamesServerResponse>(response2);

@@ -15,6 +15,16 @@ public class MainBottomMenuScreen : ScreenComponent
         ShowScreen(ScreensController.GetScreen<ClubsScreenController>());
     }
 
+    public void ShowNews()
+    {
+        ShowScreen(ScreensController.GetScreen<NewsScreenController>());
+    }
+
+    public void ShowProfile()
+    {
+        ShowScreen(ScreensController.GetScreen<ProfileScreen>());
+    }
+
     /// <summary>
     /// Hides the screen shown before and shows this one; null only hides. Showing the clubs screen
     /// again steps back inside it.

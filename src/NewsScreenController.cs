@@ -20,6 +20,15 @@ public class NewsScreenController : ScreenComponent
         singleNewsObject.SetActive(true);
     }
 
+    /// <summary>
+    /// Opening the screen shows the list, from its first page.
+    /// </summary>
+    public override void Show()
+    {
+        base.Show();
+        ShowNewsList();
+    }
+
     public void ShowNewsList()
     {
         newsListObject.SetActive(true);

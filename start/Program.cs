@@ -28,7 +28,7 @@ public static class Program
             commands.CompleteAdding();
         }) { IsBackground = true }.Start();
 
-        Console.WriteLine("Started. Commands: screen, tap PATH, type PATH TEXT, slide PATH VALUE, key NAME, wait SECONDS, quit");
+        Console.WriteLine("Started. Commands: screen, tap PATH, type PATH TEXT, slide PATH VALUE, choose PATH OPTION, key NAME, wait SECONDS, pick FILE, quit");
         while (!EngineHost.QuitRequested)
         {
             EngineHost.Frame();

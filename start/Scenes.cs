@@ -109,7 +109,7 @@ public static class Scenes
         registration.acceptCodeButton = Child<Button>(registration.smsInput, "acceptCodeButton");
 
         Child<SetLoginTimeScreen>(canvas, "SetLoginTimeScreen", false);
-        Child<TopPanelScreen>(canvas, "TopPanelScreen", false);
+        var topPanel = Child<TopPanelScreen>(canvas, "TopPanelScreen", false);
         var bottomMenu = Child<MainBottomMenuScreen>(canvas, "MainBottomMenuScreen", false);
         Child<Button>(bottomMenu.gameObject, "storeButton").onClick.AddListener(bottomMenu.ShowStore);
         Tap(bottomMenu.gameObject, "clubsButton", bottomMenu.ShowClubs);
@@ -124,6 +124,7 @@ public static class Scenes
         Child<Text>(connectionError.gameObject, "messageText").gameObject.AddComponent<TextLocalization>().stringName = "InternetConnectionError";
         Child<TournamentPrizePopupController>(popups, "TournamentPrizePopupController", false);
         Clubs(canvas, popups);
+        MenuScreens(canvas, popups, topPanel, bottomMenu, store);
     }
 
     // A backgammon game, short (game type 3) or long (2): its controller and handlers, the board with its
@@ -666,5 +667,123 @@ public static class Scenes
         slider.value = 3;
         EngineHost.Set(points, "slider", slider);
         return points;
+    }
+
+    // The menu's other screens: the top panel's user, news, the profile with its options and e-mail
+    // popup, the store's info panels, and the club's game history.
+    private static void MenuScreens(GameObject canvas, GameObject popups, TopPanelScreen topPanel, MainBottomMenuScreen bottomMenu, Store store)
+    {
+        var prefabs = Child(canvas, "MenuPrefabs", false);
+        var userInfo = Child<UserInfo>(topPanel.gameObject, "userInfo");
+        userInfo.avatarLoader = Child<AvatarLoader>(userInfo.gameObject, "avatar");
+        topPanel.gameObject.AddComponent<MainMenuTopPanel>();
+        Localized(Tap(bottomMenu.gameObject, "newsButton", bottomMenu.ShowNews), "Menu.News");
+        Localized(Tap(bottomMenu.gameObject, "profileButton", bottomMenu.ShowProfile), "Menu.Profile");
+        foreach (var button in bottomMenu.GetComponentsInChildren<Button>(true).Where(b => b.name is "clubsButton" or "storeButton"))
+        {
+            Localized(button, button.name == "clubsButton" ? "Menu.Clubs" : "Menu.Store");
+        }
+        EngineHost.Set(store, "infoTimeBank", Label(Child(store.gameObject, "infoTimeBank"), "label", "time bank info").transform.parent.gameObject);
+        EngineHost.Set(store, "infoRnd", Label(Child(store.gameObject, "infoRnd", false), "label", "random input info").transform.parent.gameObject);
+        foreach (Transform tab in store.GetComponentInChildren<TabsController>().transform)
+        {
+            Label(tab.gameObject, "label", tab.name);
+        }
+
+        // News: pages of five, each row a header, a text and a picture; the scroller's slider is its scroll bar.
+        var news = Child<NewsScreenController>(canvas, "NewsScreen", false);
+        var list = Child<NewsList>(news.gameObject, "newsList");
+        list.count = 5;
+        list.scroller = Child<EnhancedUI.EnhancedScroller.EnhancedScroller>(list.gameObject, "scroller");
+        list.scroller.gameObject.AddComponent<Slider>();
+        list.loadingIndicator = Label(list.gameObject, "loadingIndicator", "Loading...", false).gameObject;
+        var item = Prefab<NewsItem>(prefabs, "newsItem", "avatarLoader");
+        EngineHost.Set(item, "button", item.GetComponent<Button>());
+        list.cellViewPrefab = item;
+        var single = Child<SingleNews>(news.gameObject, "singleNews", false);
+        single.newsScreenController = news;
+        single.avatarLoader = Child<AvatarLoader>(single.gameObject, "picture");
+        EngineHost.Set(news, "newsListObject", list.gameObject);
+        EngineHost.Set(news, "singleNewsObject", single.gameObject);
+
+        // The profile, its options and the e-mail confirmation.
+        var profile = Child<ProfileScreen>(canvas, "ProfileScreen", false);
+        var fullRegistration = Child<Button>(profile.gameObject, "fullRegistraionButton", false);
+        EngineHost.Set(profile, "fullRegistraionButton", fullRegistration);
+        EngineHost.Set(profile.gameObject.AddComponent<ProfileScreenLayout>(), "fullRegistraionButton", fullRegistration.gameObject);
+        Child<NameInputField>(profile.gameObject, "name");
+        Tap(profile.gameObject, "optionsButton", profile.ShowOptions);
+        Child<Button>(profile.gameObject, "privacyPolicyButton").gameObject.AddComponent<PrivacyPolicyButton>();
+        Child<TextureLoader>(profile.gameObject, "textureLoader");
+        Child<EmailConfirmationPopup>(popups, "EmailConfirmationPopup", false);
+        var options = Child<OptionsScreen>(canvas, "OptionsScreen", false);
+        var language = Child<Dropdown>(options.gameObject, "languageDropdown");
+        language.options.Add(new Dropdown.OptionData("Русский"));
+        language.options.Add(new Dropdown.OptionData("English"));
+        language.gameObject.AddComponent<DropdownLocalization>().stringNames = new[] { "Languages.Russian", "Languages.English" };
+        EngineHost.Set(options, "languageDropdown", language);
+
+        History(UnityEngine.Object.FindObjectOfType<ClubController>(true), prefabs);
+    }
+
+    // A button's label, in the chosen language.
+    private static void Localized(Button button, string key)
+    {
+        Child<Text>(button.gameObject, "label").gameObject.AddComponent<TextLocalization>().stringName = key;
+    }
+
+    // The club's game history: the games list with its currency tabs and game-type dropdown, a game's
+    // moves and a HighLow game's rounds.
+    private static void History(ClubController club, GameObject prefabs)
+    {
+        Localized(Tap(club.gameObject, "historyButton", () => club.ShowInClubScreen("History")), "Menu.History");
+        var history = Child<MovesHistoryController>(club.gameObject, "History", false);
+        club.inClubScreens = club.inClubScreens.Append(history.gameObject).ToArray();
+
+        var games = Child<GamesHistoryController>(history.gameObject, "gamesHistory");
+        EngineHost.Set(games, "tabsController", Tabs(games.gameObject, "goldTab", "diamondsTab"));
+        var dropdown = Child<Dropdown>(games.gameObject, "gameTypeDropdown");
+        foreach (var option in new[] { " Все игры", " Ралвевекс", " Нарды длинные", " Нарды короткие" })
+        {
+            dropdown.options.Add(new Dropdown.OptionData(option));
+        }
+        dropdown.onValueChanged.AddListener(value => games.OnDropdownValueChanged());
+        EngineHost.Set(games, "gameTypeDropdown", dropdown);
+        games.cellViewPrefab = Prefab<GamesHistoryItem>(prefabs, "historyGame");
+        Icon(games.cellViewPrefab, "goldImage", "gold");
+        Icon(games.cellViewPrefab, "diamondImage", "diamonds");
+        HistoryList(games.gameObject, out games.scroller, out games.loadingIndicator, out games.textNoHistory, "No games");
+
+        var moves = Child<MovesList>(history.gameObject, "movesList", false);
+        EngineHost.Set(moves, "cellViewPrefab", Prefab<MoveItem>(prefabs, "move"));
+        EngineHost.Set(moves, "sendLogButton", Child<Button>(moves.gameObject, "sendLogButton").gameObject);
+        EngineHost.Set(moves, "movesHistoryController", history);
+        HistoryPanel(moves, "noMovesText");
+
+        var rounds = Child<RalvevexTransactionList>(history.gameObject, "transactionList", false);
+        EngineHost.Set(rounds, "cellViewPrefab", Prefab<RalvevexTransactionItem>(prefabs, "round"));
+        HistoryPanel(rounds, "noMovesText");
+
+        EngineHost.Set(history, "gamesList", games);
+        EngineHost.Set(history, "movesList", moves);
+        EngineHost.Set(history, "transactionList", rounds);
+    }
+
+    private static void HistoryList(GameObject parent, out EnhancedUI.EnhancedScroller.EnhancedScroller scroller, out GameObject loading, out GameObject empty, string emptyText)
+    {
+        scroller = Child<EnhancedUI.EnhancedScroller.EnhancedScroller>(parent, "scroller");
+        loading = Label(parent, "loadingIndicator", "Loading...", false).gameObject;
+        empty = Label(parent, "textNoHistory", emptyText, false).gameObject;
+    }
+
+    // A game's moves or rounds: the list, its currency icons and its empty text.
+    private static void HistoryPanel(Component panel, string emptyField)
+    {
+        HistoryList(panel.gameObject, out var scroller, out var loading, out var empty, "No moves");
+        EngineHost.Set(panel, "scroller", scroller);
+        EngineHost.Set(panel, "loadingIndicator", loading);
+        EngineHost.Set(panel, emptyField, empty);
+        Icon(panel, "goldImage", "gold");
+        Icon(panel, "diamondImage", "diamonds");
     }
 }

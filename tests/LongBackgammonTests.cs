@@ -108,7 +108,7 @@ public class LongBackgammonTests
     /// <summary>
     /// The player gives up the game it plays against the bot.
     /// </summary>
-    private static void GiveUp(Bot bot, string phone)
+    internal static void GiveUp(Bot bot, string phone)
     {
         CreateAndLetJoin(phone, bot);
         Confirm();

@@ -14,6 +14,10 @@ public class BackgammonTable : GameTable
 {
     public BackgammonGame G;
     public List<(BackgammonBoardData board, int dice)> Undo = new();
+    /// <summary>For the history: the turn's dice and moves (one entry a move, as undo takes them back), and a match's game scores.</summary>
+    public int TurnDice;
+    public List<string> TurnMoves = new();
+    public List<string> Scores = new();
 
     public bool Long => G is LongBackgammonGame;
 
@@ -194,6 +198,7 @@ public class BackgammonGames : GameTables
             g.firstPlayerIsMoving = d[0] > d[1];
         }
         g.diceNumbers = d[0] == d[1] ? d[0] * 1111 : d[0] * 10 + d[1];
+        game.Table.TurnDice = d[0] * 10 + d[1];
         if (g is LongBackgammonGame lg)
         {
             // A player's first roll of double three, four or six may take two chips off the head.
@@ -273,6 +278,7 @@ public class BackgammonGames : GameTables
             }
         }
         g.diceNumbers = dice.Count == 0 ? 0 : int.Parse(string.Concat(dice));
+        t.TurnMoves.Add(string.Join(" ", steps.Select(s => (s.startCell is >= 0 and < 24 ? (s.startCell + 1).ToString() : "bar") + "/" + (s.endCell is >= 0 and < 24 ? (s.endCell + 1).ToString() : "off"))));
         if (b.chipsData.All(c => c.chipColor != color || c.cellIndex == -1))
         {
             t.Undo.Clear();
@@ -305,8 +311,21 @@ public class BackgammonGames : GameTables
         _ => reason
     };
 
+    /// <summary>The turn's line in the game's moves: its dice and the mover's moves.</summary>
+    static void LogTurn(Game game)
+    {
+        var t = game.Table;
+        if (t.TurnDice == 0)
+            return;
+        string moves = string.Join(" ", t.TurnMoves);
+        History.Move(game, t.TurnDice, t.G.firstPlayerIsMoving ? moves : "", t.G.firstPlayerIsMoving ? "" : moves);
+        t.TurnDice = 0;
+        t.TurnMoves.Clear();
+    }
+
     void EndTurn(Game game)
     {
+        LogTurn(game);
         var g = game.Table.G;
         var mover = Gamer(g, g.firstPlayerIsMoving);
         long now = Now;
@@ -328,6 +347,7 @@ public class BackgammonGames : GameTables
     /// <summary>Ends the game (or a game of a match) for the winner; money moves when a single game or the match ends.</summary>
     void EndGame(Game game, bool firstWins, int reason, int lossFactor, bool wholeMatch = false)
     {
+        LogTurn(game);
         var t = game.Table;
         var g = t.G;
         var winner = Gamer(g, firstWins);
@@ -346,6 +366,8 @@ public class BackgammonGames : GameTables
             winner.winPoints += g.matchData.winPoints;
             g.matchData.firstPlayerPoints = Gamer(g, true).winPoints;
             g.matchData.secondPlayerPoints = Gamer(g, false).winPoints;
+            History.Move(game, 0, g.matchData.firstPlayerPoints.ToString(), g.matchData.secondPlayerPoints.ToString());
+            t.Scores.Add(g.matchData.firstPlayerPoints + ":" + g.matchData.secondPlayerPoints);
             if (winner.winPoints < g.matchData.maxPoints)
             {
                 g.gameState = "MatchGameEnded";
@@ -356,7 +378,9 @@ public class BackgammonGames : GameTables
         }
         float rate = match ? g.startRate : g.startRate * g.rateFactor;
         float loss = match ? g.startRate : rate * lossFactor;
-        state.Pay(UserOf(game, loser), UserOf(game, winner), game.Currency, loss, loss - g.commission * (rate + loss));
+        float gain = loss - g.commission * (rate + loss);
+        state.Pay(UserOf(game, loser), UserOf(game, winner), game.Currency, loss, gain);
+        History.Ended(game, firstWins ? gain : -loss, firstWins ? -loss : gain, firstWins, g.endGameReason, t.Scores);
         foreach (var p in g.participants)
             p.balance = game.Participants.Find(x => x.User.Id == p.user_id).User.Money(game.Currency);
         g.status = 1;
@@ -514,6 +538,7 @@ public class BackgammonGames : GameTables
                         (var board, g.diceNumbers) = t.Undo[^1];
                         t.Board = board;
                         t.Undo.RemoveAt(t.Undo.Count - 1);
+                        t.TurnMoves.RemoveAt(t.TurnMoves.Count - 1);
                         Snapshot(game);
                     }
                     break;

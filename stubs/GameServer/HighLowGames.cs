@@ -151,6 +151,9 @@ public class HighLowGames : GameTables
             g.secondPlayerAmount += moverChange;
             g.firstPlayerAmount += opponentChange;
         }
+        var r = g.gameRngData;
+        History.Round(game, new RoundRow(g.highSelected, r.rng_string_ini_user_1, r.rng_string_join_user_1, r.rng_string_ini_user_2, r.rng_string_join_user_2, "",
+            r.rng_result_1, r.rng_result_2, g.firstPlayerIsMoving, g.firstPlayerIsMoving ? moverChange : opponentChange, g.firstPlayerIsMoving ? opponentChange : moverChange));
         bool last = g.currentMoveIndex + 1 >= g.numberOfMoves;
         // A player left with less than 1 cannot bet: it is asked to top up.
         g.gameState = !last && g.firstPlayerAmount < 1 ? "InitiatorReplenishment" : !last && g.secondPlayerAmount < 1 ? "JoinReplenishment" : "Result";
@@ -200,6 +203,8 @@ public class HighLowGames : GameTables
             game.HighLow.Away.Add(p.user_id);
         g.status = reason == 0 ? 2 : 1;
         g.endGameReason = reason;
+        if (reason != 0)
+            History.Ended(game, first, second, first > second, reason);
         g.gameState = "GameEnded";
         Snapshot(game);
         Snapshot(game, AMQPMessagesCodes.END_GAME);

@@ -6,8 +6,8 @@ namespace GameServer;
 
 public record GoodsItem(long product_type, long product_id, int product_count, string product_expiry_date);
 
-/// <summary>The operator's data file: its clubs, and the starting money of some phones.</summary>
-public record DataFile(List<ClubData> clubs, List<UserData> users);
+/// <summary>The operator's data file: its clubs, the starting money of some phones, and the news.</summary>
+public record DataFile(List<ClubData> clubs, List<UserData> users, List<NewsData> news);
 public record ClubData(long club_id, string name, string info, int percent, bool subclub, List<string> agent_phones);
 public record UserData(string phone, float gold, float diamonds, List<object> subscriptions);
 
