@@ -711,6 +711,12 @@ public static class Scenes
         var fullRegistration = Child<Button>(profile.gameObject, "fullRegistraionButton", false);
         EngineHost.Set(profile, "fullRegistraionButton", fullRegistration);
         EngineHost.Set(profile.gameObject.AddComponent<ProfileScreenLayout>(), "fullRegistraionButton", fullRegistration.gameObject);
+        foreach (var (container, field) in new[] { ("numberTextContainer", "numberText"), ("emailContainer", "emailText"), ("timeBank", "timeBankCount") })
+        {
+            var panel = Child(profile.gameObject, container);
+            EngineHost.Set(profile, container, panel);
+            EngineHost.Set(profile, field, Child<Text>(panel, field));
+        }
         Child<NameInputField>(profile.gameObject, "name");
         Tap(profile.gameObject, "optionsButton", profile.ShowOptions);
         Child<Button>(profile.gameObject, "privacyPolicyButton").gameObject.AddComponent<PrivacyPolicyButton>();
