@@ -3,40 +3,48 @@ using EnhancedUI.EnhancedScroller;
 using UnityEngine;
 
 /// <summary>
-/// Base of the history lists: the scroller and its row prefab, the loading and empty-list marks,
-/// and the dates asked for (the last seven days), loaded each time the list is shown.
+/// Base of the history lists: the scroller and its cell prefab, the loading indicator, the no-history
+/// text and the date range of the request (the last week). Each showing of the list loads it again.
 /// </summary>
 public class HistoryController : MonoBehaviour
 {
-    [SerializeField]
-    protected EnhancedScroller scroller;
-    [SerializeField]
-    protected EnhancedScrollerCellView cellViewPrefab;
-    [SerializeField]
-    protected GameObject loadingIndicator;
-    [SerializeField]
-    protected GameObject textNoHistory;
+    public EnhancedScroller scroller;
+    public EnhancedScrollerCellView cellViewPrefab;
+    public GameObject loadingIndicator;
+    public GameObject textNoHistory;
+    public GameObject topPanel;
 
     protected NetworkHelper networkHelper = new NetworkHelper();
     protected string user_hash;
-    protected DateTime fromDate = DateTime.Now.AddDays(-7);
-    protected DateTime toDate = DateTime.Now;
+    protected DateTime fromDate;
+    protected DateTime toDate;
+    private bool started;
 
     protected virtual void Start()
     {
+        started = true;
+        GetHistory();
     }
 
-    protected virtual void OnEnable()
+    private void OnEnable()
     {
-        GetHistory();
+        if (started)
+        {
+            GetHistory();
+        }
     }
 
     public virtual void CleanHistory()
     {
     }
 
+    /// <summary>
+    /// Shows the loader and clears the old rows; the subclass then asks the server.
+    /// </summary>
     protected virtual void GetHistory()
     {
+        toDate = DateTime.Now;
+        fromDate = toDate.AddDays(-7);
         loadingIndicator.SetActive(true);
         textNoHistory.SetActive(false);
         CleanHistory();
