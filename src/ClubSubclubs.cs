@@ -112,6 +112,7 @@ public class ClubSubclubs : MonoBehaviour
         popup.Show(controller.club_hash, item.ClubId, controller.Amount, item.ClubAmount);
     }
 
+    [Serializable]
     private class SubclubsResponse : ServerResponse
     {
         public ClubModel[] content;

@@ -619,7 +619,7 @@ public static class Scenes
         list.scroller = Child<EnhancedUI.EnhancedScroller.EnhancedScroller>(list.gameObject, "messages");
         var item = Prefab<MessagesListItem>(prefabs, "messageItem", "avatarLoader");
         EngineHost.Set(item, "button", item.GetComponent<Button>());
-        Label(item.gameObject, "unreadMark", "unread");
+        EngineHost.Set(item, "unreadMark", Label(item.gameObject, "unreadMark", "unread").gameObject);
         list.cellViewPrefab = item;
         list.textNoHistory = Label(list.gameObject, "textNoHistory", "No messages", false).gameObject;
         list.loadingIndicator = Label(list.gameObject, "loadingIndicator", "Loading...", false).gameObject;
@@ -689,6 +689,7 @@ public static class Scenes
         var gameType = Child<Dropdown>(statistic.gameObject, "gameTypeDropdown");
         gameType.options = new[] { " All games", " HighLow", " Long backgammon", " Нарды короткие" }.Select(o => new Dropdown.OptionData(o)).ToList();
         EngineHost.Set(statistic, "gameTypeDropdown", gameType);
+        gameType.onValueChanged.AddListener(value => statistic.LoadData());
         var tabs = Child<Dropdown>(statistic.gameObject, "chartDropdown");
         tabs.options = new[] { "Games and wins", "Rake" }.Select(o => new Dropdown.OptionData(o)).ToList();
         EngineHost.Set(statistic, "dropdownController", tabs.gameObject.AddComponent<DropdownController>());
@@ -702,7 +703,7 @@ public static class Scenes
     {
         var badge = Child<Badge>(parent, "unreadBadge");
         EngineHost.Set(badge, "text", Child<Text>(badge.gameObject, "count"));
-        EngineHost.Set(badge, "icon", Label(badge.gameObject, "icon", "new").gameObject);
+        EngineHost.Set(badge, "icon", Label(badge.gameObject, "icon", "new", false).gameObject);
         return badge;
     }
 

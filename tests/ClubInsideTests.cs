@@ -10,7 +10,21 @@ using Xunit;
 /// </summary>
 public class ClubInsideTests
 {
+    private static readonly System.Collections.Generic.Dictionary<string, string> hashes = new System.Collections.Generic.Dictionary<string, string>();
+
     private static string Text(string key) => LocalizationManager.LangDictionary[key];
+
+    /// <summary>
+    /// The phone's user, signed up once a run (a second sign-up would read the first SMS code).
+    /// </summary>
+    private static string User(string phone)
+    {
+        if (!hashes.TryGetValue(phone, out string hash))
+        {
+            hashes[phone] = hash = Game.SignUp(phone);
+        }
+        return hash;
+    }
 
     /// <summary>
     /// Opens the clubs screen (joining the clubs first) and enters the club of that name.
@@ -40,9 +54,11 @@ public class ClubInsideTests
         public new long content;
     }
 
+    /// <summary>
+    /// Fills the open message form and sends it.
+    /// </summary>
     private static void Write(string subject, string text)
     {
-        Game.Do("tap createMessageButton");
         Game.Do("type subjectInputField " + subject);
         Game.Do("type messageInputField " + text);
         Game.Do("tap MessageForm/sendButton");
@@ -55,7 +71,7 @@ public class ClubInsideTests
     [Fact]
     public void AnAgentWritesAMessageAMemberReadsItAndItStaysRead()
     {
-        Enter(Game.SignUp("+79000000004"), "River Club");
+        Enter(User("+79000000004"), "River Club");
         Game.Do("tap messagesButton");
         Assert.True(Game.Shows("MessagesList/textNoHistory"));
         Game.Do("tap createMessageButton");
@@ -67,11 +83,10 @@ public class ClubInsideTests
         Game.Do("tap MessageForm/sendButton");
         Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Different.EnterMessageText") + "\""));
         Game.Do("tap okButton");
-        Game.Do("tap MessageForm/closeButton");
         Write("Meeting", "Friday at eight");
         Assert.True(Game.Shows("messageItem(Clone)/subjectText \"Meeting\""));
 
-        string member = Game.SignUp("+79005552001");
+        string member = User("+79005552001");
         string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
         ClubsTests.Join(member, 103);
         Game.Start(folder, prepare: f => PlayerPrefs.SetString("user_hash", member));
@@ -99,7 +114,7 @@ public class ClubInsideTests
     [Fact]
     public void TheOwnerWritesToAgentsOnlyAndTheEditKeepsTheAudience()
     {
-        string owner = Game.SignUp("+79000000006");
+        string owner = User("+79000000006");
         long club = CreateClub(owner, "Owners Club");
         Enter(owner, "Owners Club");
         Game.Do("tap messagesButton");
@@ -108,6 +123,7 @@ public class ClubInsideTests
         Game.Do("tap audience/agentsToggles");
         Assert.True(Game.Shows("audience/allToggles [ ]"));
         Write("Agents", "Rates go up");
+        Assert.True(Game.Shows("messageItem(Clone)/subjectText \"Agents\""));
         Game.Do("tap messageItem(Clone)");
         Game.Do("tap editMessageButton");
         Assert.True(Game.Shows("audience/agentsToggles [x]"));
@@ -116,6 +132,13 @@ public class ClubInsideTests
         Game.Do("tap MessageForm/sendButton");
         Game.Do("tap confirmButton");
         Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("MessageModified") + "\""));
+        Game.Do("tap okButton");
+        Game.Do("tap createMessageButton");
+        Write("Second", "Unread first");
+        Assert.True(Game.Shows("messageItem(Clone)#1/subjectText \"Second\""));
+        Assert.Contains("messageItem(Clone)#1/unreadMark", EngineHost.Screen());
+        Assert.Contains("messageItem(Clone)#2/subjectText \"Agents\"", EngineHost.Screen());
+        Assert.DoesNotContain("messageItem(Clone)#2/unreadMark", EngineHost.Screen());
 
         using var http = new HttpClient();
         string clubs = Game.Post(http, "service/clubs/get_clubs", "{\"user_hash\":\"" + owner + "\"}");
@@ -124,17 +147,19 @@ public class ClubInsideTests
         Assert.Contains("\"message\":\"Rates go down\",\"only_agents\":true", messages);
 
         // A plain member neither sees a message for agents nor counts it.
-        string member = Game.SignUp("+79005552002");
+        string member = User("+79005552002");
         ClubsTests.Join(member, club);
-        Assert.Contains("\"content\":[]", Game.Post(http, "service/client/get_club_messages", "{\"user_hash\":\"" + member + "\",\"club_hash\":\"" + hash + "\"}"));
-        Assert.Contains("\"messages_ids\":[]", Game.Post(http, "service/clubs/get_clubs", "{\"user_hash\":\"" + member + "\"}"));
+        string seen = Game.Post(http, "service/client/get_club_messages", "{\"user_hash\":\"" + member + "\",\"club_hash\":\"" + hash + "\"}");
+        Assert.Contains("Unread first", seen);
+        Assert.DoesNotContain("Rates go down", seen);
+        Assert.Matches("\"messages_ids\":\\[\\d+\\]", Game.Post(http, "service/clubs/get_clubs", "{\"user_hash\":\"" + member + "\"}"));
     }
 
     [Fact]
     public void AClubListsItsSubclubsAndOpensOne()
     {
-        string subclubAgent = Game.SignUp("+79000000004");
-        Enter(Game.SignUp("+79000000002"), "Night Club");
+        string subclubAgent = User("+79000000004");
+        Enter(User("+79000000005"), "Night Club");
         Game.Do("tap subclubsButton");
         Assert.True(Game.Shows("subclubItem(Clone)/clubName \"River Club\""));
         string screen = EngineHost.Screen();
@@ -152,9 +177,9 @@ public class ClubInsideTests
     [Fact]
     public void OnlyTheCreatorDeletesTheClubAfterTypingItsId()
     {
-        string owner = Game.SignUp("+79000000007");
+        string owner = User("+79000000007");
         long club = CreateClub(owner, "Short Club");
-        Enter(Game.SignUp("+79000000002"), "Night Club");
+        Enter(User("+79000000005"), "Night Club");
         Game.Do("tap manageButton");
         Assert.True(Game.Shows("mainContent/statisticButton"));
         Assert.DoesNotContain("removeClubButton", EngineHost.Screen());
@@ -170,5 +195,108 @@ public class ClubInsideTests
         Assert.True(Game.Shows("ClubBottomButtons/createClubButton"));
         Assert.DoesNotContain("Short Club", EngineHost.Screen());
         Assert.DoesNotContain("panelClub", EngineHost.Screen());
+    }
+
+    private static long riverGame;
+    private static string riverWinner;
+
+    /// <summary>
+    /// Once a run: two members of the River Club (103) play a short backgammon game there, which the
+    /// joiner gives up; returns the winner's hash.
+    /// </summary>
+    private static string PlayInRiverClub()
+    {
+        if (riverGame == 0)
+        {
+            using var winner = new Bot("+79005552003");
+            using var loser = new Bot("+79005552004");
+            riverWinner = winner.Player.Hash;
+            ClubsTests.Join(winner.Player.Hash, 103);
+            ClubsTests.Join(loser.Player.Hash, 103);
+            riverGame = winner.Player.CreateBackgammon("incoming-sb", 10, 2, ",\"club_id\":103");
+            loser.Join(riverGame);
+            winner.Player.Send("incoming-sb", "\"action_id\":1012,\"game_id\":" + riverGame);
+            winner.Enter(riverGame);
+            winner.Player.WaitFor(1009);
+            loser.Send(1016, "");
+            while (!winner.Player.WaitFor(1009).Contains("GameEnded"))
+            {
+            }
+        }
+        return riverWinner;
+    }
+
+    [Fact]
+    public void TheOperationHistoryListsTheClubsGames()
+    {
+        string hash = PlayInRiverClub();
+        Enter(hash, "River Club");
+        Game.Do("tap operationHistoryButton");
+        Assert.True(Game.Shows("operationItem(Clone)/winningHistoryItem/headerText \"" + Text("Winning") + "\""), EngineHost.Screen());
+        string screen = EngineHost.Screen();
+        Assert.Contains("winningHistoryItem/detailsText \"game 3 #" + riverGame + "\"", screen);
+        Assert.Matches("winningHistoryItem/amountText \"\\+\\d", screen);
+        Assert.DoesNotContain("transferView", screen);
+    }
+
+    [Fact]
+    public void TheStatisticsShowTheClubsGamesAndTheirChart()
+    {
+        PlayInRiverClub();
+        Enter(User("+79000000004"), "River Club");
+        Game.Do("tap manageButton");
+        Game.Do("tap statisticButton");
+        Assert.True(Game.Shows("statistic/allGamesCount \"1 / 1\""), EngineHost.Screen());
+        string today = System.DateTime.UtcNow.ToString("dd/MM");
+        Assert.Contains("chart/content/XAxis \"" + today + "\"", EngineHost.Screen());
+        Game.Do("tap chart/content/data/line1/point");
+        Assert.True(Game.Shows("chartValuePopup(Clone)/text \"" + Text("Date") + ": " + System.DateTime.UtcNow.ToString("dd.MM.yyyy") + "\\n" + Text("TotalGames") + ": 1\\n" + Text("Clubs.Won") + ": 1\""));
+        Game.Do("pick chartDropdown 1");
+        Assert.True(Game.Shows("statistic/rakeLegend"));
+        Assert.Contains("chart/content/data/line0/point \"0\"", EngineHost.Screen());
+
+        Game.Do("pick gameTypeDropdown 1");
+        Assert.True(Game.Shows("statistic/noDataText"));
+        Assert.Contains("statistic/allGamesCount \"0 / 0\"", EngineHost.Screen());
+        Game.Do("pick gameTypeDropdown 3");
+        Game.Do("tap fromDateSelectButton");
+        Game.Do("tap DatePicker/dayUpButton");
+        Game.Do("tap DatePicker/yearUpButton");
+        Game.Do("tap DatePicker/okButton");
+        Assert.True(Game.Shows("statistic/noDataText"));
+    }
+
+    private static UnityEngine.UI.Text Child(Component owner, string parent, string name)
+    {
+        return System.Array.Find(owner.GetComponentsInChildren<UnityEngine.UI.Text>(true), t => t.name == name && t.transform.parent.name == parent);
+    }
+
+    [Fact]
+    public void EachOperationTypeShowsItsOwnSubView()
+    {
+        Game.Start();
+        var item = Object.FindObjectOfType<ClubOperationHistoryItem>(true);
+        string[] views = { "transferView", "commissionHistory", "commissionTournament", "masterclubCommission", "masterclubCommission", "commissionHistory", "commissionTournament",
+            "masterclubCommission", "masterclubCommission", "winningHistoryItem", "winningHistoryItem", "gameCompensation", "gameCompensation", "selfOperation", "selfOperation",
+            "tRegistrationHistory", "tRegistrationHistory", "tRebuyHistoryItem", "tRebuyHistoryItem", null };
+        for (int type = 0; type < views.Length; type++)
+        {
+            item.SetView(new ClubOperationHistoryData { operation_type = type, ts = "0", amount = 1 });
+            foreach (Transform view in item.transform)
+            {
+                Assert.True(view.gameObject.activeSelf == (view.name == views[type]), type + " " + view.name);
+            }
+        }
+        item.SetView(new ClubOperationHistoryData { operation_type = 9, ts = "0", amount = 1 });
+        Assert.Equal(Text("Winning"), Child(item, "winningHistoryItem", "headerText").text);
+        item.SetView(new ClubOperationHistoryData { operation_type = 10, ts = "0", amount = -1 });
+        Assert.Equal("Loss", Child(item, "winningHistoryItem", "headerText").text);
+
+        var transfer = item.GetComponentInChildren<TransferUIView>(true);
+        item.SetView(new ClubOperationHistoryData { operation_type = 0, ts = "86400000", amount = 5, initiator_id = 0 });
+        Assert.Equal((Text("Return2"), Text("Platform"), "", "+5", "02-01-1970\n00:00:00"), (transfer.headerText.text, transfer.NameText.text, transfer.idText.text, transfer.AmountText.text, transfer.DateTimeText.text));
+        item.SetView(new ClubOperationHistoryData { operation_type = 0, ts = "0", amount = -2.456f, initiator_id = 7, name = "Seven", referal_id = 8, referal_name = "Eight" });
+        Assert.Equal((Text("Issued"), "Seven", Text("TopMenu.ParticipantID") + 7, "-2.46"), (transfer.headerText.text, transfer.NameText.text, transfer.idText.text, transfer.AmountText.text));
+        Assert.Equal(Color.red, transfer.AmountText.color);
     }
 }
