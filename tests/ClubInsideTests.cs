@@ -86,7 +86,7 @@ public class ClubInsideTests
         Write("Meeting", "Friday at eight");
         Assert.True(Game.Shows("messageItem(Clone)/subjectText \"Meeting\""));
 
-        string member = User("+79005552001");
+        string member = User("+79005556001");
         string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
         ClubsTests.Join(member, 103);
         Game.Start(folder, prepare: f => PlayerPrefs.SetString("user_hash", member));
@@ -147,7 +147,7 @@ public class ClubInsideTests
         Assert.Contains("\"message\":\"Rates go down\",\"only_agents\":true", messages);
 
         // A plain member neither sees a message for agents nor counts it.
-        string member = User("+79005552002");
+        string member = User("+79005556002");
         ClubsTests.Join(member, club);
         string seen = Game.Post(http, "service/client/get_club_messages", "{\"user_hash\":\"" + member + "\",\"club_hash\":\"" + hash + "\"}");
         Assert.Contains("Unread first", seen);
@@ -208,8 +208,8 @@ public class ClubInsideTests
     {
         if (riverGame == 0)
         {
-            using var winner = new Bot("+79005552003");
-            using var loser = new Bot("+79005552004");
+            using var winner = new Bot("+79005556003");
+            using var loser = new Bot("+79005556004");
             riverWinner = winner.Player.Hash;
             ClubsTests.Join(winner.Player.Hash, 103);
             ClubsTests.Join(loser.Player.Hash, 103);
