@@ -22,10 +22,10 @@ public class TournamentTests
     /// <summary>
     /// A short backgammon tournament of single games, its start that many seconds from now.
     /// </summary>
-    private static void AddCup(long id, int startIn, float entry = 5, int minPlayers = 2, int delay = 0, bool rebuy = false, int remind = 0, int breakTime = 8)
+    private static void AddCup(long id, int startIn, float entry = 5, int minPlayers = 2, int delay = 0, bool rebuy = false, int remind = 0, int breakTime = 8, string prizes = "[100,50]")
     {
         Game.AddTournament("{\"tournament_id\":" + id + ",\"name\":\"Cup " + id + "\",\"game_type\":3,\"match_points\":0,\"enter_amount\":" + entry + ",\"start_in\":" + startIn
-            + ",\"rebuy\":" + (rebuy ? "true" : "false") + ",\"rebuy_cost\":5,\"prizes\":[100,50],\"min_players\":" + minPlayers + ",\"delay\":" + delay + ",\"remind\":" + remind + ",\"break_time\":" + breakTime + "}");
+            + ",\"rebuy\":" + (rebuy ? "true" : "false") + ",\"rebuy_cost\":5,\"prizes\":" + prizes + ",\"min_players\":" + minPlayers + ",\"delay\":" + delay + ",\"remind\":" + remind + ",\"break_time\":" + breakTime + "}");
     }
 
     /// <summary>
@@ -211,10 +211,33 @@ public class TournamentTests
     }
 
     [Fact]
-    public void TheWinnerGetsThePrizePopup()
+    public void APrizeThatArrivesDuringAGameIsShownOnceAtTheNextLogin()
     {
-        WinAgainstBot("+79005559008", "+79005559009", 9501);
-        Assert.Contains("tPrizePopup/placeText \"1\"", EngineHost.Screen());
+        // The player loses the first tour and stays at its board while the bots play the final.
+        string hash = EnterClub("+79005559008");
+        AddCup(9501, 8, breakTime: 1, prizes: "[100,50,20]");
+        Register(9501);
+        using var first = RegisteredBot("+79005559009", 9501);
+        using var second = RegisteredBot("+79005559016", 9501);
+        EnterInvited(first);
+        Assert.True(EngineHost.RunUntil(() => first.Last?.rngGenIndex > 0, 30));
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        Game.Do("tap giveUpConfirmDialogs/confirmButton");
+        Assert.True(Game.Shows("tWinPopup/exitButton"));
+        EnterInvited(first);
+        EnterInvited(second);
+        Assert.True(EngineHost.RunUntil(() => first.Last?.rngGenIndex > 0 && first.Last.status == 0, 30));
+        first.Send(1016, "");
+        Assert.True(EngineHost.RunUntil(() => GameUtil.GetWinMessageData() != "", 10));
+
+        string folder = Application.persistentDataPath;
+        Game.Start(folder);
+        Assert.True(Game.Shows("TournamentPrizePopupController/prizeText \"20\""));
+        Assert.Contains("TournamentPrizePopupController/placeText \"3\"", EngineHost.Screen());
+        Game.Start(folder);
+        Assert.True(Game.Shows("MainBottomMenuScreen/clubsButton"));
+        Assert.DoesNotContain("TournamentPrizePopupController/prizeText", EngineHost.Screen());
     }
 
     [Fact]
@@ -312,7 +335,7 @@ public class TournamentRulesTests
         // rounded: 100 less 31.
         string tours = "\"stages\":[{\"stageId\":2,\"PlayerInStage\":false},{\"stageId\":1,\"PlayerInStage\":true}],\"participants\":[{\"user_id\":" + me + ",\"balance\":30.7}],\"maxReBuyCost\":100";
         Assert.Equal(Text("Rebuy") + " 69", Button("\"status\":1,\"reBuy\":true," + tours));
-        Assert.Equal(Text("Rebuy") + " 100", Button("\"status\":3,\"reBuy\":true," + tours.Replace("\"user_id\":" + me, "\"user_id\":1")));
+        Assert.Equal(Text("Rebuy") + " 100", Button("\"status\":3,\"reBuy\":true," + tours.Replace(",\"participants\":[{\"user_id\":" + me + ",\"balance\":30.7}]", "")));
         Assert.Equal("", Button("\"status\":1,\"reBuy\":false," + tours));
         Assert.Equal("", Button("\"status\":1,\"reBuy\":true," + tours.Replace("\"stageId\":2", "\"stageId\":0")));
         Assert.Equal("", Button("\"status\":2,\"reBuy\":true," + tours));

@@ -40,7 +40,9 @@ namespace UnityEngine
         public static object FromJson(string json, Type type)
         {
             if (type == null) throw new ArgumentNullException(nameof(type));
-            if (!IsSerializableObject(type) || typeof(Object).IsAssignableFrom(type))
+            // The type read may be a plain class without [Serializable], as Unity reads one; its
+            // fields' classes may not.
+            if (!(IsSerializableObject(type) || type.IsClass && !type.IsAbstract && !type.IsArray && !type.IsGenericType && !IsPrimitive(type) && !typeof(Delegate).IsAssignableFrom(type) && (type.Namespace == null || !type.Namespace.StartsWith("System"))) || typeof(Object).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + "'.");
             if (string.IsNullOrEmpty(json)) throw new ArgumentException("JSON parse error: The document is empty.");
             JsonDocument doc;
