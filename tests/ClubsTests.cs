@@ -88,7 +88,7 @@ public class ClubsTests
         string screen = EngineHost.Screen();
         Assert.Contains("GamesTypesList/backgammonGameButton", screen);
         Assert.Contains("GamesTypesList/ralvevexGameButton", screen);
-        Assert.DoesNotContain("tournamentLobbyButton", screen);
+        Assert.Contains("GamesTypesList/tournamentLobbyButton", screen);
         Assert.DoesNotContain("clubsScroll", screen);
         Assert.Equal("101", PlayerPrefs.GetString("lastClubId"));
 

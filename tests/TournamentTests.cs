@@ -180,8 +180,11 @@ public class TournamentTests
         Game.Do("tap tWinPopup/exitButton");
 
         float before = Diamonds(hash);
+        Assert.True(Game.Shows("MainBottomMenuScreen/clubsButton"));
         Game.Do("tap clubsButton");
+        Assert.True(Game.Shows("clubItem(Clone)"));
         Game.Do("tap enterClubButton");
+        Assert.True(Game.Shows("tournamentLobbyButton"));
         OpenLobby(9401);
         Assert.True(Game.Shows("registrationButton/label \"" + Text("Rebuy") + " 5\""));
         Game.Do("tap registrationButton");
@@ -204,7 +207,7 @@ public class TournamentTests
         Register(id);
         using var bot = RegisteredBot(botPhone, id);
         EnterInvited(bot);
-        Assert.True(EngineHost.RunUntil(() => bot.Last?.rngGenIndex > 0, 30), EngineHost.Screen() + Game.WaitForLog("Tournament " + id + ": tour", 1) + bot.Last?.gameState);
+        Assert.True(Game.Shows("NewBoardInfo/gameIdText", 30));
         bot.Send(1016, "");
         Assert.True(Game.Shows("tPrizePopup/prizeText \"100\""));
         return hash;
@@ -247,7 +250,7 @@ public class TournamentTests
         AddCup(9601, 8, minPlayers: 3, delay: 4);
         Register(9601);
         float registered = Diamonds(hash);
-        Assert.True(Game.Shows(Text("StartTimeIsDelayed"), 15), EngineHost.Screen());
+        Assert.True(Game.Shows(Text("StartTimeIsDelayed"), 15));
         Game.Do("tap InfoPopup/okButton");
         Assert.True(Game.Shows(Text("сanceled.NotEnoughParticipants"), 10));
         Assert.Equal(registered + 5, Diamonds(hash));
