@@ -140,8 +140,8 @@ public class TournamentTests
     public void AtTheStartBothPlayersAreInvitedAndAReminderInAGameAsksTwice()
     {
         EnterClub("+79005559003");
-        AddCup(9301, 12, remind: 6);
-        AddCup(9302, 60, remind: 42);
+        AddCup(9301, 16, remind: 8);
+        AddCup(9302, 64, remind: 42);
         Register(9301);
         Game.Do("tap panelClub/backButton");
         Register(9302, true);
@@ -223,7 +223,7 @@ public class TournamentTests
         using var first = RegisteredBot("+79005559009", 9501);
         using var second = RegisteredBot("+79005559016", 9501);
         EnterInvited(first);
-        Assert.True(EngineHost.RunUntil(() => first.Last?.rngGenIndex > 0, 30));
+        Assert.True(Game.Shows("NewBoardInfo/gameIdText", 30));
         Game.Do("tap Canvas/menuButton");
         Game.Do("tap IngameMenu/exitButton");
         Game.Do("tap giveUpConfirmDialogs/confirmButton");
