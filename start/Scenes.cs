@@ -653,6 +653,7 @@ public static class Scenes
     {
         var prefabs = Child(canvas, "HistoryPrefabs", false);
         var history = Child<TournamentHistoryController>(canvas, "TournamentHistory", false);
+        history.scroller = Child<EnhancedUI.EnhancedScroller.EnhancedScroller>(history.gameObject, "tournaments");
         Tap(bottomMenu.gameObject, "tournamentHistoryButton", () => history.gameObject.SetActive(true));
         Tap(history.gameObject, "closeButton", () => history.gameObject.SetActive(false));
         var item = Prefab<TournamentHistoryItem>(prefabs, "tournamentHistoryItem");

@@ -223,7 +223,7 @@ public class TournamentTests
         using var first = RegisteredBot("+79005559009", 9501);
         using var second = RegisteredBot("+79005559016", 9501);
         EnterInvited(first);
-        Assert.True(Game.Shows("NewBoardInfo/gameIdText", 30));
+        Assert.True(EngineHost.RunUntil(() => first.Last?.rngGenIndex > 0, 30));
         Game.Do("tap Canvas/menuButton");
         Game.Do("tap IngameMenu/exitButton");
         Game.Do("tap giveUpConfirmDialogs/confirmButton");
@@ -287,7 +287,9 @@ public class TournamentTests
         Game.Start(prepare: folder => PlayerPrefs.SetString("user_hash", hash));
         Assert.True(Game.Shows("tournamentHistoryButton"));
         Game.Do("tap tournamentHistoryButton");
-        Assert.True(Game.Shows("tournamentHistoryItem(Clone)/placeText \"1\""));
+        bool shown = Game.Shows("tournamentHistoryItem(Clone)/placeText \"1\"");
+        System.IO.File.WriteAllText("/tmp/scr3.txt", EngineHost.Screen());
+        Assert.True(shown);
         Assert.Contains("tournamentHistoryItem(Clone)/tournamentName \"Cup 9801\"", EngineHost.Screen());
         Game.Do("tap tournamentHistoryItem(Clone)");
         Assert.True(Game.Shows("TournamentHistoryGames/content/tournamentGame(Clone)"));
