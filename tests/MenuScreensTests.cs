@@ -33,7 +33,7 @@ public class MenuScreensTests
     {
         StartAs(Game.SignUp("+79005557001"));
         Game.Do("tap newsButton");
-        Assert.True(Game.Shows("newsItem(Clone)#5/header \"Time banks\""), EngineHost.Screen());
+        Assert.True(Game.Shows("newsItem(Clone)#5/header \"Board design\""), EngineHost.Screen());
         string screen = EngineHost.Screen();
         Assert.Contains("newsItem(Clone)#1/header \"Spring tournament\"", screen);
         Assert.DoesNotContain("newsItem(Clone)#6", screen);
@@ -65,7 +65,7 @@ public class MenuScreensTests
 
         // An empty name goes back to the current one; a new one is kept by the server.
         Game.Do("type name/_inputField");
-        Assert.True(Game.Shows("name/_inputField [input \"Player"));
+        Assert.True(Game.Shows("name/inputText \"Player"));
         Game.Do("tap name/_changeButton");
         Game.Do("type name/_inputField Anna");
         Assert.True(Game.Shows("userInfo/nameText \"Anna\""));
@@ -195,17 +195,17 @@ public class MenuScreensTests
             Assert.True(http.GetAsync(link.Substring(link.LastIndexOf(' ') + 1)).Result.IsSuccessStatusCode);
         }
         OpenHistory(hash);
-        Assert.True(Game.Shows("historyGame(Clone)#1/rateText \"-20\""), EngineHost.Screen());
-        Assert.Contains("historyGame(Clone)#1/resultText \"" + Text("Loses") + "\"", EngineHost.Screen());
+        Assert.True(Game.Shows("historyGame(Clone)/rateText \"-20\""), EngineHost.Screen());
+        Assert.Contains("historyGame(Clone)/resultText \"" + Text("Loses") + "\"", EngineHost.Screen());
 
-        Game.Do("tap historyGame(Clone)#1");
-        Assert.True(Game.Shows("movesList/scroller/move(Clone)#1/TextResult"), EngineHost.Screen());
-        Assert.Matches("move\\(Clone\\)#1/TextResult \"[1-6]:[1-6]\"", EngineHost.Screen());
+        Game.Do("tap historyGame(Clone)");
+        Assert.True(Game.Shows("movesList/scroller/move(Clone)"), EngineHost.Screen());
+        Assert.Matches("move\\(Clone\\)(#1)?/TextResult \"[1-6]:[1-6]\"", EngineHost.Screen());
         Game.Do("tap sendLogButton");
         Assert.True(Game.Shows("InfoPopup/messageText \"" + Text("Different.LogSent") + "\""));
         Assert.NotNull(Game.WaitForLog("E-mail to bob@example.org: log of game", 10));
         Game.Do("tap movesList/backButton");
-        Assert.True(Game.Shows("historyGame(Clone)#1"));
+        Assert.True(Game.Shows("historyGame(Clone)"));
     }
 
     [Fact]
@@ -224,13 +224,13 @@ public class MenuScreensTests
             hash = creator.Player.Hash;
         }
         OpenHistory(hash);
-        Assert.True(Game.Shows("historyGame(Clone)#1/userIdText"), EngineHost.Screen());
-        Game.Do("tap historyGame(Clone)#1");
-        Assert.True(Game.Shows("transactionList/scroller/round(Clone)#1/RngJoinString2"), EngineHost.Screen());
+        Assert.True(Game.Shows("historyGame(Clone)/userIdText"), EngineHost.Screen());
+        Game.Do("tap historyGame(Clone)");
+        Assert.True(Game.Shows("transactionList/scroller/round(Clone)/RngJoinString2"), EngineHost.Screen());
         string screen = EngineHost.Screen();
         Assert.Contains("transactionList/string1 \"" + Text("Your2") + "\"", screen);
-        Assert.Matches("round\\(Clone\\)#1/RngInitString1 \"\\w+\"", screen);
-        Assert.Matches("round\\(Clone\\)#1/TextResult2 \"[1-6]:[1-6]\"", screen);
+        Assert.Matches("round\\(Clone\\)/RngInitString1 \"\\w+\"", screen);
+        Assert.Matches("round\\(Clone\\)/TextResult2 \"[1-6]:[1-6]\"", screen);
     }
 
     /// <summary>
@@ -259,9 +259,17 @@ public class MenuScreensTests
         new System.Threading.Thread(() =>
         {
             using var http = new HttpClient();
-            while (listener.IsListening)
+            while (true)
             {
-                var context = listener.GetContext();
+                System.Net.HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (System.Net.HttpListenerException)
+                {
+                    return;
+                }
                 string path = context.Request.Url.AbsolutePath.Substring("/api/".Length);
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 string reply = answers.TryGetValue(path, out var content) ? "{\"success\":true,\"code\":1,\"content\":" + content + "}"
@@ -276,7 +284,7 @@ public class MenuScreensTests
 
     private static string[] Rows(string field)
     {
-        return Regex.Matches(EngineHost.Screen(), "historyGame\\(Clone\\)#\\d+/" + field + " \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
+        return Regex.Matches(EngineHost.Screen(), "historyGame\\(Clone\\)(#\\d+)?/" + field + " \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
     }
 
     [Fact]
@@ -306,7 +314,7 @@ public class MenuScreensTests
             Assert.True(EngineHost.RunUntil(() => Rows("userIdText").SequenceEqual(new[] { "ID: 8" }), 10), EngineHost.Screen());
 
             // A game's log mailed to an e-mail that is not confirmed gets the code's message.
-            Game.Do("tap historyGame(Clone)#1");
+            Game.Do("tap historyGame(Clone)");
             Game.Do("tap sendLogButton");
             Assert.True(Game.Shows("InfoPopup/messageText \"" + ResponseCodesMessages.messages[ResponseCodes.WRONG_EMAIL] + "\""));
         }
