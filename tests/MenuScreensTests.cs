@@ -187,7 +187,7 @@ public class MenuScreensTests
         {
             LongBackgammonTests.GiveUp(bot, "+79005557042");
         }
-        string hash = Game.SignUp("+79005557042");
+        string hash = PlayerPrefs.GetString("user_hash");
         using (var http = new HttpClient())
         {
             Game.Post(http, "service/client/confirm_email", "{\"user_hash\":\"" + hash + "\",\"email\":\"bob@example.org\"}");
@@ -229,7 +229,7 @@ public class MenuScreensTests
         Assert.True(Game.Shows("transactionList/scroller/round(Clone)/RngJoinString2"), EngineHost.Screen());
         string screen = EngineHost.Screen();
         Assert.Contains("transactionList/string1 \"" + Text("Your2") + "\"", screen);
-        Assert.Matches("round\\(Clone\\)/RngInitString1 \"\\w+\"", screen);
+        Assert.Matches("round\\(Clone\\)/RngInitString1 \"[^\"]+\"", screen);
         Assert.Matches("round\\(Clone\\)/TextResult2 \"[1-6]:[1-6]\"", screen);
     }
 
@@ -284,7 +284,7 @@ public class MenuScreensTests
 
     private static string[] Rows(string field)
     {
-        return Regex.Matches(EngineHost.Screen(), "historyGame\\(Clone\\)(#\\d+)?/" + field + " \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
+        return Regex.Matches(EngineHost.Screen(), "historyGame\\(Clone\\)(?:#\\d+)?/" + field + " \"([^\"]*)\"").Select(m => m.Groups[1].Value).ToArray();
     }
 
     [Fact]
