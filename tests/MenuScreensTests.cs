@@ -310,7 +310,7 @@ public class MenuScreensTests
 
             Game.Do("choose gameTypeDropdown Ралвевекс");
             Assert.True(EngineHost.RunUntil(() => Rows("userIdText").SequenceEqual(new[] { "ID: 99" }), 10), EngineHost.Screen());
-            Game.Do("choose gameTypeDropdown Нарды короткие");
+            Game.Do("choose gameTypeDropdown 3");
             Assert.True(EngineHost.RunUntil(() => Rows("userIdText").SequenceEqual(new[] { "ID: 8" }), 10), EngineHost.Screen());
 
             // A game's log mailed to an e-mail that is not confirmed gets the code's message.
