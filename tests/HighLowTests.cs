@@ -154,9 +154,10 @@ public class HighLowTests
     public void APlayerOutOfMoneyIsOfferedATopUpAndDecliningItEndsTheGame()
     {
         using var bot = new Bot("+79005555081", "incoming");
-        CreateAndLetJoin("+79005555082", bot, 30, 10);
-        Start(10);
-        Assert.True(PlayAllInUntil(bot, () => EngineHost.Screen().Contains("addMoneyWithTimerPopup/cancelButton"), 400), EngineHost.Screen());
+        // With a bank of 1 a lost bet leaves the player below 1.
+        CreateAndLetJoin("+79005555082", bot, 30, 1);
+        Start(1);
+        Assert.True(PlayAllInUntil(bot, () => EngineHost.Screen().Contains("addMoneyWithTimerPopup/cancelButton"), 150), EngineHost.Screen());
         Game.Do("tap addMoneyWithTimerPopup/cancelButton");
         Assert.True(Game.Shows("gameOverPopup/message \"" + Text("FirstRanOutFunds") + "\"", 10));
     }
@@ -169,7 +170,7 @@ public class HighLowTests
         Start(10);
         Game.Do("tap optionsButton");
         Game.Do("tap HighLowGameOptionsScreen/autoAddMoneyToggle");
-        Assert.True(PlayAllInUntil(bot, () => bot.LastHighLow.firstPlayerReservedAmount > 10, 400));
+        Assert.True(PlayAllInUntil(bot, () => bot.LastHighLow.firstPlayerReservedAmount > 10, 150), EngineHost.Screen());
         Assert.DoesNotContain("addMoneyWithTimerPopup/cancelButton", EngineHost.Screen());
     }
 
