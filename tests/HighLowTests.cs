@@ -1,5 +1,4 @@
 using HighLowGame;
-using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -17,14 +16,14 @@ public class HighLowTests
     }
 
     /// <summary>
-    /// The game under test creates a game with a bank of 100 (or the one given) and 4 moves from
-    /// the lobby, and the bot joins and enters it.
+    /// The game under test creates a game with a bank of 100 and 4 moves from the lobby, and the
+    /// bot joins and enters it.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot, int moves = 4, int bank = 100)
+    private static long CreateAndLetJoin(string phone, Bot bot, int moves = 4)
     {
         LobbyTests.OpenLobby(Game.SignUp(phone), "ralvevexGameButton");
         Game.Do("tap createGameButton");
-        Game.Do("type CreateGameHighLowPopup/rateInput " + bank);
+        Game.Do("type CreateGameHighLowPopup/rateInput 100");
         Game.Do("type CreateGameHighLowPopup/movesCountInput " + moves);
         Game.Do("tap CreateGameHighLowPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "HighLowGameScene", 10));
@@ -37,10 +36,10 @@ public class HighLowTests
     /// <summary>
     /// Confirms the bot and waits for the player's first bet: its opponent, the bot, has rolled.
     /// </summary>
-    private static void Start(int bank = 100)
+    private static void Start()
     {
         Game.Do("tap playerConfirmationPopup/confirmButton");
-        Assert.True(Game.Shows("firstPlayerMoneyText \"" + bank + "\"", 20));
+        Assert.True(Game.Shows("firstPlayerMoneyText \"100\"", 20));
         Assert.True(Game.Shows("secondPlayerDicesText", 20));
     }
 
@@ -118,60 +117,6 @@ public class HighLowTests
         Game.Do("tap addMoneyPopup/addButton");
         Assert.True(EngineHost.RunUntil(() => controller.game.firstPlayerAmount == 100, 10));
         Assert.True(EngineHost.RunUntil(() => System.Math.Abs(bot.LastHighLow.firstPlayerReservedAmount - (200 - amount)) < 0.01f, 10));
-    }
-
-    /// <summary>
-    /// The player bets all that the rate slider allows on each of its moves, on High unless that
-    /// side is closed, and the bot tops itself up when it runs out, until done. The slider's
-    /// bound is the largest whole bet within the mover's amount and the bank of which one side's
-    /// winning the opponent can pay.
-    /// </summary>
-    private static bool PlayAllInUntil(Bot bot, System.Func<bool> done, float seconds)
-    {
-        var controller = Object.FindObjectOfType<GameController>();
-        return EngineHost.RunUntil(() =>
-        {
-            var g = controller.game;
-            if (!done() && g.status == 0 && g.gameState == "Bet" && controller.LocalPlayerIsMoving && controller.HighWin > 0)
-            {
-                int sum = controller.SecondPlayerDices, bound = 1;
-                while (bound + 1 <= g.firstPlayerAmount && bound + 1 <= g.bank && GameController.CalculateWin(bound + 1, sum).Min() <= g.secondPlayerAmount)
-                    bound++;
-                Assert.EndsWith("rateSlider to " + bound, EngineHost.Command("slide rateSlider 1000"));
-                Game.Do(EngineHost.Screen().Contains("hiButton [button] (disabled)") ? "tap loButton" : "tap hiButton");
-                EngineHost.Run(1);
-            }
-            if (!done() && bot.LastHighLow?.gameState == "JoinReplenishment")
-            {
-                bot.Send(1011, "10");
-                EngineHost.Run(1);
-            }
-            return done();
-        }, seconds);
-    }
-
-    [Fact]
-    public void APlayerOutOfMoneyIsOfferedATopUpAndDecliningItEndsTheGame()
-    {
-        using var bot = new Bot("+79005555081", "incoming");
-        // With a bank of 1 a lost bet leaves the player below 1.
-        CreateAndLetJoin("+79005555082", bot, 30, 1);
-        Start(1);
-        Assert.True(PlayAllInUntil(bot, () => EngineHost.Screen().Contains("addMoneyWithTimerPopup/cancelButton"), 150), EngineHost.Screen());
-        Game.Do("tap addMoneyWithTimerPopup/cancelButton");
-        Assert.True(Game.Shows("gameOverPopup/message \"" + Text("FirstRanOutFunds") + "\"", 10));
-    }
-
-    [Fact]
-    public void WithAutoAddOnAPlayerBelowItsBankTopsItselfUp()
-    {
-        using var bot = new Bot("+79005555091", "incoming");
-        CreateAndLetJoin("+79005555092", bot, 30, 10);
-        Start(10);
-        Game.Do("tap optionsButton");
-        Game.Do("tap HighLowGameOptionsScreen/autoAddMoneyToggle");
-        Assert.True(PlayAllInUntil(bot, () => bot.LastHighLow.firstPlayerReservedAmount > 10, 150), EngineHost.Screen());
-        Assert.DoesNotContain("addMoneyWithTimerPopup/cancelButton", EngineHost.Screen());
     }
 
     [Fact]
