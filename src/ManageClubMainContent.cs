@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// Statistics view: totals and a line chart of games or rake per day for a chosen date range and
 /// game type.
 /// </summary>
-public class ManageClubMainContent : MonoBehaviour
+public class ManageClubMainContent : DynamicClubInfo
 {
     [SerializeField]
     private LineChart chart;
@@ -259,7 +259,7 @@ public class ManageClubMainContent : MonoBehaviour
     /// <summary>
     /// position indexes the array of the active tab, so it must be within that array's length.
     /// </summary>
-    public string GetTextForIndicatorPosition(int position)
+    public override string GetTextForIndicatorPosition(int position)
     {
         string label = "";
 

@@ -85,11 +85,15 @@ public class ClubInsideTests
         Game.Do("tap okButton");
         Write("Meeting", "Friday at eight");
         Assert.True(Game.Shows("messageItem(Clone)/subjectText \"Meeting\""));
+        // An agent edits an agent's message; the member below does not.
+        Game.Do("tap messageItem(Clone)");
+        Assert.True(Game.Shows("MessageContent/editMessageButton"));
 
         string member = User("+79005556001");
         string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", System.Guid.NewGuid().ToString("N"));
         ClubsTests.Join(member, 103);
         Game.Start(folder, prepare: f => PlayerPrefs.SetString("user_hash", member));
+        Assert.True(Game.Shows("MainBottomMenuScreen/clubsButton"));
         Game.Do("tap clubsButton");
         Assert.True(Game.Shows("clubItem(Clone)/unreadBadge/icon \"new\""));
         Assert.Contains("clubItem(Clone)/unreadBadge/count \"1\"", EngineHost.Screen());
@@ -106,6 +110,7 @@ public class ClubInsideTests
         Assert.DoesNotContain("unreadMark", EngineHost.Screen());
 
         Game.Start(folder);
+        Assert.True(Game.Shows("MainBottomMenuScreen/clubsButton"));
         Game.Do("tap clubsButton");
         Assert.True(Game.Shows("clubItem(Clone)/unreadBadge/count \"0\""));
         Assert.DoesNotContain("unreadBadge/icon", EngineHost.Screen());

@@ -97,6 +97,17 @@ public class MenuScreensTests
     }
 
     [Fact]
+    public void AnIncompletelyRegisteredUserIsOfferedTheFullRegistration()
+    {
+        StartAs(Game.SignUp("+79000000008"));
+        Game.Do("tap profileButton");
+        Assert.True(Game.Shows("fullRegistraionButton"));
+        Assert.DoesNotContain("numberText", EngineHost.Screen());
+        Game.Do("tap fullRegistraionButton");
+        Assert.True(Game.Shows("LoginScreen/"));
+    }
+
+    [Fact]
     public void OptionsAreKeptAndTheLanguageChangesTheMenusTexts()
     {
         string hash = Game.SignUp("+79005557021");

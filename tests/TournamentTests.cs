@@ -90,6 +90,19 @@ public class TournamentTests
         return gameId;
     }
 
+    /// <summary>
+    /// The player gives its tournament game up from the game's menu and sees the tournament's result.
+    /// </summary>
+    private static void GiveUp()
+    {
+        // The menu offers to give up once the client has its user data and finds itself in the game.
+        Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BackgammonGameController>()?.LocalPlayerInGame == true, 30));
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/exitButton");
+        Game.Do("tap giveUpConfirmDialogs/confirmButton");
+        Assert.True(Game.Shows("tWinPopup/exitButton"));
+    }
+
     private static float Diamonds(string hash)
     {
         using var http = new HttpClient();
@@ -173,10 +186,7 @@ public class TournamentTests
 
         // The player gives its game up and sees the tournament's result.
         Assert.True(EngineHost.RunUntil(() => winner.Last?.rngGenIndex > 0, 30));
-        Game.Do("tap Canvas/menuButton");
-        Game.Do("tap IngameMenu/exitButton");
-        Game.Do("tap giveUpConfirmDialogs/confirmButton");
-        Assert.True(Game.Shows("tWinPopup/exitButton"));
+        GiveUp();
         Game.Do("tap tWinPopup/exitButton");
 
         float before = Diamonds(hash);
@@ -224,10 +234,7 @@ public class TournamentTests
         using var second = RegisteredBot("+79005559016", 9501);
         EnterInvited(first);
         Assert.True(EngineHost.RunUntil(() => first.Last?.rngGenIndex > 0, 30));
-        Game.Do("tap Canvas/menuButton");
-        Game.Do("tap IngameMenu/exitButton");
-        Game.Do("tap giveUpConfirmDialogs/confirmButton");
-        Assert.True(Game.Shows("tWinPopup/exitButton"));
+        GiveUp();
         EnterInvited(first);
         EnterInvited(second);
         Assert.True(EngineHost.RunUntil(() => first.Last?.rngGenIndex > 0 && first.Last.status == 0, 30));

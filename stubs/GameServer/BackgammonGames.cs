@@ -479,7 +479,8 @@ public class BackgammonGames : GameTables
                     if (Start(game))
                         break;
                     Snapshot(game);
-                    if (p.gamer && g.status == 0 && Rolling.Contains(g.gameState) && (first ? g.gameRngData.rng_string_ini_user : g.gameRngData.rng_string_join_user) == "")
+                    // A player back during a roll is asked for its string; the first roll waits for both salts (Start).
+                    if (p.gamer && g.status == 0 && g.rngGenIndex > 0 && Rolling.Contains(g.gameState) && (first ? g.gameRngData.rng_string_ini_user : g.gameRngData.rng_string_join_user) == "")
                     {
                         if ((first ? g.firstPlayerRngHash : g.secondPlayerRngHash) == "")
                             AskRng(game);

@@ -6,10 +6,10 @@ namespace GameServer;
 
 public record GoodsItem(long product_type, long product_id, int product_count, string product_expiry_date);
 
-/// <summary>The operator's data file: its clubs, the starting money of some phones, its tournaments and the news.</summary>
+/// <summary>The operator's data file: its clubs, the starting money (and a status other than 2) of some phones, its tournaments and the news.</summary>
 public record DataFile(List<ClubData> clubs, List<UserData> users, List<TournamentEntry> tournaments, List<NewsData> news);
 public record ClubData(long club_id, string name, string info, int percent, bool subclub, List<string> agent_phones, long master_id);
-public record UserData(string phone, float gold, float diamonds, List<object> subscriptions);
+public record UserData(string phone, float gold, float diamonds, List<object> subscriptions, int status = 2);
 
 public class User
 {
@@ -126,7 +126,7 @@ public partial class ServerState
                 long id = ++lastUserId;
                 user = new User { Id = id, Phone = phone, Name = "Player" + id, Hash = NewHash() };
                 if (startMoney.TryGetValue(phone, out var money))
-                    (user.Gold, user.Diamonds, user.Subscriptions) = (money.gold, money.diamonds, money.subscriptions ?? new());
+                    (user.Gold, user.Diamonds, user.Subscriptions, user.Status) = (money.gold, money.diamonds, money.subscriptions ?? new(), money.status);
                 foreach (var club in clubs.Where(c => c.AgentPhones.Contains(phone)))
                     club.Members[user.Id] = new ClubMember { Relation = "agent" };
                 usersByPhone[phone] = user;
