@@ -204,7 +204,10 @@ public class HighLowGames : GameTables
         g.status = reason == 0 ? 2 : 1;
         g.endGameReason = reason;
         if (reason != 0)
+        {
             History.Ended(game, first, second, first > second, reason);
+            state.Played(game, UserOf(game, first > second), UserOf(game, first <= second), -Math.Min(first, second), Math.Max(first, second));
+        }
         g.gameState = "GameEnded";
         Snapshot(game);
         Snapshot(game, AMQPMessagesCodes.END_GAME);
