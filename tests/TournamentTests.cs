@@ -294,9 +294,7 @@ public class TournamentTests
         Game.Start(prepare: folder => PlayerPrefs.SetString("user_hash", hash));
         Assert.True(Game.Shows("tournamentHistoryButton"));
         Game.Do("tap tournamentHistoryButton");
-        bool shown = Game.Shows("tournamentHistoryItem(Clone)/placeText \"1\"");
-        System.IO.File.WriteAllText("/tmp/scr3.txt", EngineHost.Screen());
-        Assert.True(shown);
+        Assert.True(Game.Shows("tournamentHistoryItem(Clone)/placeText \"1\""));
         Assert.Contains("tournamentHistoryItem(Clone)/tournamentName \"Cup 9801\"", EngineHost.Screen());
         Game.Do("tap tournamentHistoryItem(Clone)");
         Assert.True(Game.Shows("TournamentHistoryGames/content/tournamentGame(Clone)"));
