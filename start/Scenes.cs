@@ -264,7 +264,15 @@ public static class Scenes
         slider.animator = overlay.gameObject.AddComponent<Animator>();
         EngineHost.AnimationEvent(slider.animator, "show", false, "OnHideAnimationEnd");
         EngineHost.Set(controller, "randomSlider", slider);
-        EngineHost.Set(controller, "randomInput", Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput"));
+        // The random input's keyboard has its digit keys; with no animator, its hide closes its panel.
+        var input = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
+        input.keyboard = Child<Keyboard>(input.gameObject, "keyboard");
+        for (int digit = 0; digit < 10; digit++)
+        {
+            Child<Button>(input.keyboard.gameObject, "key" + digit).gameObject.AddComponent<KeyboardButton>().smallSign = digit.ToString();
+        }
+        EngineHost.Leave(input, "animator");
+        EngineHost.Set(controller, "randomInput", input);
         // Each popup starts hidden and is closed by the end of its hide animation; a popup that is
         // only an object shows its name.
         foreach (var field in typeof(HighLowGame.UIController).GetFields())

@@ -16,6 +16,8 @@ public sealed class Bot : IDisposable
     public HighLowGame.Game LastHighLow;
     /// <summary>Offers a double before its next roll.</summary>
     public bool DoubleBeforeRoll;
+    /// <summary>The HighLow bot's secret for the roll of the game given; a random one when unset.</summary>
+    public Func<HighLowGame.Game, string> Secret;
     private readonly string salt = RngController.GenSalt(32);
     private readonly System.Threading.Timer pings;
     private readonly string queue;
@@ -57,7 +59,7 @@ public sealed class Bot : IDisposable
     {
         if (json.Contains("\"action_id\":1019,") && (Last != null || LastHighLow != null))
         {
-            secret = RngController.GetRandomChars(12);
+            secret = LastHighLow != null && Secret != null ? Secret(LastHighLow) : RngController.GetRandomChars(12);
             string salts = Last != null ? Last.firstPlayerSalt + Last.secondPlayerSalt : LastHighLow.firstPlayerSalt + LastHighLow.secondPlayerSalt;
             Send(1001, Hash(secret, salts), JsonUtility.FromJson<GameMessageData>(json).code);
         }

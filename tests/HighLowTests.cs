@@ -1,4 +1,5 @@
 using HighLowGame;
+using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -17,16 +18,28 @@ public class HighLowTests
 
     /// <summary>
     /// The game under test creates a game with a bank of 100 and 4 moves from the lobby, and the
-    /// bot joins and enters it.
+    /// bot joins and enters it. With the random input, the player has bought it and turns it on in
+    /// the options, in place of the automatic random.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot, int moves = 4)
+    private static long CreateAndLetJoin(string phone, Bot bot, int moves = 4, bool rngInput = false)
     {
-        LobbyTests.OpenLobby(Game.SignUp(phone), "ralvevexGameButton");
+        string hash = Game.SignUp(phone);
+        if (rngInput)
+        {
+            Game.AddGoods(phone, 2, 1);
+        }
+        LobbyTests.OpenLobby(hash, "ralvevexGameButton");
         Game.Do("tap createGameButton");
         Game.Do("type CreateGameHighLowPopup/rateInput 100");
         Game.Do("type CreateGameHighLowPopup/movesCountInput " + moves);
         Game.Do("tap CreateGameHighLowPopup/createButton");
         Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "HighLowGameScene", 10));
+        if (rngInput)
+        {
+            Game.Do("tap optionsButton");
+            Game.Do("tap HighLowGameOptionsScreen/autoRandomToggle");
+            Game.Do("tap rngInputRow/rngInputToggle");
+        }
         long gameId = long.Parse(PlayerPrefs.GetString("lastHighLowGameId"));
         bot.Join(gameId);
         Assert.True(Game.Shows("playerConfirmationPopup/nickname \"Player" + bot.Player.Id + "\""));
@@ -40,7 +53,22 @@ public class HighLowTests
     {
         Game.Do("tap playerConfirmationPopup/confirmButton");
         Assert.True(Game.Shows("firstPlayerMoneyText \"100\"", 20));
+        // With the random input, the player types its string for the roll.
+        Assert.True(PlayUntil(() => Object.FindObjectOfType<GameController>().game.gameState == "Bet", 20));
         Assert.True(Game.Shows("secondPlayerDicesText", 20));
+    }
+
+    /// <summary>
+    /// The bot's secret with which the player's random string, "5", rolls that sum.
+    /// </summary>
+    private static string SecretFor(int sum)
+    {
+        int i = 0;
+        while (RngController.GetRNG("5", "s" + i).Sum() != sum)
+        {
+            i++;
+        }
+        return "s" + i;
     }
 
     [Fact]
@@ -84,13 +112,19 @@ public class HighLowTests
     }
 
     /// <summary>
-    /// The player bets High on each of its moves until done.
+    /// The player types "5" into the random input when it shows, and bets High on each of its
+    /// moves, until done.
     /// </summary>
     private static bool PlayUntil(System.Func<bool> done, float seconds = 60)
     {
         var controller = Object.FindObjectOfType<GameController>();
         return EngineHost.RunUntil(() =>
         {
+            if (Object.FindObjectOfType<RandomInput>() != null)
+            {
+                Game.Do("tap key5");
+                Game.Do("tap keyboard/returnButton");
+            }
             if (!done() && controller.game.gameState == "Bet" && controller.LocalPlayerIsMoving && controller.HighWin > 0)
             {
                 Game.Do("tap hiButton");
@@ -117,6 +151,56 @@ public class HighLowTests
         Game.Do("tap addMoneyPopup/addButton");
         Assert.True(EngineHost.RunUntil(() => controller.game.firstPlayerAmount == 100, 10));
         Assert.True(EngineHost.RunUntil(() => System.Math.Abs(bot.LastHighLow.firstPlayerReservedAmount - (200 - amount)) < 0.01f, 10));
+    }
+
+    [Fact]
+    public void APlayerLeftBelowOneIsOfferedATopUpWithItsTimerAndDecliningItEndsTheGame()
+    {
+        using var bot = new Bot("+79005555081", "incoming");
+        CreateAndLetJoin("+79005555082", bot, rngInput: true);
+        // Each opponent's roll is a 7 and each mover's a 4: a bet on High loses.
+        bot.Secret = game => SecretFor(game.gameState == "OpponentRoll" ? 7 : 4);
+        Start();
+        var controller = Object.FindObjectOfType<GameController>();
+        Game.Do("slide rateSlider 40");
+        // The player loses 40, and the bot 1 on its move: the player has 61 and the bot 139.
+        Assert.True(PlayUntil(() => controller.game.currentMoveIndex == 2 && controller.game.gameState == "Bet" && controller.HighWin > 0, 40));
+        // The slider's bound is the mover's amount, below the bank, whose winning the bot can pay.
+        Assert.EndsWith("to 61", EngineHost.Command("slide rateSlider 1000"));
+        Assert.True(PlayUntil(() => EngineHost.Screen().Contains("addMoneyWithTimerPopup/cancelButton"), 20));
+        Assert.Equal(0, bot.LastHighLow.firstPlayerAmount);
+        // The popup declines by itself in 30 s.
+        Assert.Matches("addMoneyWithTimerPopup/autoCancelTimer/Text \"0:(30|29)\"", EngineHost.Screen());
+        Game.Do("tap addMoneyWithTimerPopup/cancelButton");
+        Assert.True(Game.Shows("gameOverPopup/message \"" + Text("FirstRanOutFunds") + "\"", 10));
+    }
+
+    [Fact]
+    public void WithAutoAddOnAPlayerOutOfMoneyTopsItselfUpToTheBank()
+    {
+        using var bot = new Bot("+79005555091", "incoming");
+        CreateAndLetJoin("+79005555092", bot, rngInput: true);
+        bot.Secret = game => SecretFor(game.gameState == "OpponentRoll" ? 7 : 4);
+        Game.Do("tap HighLowGameOptionsScreen/autoAddMoneyToggle");
+        Start();
+        // The player's whole 100 on High loses; it puts 100 more into the game by itself.
+        Game.Do("slide rateSlider 100");
+        Assert.True(PlayUntil(() => bot.LastHighLow.firstPlayerReservedAmount == 200, 30));
+        Assert.True(Game.Shows("firstPlayerMoneyText \"100\""));
+        Assert.DoesNotContain("addMoneyWithTimerPopup", EngineHost.Screen());
+    }
+
+    [Fact]
+    public void TheMoversRollWithTheOpponentsSumIsRolledAgainAndItsPopupSaysSo()
+    {
+        using var bot = new Bot("+79005555101", "incoming");
+        CreateAndLetJoin("+79005555102", bot, rngInput: true);
+        // The opponent's roll and the mover's first roll are 7s, the mover's second an 8.
+        bot.Secret = game => SecretFor(game.rngGenIndex == 3 ? 8 : 7);
+        Start();
+        Assert.True(PlayUntil(() => EngineHost.Screen().Contains("rerollPopup/playerRollInfoText \"" + Text("SameAmount") + "\""), 20));
+        // The player's bet of 1 on High wins with the 8.
+        Assert.True(PlayUntil(() => EngineHost.Screen().Contains("firstPlayerMoneyText \"101\""), 20));
     }
 
     [Fact]

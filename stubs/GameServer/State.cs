@@ -137,8 +137,9 @@ public partial class ServerState
     }
 
     /// <summary>
-    /// A good the user of that phone has bought (type 1 a time bank); false for an unknown phone.
-    /// Only the tests' own call adds one: the server gives no goods.
+    /// A good the user of that phone has bought (type 1 a time bank; type 2 the random input, which
+    /// expires in count days); false for an unknown phone. Only the tests' own call adds one: the
+    /// server gives no goods.
     /// </summary>
     public bool AddGoods(string phone, long productType, int count)
     {
@@ -146,7 +147,7 @@ public partial class ServerState
         {
             if (!usersByPhone.TryGetValue(phone, out var user))
                 return false;
-            user.Goods.Add(new GoodsItem(productType, productType, count, "0"));
+            user.Goods.Add(new GoodsItem(productType, productType, count, productType == 2 ? DateTimeOffset.UtcNow.AddDays(count).ToUnixTimeMilliseconds().ToString() : "0"));
             return true;
         }
     }
