@@ -138,11 +138,14 @@ public class HighLowTests
     public void APlayerBelowItsBankAddsMoneyWithinItsRange()
     {
         using var bot = new Bot("+79005555021", "incoming");
-        CreateAndLetJoin("+79005555022", bot, 20);
+        CreateAndLetJoin("+79005555022", bot, rngInput: true);
+        // Each opponent's roll is a 7, the player's a 4 and the bot's an 8: both bets of 1 on High
+        // cost the player 1.
+        bot.Secret = game => SecretFor(game.gameState == "OpponentRoll" ? 7 : game.firstPlayerIsMoving ? 4 : 8);
         Start();
         var controller = Object.FindObjectOfType<GameController>();
         // On its own move, so that no result changes the amount meanwhile.
-        Assert.True(PlayUntil(() => controller.game.firstPlayerAmount < 100 && controller.game.gameState == "Bet" && controller.LocalPlayerIsMoving, 200));
+        Assert.True(PlayUntil(() => controller.game.firstPlayerAmount < 100 && controller.game.gameState == "Bet" && controller.LocalPlayerIsMoving, 40));
         float amount = controller.game.firstPlayerAmount;
         Game.Do("tap addMoneyButton");
         Assert.True(Game.Shows("addMoneyPopup/addButton"));
