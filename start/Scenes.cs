@@ -333,6 +333,7 @@ public static class Scenes
         rngInput.gameObject.AddComponent<CanvasGroup>();
         EngineHost.Set(options, "rngInputToggle", rngInput);
         Tap(canvas, "optionsButton", options.Show);
+        Tap(options.gameObject, "closeButton", options.Hide);
         OwnTimers(controller);
     }
 

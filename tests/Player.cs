@@ -57,7 +57,9 @@ public sealed class Player : IDisposable
     /// </summary>
     public string WaitFor(int actionId, float seconds = 10)
     {
-        while (received.TryTake(out string json, TimeSpan.FromSeconds(seconds)))
+        // The wait is bounded as a whole: pings and other messages do not start it again.
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (received.TryTake(out string json, TimeSpan.FromTicks(Math.Max(0, (deadline - DateTime.UtcNow).Ticks))))
         {
             if (Regex.IsMatch(json, "\"action_id\":" + actionId + "\\b"))
             {

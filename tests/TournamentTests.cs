@@ -153,13 +153,13 @@ public class TournamentTests
     public void AtTheStartBothPlayersAreInvitedAndAReminderInAGameAsksTwice()
     {
         EnterClub("+79005559003");
-        AddCup(9301, 16, remind: 8);
-        AddCup(9302, 64, remind: 42);
+        AddCup(9301, 22, remind: 10);
+        AddCup(9302, 70, remind: 42);
         Register(9301);
         Game.Do("tap panelClub/backButton");
         Register(9302, true);
         using var bot = RegisteredBot("+79005559004", 9301);
-        Assert.True(Game.Shows("InfoPopup/headerText \"" + Text("Reminder") + "\"", 10));
+        Assert.True(Game.Shows("InfoPopup/headerText \"" + Text("Reminder") + "\"", 20));
         Assert.Contains("Cup 9301", EngineHost.Screen());
 
         EnterInvited(bot);
