@@ -31,7 +31,7 @@ public class TournamentTests
     /// <summary>
     /// Signs the phone up and opens its club's tournament hall, up to the tap on the hall's button.
     /// </summary>
-    private static string EnterClub(string phone)
+    internal static string EnterClub(string phone)
     {
         string hash = Game.SignUp(phone);
         ClubsTests.OpenClubs(hash, 101);
@@ -325,11 +325,7 @@ public class TournamentRulesTests
     [Fact]
     public void TheLobbyButtonRegistersUnregistersRebuysOrHides()
     {
-        string hash = Game.SignUp("+79005559020");
-        ClubsTests.OpenClubs(hash, 101);
-        Assert.True(Game.Shows("clubItem(Clone)"));
-        Game.Do("tap enterClubButton");
-        Assert.True(EngineHost.RunUntil(() => AMQPConnectionManager.Instance.IsConnected, 20));
+        TournamentTests.EnterClub("+79005559020");
         var lobby = Object.FindObjectOfType<TournamentLobbyController>(true);
         lobby.tournamentId = 999999;
         Object.FindObjectOfType<ClubController>().ShowInClubScreen("TournamentLobby");
