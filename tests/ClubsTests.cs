@@ -47,6 +47,10 @@ public class ClubsTests
         Assert.True(Game.Shows("ClubBottomButtons/joinClubButton"));
         Assert.DoesNotContain("clubItem(Clone)", EngineHost.Screen());
         Assert.DoesNotContain("createClubButton", EngineHost.Screen());
+        // Enter with no club selected throws in its handler: the exception is logged and the game goes on.
+        Assert.StartsWith("exception: NullReferenceException", EngineHost.Command("tap clubsScroll/enterClubButton"));
+        EngineHost.Frame();
+        Assert.Contains("ClubBottomButtons/joinClubButton", EngineHost.Screen());
     }
 
     [Fact]
