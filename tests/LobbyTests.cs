@@ -170,6 +170,9 @@ public class LobbyTests
 
         OpenLobby(hash, "backgammonGameButton");
         Game.Do("tap createGameButton");
+        // Create stays disabled until the rate is a number above 0.
+        Game.Do("type CreateGameLongBackgammonPopup/rateInput 0");
+        Assert.EndsWith("is disabled", EngineHost.Command("tap CreateGameLongBackgammonPopup/createButton"));
         Game.Do("type CreateGameLongBackgammonPopup/rateInput 25");
         Game.Do("type CreateGameLongBackgammonPopup/rateFactorInput 8");
         Game.Do("tap CreateGameLongBackgammonPopup/createButton");
@@ -182,6 +185,7 @@ public class LobbyTests
         OpenLobby(hash, "ralvevexGameButton");
         Game.Do("tap createGameButton");
         Game.Do("type CreateGameHighLowPopup/rateInput 5");
+        Assert.EndsWith("is disabled", EngineHost.Command("tap CreateGameHighLowPopup/createButton"));
         Game.Do("type CreateGameHighLowPopup/movesCountInput 3");
         Game.Do("tap CreateGameHighLowPopup/createButton");
         Assert.True(ActiveScene("HighLowGameScene"));

@@ -19,6 +19,13 @@ namespace HighLowGame
             createButton.onClick.AddListener(CreateGame);
         }
 
+        private void Update()
+        {
+            // Create stays disabled until the typed rate and moves are positive.
+            createButton.interactable = float.TryParse(rateInput.text, NumberStyles.Float, CultureInfo.InvariantCulture, out float rate) && rate > 0
+                && int.TryParse(movesCountInput.text, out int movesCount) && movesCount > 0;
+        }
+
         private void CreateGame()
         {
             float.TryParse(rateInput.text, NumberStyles.Float, CultureInfo.InvariantCulture, out float rate);

@@ -23,6 +23,12 @@ namespace LongBackgammon
             createButton.onClick.AddListener(CreateGame);
         }
 
+        private void Update()
+        {
+            // Create stays disabled until the typed rate is positive, as in the short game's popup.
+            createButton.interactable = float.TryParse(rateInput.text, NumberStyles.Float, CultureInfo.InvariantCulture, out float rate) && rate > 0;
+        }
+
         private void CreateGame()
         {
             float.TryParse(rateInput.text, NumberStyles.Float, CultureInfo.InvariantCulture, out float rate);
