@@ -98,6 +98,7 @@ public class ClubInsideTests
         Assert.True(Game.Shows("clubItem(Clone)/unreadBadge/icon \"new\""));
         Assert.Contains("clubItem(Clone)/unreadBadge/count \"1\"", EngineHost.Screen());
         Game.Do("tap enterClubButton");
+        Assert.True(Game.Shows("ClubMenu/messagesButton/unreadBadge/count \"1\""));
         Game.Do("tap messagesButton");
         Assert.True(Game.Shows("messageItem(Clone)/unreadMark \"unread\""));
         Assert.DoesNotContain("createMessageButton", EngineHost.Screen());
