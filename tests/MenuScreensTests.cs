@@ -105,6 +105,16 @@ public class MenuScreensTests
         Assert.DoesNotContain("numberText", EngineHost.Screen());
         Game.Do("tap fullRegistraionButton");
         Assert.True(Game.Shows("LoginScreen/"));
+        // The sign-in there completes this user's registration, with the phone typed.
+        Game.Do("type numberInputField 9005557009");
+        Game.Do("tap sendSmsButton");
+        Assert.True(Game.Shows("acceptCodeButton"));
+        Game.Do("type smsInput/codeInputField " + Game.SmsCode("+79005557009"));
+        Game.Do("tap acceptCodeButton");
+        Assert.True(Game.Shows("MainBottomMenuScreen/profileButton"));
+        Game.Do("tap profileButton");
+        Assert.True(Game.Shows("numberText \"+79005557009\""), EngineHost.Screen());
+        Assert.DoesNotContain("fullRegistraionButton", EngineHost.Screen());
     }
 
     [Fact]

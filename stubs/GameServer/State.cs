@@ -113,14 +113,25 @@ public partial class ServerState
             return smsCodes[phone] = RandomNumberGenerator.GetInt32(10000).ToString("D4");
     }
 
-    /// <summary>The user of that phone, made on its first activation; null when the code is not the one sent.</summary>
-    public User Activate(string phone, string code)
+    /// <summary>
+    /// The user of that phone, made on its first activation; null when the code is not the one sent.
+    /// A signed-in user's activation (the full registration) completes that user's registration:
+    /// the phone becomes its own, with the full status.
+    /// </summary>
+    public User Activate(string phone, string code, string userHash)
     {
         lock (sync)
         {
             if (phone == null || !smsCodes.TryGetValue(phone, out var sent) || sent != code)
                 return null;
             smsCodes.Remove(phone);
+            if (!string.IsNullOrEmpty(userHash) && usersByHash.TryGetValue(userHash, out var registering)
+                && (!usersByPhone.TryGetValue(phone, out var owner) || owner == registering))
+            {
+                usersByPhone.Remove(registering.Phone);
+                (registering.Phone, registering.Status) = (phone, 2);
+                return usersByPhone[phone] = registering;
+            }
             if (!usersByPhone.TryGetValue(phone, out var user))
             {
                 long id = ++lastUserId;
