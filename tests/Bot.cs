@@ -18,6 +18,8 @@ public sealed class Bot : IDisposable
     public bool DoubleBeforeRoll;
     /// <summary>The HighLow bot's secret for the roll of the game given; a random one when unset.</summary>
     public Func<HighLowGame.Game, string> Secret;
+    /// <summary>The HighLow bot's rate: it moves its rate there (the opponent sees it) before its bet.</summary>
+    public float Rate = 1;
     private readonly string salt = RngController.GenSalt(32);
     private readonly System.Threading.Timer pings;
     private readonly string queue;
@@ -69,7 +71,11 @@ public sealed class Bot : IDisposable
             Reveal(game.firstPlayerRngHash, game.secondPlayerRngHash, game.rngGenIndex);
             if (game.status == 0 && game.gameState == "Bet" && game.firstPlayerIsMoving == (game.initiatorId == Player.Id))
             {
-                Player.Send(queue, "\"action_id\":1005,\"game_id\":" + gameId + ",\"currency\":2,\"rate\":1,\"highSelected\":true");
+                if (game.playerRate != Rate)
+                {
+                    Send(1004, Rate.ToString());
+                }
+                Player.Send(queue, "\"action_id\":1005,\"game_id\":" + gameId + ",\"currency\":2,\"rate\":" + Rate + ",\"highSelected\":true");
             }
         }
         else if (json.Contains("\"action_id\":1009,"))

@@ -109,6 +109,13 @@ public class HighLowTests
         bool won = high ? controller.FirstPlayerDices > controller.SecondPlayerDices : controller.FirstPlayerDices < controller.SecondPlayerDices;
         Assert.True(Game.Shows("firstPlayerMoneyText \"" + (won ? 100 + win : 95).Amount() + "\""));
         Assert.True(Game.Shows("movesIndexText \"" + Text("Move") + " 2" + Text("From") + "4\"", 20));
+
+        // The bot bets at rate 2; the player's next move starts from that rate, shown and bet alike.
+        bot.Rate = 2;
+        Assert.True(EngineHost.RunUntil(() => controller.game.currentMoveIndex == 2 && controller.game.gameState == "Bet", 30));
+        Assert.True(Game.Shows("rateText \"2\""), EngineHost.Screen());
+        Assert.Equal(2, controller.game.playerRate);
+        Assert.True(Game.Shows("highRateWinText \"" + GameController.CalculateWin(2, controller.SecondPlayerDices)[1].Amount() + "\""));
     }
 
     /// <summary>

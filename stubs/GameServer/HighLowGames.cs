@@ -124,11 +124,31 @@ public class HighLowGames : GameTables
         {
             r.rng_result_1 = dice;
             g.gameState = "Bet";
+            // The rate is kept from the last move, within the bound that the client's slider gives the new mover.
+            g.playerRate = Math.Min(g.playerRate, MaxRate(g, Sum(dice)));
             Snapshot(game);
             return;
         }
         r.rng_result_2 = dice;
         Result(game);
+    }
+
+    /// <summary>
+    /// The largest rate the mover may set, by the client's rule (GameController.UpdateMaxSliderValue):
+    /// within its amount, while a side's winning fits the opponent's amount, and within the bank.
+    /// </summary>
+    static float MaxRate(HLGame g, int sum)
+    {
+        float mover = g.firstPlayerIsMoving ? g.firstPlayerAmount : g.secondPlayerAmount;
+        float opponent = g.firstPlayerIsMoving ? g.secondPlayerAmount : g.firstPlayerAmount;
+        int bet = 1;
+        float[] win;
+        do
+        {
+            bet++;
+            win = HighLowGame.GameController.CalculateWin(bet, sum);
+        } while (bet <= mover && (win[0] <= opponent || win[1] <= opponent));
+        return Math.Min(bet - 1, g.bank);
     }
 
     static float Charity(float amount, float commission) => commission > 0 ? Math.Max(0.01f, amount * commission) : 0;
@@ -174,7 +194,6 @@ public class HighLowGames : GameTables
         }
         g.firstPlayerIsMoving = !g.firstPlayerIsMoving;
         g.gameState = "OpponentRoll";
-        g.playerRate = 1;
         g.winning = 0;
         g.highSelected = false;
         g.gameRngData = new HighLowGame.GameRngData();
