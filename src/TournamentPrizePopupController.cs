@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
@@ -10,10 +11,13 @@ public class TournamentPrizePopupController : PopupComponent
     [SerializeField] private Text placeText;
     [SerializeField] private Text prizeText;
     [SerializeField] private Button okButton;
+    // Set in a game's scene, where the game's result popups are closed: OK goes back to the menu, as
+    // TournamentWinPopup's exit does. In the menu OK only closes the popup.
+    [SerializeField] private bool backToMenu;
 
     private void Start()
     {
-        okButton.onClick.AddListener(Hide);
+        okButton.onClick.AddListener(backToMenu ? (UnityEngine.Events.UnityAction)(() => SceneManager.LoadScene("menu")) : Hide);
     }
 
     public void ShowPopup(WinMessageData data)

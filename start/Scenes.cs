@@ -143,10 +143,10 @@ public static class Scenes
         canvas.AddComponent<UIRaycaster>();
         var ui = canvas.AddComponent<UIController>();
         OwnTimers(ui);
-        // The random input shows and hides with its own panel.
-        controller.randomInput = ui.rndInput = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
+        controller.randomInput = ui.rndInput = RandomInputPanel(canvas);
         // Popups and spectator controls the UI shows when they are needed.
         ui.tPrizePopup = Child<TournamentPrizePopupController>(canvas, "tPrizePopup", false);
+        EngineHost.Set(ui.tPrizePopup, "backToMenu", true);
         ui.tWaitingPopup = Child<TournamentWaitingPopup>(canvas, "tWaitingPopup", false);
         EngineHost.Set(ui, "marsInfoPopup", Child<MarsInfoPopup>(canvas, "marsInfoPopup", false));
         // The notice ("No moves") and the time bank's "+ 20 sec" are texts that an animation
@@ -162,6 +162,13 @@ public static class Scenes
         var popups = Child<GamePopupController>(canvas, "Popups");
         ui.gamePopupController = popups;
         BothDesigns(popups);
+        // The wooden give-up dialog's statuses: one a loss factor (x1, x2, x3), each showing its word.
+        popups.giveUpPopupStatuses = new GameObject[3];
+        for (int factor = 1; factor <= 3; factor++)
+        {
+            popups.giveUpPopupStatuses[factor - 1] = Child(popups.giveUpConfirmDialogs[1].gameObject, "status" + factor, false);
+            Label(popups.giveUpPopupStatuses[factor - 1], "label", "x" + factor);
+        }
         // The slider of a roll is in its overlay, which shows and hides with it (and a double hides).
         var overlay = Child(popups.gameObject, "randomSliderOverlay", false);
         var slider = Child<RandomSlider>(overlay, "randomSlider");
@@ -227,6 +234,20 @@ public static class Scenes
         ui.doubleDice = Faces(Child<DoubleDice>(boards.gameObject, "doubleDice", false), "2", "4", "8", "16", "32", "64");
     }
 
+    // The random input shows and hides with its own panel. Its keyboard has its digit keys; with no
+    // animator, its hide closes its panel.
+    private static RandomInput RandomInputPanel(GameObject canvas)
+    {
+        var input = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
+        input.keyboard = Child<Keyboard>(input.gameObject, "keyboard");
+        for (int digit = 0; digit < 10; digit++)
+        {
+            Child<Button>(input.keyboard.gameObject, "key" + digit).gameObject.AddComponent<KeyboardButton>().smallSign = digit.ToString();
+        }
+        EngineHost.Leave(input, "animator");
+        return input;
+    }
+
     // The HighLow game (game type 1): its controller and handlers, the two seats with their names,
     // money, dice and timers, the rate slider, the bet buttons, the game's buttons and the popups.
     private static void HighLow()
@@ -264,15 +285,7 @@ public static class Scenes
         slider.animator = overlay.gameObject.AddComponent<Animator>();
         EngineHost.AnimationEvent(slider.animator, "show", false, "OnHideAnimationEnd");
         EngineHost.Set(controller, "randomSlider", slider);
-        // The random input's keyboard has its digit keys; with no animator, its hide closes its panel.
-        var input = Child<RandomInput>(Child(canvas, "randomInputPanel", false), "randomInput");
-        input.keyboard = Child<Keyboard>(input.gameObject, "keyboard");
-        for (int digit = 0; digit < 10; digit++)
-        {
-            Child<Button>(input.keyboard.gameObject, "key" + digit).gameObject.AddComponent<KeyboardButton>().smallSign = digit.ToString();
-        }
-        EngineHost.Leave(input, "animator");
-        EngineHost.Set(controller, "randomInput", input);
+        EngineHost.Set(controller, "randomInput", RandomInputPanel(canvas));
         // Each popup starts hidden and is closed by the end of its hide animation; a popup that is
         // only an object shows its name.
         foreach (var field in typeof(HighLowGame.UIController).GetFields())

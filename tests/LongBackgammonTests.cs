@@ -115,6 +115,7 @@ public class LongBackgammonTests
         Game.Do("tap Canvas/menuButton");
         Game.Do("tap IngameMenu/exitButton");
         Assert.True(Game.Shows("giveUpConfirmDialogs/messageText \"" + Text("Different.ShureGiveUp")));
+        Assert.Contains("giveUpConfirmDialogs/status2/label \"x2\"", EngineHost.Screen());
         Game.Do("tap giveUpConfirmDialogs/confirmButton");
         Assert.True(Game.Shows("playerWinPopups/revengeButton"));
     }

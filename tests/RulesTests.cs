@@ -40,14 +40,16 @@ public class RulesTests
         main.RegisterEventsHandler(highLow, 1);
         main.RegisterEventsHandler(tournament, 4);
 
-        // Not connected: the handlers run, the ack fails and the message counts as not handled.
-        Assert.False(main.HandleMessage("{\"action_id\":5,\"game_type\":1,\"current_server_time\":" + (CurrentMillis.Millis + 60000) + "}", 1));
+        // Not connected: the handlers run, the ack fails and the message counts as not handled. The
+        // server's time is 2 s ahead: the client keeps that offset (a static, for the whole test run)
+        // until the server's own times pass it, so a larger one would shift the next tests' tournament times.
+        Assert.False(main.HandleMessage("{\"action_id\":5,\"game_type\":1,\"current_server_time\":" + (CurrentMillis.Millis + 2000) + "}", 1));
         main.HandleMessage("{\"action_id\":5,\"game_type\":3}", 2);
         main.HandleMessage("{\"action_id\":2010,\"game_type\":1}", 3);
         main.HandleMessage("{\"action_id\":5,\"game_type\":7}", 4);
         Assert.Equal(new[] { "5" }, highLow.got);
         Assert.Equal(new[] { "2010" }, tournament.got);
-        Assert.InRange(CurrentMillis.TimeDifferencesWithServer, -61000, -59000);
+        Assert.InRange(CurrentMillis.TimeDifferencesWithServer, -2000, -1000);
 
         main.UnregisterEventsHander(highLow);
         main.HandleMessage("{\"action_id\":5,\"game_type\":1}", 5);

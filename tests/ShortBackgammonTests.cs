@@ -18,14 +18,19 @@ public class ShortBackgammonTests
     }
 
     /// <summary>
-    /// The game under test creates a game from the lobby and the bot joins and enters it.
+    /// The game under test creates a game from the lobby and the bot joins and enters it. With the
+    /// random input, the player has bought it.
     /// </summary>
-    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false, int timeBanks = 0, int matchPoints = 0)
+    private static long CreateAndLetJoin(string phone, Bot bot, bool doubling = false, int timeBanks = 0, int matchPoints = 0, bool rngInput = false)
     {
         string hash = Game.SignUp(phone);
         if (timeBanks > 0)
         {
             Game.AddGoods(phone, 1, timeBanks);
+        }
+        if (rngInput)
+        {
+            Game.AddGoods(phone, 2, 1);
         }
         LobbyTests.OpenLobby(hash, "shortBackgammonGameButton");
         Game.Do("tap createGameButton");
@@ -113,6 +118,26 @@ public class ShortBackgammonTests
             }
             return done();
         }, seconds);
+    }
+
+    [Fact]
+    public void TheBoughtRandomInputTakesTheTypedDigitsForTheRollAndCloses()
+    {
+        using var bot = new Bot("+79005553111");
+        CreateAndLetJoin("+79005553112", bot, rngInput: true);
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/autoRandomToggle");
+        Game.Do("tap IngameMenu/rngInput");
+        Game.Do("tap IngameMenu/closeButton");
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        Assert.True(Game.Shows("randomInput/keyboard/key5", 30), EngineHost.Screen());
+        Game.Do("tap key5");
+        Assert.Contains("randomInput/text \"5\"", EngineHost.Screen());
+        Game.Do("tap keyboard/returnButton");
+        Assert.DoesNotContain("randomInputPanel", EngineHost.Screen());
+        // The game reveals the typed string once both have committed.
+        string reveal = "incoming-sb \\{\"action_id\":1002,.*\"user_hash\":\"" + UserInfo.UserHash + "\".*\"content\":\"5\"";
+        Assert.True(EngineHost.RunUntil(() => Game.WaitForLog(reveal, 0.1f) != null, 20));
     }
 
     [Fact]
@@ -247,6 +272,7 @@ public class ShortBackgammonTests
         Game.Do("tap IngameMenu/exitButton");
         // Early in the game the loser has chips in the winner's home: a backgammon.
         Assert.True(Game.Shows("giveUpConfirmDialogs/messageText \"" + Text("Different.ShureGiveUp") + "\\n" + Text("Different.CountedDefeat") + " " + Text("Different.Coke") + "\""));
+        Assert.Contains("giveUpConfirmDialogs/status3/label \"x3\"", EngineHost.Screen());
         Game.Do("tap giveUpConfirmDialogs/confirmButton");
         Assert.True(Game.Shows("playerWinPopups/revengeButton"));
     }

@@ -152,13 +152,14 @@ public class TournamentTests
     [Fact]
     public void AtTheStartBothPlayersAreInvitedAndAReminderInAGameAsksTwice()
     {
+        // Each tournament is added once the player is where its reminder is to find it, and the
+        // registrations are sent at once (the client's own handler for the player), so that each
+        // reminder comes seconds after them, however slow the machine.
         EnterClub("+79005559003");
-        AddCup(9301, 22, remind: 10);
-        AddCup(9302, 70, remind: 42);
-        Register(9301);
-        Game.Do("tap panelClub/backButton");
-        Register(9302, true);
-        using var bot = RegisteredBot("+79005559004", 9301);
+        using var bot = new Bot("+79005559004");
+        AddCup(9301, 16, remind: 8);
+        Object.FindObjectOfType<TournamentLobbyMessagesHandler>().RegisterInTournament(9301, 101, true);
+        Registered(bot.Player, 9301);
         Assert.True(Game.Shows("InfoPopup/headerText \"" + Text("Reminder") + "\"", 20));
         Assert.Contains("Cup 9301", EngineHost.Screen());
 
@@ -168,7 +169,10 @@ public class TournamentTests
         Assert.True(Game.Shows("tWelcomeWindows"));
 
         // The other tournament's reminder finds the player in a game.
-        Assert.True(Game.Shows(Text("ConfirmParticipationInTheTournament"), 30));
+        Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<BackgammonGameController>()?.LocalPlayerInGame == true, 30));
+        AddCup(9302, 20, remind: 15);
+        Object.FindObjectOfType<TournamentLobbyMessagesHandler>().RegisterInTournament(9302, 101, true);
+        Assert.True(Game.Shows(Text("ConfirmParticipationInTheTournament"), 20));
         Game.Do("tap tConfirmDialogs/leftButton");
         Assert.True(Game.Shows(Text("IfContinueCurrentGame")));
     }
@@ -210,9 +214,9 @@ public class TournamentTests
     /// <summary>
     /// The player and a bot play the tournament's one game, which the bot gives up.
     /// </summary>
-    private static string WinAgainstBot(string phone, string botPhone, long id)
+    private static void WinAgainstBot(string phone, string botPhone, long id)
     {
-        string hash = EnterClub(phone);
+        EnterClub(phone);
         AddCup(id, 8);
         Register(id);
         using var bot = RegisteredBot(botPhone, id);
@@ -220,7 +224,6 @@ public class TournamentTests
         Assert.True(Game.Shows("NewBoardInfo/gameIdText", 30));
         bot.Send(1016, "");
         Assert.True(Game.Shows("tPrizePopup/prizeText \"100\""));
-        return hash;
     }
 
     [Fact]
@@ -290,8 +293,10 @@ public class TournamentTests
     [Fact]
     public void TheHistoryListsTheTournamentsPlayedAndTheGamesOfOne()
     {
-        string hash = WinAgainstBot("+79005559014", "+79005559015", 9801);
-        Game.Start(prepare: folder => PlayerPrefs.SetString("user_hash", hash));
+        // The prize popup's OK at the ended board goes back to the menu.
+        WinAgainstBot("+79005559014", "+79005559015", 9801);
+        Game.Do("tap tPrizePopup/okButton");
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "menu", 10));
         Assert.True(Game.Shows("tournamentHistoryButton"));
         Game.Do("tap tournamentHistoryButton");
         Assert.True(Game.Shows("tournamentHistoryItem(Clone)/placeText \"1\""));
