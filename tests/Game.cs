@@ -54,12 +54,12 @@ public static class Game
     }
 
     /// <summary>
-    /// The first line of the server's log that matches, waiting for it up to the timeout.
+    /// The first line of the server's log that matches, read at least once and waited for up to the timeout.
     /// </summary>
     public static string WaitForLog(string pattern, float seconds)
     {
         var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (DateTime.UtcNow < until)
+        do
         {
             lock (serverLog)
             {
@@ -71,6 +71,7 @@ public static class Game
             }
             System.Threading.Thread.Sleep(50);
         }
+        while (DateTime.UtcNow < until);
         return null;
     }
 
