@@ -11,8 +11,11 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestFramework("Game+EndsTheServer", "Tests")]
 
 /// <summary>
 /// Starts the game as the start does, in a fresh player data folder, and the game server stand-in
@@ -23,6 +26,21 @@ public static class Game
     private static Process server;
     private static readonly List<string> serverLog = new List<string>();
     private static string serverUrl;
+
+    /// <summary>
+    /// xunit's framework, which ends the game server stand-in when the run ends (the test host is
+    /// ended before its ProcessExit while the clients' broker connections keep it open).
+    /// </summary>
+    public class EndsTheServer : XunitTestFramework, IDisposable
+    {
+        public EndsTheServer(IMessageSink sink) : base(sink) { }
+
+        void IDisposable.Dispose()
+        {
+            server?.Kill();
+            Dispose();
+        }
+    }
 
     public static string ServerUrl
     {
@@ -46,7 +64,6 @@ public static class Game
                 server.OutputDataReceived += (s, e) => { lock (serverLog) { if (e.Data != null) serverLog.Add(e.Data); } };
                 server.BeginOutputReadLine();
                 server.BeginErrorReadLine();
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
                 Assert.True(WaitForLog("AMQP connected", 30) != null, "the game server stand-in did not start");
             }
             return serverUrl;
