@@ -202,8 +202,8 @@ public class LongBackgammonRules : MonoBehaviour
 
         foreach (var diceNumber in diceNumbers)
         {
-            // Re-read every loop pass, because the recursion does not move the checker on the real
-            // board.
+            // Re-read every loop pass; each step of the recursion gets a copy with the checker
+            // moved.
             CellData currentCell = boardData.cellsData[selectedCellGlobalIndex];
             int tempIndex = System.Array.IndexOf(movedIndicesOrder, currentCell.index) + diceNumber.Value;
             
@@ -248,8 +248,11 @@ public class LongBackgammonRules : MonoBehaviour
 
                     List<DiceNumber> tempDiceNumbers = new List<DiceNumber>(diceNumbers);
                     tempDiceNumbers.Remove(diceNumber);
+                    // The next step starts from a copy with the checker on its new cell.
+                    var movedBoardData = boardData.Copy();
+                    movedBoardData.MoveChipToCell(originChip.chipIndex, globalTargetCellIndex);
                     
-                    if (FindAvailableMoves(boardData, tempDiceNumbers, firstPlayer, globalTargetCellIndex, chipColor, allChipsInHouse, originChip, out List<ChipMove> tempMoves, canRealizeAllDice))
+                    if (FindAvailableMoves(movedBoardData, tempDiceNumbers, firstPlayer, globalTargetCellIndex, chipColor, allChipsInHouse, originChip, out List<ChipMove> tempMoves, canRealizeAllDice))
                     {
                         moves.AddRange(tempMoves);
                     }
