@@ -323,10 +323,10 @@ public class BackgammonGameController : MonoBehaviour
                 randomSlider.onSliderValueSelected = RngValueSelected;
             }
 
-            // The timer goes over the initiator's panel at the top or the other player's at the
-            // bottom; both old and new timer views run.
-            uiController.rngTimer.StartTimer(LocalPlayerInitiator ? uiController.topTimerGameObject : uiController.bottomTimerGameObject, Time.time, timerDuration, RndTimerExpire, false);
-            uiController.rngTimerNew.StartTimer(LocalPlayerInitiator ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew, Time.time, timerDuration, RndTimerExpire, false);
+            // The timer goes over the local player's panel at the bottom; both old and new timer
+            // views run.
+            uiController.rngTimer.StartTimer(uiController.bottomTimerGameObject, Time.time, timerDuration, RndTimerExpire, false);
+            uiController.rngTimerNew.StartTimer(uiController.bottomTimerGameObjectNew, Time.time, timerDuration, RndTimerExpire, false);
         }
     }
 

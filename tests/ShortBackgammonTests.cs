@@ -141,6 +141,29 @@ public class ShortBackgammonTests
     }
 
     [Fact]
+    public void TheSlidersCountdownIsAtThePlayersOwnSeatAndARepeatedFirstRollShowsAgain()
+    {
+        using var bot = new Bot("+79005553121");
+        long gameId = CreateAndLetJoin("+79005553122", bot);
+        Game.Do("tap Canvas/menuButton");
+        Game.Do("tap IngameMenu/autoRandomToggle");
+        Game.Do("tap IngameMenu/closeButton");
+        Game.Do("tap remotePlayerConfirmPopups/confirmButton");
+        // The creator sits at the bottom, as its move timer shows.
+        Assert.True(Game.Shows("randomSliderOverlay/randomSlider/slider", 30));
+        Assert.Contains("bottomTimerGameObject/time", EngineHost.Screen());
+        Assert.DoesNotContain("topTimerGameObject/time", EngineHost.Screen());
+
+        // A first roll of 3 and 3 is rolled again, and the same result may come once more.
+        var dice = Object.FindObjectOfType<ShortBackgammonDiceController>(true);
+        foreach (int result in new[] { 33, 0, 33 })
+        {
+            dice.UpdateDiceView(new ShortBackgammonGame { game_id = gameId, gameState = "FirstMoveDiceGeneration", gameRngData = new GameRngData { rng_result = result } }, true);
+        }
+        Assert.Contains("Dice/dice1/model [3]", EngineHost.Screen());
+    }
+
+    [Fact]
     public void BothRollAndThePlayerMovesAChipToAHighlightedPoint()
     {
         using var bot = new Bot("+79005553011");

@@ -125,6 +125,9 @@ namespace LongBackgammon
 				PlayerPrefs.Save();
 			}
 			SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_PLAYER_CONNECTED, salt);
+			// Start runs again for a rematch, so the listeners are added once only.
+			uiController.DoubleButton.onClick.RemoveListener(DoubleButtonAction);
+			uiController.DoubleButtonNew.onClick.RemoveListener(DoubleButtonAction);
 			uiController.DoubleButton.onClick.AddListener(DoubleButtonAction);
 			uiController.DoubleButtonNew.onClick.AddListener(DoubleButtonAction);
 		}
@@ -966,12 +969,13 @@ namespace LongBackgammon
 				randomSlider.onSliderValueSelected = RngValueSelected;//добавляем иначе работать не будет
 			}
 
+			// The local player's roll: its seat is at the bottom.
 			uiController.rngTimer.StartTimer(
-				LocalPlayerInitiator ? uiController.topTimerGameObject : uiController.bottomTimerGameObject,
+				uiController.bottomTimerGameObject,
 				Time.time, duration,
 				RndTimerExpire, false, false);
 			uiController.rngTimerNew.StartTimer(
-				LocalPlayerInitiator ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew,
+				uiController.bottomTimerGameObjectNew,
 				Time.time, duration, RndTimerExpire, false, false);
 		}
 

@@ -191,6 +191,8 @@ namespace ShortBackgammon
             // The controller object is disabled first, and the four dice are then hidden one by
             // one.
             gameObject.SetActive(false);
+            // The next first-move roll is shown even when it repeats the hidden one.
+            previousNumbers = 0;
 
             HideFirstPlayerDice();
 

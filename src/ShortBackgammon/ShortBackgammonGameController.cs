@@ -980,8 +980,9 @@ namespace ShortBackgammon
                     randomSlider.onSliderValueSelected = RngValueSelected;
                 }
 
-                uiController.rngTimer.StartTimer(LocalPlayerInitiator ? uiController.topTimerGameObject : uiController.bottomTimerGameObject, Time.time, rngTimerTime, RndTimerExpire);
-                uiController.rngTimerNew.StartTimer(LocalPlayerInitiator ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew, Time.time, rngTimerTime, RndTimerExpire);
+                // The local player's roll: its seat is at the bottom.
+                uiController.rngTimer.StartTimer(uiController.bottomTimerGameObject, Time.time, rngTimerTime, RndTimerExpire);
+                uiController.rngTimerNew.StartTimer(uiController.bottomTimerGameObjectNew, Time.time, rngTimerTime, RndTimerExpire);
             }
         }
 
