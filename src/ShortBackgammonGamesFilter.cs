@@ -161,8 +161,13 @@ public class ShortBackgammonGamesFilter : PopupComponent
         UpdateGamesFilterView();
     }
 
+    private bool listenersAdded;
+
     private void Start()
     {
+        // UpdateGamesFilterView calls this on every enable, so the listeners are added once only.
+        if (listenersAdded) return;
+        listenersAdded = true;
         doubling.onValueChanged.AddListener(DoublingToggleChange);
         noDoubling.onValueChanged.AddListener(NoDoublingToggleChange);
         waiting.onValueChanged.AddListener(WaitingToggleChange);
@@ -372,8 +377,7 @@ public class ShortBackgammonGamesFilter : PopupComponent
     }
 
     /// <summary>
-    /// Calls Start() here, which adds the listeners again on every enable; each open adds another
-    /// copy of every handler.
+    /// Calls Start() here, so the listeners are in place on the first enable, before Unity's Start.
     /// </summary>
     private void UpdateGamesFilterView()
     {

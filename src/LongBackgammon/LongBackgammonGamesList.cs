@@ -166,13 +166,12 @@ public class LongBackgammonGamesList : GamesList
 
         waitingTable.Sort((g1, g2) =>
         {
-            // Never returns 0, so equal ids may change order between redraws.
-            return g1.game_id > g2.game_id ? 1 : -1;
+            return g1.game_id.CompareTo(g2.game_id);
         });
 
         inProcessTable.Sort((g1, g2) =>
         {
-            return g1.game_id > g2.game_id ? 1 : -1;
+            return g1.game_id.CompareTo(g2.game_id);
         });
 
         List<SBLobbyGame> orderedList = new List<SBLobbyGame>();
@@ -230,9 +229,7 @@ public class LongBackgammonGamesList : GamesList
 
         PopupsController.GetPopup<ConfirmDialog>().ShowDialog(LocalizationManager.LangDictionary["Clubs.GameEntry2"], enterType, () =>
         {
-            // Reads matchData even though enterType allows it to be null; this assumes the server
-            // always sends it.
-            GameUtil.SetLBMatchPoints(gameData.matchData.maxPoints);
+            GameUtil.SetLBMatchPoints(gameData.matchData != null ? gameData.matchData.maxPoints : 0);
             SetRoomsInteractable(false);
             UnityEngine.Object.FindObjectOfType<LongBackgammonLobbyMessageHandler>().JoinGame(gameData.game_id, UnityEngine.Object.FindObjectOfType<ClubController>().ClubId, gameData.currency);
         });
@@ -242,7 +239,7 @@ public class LongBackgammonGamesList : GamesList
     {
         // Match points are stored before the private check, so they change even when entry is
         // refused.
-        GameUtil.SetLBMatchPoints(gameData.matchData.maxPoints);
+        GameUtil.SetLBMatchPoints(gameData.matchData != null ? gameData.matchData.maxPoints : 0);
         if (gameData.privateGame)
         {
             PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Clubs.LoginFailed"], LocalizationManager.LangDictionary["Clubs.PrivateRoom"]);

@@ -109,6 +109,8 @@ namespace ShortBackgammon
 
 		private void OnDisable()
 		{
+			// OnEnable subscribes again.
+			tabsController.tabSelected -= OnGameTypeChange;
 			currencyButton.interactable = true;
 			// Clearing these makes the next opening start with an empty rate.
 			defaultStatesWasSet = false;

@@ -180,8 +180,8 @@ namespace ShortBackgammon
             
             // Within each group, games are ordered by ascending game_id. Waiting games are then
             // listed ahead of all others.
-            opponentWaitingGames.Sort((g1, g2) => g1.game_id > g2.game_id ? 1 : -1);
-            otherGames.Sort((g1, g2) => g1.game_id > g2.game_id ? 1 : -1);
+            opponentWaitingGames.Sort((g1, g2) => g1.game_id.CompareTo(g2.game_id));
+            otherGames.Sort((g1, g2) => g1.game_id.CompareTo(g2.game_id));
 
             var resultList = new List<SBLobbyGame>();
             resultList.AddRange(opponentWaitingGames);
