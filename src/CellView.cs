@@ -246,8 +246,8 @@ public class CellView : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Copies the circle's enabled state onto the new skin's circle so a highlighted point stays
-	/// highlighted after switching boards.
+	/// Lights the new skin's circle from moveAvailable so a highlighted point stays highlighted
+	/// after switching boards, or when the same board is set again.
 	/// </summary>
 	public void SetCellView(BoardType boardType)
 	{
@@ -262,7 +262,7 @@ public class CellView : MonoBehaviour
 				{
 					frameImage.gameObject.SetActive(false);
 
-					circle.enabled = circle2.enabled;
+					circle.enabled = moveAvailable;
 					circle2.enabled = false;
 					circle.gameObject.SetActive(true);
 				}
@@ -271,7 +271,7 @@ public class CellView : MonoBehaviour
 				{
 					circle.gameObject.SetActive(false);
 
-					circle2.enabled = circle.enabled;
+					circle2.enabled = moveAvailable;
 					circle.enabled = false;
 					frameImage.gameObject.SetActive(true);
 

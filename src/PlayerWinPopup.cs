@@ -307,8 +307,8 @@ public class PlayerWinPopup : MonoBehaviour
 
         this.firstPlayerWin = firstPlayerWin;
 
-        // Tournament games hide both buttons. For an in-game player SetupButtons turns them back
-        // on later in this method.
+        // Tournament games hide both buttons; for an in-game player SetupButtons sets them again
+        // later in this method, from the same flags.
         exitButton.gameObject.SetActive(!playInTournament);
 
         revengeButton.gameObject.SetActive(!playInTournament);
@@ -511,12 +511,13 @@ public class PlayerWinPopup : MonoBehaviour
     /// <summary>
     /// Exit stays locked and rematch stays offered for 5 seconds. When the timer ends, exit unlocks
     /// and the rematch button is disabled and relabelled. The fill timer, if present, also unlocks
-    /// exit at the same point. The tournament arguments are not read.
+    /// exit at the same point. A tournament player gets neither button, and no rematch is offered
+    /// to a tournament opponent.
     /// </summary>
     void SetupButtons(bool playerInTournament, bool opponentInTournament)
     {
-        revengeButton.gameObject.SetActive(true);
-        exitButton.gameObject.SetActive(true);
+        revengeButton.gameObject.SetActive(!playerInTournament && !opponentInTournament);
+        exitButton.gameObject.SetActive(!playerInTournament);
         exitButton.interactable = false;
         revengeButtonTimer.StartTimer(5, Time.time, () =>
         {
