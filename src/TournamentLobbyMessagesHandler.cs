@@ -291,8 +291,8 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		if (tournamentRegisterResponse.code == 1055)
 		{
 			// The start time is shifted by the server clock offset before formatting. The date
-			// string is appended directly after the ID, with no separator.
-			message = LocalizationManager.LangDictionary["YouAreAlreadyInTournament"] + "\n" + tournamentRegisterResponse.tournament_name + "\n" + LocalizationManager.LangDictionary["TournamentID"] + ": " + tournamentRegisterResponse.tournament_id + TournamentUtilit.ConvertUnixTime(tournamentRegisterResponse.tournamentStart + CurrentMillis.TimeDifferencesWithServer).ToString("dd.MM.yyyy -HH:mm");
+			// string goes on its own line after the ID.
+			message = LocalizationManager.LangDictionary["YouAreAlreadyInTournament"] + "\n" + tournamentRegisterResponse.tournament_name + "\n" + LocalizationManager.LangDictionary["TournamentID"] + ": " + tournamentRegisterResponse.tournament_id + "\n" + TournamentUtilit.ConvertUnixTime(tournamentRegisterResponse.tournamentStart + CurrentMillis.TimeDifferencesWithServer).ToString("dd.MM.yyyy -HH:mm");
 		}
 		else if (RabbitResponseCodesMessage.messages.ContainsKey(tournamentRegisterResponse.code))
 		{
@@ -477,7 +477,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 					}, 0f, LocalizationManager.LangDictionary["TimeBeforeTournamentStart"] + ": ");
 				}, delegate
 				{
-				}, value.Seconds, LocalizationManager.LangDictionary["TimeBeforeTournamentStart"] + ": ");
+				}, (float)value.TotalSeconds, LocalizationManager.LangDictionary["TimeBeforeTournamentStart"] + ": ");
 				return;
 			}
 		}
@@ -605,8 +605,8 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	public void TournamentDelay(string json)
 	{
 		TournamentReminderRecievedData tournamentReminderRecievedData = JsonUtility.FromJson<TournamentReminderRecievedData>(json);
-		// Unlike the reminder, the delayed start time is shown without the server clock offset.
-		DateTime dateTime = TournamentUtilit.ConvertUnixTime(tournamentReminderRecievedData.content.ts_start);
+		// As in the reminder, the delayed start time is shifted by the server clock offset.
+		DateTime dateTime = TournamentUtilit.ConvertUnixTime(tournamentReminderRecievedData.content.ts_start + CurrentMillis.TimeDifferencesWithServer);
 		if (showInfoPopup != null)
 		{
 			string title = LocalizationManager.LangDictionary["Attention"] + "!";

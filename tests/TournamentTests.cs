@@ -350,6 +350,11 @@ public class TournamentRulesTests
         Assert.Equal("", Button("\"status\":1,\"reBuy\":false," + tours));
         Assert.Equal("", Button("\"status\":1,\"reBuy\":true," + tours.Replace("\"stageId\":2", "\"stageId\":0")));
         Assert.Equal("", Button("\"status\":2,\"reBuy\":true," + tours));
+
+        // A registration's failure that comes once the lobby is left (it holds no tournament then).
+        Game.Do("tap panelClub/backButton");
+        Handler.RegistrationInTournamentMessageRecieved("{\"success\":false,\"code\":1047}");
+        Assert.True(Game.Shows("InfoPopup/messageText \"\\n" + Text("ResponseCodes.NO_FUNDS") + "\""));
     }
 
     private static string Reminder(int inviteNumber, TimeSpan before)

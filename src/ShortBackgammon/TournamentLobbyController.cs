@@ -165,12 +165,15 @@ namespace ShortBackgammon
         }
 
         /// <summary>
-        /// The failure event also calls this method, which requires that a tournament has already
-        /// been received.
+        /// The failure event also calls this method; before a tournament is received (or while the
+        /// lobby is hidden) it only hides the spinner.
         /// </summary>
         void UpdateRegistrationButton()
         {
             loadingIndicator.SetActive(false);
+
+            if (tournament == null)
+                return;
 
             if (tournament.status == TournamentStatus.UnStart)  // еще не начался
             {
