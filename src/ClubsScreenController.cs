@@ -302,8 +302,8 @@ public class ClubsScreenController : ScreenComponent
                         }
                     }
                     // selectedClub may still hold an earlier choice if the id is not found, so
-                    // EnterClub can open that club.
-                    if (selectedClub != null)
+                    // the club is entered only when it is the requested one.
+                    if (selectedClub != null && selectedClub.club_id == tournamentHallActivator.club_id)
                     {
                         EnterClub();
                     }

@@ -63,6 +63,13 @@ public class ClubsTests
         Game.Do("tap joinCLubButton");
         Assert.True(Game.Shows("InfoPopup/messageText \"" + ResponseCodesMessages.messages[ResponseCodes.CLUB_NOT_EXISTS] + "\""));
         Game.Do("tap okButton");
+        // With the server out of reach the error shows, and the join button is back for another try.
+        NetworkHelper.host = "http://127.0.0.1:1/api/";
+        Game.Do("tap joinClubButton");
+        Game.Do("tap joinCLubButton");
+        Assert.True(Game.Shows("InfoPopup/headerText \"" + LocalizationManager.LangDictionary["Error"] + "\""));
+        Scenes.Configure(Game.ServerUrl);
+        Game.Do("tap okButton");
         Game.Do("tap joinClubButton");
         Game.Do("type JoinClubPopup/clubId 10x");
         Assert.Equal(0, Object.FindObjectOfType<JoinClubPopup>().ClubId);
