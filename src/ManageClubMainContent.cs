@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AwesomeCharts;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,6 +57,9 @@ public class ManageClubMainContent : DynamicClubInfo
     private Dropdown gameTypeDropdown;
 
     public ManageClub manageClub;
+
+    // The game type of each option, kept when an option is removed.
+    List<int> optionGameTypes;
     
     #region Chart stuff
 
@@ -130,6 +134,7 @@ public class ManageClubMainContent : DynamicClubInfo
 
         // Removes the short backgammon option by its visible text when the user has no such game
         // type; the match must equal the option label exactly, leading space included.
+        optionGameTypes = Enumerable.Range(0, gameTypeDropdown.options.Count).ToList();
         if (!Array.Exists(SingletonBehaviour<UserDataManager>.Instance.game_types, item => item == Constants.GameTypes.SHORT_BACKGAMMON))
         {
             for (int i = 0; i < gameTypeDropdown.options.Count; i++)
@@ -137,6 +142,7 @@ public class ManageClubMainContent : DynamicClubInfo
                 if (gameTypeDropdown.options[i].text == " Нарды короткие")
                 {
                     gameTypeDropdown.options.RemoveAt(i);
+                    optionGameTypes.RemoveAt(i);
                 }
             }
         }
@@ -226,9 +232,9 @@ public class ManageClubMainContent : DynamicClubInfo
         c.club_hash = manageClub.club_hash;
         c.date_start = fromDate.ToString("dd.MM.yyyy");
         c.date_end = toDate.ToString("dd.MM.yyyy");
-        // The dropdown index is sent directly as the game type, so option order must match the
-        // server's game type values.
-        c.game_type = gameTypeDropdown.value;
+        // The option's game type is sent: the options' order matches the server's game type values,
+        // and before Start (the first enable) no option is removed yet.
+        c.game_type = optionGameTypes == null ? gameTypeDropdown.value : optionGameTypes[gameTypeDropdown.value];
 
         string json = JsonUtility.ToJson(c);
         StartCoroutine(networkHelper.Post("service/client/club_info", json, response =>
