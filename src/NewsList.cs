@@ -166,9 +166,13 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
     // Обновление новостей
     private void Update()
     {
-        // Pressing S reloads the first page and appends it to the current list.
+        // Pressing S reloads the first page in place of the current list.
         if (Input.GetKeyDown(KeyCode.S))
+        {
+            scroller.ClearAll();
+            data.Clear();
             GetNews(0, 5);
+        }
     }
 }
 

@@ -59,13 +59,18 @@ public class SingleNews : MonoBehaviour
             NewsServerResponse dataSetServerResponse = JsonUtility.FromJson<NewsServerResponse>(response);
             if (dataSetServerResponse.success)
             {
-                // With an empty result the old text and picture stay in place, but they are still
-                // shown below.
+                // With an empty result the previous item's text and picture are cleared (an empty
+                // path loads the default picture below).
                 if (dataSetServerResponse.content.Length != 0)
                 {
                     Subject = dataSetServerResponse.content[0].news_head;
                     Message = dataSetServerResponse.content[0].news_text;
                     avatarLoader.LoadAvatar(dataSetServerResponse.content[0].news_picture);
+                }
+                else
+                {
+                    Subject = Message = "";
+                    avatarLoader.avatarPath = "";
                 }
 
                 avatarLoader.LoadAvatar(avatarLoader.avatarPath);
@@ -75,8 +80,8 @@ public class SingleNews : MonoBehaviour
             }
             else
             {
-                // On failure the content stays hidden together with the back button, so the view
-                // cannot be left from here.
+                // On failure the content stays hidden; the back button shows, so the view can be left.
+                backButton.gameObject.SetActive(true);
                 Debug.Log("GetNewsDetail.Success = false");
             }
         }));

@@ -62,6 +62,7 @@ public class TournamentHistoryItem : EnhancedScrollerCellView
         placeText.text = data.win_place.ToString();
 
         rewardText.text = data.win_amount.ToString();
+        ticketText.text = data.win_ticket.ToString();
 
         diamondReward.SetActive(data.win_amount != 0);
         ticketReward.SetActive(data.win_ticket != 0);
