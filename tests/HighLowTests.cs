@@ -319,6 +319,9 @@ public class HighLowTests
         Assert.Equal(new[] { 10f, 10f }, GameController.CalculateWin(10, 7));
         // Against a 4, Low wins only on 2 or 3 (3 of 36 rolls) and pays 30 to 3; High pays 3 to 30.
         Assert.Equal(new[] { 99.99f, 1f }, GameController.CalculateWin(10, 4));
+        // Against a 2 Low never wins, against a 12 High: no amount pays its winning, so its side is closed.
+        Assert.Equal(new[] { float.PositiveInfinity, 0f }, GameController.CalculateWin(10, 2));
+        Assert.Equal(new[] { 0f, float.PositiveInfinity }, GameController.CalculateWin(10, 12));
         Assert.Equal(3.14f, GameController.Truncate(3.149f));
         Assert.Equal(-3.14f, GameController.Truncate(-3.149f));
     }

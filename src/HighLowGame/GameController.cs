@@ -183,9 +183,9 @@ namespace HighLowGame
 				ui.rateSlider.SetAnimatedValue(game.playerRate);
 			}
 
-			// Read before the assignment so revenge and disconnect logic use the initiator flag of
-			// the earlier snapshot.
-			var localPlayerInitiator = LocalPlayerInitiator;
+			// Taken from the new snapshot: before the first one the placeholder game has no
+			// initiator.
+			var localPlayerInitiator = game.initiatorId == SingletonBehaviour<UserDataManager>.Instance.id;
 			var prevGameState = this.game.gameState;
 			this.game = game;
 
@@ -1081,12 +1081,12 @@ namespace HighLowGame
 			// Each payout is the ratio of the side's losing probability to its winning one, times
 			// the bet. Example: d = 4 gives 30 combinations above and 3 below, so bet 10 pays low
 			// 10*30/3 = 100 (99.99 once the float is truncated) and high 10*3/30 = 1. For d = 2 or
-			// 12 one count is zero and the float division yields infinity or zero rather than
-			// throwing.
+			// 12 one side never wins: its payout is infinity, which no amount can pay, so the
+			// allow checks close it.
 			var probL = (float) lowWinNum / 36;
 			var probH = (float) highWinNum / 36;
-			data[0] = Truncate(probL / probH * bet);
-			data[1] = Truncate(probH / probL * bet);
+			data[0] = probH > 0 ? Truncate(probL / probH * bet) : float.PositiveInfinity;
+			data[1] = probL > 0 ? Truncate(probH / probL * bet) : float.PositiveInfinity;
 
 			return data;
 		}
