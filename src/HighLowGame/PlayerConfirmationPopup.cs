@@ -39,14 +39,15 @@ namespace HighLowGame
 
         private void Confirm()
         {
+            textTimer.TimerHasExpired = null;
             FindObjectOfType<GameController>().ConfirmOpponent();
             Hide();
         }
 
         private void Decline()
         {
-            // The timer keeps running after a button press, so its expiry can still call Decline
-            // later.
+            // A press clears the timer's action, so its expiry declines no answered offer.
+            textTimer.TimerHasExpired = null;
             FindObjectOfType<GameController>().DeclineOpponent();
             Hide();
         }

@@ -186,7 +186,7 @@ namespace HighLowGame
                 if (lobbyMessage.code == 1000)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                        LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + lobbyMessage.content, () =>
+                        LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () =>
                         {
                             Application.Quit();
                         });

@@ -193,8 +193,8 @@ namespace HighLowGame
 				return;
 			int i = (int) minusButton.holdTime * 2;
 		    int val = Mathf.Max(1, i);
-            // Floor of 1, not slider.minValue, so a bet never drops below 1.
-            _value = slider.value = Mathf.Max(1f, _value - val);
+            // Floored at the slider minimum, as Plus is capped at its maximum.
+            _value = slider.value = Mathf.Max(slider.minValue, _value - val);
 			if (onPointerUp != null)
 				onPointerUp(_value);
 			SetValue(_value, true);
