@@ -344,7 +344,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         {
             if (data.code == 1000)
             {
-                PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["TopMenu.Error"], (string)LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + data.content, () =>
+                PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["TopMenu.Error"], (string)LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () =>
                 {
                     Application.Quit();
                 }, 5f);

@@ -271,7 +271,7 @@ namespace ShortBackgammon {
 				OnRoomListUpdate(lobbyData.content);
 			} else {
                 if (lobbyData.code == 1000) {
-                    PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + lobbyData.content, () => {
+                    PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () => {
                         Application.Quit();
                     }, 5f, 0);
                 }
