@@ -46,7 +46,7 @@ namespace HighLowGame
             {
                 // Truncated to whole units for the top-up notice: from 10.5 to 30 reports 19.
                 int money = (int)(finalValue - startValue);
-                string completion = money.GetDeclension(LocalizationManager.LangDictionary["diamond"], LocalizationManager.LangDictionary["diamonds1"], LocalizationManager.LangDictionary["diamonds1"]);
+                string completion = money.GetDeclension(LocalizationManager.LangDictionary["diamond"], LocalizationManager.LangDictionary["diamonds1"], LocalizationManager.LangDictionary["diamonds2"]);
                 FindObjectOfType<UIController>().topNotification.ShowNotification(LocalizationManager.LangDictionary["BankWasReplenished"] + money +" "+ completion);
                 Invoke("OffAutoAdd", 2f);
             }
