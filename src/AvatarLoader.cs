@@ -35,6 +35,9 @@ public class AvatarLoader : MonoBehaviour
     {
         if (string.IsNullOrEmpty(avatarPath))
         {
+            // The stored path and its sprite go too, so the next avatar is loaded again whatever it is.
+            DestroySprite();
+            this.avatarPath = avatarPath;
             AvatarLoaded(null);
             return;
         }
@@ -63,7 +66,11 @@ public class AvatarLoader : MonoBehaviour
         // Coroutines cannot start on an inactive object, so the download waits for OnEnable.
         if (gameObject.activeInHierarchy)
         {
-            StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + avatarPath, AvatarLoaded));
+            StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + avatarPath, sprite =>
+            {
+                // A download that a newer path has overtaken is dropped, so it neither shows nor caches.
+                if (avatarPath == this.avatarPath) AvatarLoaded(sprite);
+            }));
         }
         else
         {
@@ -94,7 +101,11 @@ public class AvatarLoader : MonoBehaviour
         {
             loadAvatarOnEnable = false;
             Debug.Log(NetworkHelper.avatarLoadPath + avatarPath);
-            StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + avatarPath, AvatarLoaded));
+            string path = avatarPath;
+            StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + avatarPath, sprite =>
+            {
+                if (path == avatarPath) AvatarLoaded(sprite);
+            }));
         }
     }
 

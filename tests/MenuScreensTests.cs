@@ -52,6 +52,27 @@ public class MenuScreensTests
     }
 
     [Fact]
+    public void AnAvatarShowsTheLastPathLoadedAfterAnEmptyOneOrAnOvertakenDownload()
+    {
+        StartAs(Game.SignUp("+79005557241"));
+        Game.Do("tap newsButton");
+        Assert.True(Game.Shows("newsItem(Clone)#2/avatarLoader/avatarImage [picture 1x1]"));
+        Game.Do("tap newsItem(Clone)#2");
+        Assert.True(Game.Shows("singleNews/picture/avatarImage [picture 1x1]"));
+        var avatar = UnityEngine.Object.FindObjectOfType<SingleNews>().avatarLoader;
+        avatar.LoadAvatar("");
+        Assert.True(Game.Shows("singleNews/picture/avatarImage [defaultAvatar]"));
+        avatar.LoadAvatar("news.png");
+        Assert.True(Game.Shows("singleNews/picture/avatarImage [picture 1x1]", 2));
+
+        // The download of a missing picture, overtaken by a cached one, changes nothing when it fails.
+        avatar.LoadAvatar("missing.png");
+        avatar.LoadAvatar("news.png");
+        EngineHost.Run(2);
+        Assert.Contains("singleNews/picture/avatarImage [picture 1x1]", EngineHost.Screen());
+    }
+
+    [Fact]
     public void TheProfileRenamesChangesTheAvatarConfirmsTheEmailAndSignsOut()
     {
         string hash = Game.SignUp("+79005557011");
