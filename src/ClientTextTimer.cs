@@ -38,6 +38,7 @@ public class ClientTextTimer : MonoBehaviour
     {
         // End time is in whole seconds, so the fractional part of the current second is dropped.
         endTime = (long)(TimeSpan.FromTicks(DateTime.Now.Ticks).TotalSeconds + countdown);
+        Countdown = countdown;
 
         gameObject.SetActive(true);
         this.TimerHasExpired = expiredAction;
@@ -64,8 +65,8 @@ public class ClientTextTimer : MonoBehaviour
 
     public void AddTime(float addingTime)
     {
-        // Only Countdown, the fill denominator, grows; endTime is unchanged, so the displayed time
-        // does not extend.
+        // The end moves later by the added time, and Countdown, the fill denominator, grows with it.
+        endTime += (long)addingTime;
         Countdown += addingTime;
         if (sound && almostEndSoundActivated)
         {
@@ -129,8 +130,8 @@ public class ClientTextTimer : MonoBehaviour
         {
             this.Text.text = text;
         }
-        // Fill ratio against Countdown, not the count passed to StartTimer; e.g. 3 s left of
-        // Countdown 5 gives 0.6.
+        // Fill ratio against Countdown, the count passed to StartTimer plus any added time; e.g. 3 s
+        // left of 5 gives 0.6.
         float amount = (float)totalSeconds / Countdown;
         if (FilledImage != null)
         {
@@ -156,11 +157,11 @@ public class ClientTextTimer : MonoBehaviour
 
         if (TimerHasExpired != null)
         {
-            // Invoke the TimerHasExpired callback and Remove all callbacks afterwards
-            TimerHasExpired();
-            // Cleared after the call so an expiry handler can start a new timer with its own
+            // Cleared before the call so an expiry handler can start a new timer with its own
             // callback.
+            var expired = TimerHasExpired;
             TimerHasExpired = null;
+            expired();
         }
     }
 }

@@ -91,6 +91,7 @@ public class TextTimer : MonoBehaviour {
         TimerHasExpired = expiredAction;
         this.startTime = startPhotonTime;
         this.isTimerRunning = true;
+        almostEndSoundActivated = false;
 
         var currentTime = OriginTime - startTime;
         var countdownLeft = this.Countdown - currentTime;
