@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -16,10 +17,11 @@ public class ScreensScenesLoader : MonoBehaviour
 		}
 	}
 
-	private void Start()
+	private IEnumerator Start()
 	{
-		// Start runs after Awake, once the scenes requested in Awake are loaded, so listeners can
-		// expect them to be present.
+		// The scenes requested in Awake load in the next frame, so the event waits one frame and
+		// listeners find them present.
+		yield return null;
 		allScenesLoaded.Invoke();
 	}
 }
