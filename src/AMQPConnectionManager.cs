@@ -96,11 +96,12 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
         // open a connection.
         CancelInvoke("Connect");
         // Any previous channel and connection are closed first, so each call leaves at most one
-        // live consumer.
+        // live consumer; a connection in its automatic recovery is not open, and closing it ends the
+        // recovery.
         if (channel != null && channel.IsOpen)
             channel.Close();
 
-        if (conn != null && conn.IsOpen)
+        if (conn != null)
             conn.Close();
 
         channel = null;
@@ -191,7 +192,7 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
     {
         if (channel != null && channel.IsOpen)
             channel.Close();
-        if (conn != null && conn.IsOpen)
+        if (conn != null)
             conn.Close();
     }
     private void Update()
