@@ -85,7 +85,7 @@ public class NameInputField : MonoBehaviour
                 // changed after success.
                 _inputField.text = FindObjectOfType<UserInfo>().Name;
             }
-        }));
+        }, error => _inputField.text = FindObjectOfType<UserInfo>().Name));
     }
 }
 

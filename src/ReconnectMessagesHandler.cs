@@ -73,6 +73,18 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
     }
 
     /// <summary>
+    /// Removes the pending user data handlers too, so a destroyed handler does not rejoin.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        {
+            SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= UserDataUpdated;
+            SingletonBehaviour<UserDataManager>.Instance.userDataUpdateError -= UserDataUpdateError;
+        }
+    }
+
+    /// <summary>
     /// Unsubscribes at once, which also covers the direct call from UserDataUpdated where no
     /// subscription was made.
     /// </summary>

@@ -14,7 +14,7 @@ public class StorageHandler : MonoBehaviour
 	{
 		string path = Application.persistentDataPath + "/" + fileName + ".bin";
 		BinaryFormatter binaryFormatter = new BinaryFormatter();
-		FileStream fileStream = new FileStream(path, FileMode.Create);
+		using FileStream fileStream = new FileStream(path, FileMode.Create);
 		binaryFormatter.Serialize(fileStream, objectToSave);
 		fileStream.Close();
 	}
@@ -30,7 +30,7 @@ public class StorageHandler : MonoBehaviour
 			if (File.Exists(text))
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
-				FileStream fileStream = new FileStream(text, FileMode.Open);
+				using FileStream fileStream = new FileStream(text, FileMode.Open);
 				if (fileStream.Length == 0L)
 				{
 					fileStream.Close();

@@ -307,7 +307,12 @@ public class UserDataManager : SingletonBehaviour<UserDataManager>
 
                 if (subsListUpdated != null) subsListUpdated(subs);
             },
-            null));
+            error =>
+            {
+                // A network failure gives the same empty list as a failed response.
+                subs = new SubscriptionData[] { };
+                if (subsListUpdated != null) subsListUpdated(subs);
+            }));
     }
 }
 

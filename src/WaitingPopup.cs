@@ -20,6 +20,7 @@ public class WaitingPopup : MonoBehaviour
         messageText.text = message;
         this.closeAction = closeAction;
         this.closeDelay = closeDelay;
+        openTimer = 0;
 
         gameObject.SetActive(true);
     }
