@@ -24,13 +24,13 @@ public class StorageHandler : MonoBehaviour
 	/// </summary>
 	public static object LoadData(string fileName)
 	{
-		string text = Application.persistentDataPath + "/" + fileName + ".bin";
+		string path = Application.persistentDataPath + "/" + fileName + ".bin";
 		try
 		{
-			if (File.Exists(text))
+			if (File.Exists(path))
 			{
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
-				using FileStream fileStream = new FileStream(text, FileMode.Open);
+				using FileStream fileStream = new FileStream(path, FileMode.Open);
 				if (fileStream.Length == 0L)
 				{
 					fileStream.Close();
@@ -54,29 +54,29 @@ public class StorageHandler : MonoBehaviour
 	/// </summary>
 	public static byte[] LoadFile(string fileName)
 	{
-		string text = Application.persistentDataPath + "/" + fileName;
+		string path = Application.persistentDataPath + "/" + fileName;
 		try
 		{
-			if (File.Exists(text))
+			if (File.Exists(path))
 			{
-				FileStream fileStream = new FileStream(text, FileMode.Open);
-				byte[] array = new byte[fileStream.Length];
-				int num = (int)fileStream.Length;
-				int num2 = 0;
+				FileStream fileStream = new FileStream(path, FileMode.Open);
+				byte[] bytes = new byte[fileStream.Length];
+				int remaining = (int)fileStream.Length;
+				int offset = 0;
 				// Read may return fewer bytes than asked for, so it loops. A zero read stops early
 				// and leaves the rest of the array zeroed.
-				while (num > 0)
+				while (remaining > 0)
 				{
-					int num3 = fileStream.Read(array, num2, num);
-					if (num3 == 0)
+					int read = fileStream.Read(bytes, offset, remaining);
+					if (read == 0)
 					{
 						break;
 					}
-					num2 += num3;
-					num -= num3;
+					offset += read;
+					remaining -= read;
 				}
 				fileStream.Close();
-				return array;
+				return bytes;
 			}
 		}
 		catch (Exception ex)
@@ -92,12 +92,12 @@ public class StorageHandler : MonoBehaviour
 	/// </summary>
 	public static void DeleteFile(string fileName)
 	{
-		string text = Application.persistentDataPath + "/" + fileName;
+		string path = Application.persistentDataPath + "/" + fileName;
 		try
 		{
-			if (File.Exists(text))
+			if (File.Exists(path))
 			{
-				File.Delete(text);
+				File.Delete(path);
 			}
 		}
 		catch (Exception ex)
@@ -118,13 +118,13 @@ public class StorageHandler : MonoBehaviour
 
 	public static string ReadString(string fileName)
 	{
-		string text = Application.persistentDataPath + "/" + fileName + ".txt";
+		string path = Application.persistentDataPath + "/" + fileName + ".txt";
 		// A missing file gives an empty string, not null.
-		if (!File.Exists(text))
+		if (!File.Exists(path))
 		{
 			return "";
 		}
-		StreamReader streamReader = new StreamReader(text);
+		StreamReader streamReader = new StreamReader(path);
 		string result = streamReader.ReadToEnd();
 		streamReader.Close();
 		return result;
@@ -132,14 +132,14 @@ public class StorageHandler : MonoBehaviour
 
 	public static List<string> GetSavedFiles()
 	{
-		List<string> list = new List<string>();
+		List<string> names = new List<string>();
 		// Names only, without path, covering every file in persistentDataPath.
 		FileInfo[] files = new DirectoryInfo(Application.persistentDataPath).GetFiles("*.*");
 		foreach (FileInfo fileInfo in files)
 		{
-			list.Add(fileInfo.Name);
+			names.Add(fileInfo.Name);
 		}
-		return list;
+		return names;
 	}
 
 	/// <summary>
@@ -147,11 +147,11 @@ public class StorageHandler : MonoBehaviour
 	/// </summary>
 	public static void RemoveFile(string fileName)
 	{
-		string text = Application.persistentDataPath + "/" + fileName;
-		if (File.Exists(text))
+		string path = Application.persistentDataPath + "/" + fileName;
+		if (File.Exists(path))
 		{
-			File.Delete(text);
-			Debug.LogWarning("File " + text + " deleted");
+			File.Delete(path);
+			Debug.LogWarning("File " + path + " deleted");
 		}
 	}
 }
