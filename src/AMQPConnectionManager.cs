@@ -20,11 +20,11 @@ public class AMQPConfigurationBundle
     {
         // Returns the first entry whose Name matches exactly, or null when none does. A null
         // AmqpConfiguration array throws here.
-        foreach (var i in AmqpConfiguration)
+        foreach (var configuration in AmqpConfiguration)
         {
-            if (i.Name.Equals(name))
+            if (configuration.Name.Equals(name))
             {
-                return i;
+                return configuration;
             }
         }
 
@@ -107,13 +107,13 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
         channel = null;
         conn = null;
 
-        Debug.Log("AMQP Connect to server: " + "DefaultServer");
+        Debug.Log("AMQP Connect to server: " + NetworkHelper.rabbitMQServerName);
         // The bundle is parsed again on every call. The credentials below are written over the
         // parsed copy and never reach the asset.
-        var configuration = JsonUtility
+        var bundle = JsonUtility
             .FromJson<AMQPConfigurationBundle>(AmqpConfigurationBundleConfing.text);
         // If the bundle has no "DefaultServer" entry, config is null and the next line throws.
-        AMQPConfiguration config = configuration.GetConfiguration("DefaultServer");
+        AMQPConfiguration config = bundle.GetConfiguration(NetworkHelper.rabbitMQServerName);
 
         config.Username = UserInfo.RabbitLogin;
         Debug.Log("Username: " + config.Username);
@@ -124,7 +124,7 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
         factory.Ssl.ServerName = config.Host;
         // The server certificate is accepted only when the TLS check reports no policy errors at
         // all.
-        factory.Ssl.CertificateValidationCallback = (a, b, d, g) => { return g == System.Net.Security.SslPolicyErrors.None; };
+        factory.Ssl.CertificateValidationCallback = (sender, certificate, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
         factory.RequestedHeartbeat = config.RequestedHeartBeat;
         factory.HostName = config.Host;
         factory.UserName = config.Username;
@@ -175,12 +175,11 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
     /// </summary>
     private void ConsumerOnReceived(object ch, BasicDeliverEventArgs ea)
     {
-        var body = ea.Body;
         try
         {
             messages.Enqueue(new MessageData
             {
-                messageJson = Encoding.UTF8.GetString(body),
+                messageJson = Encoding.UTF8.GetString(ea.Body),
                 deliveryTag = ea.DeliveryTag
             });
         }
@@ -287,14 +286,14 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
 
     private void HandleMessages()
     {
-        MessageData messageJson = null;
+        MessageData message = null;
 
         // Drains every queued message in the same frame, in arrival order.
-        while (messages.TryDequeue(out messageJson))
+        while (messages.TryDequeue(out message))
         {
-            if (messageJson != null)
+            if (message != null)
             {
-                if (!AmqpMessagesMainHandler.HandleMessage(messageJson.messageJson, messageJson.deliveryTag))
+                if (!AmqpMessagesMainHandler.HandleMessage(message.messageJson, message.deliveryTag))
                 {
                     Debug.Log("MessageAck error");
                 }
