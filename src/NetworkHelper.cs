@@ -34,8 +34,8 @@ public class NetworkHelper
             yield break;
         var request = new UnityWebRequest(host + url, "POST");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(bodyJsonString);
-        request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+        request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
         yield return request.SendWebRequest();
         ServerResponseHandler(request, response, httpError);
@@ -64,7 +64,7 @@ public class NetworkHelper
         }
 
         var request = UnityWebRequest.Post(host + url, formData);
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.downloadHandler = new DownloadHandlerBuffer();
         yield return request.SendWebRequest();
         ServerResponseHandler(request, response, httpError);
     }
@@ -136,7 +136,7 @@ public class NetworkHelper
             yield break;
         Debug.Log("LOAD FILE: " + path);
         var request = new UnityWebRequest(path, "GET");
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.downloadHandler = new DownloadHandlerBuffer();
         yield return request.SendWebRequest();
 
         if (request.isNetworkError || request.isHttpError)
