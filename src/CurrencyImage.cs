@@ -7,14 +7,13 @@ public class CurrencyImage : MonoBehaviour
 
     void OnEnable()
     {
-        int currency = GameUtil.GetLastGameCurrency();
-        SetCurrency(currency);
+        SetCurrency(GameUtil.GetLastGameCurrency());
     }
 
     public void SetCurrency(int currencyCode)
     {
         // Code 1 shows diamonds and 2 shows gold. Any other code hides both icons.
-        diamondImage.SetActive(currencyCode == 1);
-        goldImage.SetActive(currencyCode == 2);
+        diamondImage.SetActive(currencyCode == GameCurrencyCode.DIAMONDS);
+        goldImage.SetActive(currencyCode == GameCurrencyCode.GOLD);
     }
 }

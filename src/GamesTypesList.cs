@@ -42,16 +42,16 @@ public class GamesTypesList : MonoBehaviour
                 {
                     switch (gameType)
                     {
-                        case 1:
+                        case Constants.GameTypes.RALVEVEX:
                             this.ralvevexGameButton.gameObject.SetActive(true);
                             break;
-                        case 2:
+                        case Constants.GameTypes.LONG_BACKGAMMON:
                             this.backgammonGameButton.gameObject.SetActive(true);
                             break;
-                        case 3:
+                        case Constants.GameTypes.SHORT_BACKGAMMON:
                             this.shortBackgammonGameButton.gameObject.SetActive(true);
                             break;
-                        case 4:
+                        case (int)GameType.Tournament:
                             // The tournament button is optional in some scenes. Unknown type codes
                             // are skipped.
                             if (this.tournamentLobbyButton != null)

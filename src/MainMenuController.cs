@@ -8,8 +8,7 @@ public class MainMenuController : MonoBehaviour {
     float testTimer;
 
 	void Awake () {
-        // -1 equals SleepTimeout.NeverSleep, keeping the screen awake.
-        Screen.sleepTimeout = -1; //SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 	}
 
 	void Start () {

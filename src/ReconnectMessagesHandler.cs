@@ -101,17 +101,17 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
         // stores nothing and joins nothing.
         switch (gameType)
         {
-            case 1:
+            case Constants.GameTypes.RALVEVEX:
                 PlayerPrefs.SetString("lastHighLowGameId", gameId.ToString());
                 Debug.Log("Reconnect to game. Game ID: " + gameId + ", Club ID: " + clubId);
                 ralvevexLobbyMessagesHandler.JoinGame(gameId, clubId, currency);
                 break;
-            case 3:
+            case Constants.GameTypes.SHORT_BACKGAMMON:
                 PlayerPrefs.SetString("lastShortBackgammonGameId", gameId.ToString());
                 Debug.Log("Reconnect to game. Game ID: " + gameId + ", Club ID: " + clubId);
                 shortBackgammonLobbyMessageHandler.JoinGame(gameId, clubId, currency);
                 break;
-            case 2:
+            case Constants.GameTypes.LONG_BACKGAMMON:
                 PlayerPrefs.SetString("lastLongBackgammonGameId", gameId.ToString());
                 Debug.Log("Reconnect to game. Game ID: " + gameId + ", Club ID: " + clubId);
                 longBackgammonLobbyMessageHandler.JoinGame(gameId, clubId, currency);

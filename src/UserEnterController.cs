@@ -41,7 +41,7 @@ public class UserEnterController : MonoBehaviour
 				UserInfo.RabbitPassword = setLoginTimeResponse.content.rabbit_pass;
 				UserInfo.SelfQueue = setLoginTimeResponse.content.rabbit_queue;
 				// Reply code 2 shows the daily reward popup, and closing it refreshes user data.
-				if (setLoginTimeResponse.code == 2)
+				if (setLoginTimeResponse.code == ResponseCodes.LOGIN_GIFT_GOLD)
 				{
 					PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Reward"], LocalizationManager.LangDictionary["Different.DailyReward"], delegate
 					{
