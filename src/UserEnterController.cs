@@ -24,13 +24,13 @@ public class UserEnterController : MonoBehaviour
 			Debug.LogWarning("User hash отсутствует");
 			return;
 		}
-		SetLoginTimeRequest value = new SetLoginTimeRequest
+		SetLoginTimeRequest request = new SetLoginTimeRequest
 		{
 			user_hash = userHash,
 			guid = DeviceInfo.DeviceIdentifier
 		};
-		string body = JsonUtility.ToJson(value);
-		StartCoroutine(networkHelper.Post("service/client/login", body, delegate(string response)
+		string body = JsonUtility.ToJson(request);
+		StartCoroutine(networkHelper.Post(requestPath, body, delegate(string response)
 		{
 			SetLoginTimeResponse setLoginTimeResponse = JsonUtility.FromJson<SetLoginTimeResponse>(response);
 			if (setLoginTimeResponse.success)
