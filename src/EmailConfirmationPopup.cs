@@ -21,7 +21,7 @@ public class EmailConfirmationPopup : PopupComponent
 
     private void OnEnable()
     {
-        emailInput.text = SingletonBehaviour<UserDataManager>.Instance.email;
+        emailInput.text = UserDataManager.Instance.email;
     }
 
     private void SendEmail()
@@ -33,7 +33,7 @@ public class EmailConfirmationPopup : PopupComponent
             if (sr.success)
             {
                 Hide();
-                SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
+                UserDataManager.Instance.UpdateUserData();
             }
             else
             {

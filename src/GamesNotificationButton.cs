@@ -10,26 +10,26 @@ public class GamesNotificationButton : MonoBehaviour
     {
         // Subscribes before asking for an update, so the response to UpdateSubscribtionsList is
         // not missed.
-        SingletonBehaviour<UserDataManager>.Instance.subsListUpdated += SubsListWasUpdated;
+        UserDataManager.Instance.subsListUpdated += SubsListWasUpdated;
 
         badge.Number = 0;
 
-        if (SingletonBehaviour<UserDataManager>.Instance.subsListWasUpdatedOnce)
+        if (UserDataManager.Instance.subsListWasUpdatedOnce)
         {
-            SubsListWasUpdated(SingletonBehaviour<UserDataManager>.Instance.subs);
+            SubsListWasUpdated(UserDataManager.Instance.subs);
         }
         else
         {
-            SingletonBehaviour<UserDataManager>.Instance.UpdateSubscribtionsList();
+            UserDataManager.Instance.UpdateSubscribtionsList();
         }
     }
 
     private void OnDisable()
     {
         // The manager singleton may already be gone during shutdown.
-        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        if (UserDataManager.Instance != null)
         {
-            SingletonBehaviour<UserDataManager>.Instance.subsListUpdated -= SubsListWasUpdated;
+            UserDataManager.Instance.subsListUpdated -= SubsListWasUpdated;
         }
     }
 

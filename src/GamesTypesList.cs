@@ -22,7 +22,7 @@ public class GamesTypesList : MonoBehaviour
             this.tournamentLobbyButton.gameObject.SetActive(false);
         }
 
-        var gameTypes = SingletonBehaviour<UserDataManager>.Instance.game_types;
+        var gameTypes = UserDataManager.Instance.game_types;
         if (gameTypes != null && gameTypes.Length > 0)
         {
             // A first entry of 0 enables every game type, and the rest of the array is ignored.

@@ -15,7 +15,7 @@ public class MenuPopupsController : MonoBehaviour
         // The tournament messages (registration, rebuy, reminders, delay, cancel) show in the menu's
         // InfoPopup, as they do in a game scene's. The handler is the one kept across scenes, not the
         // copy that a reloaded menu brings and removes.
-        tMessagesHandler = SingletonBehaviour<AMQPConnectionManager>.Instance.GetComponent<TournamentLobbyMessagesHandler>();
+        tMessagesHandler = AMQPConnectionManager.Instance.GetComponent<TournamentLobbyMessagesHandler>();
         tMessagesHandler.showInfoPopup += ShowTournamentInfoPopup;
         if (showPlayerDeclineGamePopup)
         {

@@ -77,7 +77,7 @@ public class NameInputField : MonoBehaviour
             if (sr.success)
             {
                 FindObjectOfType<UserInfo>().Name = nickname;
-                SingletonBehaviour<UserDataManager>.Instance.userName = nickname;
+                UserDataManager.Instance.userName = nickname;
             }
             else
             {

@@ -57,10 +57,10 @@ public class ProfileScreen : ScreenComponent
     private void OnEnable()
     {
         profileScreen = true;
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdated += FillInfo;
+        UserDataManager.Instance.userDataUpdated += FillInfo;
         // id 0 means user data has not loaded yet; FillInfo then runs later through the
         // userDataUpdated event.
-        if(SingletonBehaviour<UserDataManager>.Instance.id != 0)
+        if(UserDataManager.Instance.id != 0)
         {
             FillInfo();
         }
@@ -92,38 +92,38 @@ public class ProfileScreen : ScreenComponent
     {
         // The singleton may already be destroyed when the scene unloads, so the unsubscribe is
         // guarded.
-        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        if (UserDataManager.Instance != null)
         {
-            SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= FillInfo;
+            UserDataManager.Instance.userDataUpdated -= FillInfo;
         }
     }
 
     public void FillInfo()
     {
-        emailContainer.SetActive(SingletonBehaviour<UserDataManager>.Instance.FullRegistration);
+        emailContainer.SetActive(UserDataManager.Instance.FullRegistration);
         // activeInHierarchy is false when a parent is inactive, so the e-mail text is not filled
         // in that case even if the container was just turned on.
         if (emailContainer.activeInHierarchy)
         {
-            if (!SingletonBehaviour<UserDataManager>.Instance.email_confirmed)
+            if (!UserDataManager.Instance.email_confirmed)
             {
                 emailText.text = LocalizationManager.LangDictionary["Profile.ConfirmEmail"];
             }
             else
             {
-                emailText.text = SingletonBehaviour<UserDataManager>.Instance.email;
+                emailText.text = UserDataManager.Instance.email;
             }
         }
 
         // The phone number is shown only for status 2.
-        numberTextContainer.SetActive(SingletonBehaviour<UserDataManager>.Instance.status == 2);
+        numberTextContainer.SetActive(UserDataManager.Instance.status == 2);
         if (numberTextContainer.activeInHierarchy)
         {
-            string phoneNumber = SingletonBehaviour<UserDataManager>.Instance.phone;
+            string phoneNumber = UserDataManager.Instance.phone;
             numberText.text = phoneNumber;
         }
 
-        idText.text = idAlternativeText.text = "ID: " + SingletonBehaviour<UserDataManager>.Instance.id.ToString();
+        idText.text = idAlternativeText.text = "ID: " + UserDataManager.Instance.id.ToString();
         avatarImage.sprite = avatarAlternativeImage.sprite = FindObjectOfType<UserInfo>().avatarLoader.avatarImage.sprite;
     }
 
@@ -152,7 +152,7 @@ public class ProfileScreen : ScreenComponent
             // Removing the saved user hash before reloading the scene makes the restarted app
             // start signed out.
             PlayerPrefs.DeleteKey("user_hash");
-            SingletonBehaviour<UserDataManager>.Instance.Clear();
+            UserDataManager.Instance.Clear();
             ScreensController.GetScreen<TopPanelScreen>().Hide();
             ScreensController.GetScreen<MainBottomMenuScreen>().Hide();
             SceneManager.LoadScene(SceneManager.GetActiveScene().name);
@@ -183,7 +183,7 @@ public class ProfileScreen : ScreenComponent
                 {
                     // sr.content is used as the saved avatar's name.
                     AvatarLoader.SaveAvatarWithName(sr.content, TextureLoader.SpriteFromTex2D(avatarTex));
-                    SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
+                    UserDataManager.Instance.UpdateUserData();
                 }
                 else
                 {
@@ -196,7 +196,7 @@ public class ProfileScreen : ScreenComponent
     {
         // User data is cleared before the login screen opens, so full sign-up starts without the
         // current session's data.
-        SingletonBehaviour<UserDataManager>.Instance.Clear();
+        UserDataManager.Instance.Clear();
         FindObjectOfType<MainBottomMenuScreen>().ShowScreen(null);
         ScreensController.GetScreen<LoginScreenController>().Show();
         ScreensController.GetScreen<TopPanelScreen>().Hide();

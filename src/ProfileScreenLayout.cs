@@ -17,9 +17,9 @@ public class ProfileScreenLayout : MonoBehaviour
     {
         // Until user data loads (id 0) the button keeps its current state; after that it is shown
         // only for status 1.
-        if (SingletonBehaviour<UserDataManager>.Instance.id != 0)
+        if (UserDataManager.Instance.id != 0)
         {
-            fullRegistraionButton.SetActive(SingletonBehaviour<UserDataManager>.Instance.status == 1);
+            fullRegistraionButton.SetActive(UserDataManager.Instance.status == 1);
         }
     }
 }

@@ -30,8 +30,8 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
         this.clubId = clubId;
         this.currency = currency;
 
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdated += UserDataUpdated;
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdateError += UserDataUpdateError;
+        UserDataManager.Instance.userDataUpdated += UserDataUpdated;
+        UserDataManager.Instance.userDataUpdateError += UserDataUpdateError;
     }
 
     /// <summary>
@@ -39,12 +39,12 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
     /// </summary>
     void UserDataUpdated()
     {
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= UserDataUpdated;
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdateError -= UserDataUpdateError;
+        UserDataManager.Instance.userDataUpdated -= UserDataUpdated;
+        UserDataManager.Instance.userDataUpdateError -= UserDataUpdateError;
 
-        if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+        if (!AMQPConnectionManager.Instance.IsConnected)
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Connected += Connected;
+            AMQPConnectionManager.Instance.Connected += Connected;
         }
         else
         {
@@ -58,7 +58,7 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
     /// </summary>
     void UserDataUpdateError()
     {
-        SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
+        UserDataManager.Instance.UpdateUserData();
     }
 
     /// <summary>
@@ -66,9 +66,9 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
     /// </summary>
     private void OnDisable()
     {
-        if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
+        if (AMQPConnectionManager.Instance != null)
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Connected -= Connected;
+            AMQPConnectionManager.Instance.Connected -= Connected;
         }
     }
 
@@ -77,10 +77,10 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
     /// </summary>
     private void OnDestroy()
     {
-        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        if (UserDataManager.Instance != null)
         {
-            SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= UserDataUpdated;
-            SingletonBehaviour<UserDataManager>.Instance.userDataUpdateError -= UserDataUpdateError;
+            UserDataManager.Instance.userDataUpdated -= UserDataUpdated;
+            UserDataManager.Instance.userDataUpdateError -= UserDataUpdateError;
         }
     }
 
@@ -90,7 +90,7 @@ public class ReconnectMessagesHandler : MonoBehaviour, IAMQPMessageHandler
     /// </summary>
     void Connected()
     {
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Connected -= Connected;
+        AMQPConnectionManager.Instance.Connected -= Connected;
 
         // The stored currency and club are set before joining because outgoing game messages read
         // the currency from GameUtil.

@@ -29,9 +29,9 @@ public class SetLoginTimeScreen : ScreenComponent
             reconnectMessagesHandler.Reconnect(content.game_type, content.game_id, content.club_id, content.currency);
         }
 
-        SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
-        SingletonBehaviour<UserDataManager>.Instance.UpdateUserGoods();
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Connect();
+        UserDataManager.Instance.UpdateUserData();
+        UserDataManager.Instance.UpdateUserGoods();
+        AMQPConnectionManager.Instance.Connect();
 
         ScreensController.GetScreen<TopPanelScreen>().Show();
         ScreensController.GetScreen<MainBottomMenuScreen>().Show();

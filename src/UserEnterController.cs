@@ -36,7 +36,7 @@ public class UserEnterController : MonoBehaviour
 			if (setLoginTimeResponse.success)
 			{
 				UserInfo.UserHash = setLoginTimeResponse.content.user_hash;
-				SingletonBehaviour<UserDataManager>.Instance.game_types = setLoginTimeResponse.content.game_types;
+				UserDataManager.Instance.game_types = setLoginTimeResponse.content.game_types;
 				UserInfo.RabbitLogin = setLoginTimeResponse.content.rabbit_user;
 				UserInfo.RabbitPassword = setLoginTimeResponse.content.rabbit_pass;
 				UserInfo.SelfQueue = setLoginTimeResponse.content.rabbit_queue;
@@ -45,7 +45,7 @@ public class UserEnterController : MonoBehaviour
 				{
 					PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Reward"], LocalizationManager.LangDictionary["Different.DailyReward"], delegate
 					{
-						SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
+						UserDataManager.Instance.UpdateUserData();
 					}, 3f, 0);
 				}
 				if (PlayerPrefs.HasKey("WinMessageData") && !string.IsNullOrEmpty(GameUtil.GetWinMessageData()))

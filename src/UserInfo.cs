@@ -30,21 +30,21 @@ public class UserInfo : MonoBehaviour
 
     private void OnEnable()
     {
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdated += FillInfo;
+        UserDataManager.Instance.userDataUpdated += FillInfo;
         FillInfo();
     }
 
     private void OnDisable()
     {
-        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        if (UserDataManager.Instance != null)
         {
-            SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= FillInfo;
+            UserDataManager.Instance.userDataUpdated -= FillInfo;
         }
     }
 
     private void FillInfo()
     {
-        Name = SingletonBehaviour<UserDataManager>.Instance.userName;
-        avatarLoader.LoadAvatar(SingletonBehaviour<UserDataManager>.Instance.avatar);
+        Name = UserDataManager.Instance.userName;
+        avatarLoader.LoadAvatar(UserDataManager.Instance.avatar);
     }
 }
