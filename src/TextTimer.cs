@@ -30,7 +30,7 @@ public class TextTimer : MonoBehaviour {
 	private double startTime;
 
     /// <summary>
-    /// Elapsed time is measured against Time.time, so startPhotonTime must be on that same clock.
+    /// Elapsed time is measured against Time.time, so startTime must be on that same clock.
     /// </summary>
     private double OriginTime
     {
@@ -53,7 +53,7 @@ public class TextTimer : MonoBehaviour {
     /// Takes the image and text from timerGo, so both must be children of it; sound and the warning
     /// flag are set after the shared start.
     /// </summary>
-    public void StartTimer(GameObject timerGo, double startPhotonTime, float countdown, Action expiredAction, bool sound = false, bool redTimer = false)
+    public void StartTimer(GameObject timerGo, double startTime, float countdown, Action expiredAction, bool sound = false, bool redTimer = false)
 	{
         FilledImage = timerGo.GetComponentInChildren<Image>();
 
@@ -73,23 +73,23 @@ public class TextTimer : MonoBehaviour {
         Text = timerGo.GetComponentInChildren<Text>();
 
         Countdown = countdown;
-        StartTimer(startPhotonTime, expiredAction);
+        StartTimer(startTime, expiredAction);
         this.sound = sound;
         almostEndSoundActivated = false;
     }
 
-	public void StartTimer(float countdown, double startPhotonTime, Action expiredAction)
+	public void StartTimer(float countdown, double startTime, Action expiredAction)
 	{
 		this.Countdown = countdown;
-		StartTimer (startPhotonTime, expiredAction);
+		StartTimer (startTime, expiredAction);
 	}
 
-    public void StartTimer(double startPhotonTime, Action expiredAction)
+    public void StartTimer(double startTime, Action expiredAction)
     {
 		gameObject.SetActive (true);
         
         TimerHasExpired = expiredAction;
-        this.startTime = startPhotonTime;
+        this.startTime = startTime;
         this.isTimerRunning = true;
         almostEndSoundActivated = false;
 
