@@ -95,9 +95,9 @@ public class FullRegistrationScreen : ScreenComponent
 		StartCoroutine(networkHelper.Post("service/guest/send_activation_code", json, (string response) =>
 		{
 			loadingIndicator.SetActive(false);
-			ServerResponse dataSetServerResponse = JsonUtility.FromJson<ServerResponse>(response);
+			ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
 			// On success the number field stays locked; only a failure unlocks it for correction.
-			if (dataSetServerResponse.success)
+			if (serverResponse.success)
 			{
 				Debug.Log("Phone sent success");
 				smsInput.gameObject.SetActive(true);
@@ -106,10 +106,10 @@ public class FullRegistrationScreen : ScreenComponent
 			{
 				mobileNumberField.Interactable = true;
 				sendSmsButton.gameObject.SetActive(true);
-				Debug.Log("Phone sent error " + dataSetServerResponse.code);
+				Debug.Log("Phone sent error " + serverResponse.code);
 				// Throws KeyNotFoundException for a code that has no entry in
 				// ResponseCodesMessages.
-				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[dataSetServerResponse.code]);
+				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[serverResponse.code]);
 			}
 		}));
 	}
@@ -131,17 +131,17 @@ public class FullRegistrationScreen : ScreenComponent
 		{
 			acceptCodeButton.gameObject.SetActive(true);
 			loadingIndicator1.SetActive(false);
-			ServerResponse dataSetServerResponse = JsonUtility.FromJson<ServerResponse>(response);
-			if (dataSetServerResponse.success)
+			ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
+			if (serverResponse.success)
 			{
 				// On success content holds the new user hash, which replaces the guest hash before
 				// returning to the menu.
-				UserInfo.UserHash = dataSetServerResponse.content;
+				UserInfo.UserHash = serverResponse.content;
 				Back();
 			}
 			else
 			{
-				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[dataSetServerResponse.code]);
+				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[serverResponse.code]);
 			}
 		}));
 	}

@@ -26,15 +26,15 @@ public class PushNotificationSender : MonoBehaviour
         // The success and error callbacks both only log; no caller is notified of the result.
         StartCoroutine(networkHelper.Post("service/client/send_push_message", json, (string response) =>
         {
-            ServerResponse dataSetServerResponse = JsonUtility.FromJson<ServerResponse>(response);
+            ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
 
-            if (dataSetServerResponse.success)
+            if (serverResponse.success)
             {
                 Debug.Log("Сообщение отправлено успешно!");
             }
             else
             {
-                Debug.LogError("Ошибка отправки сообщения: " + dataSetServerResponse.code);
+                Debug.LogError("Ошибка отправки сообщения: " + serverResponse.code);
             }
         },
         (string error) =>
