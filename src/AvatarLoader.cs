@@ -113,8 +113,7 @@ public class AvatarLoader : MonoBehaviour
     {
         if (sprite == null)
         {
-            Sprite defaultSprite = Resources.Load<Sprite>(tournamentAvatar ? defaultAvatarTournamentName : defaultAvatarName);
-            avatarImage.sprite = defaultSprite;
+            avatarImage.sprite = Resources.Load<Sprite>(tournamentAvatar ? defaultAvatarTournamentName : defaultAvatarName);
         }
         else
         {

@@ -65,10 +65,9 @@ public class NameInputField : MonoBehaviour
             return;
         }
 
-        string user_hash = UserInfo.UserHash;
         string editNameRequestJSON = JsonUtility.ToJson(new ChangeNameRequest()
         {
-            user_hash = user_hash, user_name = nickname
+            user_hash = UserInfo.UserHash, user_name = nickname
         });
         
         StartCoroutine(networkHelper.Post("service/client/rename", editNameRequestJSON, response =>

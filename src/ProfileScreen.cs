@@ -119,8 +119,7 @@ public class ProfileScreen : ScreenComponent
         numberTextContainer.SetActive(UserDataManager.Instance.status == 2);
         if (numberTextContainer.activeInHierarchy)
         {
-            string phoneNumber = UserDataManager.Instance.phone;
-            numberText.text = phoneNumber;
+            numberText.text = UserDataManager.Instance.phone;
         }
 
         idText.text = idAlternativeText.text = "ID: " + UserDataManager.Instance.id.ToString();

@@ -22,10 +22,9 @@ public class PushNotificationsManager : SingletonBehaviour<PushNotificationsMana
     /// </summary>
     private void SendFCMToken(string token)
     {
-        string userHash = UserInfo.UserHash;
         SendFCMTokenRequest request = new SendFCMTokenRequest
         {
-            user_hash = userHash,
+            user_hash = UserInfo.UserHash,
             fcm_token = token
         };
 

@@ -54,8 +54,7 @@ public class SoundSheduler : MonoBehaviour
 
             foreach (var timing in discTimings)
             {
-                var sound = MakeSubclip(chipDiscardClip, timing[0], timing[1]);
-                discardClips.Add(sound);
+                discardClips.Add(MakeSubclip(chipDiscardClip, timing[0], timing[1]));
             }
         }
 
@@ -73,8 +72,7 @@ public class SoundSheduler : MonoBehaviour
 
             foreach (var timing in diceTimings)
             {
-                var sound = MakeSubclip(diceClip, timing[0], timing[1]);
-                diceDropClips.Add(sound);
+                diceDropClips.Add(MakeSubclip(diceClip, timing[0], timing[1]));
             }
         }
 
@@ -189,8 +187,7 @@ public class SoundSheduler : MonoBehaviour
     public void PlayDiceDropSound()
     {
         // Throws if diceClip was unset, because the list is then empty.
-        var dropClip = diceDropClips[Random.Range(0, diceDropClips.Count)];
-        diceSource.clip = dropClip;
+        diceSource.clip = diceDropClips[Random.Range(0, diceDropClips.Count)];
         diceSource.Play();
     }
 
@@ -208,8 +205,7 @@ public class SoundSheduler : MonoBehaviour
     public void PlayChipDiscardSound()
     {
         // Throws if chipDiscardClip was unset, because the list is then empty.
-        var discClip = discardClips[Random.Range(0, discardClips.Count)];
-        chipDiscardSource.clip = discClip;
+        chipDiscardSource.clip = discardClips[Random.Range(0, discardClips.Count)];
         chipDiscardSource.Play();
     }
 

@@ -156,9 +156,8 @@ public class UserDataManager : SingletonBehaviour<UserDataManager>
     {
         Debug.Log("Update user data");
 
-        string hash = UserInfo.UserHash;
         ServerRequest request = new ServerRequest();
-        request.user_hash = hash;
+        request.user_hash = UserInfo.UserHash;
         string jsonRequest = JsonUtility.ToJson(request);
 
         StartCoroutine(networkHelper.Post("service/client/get_info", jsonRequest,
