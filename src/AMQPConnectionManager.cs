@@ -216,14 +216,14 @@ public class AMQPConnectionManager : SingletonBehaviour<AMQPConnectionManager>
 
         // Seconds since messages were last seen. Over 10 shows the warning once; over 15 resets
         // the timer and reconnects if the device has a network.
-        var t = Time.time - lastMessageTime;
+        var silentSeconds = Time.time - lastMessageTime;
 
-        if (t > 10 && !connectionProblemWindowWasShow)
+        if (silentSeconds > 10 && !connectionProblemWindowWasShow)
         {
             ShowConnectionProblemWindow();
         }
 
-        if (t > 15)
+        if (silentSeconds > 15)
         {
             // The timer is reset even when no reconnect is tried, so the next attempt comes at
             // least 15 seconds later.
