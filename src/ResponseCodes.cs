@@ -22,13 +22,13 @@ public class RabbitResponseCodesMessage
         { AMQPMessagesCodes.GAME_IS_NOT_BEGIN_YET, LocalizationManager.LangDictionary["AMQPMessagesCodes.GAME_IS_NOT_BEGIN_YET"] },
         { AMQPMessagesCodes.GAME_IS_PRIVATE, LocalizationManager.LangDictionary["Clubs.PrivateRoom"] },
 
-        { 2000, "Вы уже зарегистрированны в турнире" },
-        { 2001, "Ошибка регистрации в турнире" },
-        { 2003, "Турнир не найден" },
-        { 2004, "Ошибка изменения клубного счета" },
-        { 2005, "Пользователь не зарегистрирован в турнире" },
-        { 2006, "Тур не найден" },
-        { 1055, "Скоро начнется турнир, нельзя вступить в игру" },
+        { TournamentMessagesCodes.ALREADY_REGISTERED, "Вы уже зарегистрированны в турнире" },
+        { TournamentMessagesCodes.CAN_NOT_REGISTER, "Ошибка регистрации в турнире" },
+        { TournamentMessagesCodes.TOURNAMENT_NOT_FOUND, "Турнир не найден" },
+        { TournamentMessagesCodes.CLUB_AMOUNT_NOT_CHANGED, "Ошибка изменения клубного счета" },
+        { TournamentMessagesCodes.NOT_REGISTERED, "Пользователь не зарегистрирован в турнире" },
+        { TournamentMessagesCodes.STAGE_NOT_FOUND, "Тур не найден" },
+        { TournamentMessagesCodes.TOURNAMENT_IS_SOON, "Скоро начнется турнир, нельзя вступить в игру" },
     };
 }
 
