@@ -212,9 +212,9 @@ public class TextTimer : MonoBehaviour {
 			{
 				// The callback is cleared before it is called, so it runs once even if it restarts
 				// the timer.
-				var temp = this.TimerHasExpired;
+				var expired = this.TimerHasExpired;
 				this.TimerHasExpired = null;
-				temp();
+				expired();
 			}
 		}
 	}
