@@ -132,7 +132,7 @@ namespace HighLowGame
 				PlayerPrefs.Save();
 			}
 
-			SendGameMessage(1003, salt);
+			SendGameMessage(AMQPMessagesCodes.PLAYER_IN_GAME, salt);
 		}
 
 		private void OnDestroy()
@@ -158,7 +158,7 @@ namespace HighLowGame
 			if (pingTimer >= 2f)
 			{
 				pingTimer = 0;
-				SendGameMessage(1010);
+				SendGameMessage(AMQPMessagesCodes.PING);
 			}
 		}
 
@@ -630,17 +630,17 @@ namespace HighLowGame
 
 		public void SendForceEndGameMessage()
 		{
-			SendGameMessage(1016);
+			SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME);
 		}
 
 		public void SendCancelGameMessage()
 		{
-			SendGameMessage(5);
+			SendGameMessage(AMQPMessagesCodes.CANCEL_GAME);
 		}
 
 		public void SendTimerExpireMessage()
 		{
-			SendGameMessage(1015);
+			SendGameMessage(AMQPMessagesCodes.WAIT_PLAYER_TIMER_EXPIRE);
 		}
 
 		public void SendGameMessage(int actionId, string content = "")
@@ -768,17 +768,17 @@ namespace HighLowGame
 
 		public void RevengeRequest()
 		{
-			SendGameMessage(1024);
+			SendGameMessage(AMQPMessagesCodes.REVENGE_REQUEST);
 		}
 
 		public void RevengeDecline()
 		{
-			SendGameMessage(1026);
+			SendGameMessage(AMQPMessagesCodes.REVENGE_DECLINE);
 		}
 
 		public void RevengeConfirm()
 		{
-			SendGameMessage(1025);
+			SendGameMessage(AMQPMessagesCodes.REVENGE_CONFIRM);
 		}
 
 		/// <summary>
@@ -1000,7 +1000,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1004,
+				action_id = AMQPMessagesCodes.PLAYER_RATE,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = user_hash,
@@ -1123,7 +1123,7 @@ namespace HighLowGame
 			{
 				highSelected = highSelected,
 				rate = rate,
-				action_id = 1005,
+				action_id = AMQPMessagesCodes.PLAYER_BET,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = user_hash
@@ -1198,7 +1198,7 @@ namespace HighLowGame
 			
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1017,
+				action_id = AMQPMessagesCodes.ADD_MONEY_REQUEST,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1227,7 +1227,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1011,
+				action_id = AMQPMessagesCodes.ADD_MONEY,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash,
@@ -1241,7 +1241,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1014,
+				action_id = AMQPMessagesCodes.ADD_MONEY_DECLINE,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1355,7 +1355,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1012,
+				action_id = AMQPMessagesCodes.CONFIRM_PLAYER,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1368,7 +1368,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1013,
+				action_id = AMQPMessagesCodes.DECLINE_PLAYER,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash

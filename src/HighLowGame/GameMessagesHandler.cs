@@ -22,7 +22,7 @@ namespace HighLowGame
             if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
                 SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
         }
-        [AMQPMessageHandler(MessageID = 1009)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.UPDATE_GAME)]
         public void UpdateGame(string json)
         {            
             var data = JsonUtility.FromJson<UpdateGameMessageData>(json);
@@ -30,13 +30,13 @@ namespace HighLowGame
             // throws a NullReferenceException.
             FindObjectOfType<GameController>().UpdateGameState(data.content);
         }
-        [AMQPMessageHandler(MessageID = 1004)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PLAYER_RATE)]
         public void PlayerRate(string json)
         {            
             var data = JsonUtility.FromJson<PlayerRateMessageData>(json);
             FindObjectOfType<GameController>().SetRateFromMessage(data.content);
         }
-        [AMQPMessageHandler(MessageID = 1008)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REROLL)]
         public void Reroll(string json)
         {
             var data = JsonUtility.FromJson<GameMessageData>(json);
@@ -44,7 +44,7 @@ namespace HighLowGame
             // or non-numeric content.
             FindObjectOfType<GameController>().Reroll(int.Parse(data.content));
         }
-        [AMQPMessageHandler(MessageID = 4)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.END_GAME)]
         public void EndGame(string json)
         {
             var data = JsonUtility.FromJson<UpdateGameMessageData>(json);
@@ -52,25 +52,25 @@ namespace HighLowGame
             // message.
             FindObjectOfType<GameController>().GameOver(data.content.endGameReason);
         }
-        [AMQPMessageHandler(MessageID = 1011)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.ADD_MONEY)]
         public void MoneyAdded(string json)
         {
             var data = JsonUtility.FromJson<UpdateGameMessageData>(json);
             FindObjectOfType<GameController>().MoneyAdded(data.content);
         }
-        [AMQPMessageHandler(MessageID = 1013)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.DECLINE_PLAYER)]
         public void PlayerDeclined(string json)
         {
             // The payload is not read, so any body is accepted.
             FindObjectOfType<GameController>().PlayerDeclined();
         }        
-        [AMQPMessageHandler(MessageID = 1017)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.ADD_MONEY_REQUEST)]
         public void ShowAddMoneyWindow(string json)
         {
             var data = JsonUtility.FromJson<PlayerRateMessageData>(json);
             FindObjectOfType<GameController>().ShowAddMoneyWindow(data.content);
         }
-        [AMQPMessageHandler(MessageID = 1024)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REVENGE_REQUEST)]
         public void RevengeRequested(string json)
         {
             var data = JsonUtility.FromJson<GameMessageData>(json);
@@ -83,7 +83,7 @@ namespace HighLowGame
             }
             
         }
-        [AMQPMessageHandler(MessageID = 1025)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REVENGE_CONFIRM)]
         public void RevengeConfirmed(string json)
         {
             var data = JsonUtility.FromJson<GameMessageData>(json);

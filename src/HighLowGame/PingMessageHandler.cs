@@ -23,7 +23,7 @@ namespace HighLowGame
             SingletonBehaviour<AMQPConnectionManager>.Instance.Disconnected -= DisconnectedFromAmqp;
         }
 
-        [AMQPMessageHandler(MessageID = 1010)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING)]
         public void PingHandler(string json)
         {
             var data = JsonUtility.FromJson<GameMessageData>(json);

@@ -46,7 +46,7 @@ namespace HighLowGame
 
             var gameCreateMessage = new CreateGameMessageData();
             gameCreateMessage.user_hash = GameController.user_hash;
-            gameCreateMessage.action_id = 2;
+            gameCreateMessage.action_id = AMQPMessagesCodes.NEW_GAME;
             gameCreateMessage.currencyCode = currencyCode;
             gameCreateMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
             gameCreateMessage.club_id = FindObjectOfType<ClubController>().ClubId;
@@ -68,7 +68,7 @@ namespace HighLowGame
         /// A reply to create. Re-enables the create button first, whatever the outcome, so the
         /// button does not stay locked after a failure.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 2)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.NEW_GAME)]
         public void NewGameCreated(string json)
         {
             GamesLobbyList gamesLobby = FindObjectOfType<GamesLobbyList>();
@@ -160,7 +160,7 @@ namespace HighLowGame
 
             var gameCreateMessage = new BaseMessageData()
             {
-                action_id = 1022,
+                action_id = AMQPMessagesCodes.PING_LOBBY,
                 user_hash = GameController.user_hash
             };
 
@@ -168,7 +168,7 @@ namespace HighLowGame
             SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
         }
 
-        [AMQPMessageHandler(MessageID = 1022)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING_LOBBY)]
         public void EnteredToLobby(string json)
         {
             LobbyMessageData lobbyMessage = JsonUtility.FromJson<LobbyMessageData>(json);
@@ -198,7 +198,7 @@ namespace HighLowGame
         /// An incremental update: only the games it lists change in the cache, and the rest are
         /// kept.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 11)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.UPDATE_LOBBY)]
         public void UpdateLobby(string json)
         {
 
@@ -280,7 +280,7 @@ namespace HighLowGame
         public void JoinGame(long gameId, long clubId, int gameCurrency)
         {
             var gameCreateMessage = new CreateGameMessageData();
-            gameCreateMessage.action_id = 3;
+            gameCreateMessage.action_id = AMQPMessagesCodes.JOIN_GAME;
             gameCreateMessage.game_id = gameId;
             gameCreateMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
             gameCreateMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
@@ -298,7 +298,7 @@ namespace HighLowGame
         /// On success, content is the joined game id. The failure branches mirror NewGameCreated,
         /// with extra code text.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 3)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME)]
         public void JoinedIntoGame(string json)
         {
             NewGameDataMessage gameData = JsonUtility.FromJson<NewGameDataMessage>(json);
@@ -377,7 +377,7 @@ namespace HighLowGame
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1018)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_TO_ENDED_GAME_ERROR)]
         public void JoinToEndedGameError(string json)
         {
             RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();

@@ -34,7 +34,7 @@ namespace HighLowGame
 
             GameMessageData message = new GameMessageData()
             {
-                action_id = 1001,
+                action_id = AMQPMessagesCodes.SEND_PLAYER_RNG_HASH,
                 game_id = gameController.gameId,
                 currency = GameUtil.GetLastGameCurrency(),
                 user_hash = GameController.user_hash,
@@ -60,7 +60,7 @@ namespace HighLowGame
 
             GameMessageData message = new GameMessageData()
             {
-                action_id = 1002,
+                action_id = AMQPMessagesCodes.SEND_PLAYER_RNG_NUBMER,
                 game_id = gameController.gameId,
                 currency = GameUtil.GetLastGameCurrency(),
                 user_hash = GameController.user_hash,

@@ -20,7 +20,7 @@ namespace HighLowGame
             SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
         }
 
-        [AMQPMessageHandler(MessageID = 1019)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.SHOW_RNG_SLIDER)]
         public void ShowRndSlider(string dataJson)
         {
             var data = JsonUtility.FromJson<ShowRndMessageData>(dataJson);
