@@ -798,22 +798,22 @@ namespace HighLowGame
 		{
 			ui.revengeWaiting.Hide();
 
-			if (errorCode == 1012)
+			if (errorCode == AMQPMessagesCodes.GAME_NOT_EXISTS)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["Different.OpponentCameOut"]);
 			}
-			else if (errorCode == 1047)
+			else if (errorCode == AMQPMessagesCodes.NO_FUNDS)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["Different.OnePlayerNoFunds"]);
 			}
-			else if (errorCode == 1000)
+			else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + content, 10, () => { Application.Quit(); });
 			}
-			else if (errorCode == 1051)
+			else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION_BI)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + content, 10, ExitToMenu);

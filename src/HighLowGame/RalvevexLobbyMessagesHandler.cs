@@ -91,7 +91,7 @@ namespace HighLowGame
             {
                 // 1000 means the server is under maintenance; closing the dialog quits the
                 // application.
-                if(message.code == 1000)
+                if(message.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
                         LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + message.content, () =>
@@ -102,7 +102,7 @@ namespace HighLowGame
                 {
                     // 1050 means the user already has an unfinished game; its id, currency and
                     // club are saved so the game scene can resume it.
-                    if(message.code == 1050)
+                    if(message.code == AMQPMessagesCodes.GAME_IS_RESUMED)
                     {
                         ResumeMessageData resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
                         GameUtil.SetLastGameCurrency(resumeData.content.currency);
@@ -125,7 +125,7 @@ namespace HighLowGame
                         {
                             // 1055 is reported with the tournament's name, id and start time; any
                             // other code is shown as no funds.
-                            if(message.code == 1055)
+                            if(message.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
                             {
                                 error = LocalizationManager.LangDictionary["Tournament"] + ": " + message.tournament_name + "\nId: " + 
                                     message.tournament_id + "\n" + LocalizationManager.LangDictionary["StartTime2"] + ": " + 
@@ -183,7 +183,7 @@ namespace HighLowGame
             }
             else
             {
-                if (lobbyMessage.code == 1000)
+                if (lobbyMessage.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
                         LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () =>
@@ -313,7 +313,7 @@ namespace HighLowGame
             }
             else
             {
-                if (gameData.code == 1000)
+                if (gameData.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
                         LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameData.content, () =>
@@ -323,7 +323,7 @@ namespace HighLowGame
                 }
                 else
                 {
-                    if (gameData.code == 1050)
+                    if (gameData.code == AMQPMessagesCodes.GAME_IS_RESUMED)
                     {
                         ResumeMessageData resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
                         GameUtil.SetLastGameCurrency(resumeData.content.currency);
@@ -361,7 +361,7 @@ namespace HighLowGame
                         error += codeMessage;
                         // For 1055 the whole message is replaced by the mapped text, which assumes
                         // the map contains 1055.
-                        if (gameData.code == 1055)
+                        if (gameData.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
                         {
                             error = RabbitResponseCodesMessage.messages[gameData.code];
                         }
@@ -390,7 +390,7 @@ namespace HighLowGame
 
             // 1016 means the game was cancelled. Otherwise content must be "True" or "False" (the
             // winner flag); any other text makes bool.Parse throw.
-            if (data.code == 1016)
+            if (data.code == AMQPMessagesCodes.GAME_CANCELLED)
             {
                 string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + data.game_id +
                                 "\n" + LocalizationManager.LangDictionary["Different.GameCanceled"];
@@ -419,7 +419,7 @@ namespace HighLowGame
             routerUnderConstruction = true;
             GameMessageData gameData = JsonUtility.FromJson<GameMessageData>(json);
             
-            if(gameData.code == 1051)
+            if(gameData.code == ResponseCodes.UNDER_CONSTRUCTION_BI)
             {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
                     LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + gameData.content, () =>
