@@ -29,13 +29,13 @@ namespace HighLowGame
             Dictionary<MethodInfo, object> methods = null;
             switch(game_type)
             {
-                case 1:
+                case Constants.GameTypes.RALVEVEX:
                     methods = ralvevexHandlerMethods;
                     break;
-                case 2:
+                case Constants.GameTypes.LONG_BACKGAMMON:
                     methods = longBackgammonHandlerMethods;
                     break;
-                case 3:
+                case Constants.GameTypes.SHORT_BACKGAMMON:
                     methods = shortBackgammonHandlerMethods;
                     break;
                 default:
@@ -93,13 +93,13 @@ namespace HighLowGame
                 {
                     switch (messageData.game_type)
                     {
-                        case 1:
+                        case Constants.GameTypes.RALVEVEX:
                             methods = ralvevexHandlerMethods;
                             break;
-                        case 2:
+                        case Constants.GameTypes.LONG_BACKGAMMON:
                             methods = longBackgammonHandlerMethods;
                             break;
-                        case 3:
+                        case Constants.GameTypes.SHORT_BACKGAMMON:
                             methods = shortBackgammonHandlerMethods;
                             break;
                     }

@@ -12,7 +12,7 @@ namespace HighLowGame
         {
             // Registration must happen before any game message arrives, otherwise handlers for
             // this object are never invoked.
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 1);
+            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()

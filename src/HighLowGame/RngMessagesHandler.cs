@@ -12,7 +12,7 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 1);
+            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()
