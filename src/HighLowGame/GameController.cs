@@ -671,7 +671,7 @@ namespace HighLowGame
 
 			switch (endGameReason)
 			{
-				case 0:
+				case HighLowEndGameReason.CANCEL_BY_INITIATOR:
 					Invoke(nameof(DelayedGameCancelled), 3);
 					Invoke(nameof(ExitToMenu), 5);
 					break;
@@ -699,10 +699,10 @@ namespace HighLowGame
 			var loserParticipant = game.GetOpponentParticipant();
 
 			var winStr = winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
-				game.endGameReason == 7 ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
+				game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
 			var loseStr = !winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
-				game.endGameReason == 8 ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
+				game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
 			var opponent = game.GetInitiatorParticipant().user_id == SingletonBehaviour<UserDataManager>.Instance.id
 				? game.GetOpponentParticipant()
@@ -717,8 +717,8 @@ namespace HighLowGame
 				game.tournamentPlayers.Contains(SingletonBehaviour<UserDataManager>.Instance.id),
 				game.tournamentPlayers.Contains(opponent.user_id));
 
-			if (game.endGameReason == 9 || game.endGameReason == 10 ||
-			    game.endGameReason == 11 || game.endGameReason == 12)
+			if (game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_HASH_REPLACE_ERROR || game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_HASH_REPLACE_ERROR ||
+			    game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_HASH_COMPARSION_ERROR || game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_HASH_COMPARSION_ERROR)
 			{
 				ui.gameOverPopup.gameOverErrorText.text = LocalizationManager.LangDictionary["Different.GameCompletedWithCode"] +
 				                                          game.endGameReason;
@@ -1388,7 +1388,7 @@ namespace HighLowGame
 		{
 			// Reason 8 when the local player is initiator, 7 otherwise; DelayedGameOver shows the
 			// left-the-game text from these codes.
-			GameOver(LocalPlayerInitiator ? 8 : 7);
+			GameOver(LocalPlayerInitiator ? HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME : HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME);
 		}
 
 		public void CheckOpponentConnection()

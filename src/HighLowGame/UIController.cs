@@ -229,25 +229,25 @@ namespace HighLowGame
             string message = LocalizationManager.LangDictionary["GameOver2"];
             switch (endGameReason)
             {
-                case 1:
+                case HighLowEndGameReason.OUT_OF_MOVES:
                     message = LocalizationManager.LangDictionary["EndedUpMoves"];
                     break;
-                case 3:
+                case HighLowEndGameReason.FIRST_PLAYER_OUT_OF_MONEY:
                     message = LocalizationManager.LangDictionary["FirstRanOutFunds"];
                     break;
-                case 4:
+                case HighLowEndGameReason.SECOND_PLAYER_OUT_OF_MONEY:
                     message = LocalizationManager.LangDictionary["SecondRanOutFunds"];
                     break;
-                case 5:
+                case HighLowEndGameReason.FIRST_PLAYER_OUT_OF_MONEY_FOR_BET:
                     message = LocalizationManager.LangDictionary["FirstNoMoneyForMove"];
                     break;
-                case 6:
+                case HighLowEndGameReason.SECOND_PLAYER_OUT_OF_MONEY_FOR_BET:
                     message = LocalizationManager.LangDictionary["SecondNoMoneyForMove"];
                     break;
-                case 7:
+                case HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME:
                     message = LocalizationManager.LangDictionary["FirstPlayerLeft"];
                     break;
-                case 8:
+                case HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME:
                     message = LocalizationManager.LangDictionary["SecondPlayerLeft"];
                     break;
                 default:
