@@ -195,10 +195,10 @@ namespace HighLowGame
 					ui.gameOverPopup.Hide();
 			}
 
-			if (game.gameState == "InitiatorRevenge" || game.gameState == "JoinRevenge")
+			if (game.gameState == GameState.InitiatorRevenge || game.gameState == GameState.JoinRevenge)
 			{
-				if ((localPlayerInitiator && game.gameState == "InitiatorRevenge") ||
-				    (!localPlayerInitiator && game.gameState == "JoinRevenge"))
+				if ((localPlayerInitiator && game.gameState == GameState.InitiatorRevenge) ||
+				    (!localPlayerInitiator && game.gameState == GameState.JoinRevenge))
 				{
 					ui.revengeWaiting.Show();
 				}
@@ -212,13 +212,13 @@ namespace HighLowGame
 			}
 			else
 			{
-				if (game.gameState == "GameEnded")
+				if (game.gameState == GameState.GameEnded)
 				{
-					if (prevGameState == "InitiatorRevenge" || prevGameState == "JoinRevenge")
+					if (prevGameState == GameState.InitiatorRevenge || prevGameState == GameState.JoinRevenge)
 					{
 						var localRevengeRequested =
-							(localPlayerInitiator && prevGameState == "InitiatorRevenge") ||
-							(!localPlayerInitiator && prevGameState == "JoinRevenge");
+							(localPlayerInitiator && prevGameState == GameState.InitiatorRevenge) ||
+							(!localPlayerInitiator && prevGameState == GameState.JoinRevenge);
 
 						if (!OpponentConnected(game))
 						{
@@ -241,9 +241,9 @@ namespace HighLowGame
 			                      LocalizationManager.LangDictionary["From"] + game.numberOfMoves;
 
 			var rateSliderInteractable = game.status != 1 && game.status != 2 &&
-			                             (game.gameState == "Bet" && LocalPlayerIsMoving);
+			                             (game.gameState == GameState.Bet && LocalPlayerIsMoving);
 			ui.rateSlider.interactable = rateSliderInteractable;
-			if (game.gameState == "Bet")
+			if (game.gameState == GameState.Bet)
 			{
 				UpdateMaxSliderValue();
 			}
@@ -254,7 +254,7 @@ namespace HighLowGame
 			}
 
 			//Current money owned by players
-			if (game.gameState == "Result")
+			if (game.gameState == GameState.Result)
 			{
 				// In the Result state the balance update waits 2 seconds, matching the delayed
 				// result popup so amounts do not change before the dice are seen.
@@ -266,12 +266,12 @@ namespace HighLowGame
 			}
 
 			//remove user selection from UI
-			if (game.gameState == "OpponentRoll")
+			if (game.gameState == GameState.OpponentRoll)
 			{
 				ResetRateSelection();
 			}
 
-			if (game.gameState != "OpponentWaiting")
+			if (game.gameState != GameState.OpponentWaiting)
 			{
 				if (!playersInfoWasSet)
 				{
@@ -303,7 +303,7 @@ namespace HighLowGame
 
 			var opponentConnected = OpponentConnected(game);
 
-			if (game.gameState == "OpponentWaiting")
+			if (game.gameState == GameState.OpponentWaiting)
 			{
 				ui.opponentWaitingPopup.Show();
 			}
@@ -312,14 +312,14 @@ namespace HighLowGame
 				ui.opponentWaitingPopup.Hide();
 			}
 
-			if (game.gameState != "OpponentConfirmation")
+			if (game.gameState != GameState.OpponentConfirmation)
 			{
 				ui.playerConfirmationPopup.gameObject.SetActive(false);
 				ui.playerConfirmationWaiting.Hide();
 			}
 
-			if (ui.addMoneyWaitingPopup.gameObject.activeSelf && game.gameState != "InitiatorReplenishment" &&
-			    game.gameState != "JoinReplenishment")
+			if (ui.addMoneyWaitingPopup.gameObject.activeSelf && game.gameState != GameState.InitiatorReplenishment &&
+			    game.gameState != GameState.JoinReplenishment)
 			{
 				CancelInvoke("ShowInitiatorReplenishment");
 				CancelInvoke("ShowJoinReplenishment");
@@ -332,9 +332,9 @@ namespace HighLowGame
 			{
 				switch (game.gameState)
 				{
-					case "OpponentWaiting":
+					case GameState.OpponentWaiting:
 						break;
-					case "OpponentConfirmation":
+					case GameState.OpponentConfirmation:
 					{
 						if (game.initiatorId == SingletonBehaviour<UserDataManager>.Instance.id)
 						{
@@ -360,30 +360,30 @@ namespace HighLowGame
 
 						break;
 					}
-					case "OpponentRoll":
+					case GameState.OpponentRoll:
 						OpponentRoll();
 						break;
-					case "Bet":
+					case GameState.Bet:
 						CheckBetAllow();
 						break;
-					case "MovingPlayerRoll":
+					case GameState.MovingPlayerRoll:
 						SetBet(game.highSelected);
 						break;
-					case "Result":
+					case GameState.Result:
 						Invoke("ShowResult", 2f);
 						break;
-					case "InitiatorReplenishment":
+					case GameState.InitiatorReplenishment:
 						Invoke("ShowResult", 2f);
 						Invoke("ShowInitiatorReplenishment", 4f);
 						break;
-					case "JoinReplenishment":
+					case GameState.JoinReplenishment:
 						Invoke("ShowResult", 2f);
 						Invoke("ShowJoinReplenishment", 4f);
 						break;
 				}
 			}
 
-			if (game.gameState == "Bet")
+			if (game.gameState == GameState.Bet)
 			{
 				// The IsConnected term makes the timer restart on every snapshot received while
 				// connected in Bet, not only on state change.
@@ -516,8 +516,8 @@ namespace HighLowGame
 			}
 			else
 			{
-				lowInfoCanvasGroup.alpha = game.gameState == "MovingPlayerRoll" && !game.highSelected ? 1f : .2f;
-				highInfoCanvasGroup.alpha = game.gameState == "MovingPlayerRoll" && game.highSelected ? 1f : .2f;
+				lowInfoCanvasGroup.alpha = game.gameState == GameState.MovingPlayerRoll && !game.highSelected ? 1f : .2f;
+				highInfoCanvasGroup.alpha = game.gameState == GameState.MovingPlayerRoll && game.highSelected ? 1f : .2f;
 				lowButtonCanvasGroup.alpha = highButtonCanvasGroup.alpha = .2f;
 				lowButtonCanvasGroup.interactable = highButtonCanvasGroup.interactable = false;
 			}
@@ -557,7 +557,7 @@ namespace HighLowGame
 		{
 			// These run 4 seconds late, so the state is rechecked and nothing is shown if it has
 			// moved on.
-			if (game.gameState != "InitiatorReplenishment")
+			if (game.gameState != GameState.InitiatorReplenishment)
 			{
 				return;
 			}
@@ -592,7 +592,7 @@ namespace HighLowGame
 
 		private void ShowJoinReplenishment()
 		{
-			if (game.gameState != "JoinReplenishment")
+			if (game.gameState != GameState.JoinReplenishment)
 			{
 				return;
 			}
@@ -958,7 +958,7 @@ namespace HighLowGame
 			game.gameRngData = new GameRngData();
 			bool firstPlayerRoll;
 
-			if (game.gameState == "OpponentRoll")
+			if (game.gameState == GameState.OpponentRoll)
 			{
 				firstPlayerRoll = !game.firstPlayerIsMoving ? true : false;
 			}
@@ -979,7 +979,7 @@ namespace HighLowGame
 				secondPlayerDiceController.RotateAll(data[0], data[1]);
 			}
 
-			game.gameState = "OpponentRoll";
+			game.gameState = GameState.OpponentRoll;
 			Invoke("ShowRerollInfo", 2f);
 			Invoke("HideRerollInfo", 4f);
 		}

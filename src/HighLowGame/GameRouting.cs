@@ -31,7 +31,7 @@ namespace HighLowGame
         /// Default values apply when JSON omits a field, because JsonUtility leaves such fields as
         /// initialized.
         /// </summary>
-        public string gameState = "OpponentWaiting";
+        public string gameState = GameState.OpponentWaiting;
         public float playerRate = 1;
 
         public float firstPlayerAmount;

@@ -128,7 +128,7 @@ namespace HighLowGame
             List<Game> others = new List<Game>();
             foreach (Game game in games) {
                 if (game.currency == currency) {
-                    if (game.gameState == "OpponentWaiting") {
+                    if (game.gameState == GameState.OpponentWaiting) {
                         gamesWithEmptyOpponent.Add(game);
                     } else {
                         others.Add(game);

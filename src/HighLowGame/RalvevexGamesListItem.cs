@@ -124,14 +124,14 @@ namespace HighLowGame
 
                 // Arrows and the rate text show only once the mover has rolled or the round is
                 // settled.
-                if (game.gameState == "MovingPlayerRoll" || game.gameState == "Result") {
+                if (game.gameState == GameState.MovingPlayerRoll || game.gameState == GameState.Result) {
                     movingItemsFirstPlayer.SetActive(game.firstPlayerIsMoving);
                     movingItemsSecondPlayer.SetActive(!game.firstPlayerIsMoving);
 
                     if (game.firstPlayerIsMoving) {
                         arrowUpFirstPlayer.SetActive(game.highSelected);
                         arrowDownFirstPlayer.SetActive(!game.highSelected);
-                        if (game.gameState == "Result") {
+                        if (game.gameState == GameState.Result) {
                             // The mover wins by choosing high and rolling above, or low and
                             // rolling below, by the dice sums shown above; equal sums lose.
                             bool playerWin = game.highSelected && firstPlayerRoll > secondPlayerRoll ||
@@ -144,7 +144,7 @@ namespace HighLowGame
                     } else {
                         arrowUpSecondPlayer.SetActive(game.highSelected);
                         arrowDownSecondPlayer.SetActive(!game.highSelected);
-                        if (game.gameState == "Result") {
+                        if (game.gameState == GameState.Result) {
                             bool playerWin = game.highSelected && secondPlayerRoll > firstPlayerRoll ||
                                           !game.highSelected && secondPlayerRoll < firstPlayerRoll;
                             secondPlayerRate.text = (playerWin ? LocalizationManager.LangDictionary["Winning"] : LocalizationManager.LangDictionary["LoseL"]) + ": " +

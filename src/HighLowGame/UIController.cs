@@ -173,14 +173,14 @@ namespace HighLowGame
         {
             // Taps outside the "Bet" state or during the opponent's turn are ignored, so no bet is
             // sent out of turn.
-            if (gameController.game.gameState != "Bet" || !gameController.LocalPlayerIsMoving)
+            if (gameController.game.gameState != GameState.Bet || !gameController.LocalPlayerIsMoving)
                 return;
             gameController.Hi();
         }
 
         void LoButtonAction()
         {
-            if (gameController.game.gameState != "Bet" || !gameController.LocalPlayerIsMoving)
+            if (gameController.game.gameState != GameState.Bet || !gameController.LocalPlayerIsMoving)
                 return;
             gameController.Low();
         }
