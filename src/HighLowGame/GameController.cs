@@ -419,7 +419,7 @@ namespace HighLowGame
 		/// </summary>
 		private void ResumeMoveTimer()
 		{
-			var t = game.firstPlayerIsMoving ? ui.firstPlayerDicesText : ui.secondPlayerDicesText;
+			var moverDicesText = game.firstPlayerIsMoving ? ui.firstPlayerDicesText : ui.secondPlayerDicesText;
 
 			var isMoving =
 				(game.firstPlayerIsMoving && LocalPlayerInitiator) ||
@@ -427,7 +427,7 @@ namespace HighLowGame
 
 			var time = 20;
 
-			moveTimer.StartTimer(t.gameObject, time, AutoMove, isMoving);
+			moveTimer.StartTimer(moverDicesText.gameObject, time, AutoMove, isMoving);
 		}
 
 		public void CheckAddButton()
@@ -688,20 +688,20 @@ namespace HighLowGame
 			ui.winPopup.Hide();
 			// Each player's result is their amount minus the reserved part; the initiator wins
 			// only on a strictly greater result, so a tie goes to the second player.
-			var f = game.firstPlayerAmount - game.firstPlayerReservedAmount;
-			var s = game.secondPlayerAmount - game.secondPlayerReservedAmount;
+			var firstPlayerResult = game.firstPlayerAmount - game.firstPlayerReservedAmount;
+			var secondPlayerResult = game.secondPlayerAmount - game.secondPlayerReservedAmount;
 
 			var participant = game.GetInitiatorParticipant();
 			var isInitiatorPlayer = SingletonBehaviour<UserDataManager>.Instance.id == participant.user_id;
-			var winnerIsInitiator = f > s;
+			var winnerIsInitiator = firstPlayerResult > secondPlayerResult;
 
-			var winnerParticipant = game.GetInitiatorParticipant();
-			var loserParticipant = game.GetOpponentParticipant();
+			var firstPlayer = game.GetInitiatorParticipant();
+			var secondPlayer = game.GetOpponentParticipant();
 
-			var winStr = winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
+			var firstPlayerReason = winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
 				game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
-			var loseStr = !winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
+			var secondPlayerReason = !winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
 				game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
 			var opponent = game.GetInitiatorParticipant().user_id == SingletonBehaviour<UserDataManager>.Instance.id
@@ -710,10 +710,10 @@ namespace HighLowGame
 
 
 			ui.gameOverPopup.FillInfo(game.currentMoveIndex, game.numberOfMoves, winnerIsInitiator,
-				winnerParticipant.nickname, winnerParticipant.avatar, winStr, game.firstPlayerAmount,
-				f,
-				loserParticipant.nickname, loserParticipant.avatar, loseStr, game.secondPlayerAmount,
-				s, isInitiatorPlayer,
+				firstPlayer.nickname, firstPlayer.avatar, firstPlayerReason, game.firstPlayerAmount,
+				firstPlayerResult,
+				secondPlayer.nickname, secondPlayer.avatar, secondPlayerReason, game.secondPlayerAmount,
+				secondPlayerResult, isInitiatorPlayer,
 				game.tournamentPlayers.Contains(SingletonBehaviour<UserDataManager>.Instance.id),
 				game.tournamentPlayers.Contains(opponent.user_id));
 
@@ -865,16 +865,16 @@ namespace HighLowGame
 		{
 			if (showRngInput)
 			{
-				var val = randomInput.Value;
+				var input = randomInput.Value;
 				// An empty entry is replaced by 1 to 999 random characters so a hash is always
 				// sent.
-				if (String.IsNullOrEmpty(val))
+				if (String.IsNullOrEmpty(input))
 				{
-					val = global::RngController.GetRandomChars(UnityEngine.Random.Range(1, 1000));
+					input = global::RngController.GetRandomChars(UnityEngine.Random.Range(1, 1000));
 				}
 
 				randomInput.Hide(false);
-				RngValueSelected(val);
+				RngValueSelected(input);
 			}
 			else
 			{
@@ -1052,43 +1052,43 @@ namespace HighLowGame
 				return;
 			}
 
-			var d = CalculateWin(game.playerRate,dice[0] + dice[1]);
-			LowWin = d[0];
-			HighWin = d[1];
+			var winnings = CalculateWin(game.playerRate,dice[0] + dice[1]);
+			LowWin = winnings[0];
+			HighWin = winnings[1];
 		}
 
-		public static float[] CalculateWin(float bet, int d)
+		public static float[] CalculateWin(float bet, int rolledSum)
 		{
-			var data = new float[2];
+			var winnings = new float[2];
 			var lowWinNum = 0;
 			var highWinNum = 0;
 
-			// Counts two-dice combinations strictly above the rolled sum d (a low bet loses) and
-			// strictly below it (a high bet loses); a tie counts for neither. Example: d = 7 gives
+			// Counts two-dice combinations strictly above rolledSum (a low bet loses) and
+			// strictly below it (a high bet loses); a tie counts for neither. Example: rolledSum = 7 gives
 			// 15 combinations on each side, so both payouts equal the bet.
-			for (var j = 2; j < 13; j++)
+			for (var sum = 2; sum < 13; sum++)
 			{
-				if (j > d)
+				if (sum > rolledSum)
 				{
-					lowWinNum += GetCombinationsCount(j);
+					lowWinNum += GetCombinationsCount(sum);
 				}
-				else if (j < d)
+				else if (sum < rolledSum)
 				{
-					highWinNum += GetCombinationsCount(j);
+					highWinNum += GetCombinationsCount(sum);
 				}
 			}
 
 			// Each payout is the ratio of the side's losing probability to its winning one, times
-			// the bet. Example: d = 4 gives 30 combinations above and 3 below, so bet 10 pays low
-			// 10*30/3 = 100 (99.99 once the float is truncated) and high 10*3/30 = 1. For d = 2 or
+			// the bet. Example: rolledSum = 4 gives 30 combinations above and 3 below, so bet 10 pays low
+			// 10*30/3 = 100 (99.99 once the float is truncated) and high 10*3/30 = 1. For rolledSum = 2 or
 			// 12 one side never wins: its payout is infinity, which no amount can pay, so the
 			// allow checks close it.
 			var probL = (float) lowWinNum / 36;
 			var probH = (float) highWinNum / 36;
-			data[0] = probH > 0 ? Truncate(probL / probH * bet) : float.PositiveInfinity;
-			data[1] = probL > 0 ? Truncate(probH / probL * bet) : float.PositiveInfinity;
+			winnings[0] = probH > 0 ? Truncate(probL / probH * bet) : float.PositiveInfinity;
+			winnings[1] = probL > 0 ? Truncate(probH / probL * bet) : float.PositiveInfinity;
 
-			return data;
+			return winnings;
 		}
 
 		public void Hi()
@@ -1146,7 +1146,7 @@ namespace HighLowGame
 
 		private static int GetCombinationsCount(int value)
 		{
-			var res = 0;
+			var count = 0;
 
 			for (var i = 1; i < 7; i++)
 			{
@@ -1154,12 +1154,12 @@ namespace HighLowGame
 				{
 					if (j + i == value)
 					{
-						res++;
+						count++;
 					}
 				}
 			}
 
-			return res;
+			return count;
 		}
 
 		/// <summary>
@@ -1279,24 +1279,24 @@ namespace HighLowGame
 				var playerAmount = LocalPlayerInitiator ? game.firstPlayerAmount : game.secondPlayerAmount;
 				var opponentPlayerAmount = LocalPlayerInitiator ? game.secondPlayerAmount : game.firstPlayerAmount;
 
-				var dd = CalculateWin(1, dice[0] + dice[1]);
-				var l = dd[0];
-				var h = dd[1];
+				var winnings = CalculateWin(1, dice[0] + dice[1]);
+				var lowWinning = winnings[0];
+				var highWinning = winnings[1];
 				// Chooses the side that pays more per unit bet, i.e. the less likely outcome.
-				var isHigh = l > h;
+				var isHigh = lowWinning > highWinning;
 
 				var bet = 1;
 
-				float condVal = 0;
+				float chosenWinning = 0;
 				// Raises the bet one unit at a time until it exceeds half the player's money, its
 				// payout reaches half the opponent's money, or it exceeds the bank; the decrement
 				// after the loop steps back to the last value that passed all three checks.
 				do
 				{
 					bet++;
-					dd = CalculateWin(bet, dice[0] + dice[1]);
-					condVal = isHigh ? dd[1] : dd[0];
-				} while (bet <= playerAmount / 2f && condVal < opponentPlayerAmount / 2f && bet <= game.bank);
+					winnings = CalculateWin(bet, dice[0] + dice[1]);
+					chosenWinning = isHigh ? winnings[1] : winnings[0];
+				} while (bet <= playerAmount / 2f && chosenWinning < opponentPlayerAmount / 2f && bet <= game.bank);
 
 				bet--;
 				if (bet > 0)
@@ -1328,18 +1328,18 @@ namespace HighLowGame
 
 			var bet = 1;
 
-			float h = 0;
-			float l = 0;
+			float highWinning = 0;
+			float lowWinning = 0;
 			// Grows the bet while it fits the mover's money and at least one side still pays no
 			// more than the opponent holds; after the decrement the result is the largest such
 			// bet, capped by the bank.
 			do
 			{
 				bet++;
-				var data2 = CalculateWin(bet, dice[0] + dice[1]);
-				l = data2[0];
-				h = data2[1];
-			} while (bet <= playerAmount && (l <= opponentPlayerAmount || h <= opponentPlayerAmount));
+				var winnings = CalculateWin(bet, dice[0] + dice[1]);
+				lowWinning = winnings[0];
+				highWinning = winnings[1];
+			} while (bet <= playerAmount && (lowWinning <= opponentPlayerAmount || highWinning <= opponentPlayerAmount));
 
 			bet--;
 			// A zero result means even a bet of 1 fails the checks, so the slider maximum is left
