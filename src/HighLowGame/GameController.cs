@@ -425,9 +425,7 @@ namespace HighLowGame
 				(game.firstPlayerIsMoving && LocalPlayerInitiator) ||
 				(!game.firstPlayerIsMoving && !LocalPlayerInitiator);
 
-			var time = 20;
-
-			moveTimer.StartTimer(moverDicesText.gameObject, time, AutoMove, isMoving);
+			moveTimer.StartTimer(moverDicesText.gameObject, 20, AutoMove, isMoving);
 		}
 
 		public void CheckAddButton()
@@ -577,7 +575,7 @@ namespace HighLowGame
 
 				if (ApplicationSettings.GetAutoAddMoneyOption())
 				{
-					AddMoneyRequest((int) recharge);
+					AddMoneyRequest(recharge);
 				}
 				else
 				{
@@ -614,7 +612,7 @@ namespace HighLowGame
 
 				if (ApplicationSettings.GetAutoAddMoneyOption())
 				{
-					AddMoneyRequest((int) recharge);
+					AddMoneyRequest(recharge);
 				}
 				else
 				{
@@ -691,8 +689,7 @@ namespace HighLowGame
 			var firstPlayerResult = game.firstPlayerAmount - game.firstPlayerReservedAmount;
 			var secondPlayerResult = game.secondPlayerAmount - game.secondPlayerReservedAmount;
 
-			var participant = game.GetInitiatorParticipant();
-			var isInitiatorPlayer = SingletonBehaviour<UserDataManager>.Instance.id == participant.user_id;
+			var isInitiatorPlayer = SingletonBehaviour<UserDataManager>.Instance.id == game.GetInitiatorParticipant().user_id;
 			var winnerIsInitiator = firstPlayerResult > secondPlayerResult;
 
 			var firstPlayer = game.GetInitiatorParticipant();
@@ -960,11 +957,11 @@ namespace HighLowGame
 
 			if (game.gameState == GameState.OpponentRoll)
 			{
-				firstPlayerRoll = !game.firstPlayerIsMoving ? true : false;
+				firstPlayerRoll = !game.firstPlayerIsMoving;
 			}
 			else
 			{
-				firstPlayerRoll = game.firstPlayerIsMoving ? true : false;
+				firstPlayerRoll = game.firstPlayerIsMoving;
 			}
 
 			var data = GameUtil.GetDices(rngValue);
@@ -1324,7 +1321,6 @@ namespace HighLowGame
 			// belongs to whoever is betting.
 			var playerAmount = game.firstPlayerIsMoving ? game.firstPlayerAmount : game.secondPlayerAmount;
 			var opponentPlayerAmount = game.firstPlayerIsMoving ? game.secondPlayerAmount : game.firstPlayerAmount;
-			var data1 = CalculateWin(1, dice[0] + dice[1]);
 
 			var bet = 1;
 
