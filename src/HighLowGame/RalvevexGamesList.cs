@@ -155,13 +155,13 @@ namespace HighLowGame
             {
                 // Games with an opponent use the in-process prefab. A row without
                 // RalvevexGamesListItem is still created but left unset.
-                var startAtGoldRoomUI = Instantiate(game.GetOpponentParticipant() != null? 
+                var listItem = Instantiate(game.GetOpponentParticipant() != null? 
                     roomListGameInProcessPrefab : roomListItemPrefab, gameLobbyList.roomListParent)
                     .GetComponent<RalvevexGamesListItem>();
-                if (startAtGoldRoomUI != null)
+                if (listItem != null)
                 {
-                    startAtGoldRoomUI.Setup(game, Enter);
-                    startAtGoldRoomUI.GetComponentInChildren<Button>().interactable = roomInteractable;
+                    listItem.Setup(game, Enter);
+                    listItem.GetComponentInChildren<Button>().interactable = roomInteractable;
                 }
             }
 
@@ -197,15 +197,15 @@ namespace HighLowGame
         /// </summary>
         private void ClearRoomList()
         {
-            List<GameObject> childs = new List<GameObject>();
+            List<GameObject> children = new List<GameObject>();
             for (int i = 0; i < gameLobbyList.roomListParent.childCount; i++)
             {
-                childs.Add(gameLobbyList.roomListParent.GetChild(i).gameObject);
+                children.Add(gameLobbyList.roomListParent.GetChild(i).gameObject);
             }
 
-            for (int i = 0; i < childs.Count; i++)
+            for (int i = 0; i < children.Count; i++)
             {
-                DestroyImmediate(childs[i].gameObject);
+                DestroyImmediate(children[i].gameObject);
             }
         }
 
@@ -214,8 +214,8 @@ namespace HighLowGame
             // Stored so rows created later by ShowGames get the same state.
             roomInteractable = value;
 
-            var samples = gameLobbyList.roomListParent.GetComponentsInChildren<RalvevexGamesListItem>();
-            foreach (RalvevexGamesListItem item in samples) {
+            var items = gameLobbyList.roomListParent.GetComponentsInChildren<RalvevexGamesListItem>();
+            foreach (RalvevexGamesListItem item in items) {
                 item.GetComponentInChildren<Button>().interactable = value;
             }
         }

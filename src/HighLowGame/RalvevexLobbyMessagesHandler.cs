@@ -158,13 +158,13 @@ namespace HighLowGame
             if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
                 return;
 
-            var gameCreateMessage = new BaseMessageData()
+            var pingMessage = new BaseMessageData()
             {
                 action_id = AMQPMessagesCodes.PING_LOBBY,
                 user_hash = GameController.user_hash
             };
 
-            string jsonMsg = JsonUtility.ToJson(gameCreateMessage);
+            string jsonMsg = JsonUtility.ToJson(pingMessage);
             SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
         }
 
@@ -213,11 +213,11 @@ namespace HighLowGame
 
         public void OnRoomListUpdate(Game[] roomList)
         {
-            RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();
-            if (games != null)
+            RalvevexGamesList gamesList = FindObjectOfType<RalvevexGamesList>();
+            if (gamesList != null)
             {
                 // Marks the ping as answered for the visible list, if it is in the scene.
-                games.pingRecieved = true;
+                gamesList.pingRecieved = true;
             }
 
             if (roomList == null)
@@ -279,18 +279,18 @@ namespace HighLowGame
         /// </summary>
         public void JoinGame(long gameId, long clubId, int gameCurrency)
         {
-            var gameCreateMessage = new CreateGameMessageData();
-            gameCreateMessage.action_id = AMQPMessagesCodes.JOIN_GAME;
-            gameCreateMessage.game_id = gameId;
-            gameCreateMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-            gameCreateMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
-            gameCreateMessage.user_hash = GameController.user_hash;
-            gameCreateMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
-            gameCreateMessage.club_id = clubId;
+            var joinMessage = new CreateGameMessageData();
+            joinMessage.action_id = AMQPMessagesCodes.JOIN_GAME;
+            joinMessage.game_id = gameId;
+            joinMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
+            joinMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+            joinMessage.user_hash = GameController.user_hash;
+            joinMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+            joinMessage.club_id = clubId;
 
             GameUtil.SetLastGameCurrency(gameCurrency);
 
-            string jsonMsg = JsonUtility.ToJson(gameCreateMessage);
+            string jsonMsg = JsonUtility.ToJson(joinMessage);
             SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
         }
 
@@ -340,10 +340,10 @@ namespace HighLowGame
                     }
                     else
                     {
-                        RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();
-                        if (games != null)
+                        RalvevexGamesList gamesList = FindObjectOfType<RalvevexGamesList>();
+                        if (gamesList != null)
                         {
-                            games.EnterError();
+                            gamesList.EnterError();
                         }
 
                         string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + gameData.content;
@@ -380,10 +380,10 @@ namespace HighLowGame
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_TO_ENDED_GAME_ERROR)]
         public void JoinToEndedGameError(string json)
         {
-            RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();
-            if (games != null)
+            RalvevexGamesList gamesList = FindObjectOfType<RalvevexGamesList>();
+            if (gamesList != null)
             {
-                games.EnterError();
+                gamesList.EnterError();
             }
 
             GameMessageData data = JsonUtility.FromJson<GameMessageData>(json);
