@@ -46,8 +46,8 @@ namespace HighLowGame
             {
                 // Truncated to whole units for the top-up notice: from 10.5 to 30 reports 19.
                 int money = (int)(finalValue - startValue);
-                string completion = money.GetDeclension(LocalizationManager.LangDictionary["diamond"], LocalizationManager.LangDictionary["diamonds1"], LocalizationManager.LangDictionary["diamonds2"]);
-                FindObjectOfType<UIController>().topNotification.ShowNotification(LocalizationManager.LangDictionary["BankWasReplenished"] + money +" "+ completion);
+                string diamondsWord = money.GetDeclension(LocalizationManager.LangDictionary["diamond"], LocalizationManager.LangDictionary["diamonds1"], LocalizationManager.LangDictionary["diamonds2"]);
+                FindObjectOfType<UIController>().topNotification.ShowNotification(LocalizationManager.LangDictionary["BankWasReplenished"] + money +" "+ diamondsWord);
                 Invoke("OffAutoAdd", 2f);
             }
         }
