@@ -33,8 +33,6 @@ namespace HighLowGame
                 // server has ended.
                 PlayerPrefs.DeleteKey("lastHighLowGameId");
 
-                var report = JsonUtility.FromJson<GameMessageData>(json);
-
                 // Disabling the controller and this handler stops further game updates and pings
                 // while the end dialog shows.
                 gc.enabled = false;
@@ -42,7 +40,7 @@ namespace HighLowGame
 
                 // On failure the content carries "true" or "false" for whether the local player
                 // won; anything else makes bool.Parse throw.
-                var localPlayerWon = bool.Parse(report.content);
+                var localPlayerWon = bool.Parse(data.content);
                 UIController uiController = FindObjectOfType<UIController>();
                 var resultText = LocalizationManager.LangDictionary["You"] + " " +
                                  (localPlayerWon ? " " + LocalizationManager.LangDictionary["Won"] + "." : " " + LocalizationManager.LangDictionary["Lose"] + ".");

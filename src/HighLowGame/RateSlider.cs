@@ -178,10 +178,9 @@ namespace HighLowGame
 
             // Step grows with hold time: held 0.4 s gives 0, raised to 1; held 3 s gives a step of
             // 6.
-            int i = (int) plusButton.holdTime * 2;
-            int val = Mathf.Max(1, i);
+            int step = Mathf.Max(1, (int) plusButton.holdTime * 2);
             // Capped at the slider maximum.
-            _value = slider.value = Mathf.Min(_value + val, slider.maxValue);
+            _value = slider.value = Mathf.Min(_value + step, slider.maxValue);
             if (onPointerUp != null)
                 onPointerUp(_value);
             SetValue(_value, true);
@@ -191,10 +190,9 @@ namespace HighLowGame
 		{
 			if (slider.interactable == false)
 				return;
-			int i = (int) minusButton.holdTime * 2;
-		    int val = Mathf.Max(1, i);
+			int step = Mathf.Max(1, (int) minusButton.holdTime * 2);
             // Floored at the slider minimum, as Plus is capped at its maximum.
-            _value = slider.value = Mathf.Max(slider.minValue, _value - val);
+            _value = slider.value = Mathf.Max(slider.minValue, _value - step);
 			if (onPointerUp != null)
 				onPointerUp(_value);
 			SetValue(_value, true);
