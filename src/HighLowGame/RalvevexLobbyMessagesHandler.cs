@@ -301,29 +301,29 @@ namespace HighLowGame
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME)]
         public void JoinedIntoGame(string json)
         {
-            NewGameDataMessage gameData = JsonUtility.FromJson<NewGameDataMessage>(json);
+            NewGameDataMessage message = JsonUtility.FromJson<NewGameDataMessage>(json);
 
-            if (gameData.success)
+            if (message.success)
             {
                 FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Clubs.GameEntry"]);
-                Debug.Log("Joined. Game Id: " + gameData.content);
-                PlayerPrefs.SetString("lastHighLowGameId", gameData.content.ToString());
+                Debug.Log("Joined. Game Id: " + message.content);
+                PlayerPrefs.SetString("lastHighLowGameId", message.content.ToString());
                 PlayerPrefs.Save();
                 SceneManager.LoadScene("HighLowGameScene");
             }
             else
             {
-                if (gameData.code == ResponseCodes.UNDER_CONSTRUCTION)
+                if (message.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                        LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameData.content, () =>
+                        LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + message.content, () =>
                         {
                             Application.Quit();
                         });
                 }
                 else
                 {
-                    if (gameData.code == AMQPMessagesCodes.GAME_IS_RESUMED)
+                    if (message.code == AMQPMessagesCodes.GAME_IS_RESUMED)
                     {
                         ResumeMessageData resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
                         GameUtil.SetLastGameCurrency(resumeData.content.currency);
@@ -346,27 +346,27 @@ namespace HighLowGame
                             gamesList.EnterError();
                         }
 
-                        string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + gameData.content;
+                        string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + message.content;
                         string codeMessage = "\n";
                         // Known codes get their mapped text, and unknown ones show the raw number,
                         // e.g. "Error code 1234".
-                        if (RabbitResponseCodesMessage.messages.ContainsKey(gameData.code))
+                        if (RabbitResponseCodesMessage.messages.ContainsKey(message.code))
                         {
-                            codeMessage += RabbitResponseCodesMessage.messages[gameData.code];
+                            codeMessage += RabbitResponseCodesMessage.messages[message.code];
                         }
                         else
                         {
-                            codeMessage += LocalizationManager.LangDictionary["ErrorCode"] + " " + gameData.code;
+                            codeMessage += LocalizationManager.LangDictionary["ErrorCode"] + " " + message.code;
                         }
                         error += codeMessage;
                         // For 1055 the whole message is replaced by the mapped text, which assumes
                         // the map contains 1055.
-                        if (gameData.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
+                        if (message.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
                         {
-                            error = RabbitResponseCodesMessage.messages[gameData.code];
+                            error = RabbitResponseCodesMessage.messages[message.code];
                         }
 
-                        Debug.Log("Can't join game " + gameData.content);
+                        Debug.Log("Can't join game " + message.content);
                         // Clears the saved game id so a game that could not be joined is not
                         // resumed later.
                         PlayerPrefs.SetString("lastHighLowGameId", "");
@@ -417,19 +417,19 @@ namespace HighLowGame
         public void UnderConstructionMessageRacieved(string json)
         {
             routerUnderConstruction = true;
-            GameMessageData gameData = JsonUtility.FromJson<GameMessageData>(json);
+            GameMessageData message = JsonUtility.FromJson<GameMessageData>(json);
             
-            if(gameData.code == ResponseCodes.UNDER_CONSTRUCTION_BI)
+            if(message.code == ResponseCodes.UNDER_CONSTRUCTION_BI)
             {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                    LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + gameData.content, () =>
+                    LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + message.content, () =>
                     {
                         SceneManager.LoadScene("menu");
                     });
             } else
             {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                    LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameData.content, () =>
+                    LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + message.content, () =>
                     {
                         Application.Quit();
                     });
