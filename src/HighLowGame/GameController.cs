@@ -132,7 +132,7 @@ namespace HighLowGame
 				PlayerPrefs.Save();
 			}
 
-			SendGameMessage(1003, salt);
+			SendGameMessage(AMQPMessagesCodes.PLAYER_IN_GAME, salt);
 		}
 
 		private void OnDestroy()
@@ -158,7 +158,7 @@ namespace HighLowGame
 			if (pingTimer >= 2f)
 			{
 				pingTimer = 0;
-				SendGameMessage(1010);
+				SendGameMessage(AMQPMessagesCodes.PING);
 			}
 		}
 
@@ -195,10 +195,10 @@ namespace HighLowGame
 					ui.gameOverPopup.Hide();
 			}
 
-			if (game.gameState == "InitiatorRevenge" || game.gameState == "JoinRevenge")
+			if (game.gameState == GameState.InitiatorRevenge || game.gameState == GameState.JoinRevenge)
 			{
-				if ((localPlayerInitiator && game.gameState == "InitiatorRevenge") ||
-				    (!localPlayerInitiator && game.gameState == "JoinRevenge"))
+				if ((localPlayerInitiator && game.gameState == GameState.InitiatorRevenge) ||
+				    (!localPlayerInitiator && game.gameState == GameState.JoinRevenge))
 				{
 					ui.revengeWaiting.Show();
 				}
@@ -212,13 +212,13 @@ namespace HighLowGame
 			}
 			else
 			{
-				if (game.gameState == "GameEnded")
+				if (game.gameState == GameState.GameEnded)
 				{
-					if (prevGameState == "InitiatorRevenge" || prevGameState == "JoinRevenge")
+					if (prevGameState == GameState.InitiatorRevenge || prevGameState == GameState.JoinRevenge)
 					{
 						var localRevengeRequested =
-							(localPlayerInitiator && prevGameState == "InitiatorRevenge") ||
-							(!localPlayerInitiator && prevGameState == "JoinRevenge");
+							(localPlayerInitiator && prevGameState == GameState.InitiatorRevenge) ||
+							(!localPlayerInitiator && prevGameState == GameState.JoinRevenge);
 
 						if (!OpponentConnected(game))
 						{
@@ -241,9 +241,9 @@ namespace HighLowGame
 			                      LocalizationManager.LangDictionary["From"] + game.numberOfMoves;
 
 			var rateSliderInteractable = game.status != 1 && game.status != 2 &&
-			                             (game.gameState == "Bet" && LocalPlayerIsMoving);
+			                             (game.gameState == GameState.Bet && LocalPlayerIsMoving);
 			ui.rateSlider.interactable = rateSliderInteractable;
-			if (game.gameState == "Bet")
+			if (game.gameState == GameState.Bet)
 			{
 				UpdateMaxSliderValue();
 			}
@@ -254,7 +254,7 @@ namespace HighLowGame
 			}
 
 			//Current money owned by players
-			if (game.gameState == "Result")
+			if (game.gameState == GameState.Result)
 			{
 				// In the Result state the balance update waits 2 seconds, matching the delayed
 				// result popup so amounts do not change before the dice are seen.
@@ -266,12 +266,12 @@ namespace HighLowGame
 			}
 
 			//remove user selection from UI
-			if (game.gameState == "OpponentRoll")
+			if (game.gameState == GameState.OpponentRoll)
 			{
 				ResetRateSelection();
 			}
 
-			if (game.gameState != "OpponentWaiting")
+			if (game.gameState != GameState.OpponentWaiting)
 			{
 				if (!playersInfoWasSet)
 				{
@@ -303,7 +303,7 @@ namespace HighLowGame
 
 			var opponentConnected = OpponentConnected(game);
 
-			if (game.gameState == "OpponentWaiting")
+			if (game.gameState == GameState.OpponentWaiting)
 			{
 				ui.opponentWaitingPopup.Show();
 			}
@@ -312,14 +312,14 @@ namespace HighLowGame
 				ui.opponentWaitingPopup.Hide();
 			}
 
-			if (game.gameState != "OpponentConfirmation")
+			if (game.gameState != GameState.OpponentConfirmation)
 			{
 				ui.playerConfirmationPopup.gameObject.SetActive(false);
 				ui.playerConfirmationWaiting.Hide();
 			}
 
-			if (ui.addMoneyWaitingPopup.gameObject.activeSelf && game.gameState != "InitiatorReplenishment" &&
-			    game.gameState != "JoinReplenishment")
+			if (ui.addMoneyWaitingPopup.gameObject.activeSelf && game.gameState != GameState.InitiatorReplenishment &&
+			    game.gameState != GameState.JoinReplenishment)
 			{
 				CancelInvoke("ShowInitiatorReplenishment");
 				CancelInvoke("ShowJoinReplenishment");
@@ -332,9 +332,9 @@ namespace HighLowGame
 			{
 				switch (game.gameState)
 				{
-					case "OpponentWaiting":
+					case GameState.OpponentWaiting:
 						break;
-					case "OpponentConfirmation":
+					case GameState.OpponentConfirmation:
 					{
 						if (game.initiatorId == SingletonBehaviour<UserDataManager>.Instance.id)
 						{
@@ -360,30 +360,30 @@ namespace HighLowGame
 
 						break;
 					}
-					case "OpponentRoll":
+					case GameState.OpponentRoll:
 						OpponentRoll();
 						break;
-					case "Bet":
+					case GameState.Bet:
 						CheckBetAllow();
 						break;
-					case "MovingPlayerRoll":
+					case GameState.MovingPlayerRoll:
 						SetBet(game.highSelected);
 						break;
-					case "Result":
+					case GameState.Result:
 						Invoke("ShowResult", 2f);
 						break;
-					case "InitiatorReplenishment":
+					case GameState.InitiatorReplenishment:
 						Invoke("ShowResult", 2f);
 						Invoke("ShowInitiatorReplenishment", 4f);
 						break;
-					case "JoinReplenishment":
+					case GameState.JoinReplenishment:
 						Invoke("ShowResult", 2f);
 						Invoke("ShowJoinReplenishment", 4f);
 						break;
 				}
 			}
 
-			if (game.gameState == "Bet")
+			if (game.gameState == GameState.Bet)
 			{
 				// The IsConnected term makes the timer restart on every snapshot received while
 				// connected in Bet, not only on state change.
@@ -419,15 +419,13 @@ namespace HighLowGame
 		/// </summary>
 		private void ResumeMoveTimer()
 		{
-			var t = game.firstPlayerIsMoving ? ui.firstPlayerDicesText : ui.secondPlayerDicesText;
+			var moverDicesText = game.firstPlayerIsMoving ? ui.firstPlayerDicesText : ui.secondPlayerDicesText;
 
 			var isMoving =
 				(game.firstPlayerIsMoving && LocalPlayerInitiator) ||
 				(!game.firstPlayerIsMoving && !LocalPlayerInitiator);
 
-			var time = 20;
-
-			moveTimer.StartTimer(t.gameObject, time, AutoMove, isMoving);
+			moveTimer.StartTimer(moverDicesText.gameObject, 20, AutoMove, isMoving);
 		}
 
 		public void CheckAddButton()
@@ -516,8 +514,8 @@ namespace HighLowGame
 			}
 			else
 			{
-				lowInfoCanvasGroup.alpha = game.gameState == "MovingPlayerRoll" && !game.highSelected ? 1f : .2f;
-				highInfoCanvasGroup.alpha = game.gameState == "MovingPlayerRoll" && game.highSelected ? 1f : .2f;
+				lowInfoCanvasGroup.alpha = game.gameState == GameState.MovingPlayerRoll && !game.highSelected ? 1f : .2f;
+				highInfoCanvasGroup.alpha = game.gameState == GameState.MovingPlayerRoll && game.highSelected ? 1f : .2f;
 				lowButtonCanvasGroup.alpha = highButtonCanvasGroup.alpha = .2f;
 				lowButtonCanvasGroup.interactable = highButtonCanvasGroup.interactable = false;
 			}
@@ -557,7 +555,7 @@ namespace HighLowGame
 		{
 			// These run 4 seconds late, so the state is rechecked and nothing is shown if it has
 			// moved on.
-			if (game.gameState != "InitiatorReplenishment")
+			if (game.gameState != GameState.InitiatorReplenishment)
 			{
 				return;
 			}
@@ -577,7 +575,7 @@ namespace HighLowGame
 
 				if (ApplicationSettings.GetAutoAddMoneyOption())
 				{
-					AddMoneyRequest((int) recharge);
+					AddMoneyRequest(recharge);
 				}
 				else
 				{
@@ -592,7 +590,7 @@ namespace HighLowGame
 
 		private void ShowJoinReplenishment()
 		{
-			if (game.gameState != "JoinReplenishment")
+			if (game.gameState != GameState.JoinReplenishment)
 			{
 				return;
 			}
@@ -614,7 +612,7 @@ namespace HighLowGame
 
 				if (ApplicationSettings.GetAutoAddMoneyOption())
 				{
-					AddMoneyRequest((int) recharge);
+					AddMoneyRequest(recharge);
 				}
 				else
 				{
@@ -630,17 +628,17 @@ namespace HighLowGame
 
 		public void SendForceEndGameMessage()
 		{
-			SendGameMessage(1016);
+			SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME);
 		}
 
 		public void SendCancelGameMessage()
 		{
-			SendGameMessage(5);
+			SendGameMessage(AMQPMessagesCodes.CANCEL_GAME);
 		}
 
 		public void SendTimerExpireMessage()
 		{
-			SendGameMessage(1015);
+			SendGameMessage(AMQPMessagesCodes.WAIT_PLAYER_TIMER_EXPIRE);
 		}
 
 		public void SendGameMessage(int actionId, string content = "")
@@ -671,7 +669,7 @@ namespace HighLowGame
 
 			switch (endGameReason)
 			{
-				case 0:
+				case HighLowEndGameReason.CANCEL_BY_INITIATOR:
 					Invoke(nameof(DelayedGameCancelled), 3);
 					Invoke(nameof(ExitToMenu), 5);
 					break;
@@ -688,21 +686,20 @@ namespace HighLowGame
 			ui.winPopup.Hide();
 			// Each player's result is their amount minus the reserved part; the initiator wins
 			// only on a strictly greater result, so a tie goes to the second player.
-			var f = game.firstPlayerAmount - game.firstPlayerReservedAmount;
-			var s = game.secondPlayerAmount - game.secondPlayerReservedAmount;
+			var firstPlayerResult = game.firstPlayerAmount - game.firstPlayerReservedAmount;
+			var secondPlayerResult = game.secondPlayerAmount - game.secondPlayerReservedAmount;
 
-			var participant = game.GetInitiatorParticipant();
-			var isInitiatorPlayer = SingletonBehaviour<UserDataManager>.Instance.id == participant.user_id;
-			var winnerIsInitiator = f > s;
+			var isInitiatorPlayer = SingletonBehaviour<UserDataManager>.Instance.id == game.GetInitiatorParticipant().user_id;
+			var winnerIsInitiator = firstPlayerResult > secondPlayerResult;
 
-			var winnerParticipant = game.GetInitiatorParticipant();
-			var loserParticipant = game.GetOpponentParticipant();
+			var firstPlayer = game.GetInitiatorParticipant();
+			var secondPlayer = game.GetOpponentParticipant();
 
-			var winStr = winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
-				game.endGameReason == 7 ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
+			var firstPlayerReason = winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
+				game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
-			var loseStr = !winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
-				game.endGameReason == 8 ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
+			var secondPlayerReason = !winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
+				game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
 			var opponent = game.GetInitiatorParticipant().user_id == SingletonBehaviour<UserDataManager>.Instance.id
 				? game.GetOpponentParticipant()
@@ -710,15 +707,15 @@ namespace HighLowGame
 
 
 			ui.gameOverPopup.FillInfo(game.currentMoveIndex, game.numberOfMoves, winnerIsInitiator,
-				winnerParticipant.nickname, winnerParticipant.avatar, winStr, game.firstPlayerAmount,
-				f,
-				loserParticipant.nickname, loserParticipant.avatar, loseStr, game.secondPlayerAmount,
-				s, isInitiatorPlayer,
+				firstPlayer.nickname, firstPlayer.avatar, firstPlayerReason, game.firstPlayerAmount,
+				firstPlayerResult,
+				secondPlayer.nickname, secondPlayer.avatar, secondPlayerReason, game.secondPlayerAmount,
+				secondPlayerResult, isInitiatorPlayer,
 				game.tournamentPlayers.Contains(SingletonBehaviour<UserDataManager>.Instance.id),
 				game.tournamentPlayers.Contains(opponent.user_id));
 
-			if (game.endGameReason == 9 || game.endGameReason == 10 ||
-			    game.endGameReason == 11 || game.endGameReason == 12)
+			if (game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_HASH_REPLACE_ERROR || game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_HASH_REPLACE_ERROR ||
+			    game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_HASH_COMPARSION_ERROR || game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_HASH_COMPARSION_ERROR)
 			{
 				ui.gameOverPopup.gameOverErrorText.text = LocalizationManager.LangDictionary["Different.GameCompletedWithCode"] +
 				                                          game.endGameReason;
@@ -768,17 +765,17 @@ namespace HighLowGame
 
 		public void RevengeRequest()
 		{
-			SendGameMessage(1024);
+			SendGameMessage(AMQPMessagesCodes.REVENGE_REQUEST);
 		}
 
 		public void RevengeDecline()
 		{
-			SendGameMessage(1026);
+			SendGameMessage(AMQPMessagesCodes.REVENGE_DECLINE);
 		}
 
 		public void RevengeConfirm()
 		{
-			SendGameMessage(1025);
+			SendGameMessage(AMQPMessagesCodes.REVENGE_CONFIRM);
 		}
 
 		/// <summary>
@@ -798,22 +795,22 @@ namespace HighLowGame
 		{
 			ui.revengeWaiting.Hide();
 
-			if (errorCode == 1012)
+			if (errorCode == AMQPMessagesCodes.GAME_NOT_EXISTS)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["Different.OpponentCameOut"]);
 			}
-			else if (errorCode == 1047)
+			else if (errorCode == AMQPMessagesCodes.NO_FUNDS)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["Different.OnePlayerNoFunds"]);
 			}
-			else if (errorCode == 1000)
+			else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + content, 10, () => { Application.Quit(); });
 			}
-			else if (errorCode == 1051)
+			else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION_BI)
 			{
 				ui.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
 					LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + content, 10, ExitToMenu);
@@ -865,16 +862,16 @@ namespace HighLowGame
 		{
 			if (showRngInput)
 			{
-				var val = randomInput.Value;
+				var input = randomInput.Value;
 				// An empty entry is replaced by 1 to 999 random characters so a hash is always
 				// sent.
-				if (String.IsNullOrEmpty(val))
+				if (String.IsNullOrEmpty(input))
 				{
-					val = global::RngController.GetRandomChars(UnityEngine.Random.Range(1, 1000));
+					input = global::RngController.GetRandomChars(UnityEngine.Random.Range(1, 1000));
 				}
 
 				randomInput.Hide(false);
-				RngValueSelected(val);
+				RngValueSelected(input);
 			}
 			else
 			{
@@ -958,13 +955,13 @@ namespace HighLowGame
 			game.gameRngData = new GameRngData();
 			bool firstPlayerRoll;
 
-			if (game.gameState == "OpponentRoll")
+			if (game.gameState == GameState.OpponentRoll)
 			{
-				firstPlayerRoll = !game.firstPlayerIsMoving ? true : false;
+				firstPlayerRoll = !game.firstPlayerIsMoving;
 			}
 			else
 			{
-				firstPlayerRoll = game.firstPlayerIsMoving ? true : false;
+				firstPlayerRoll = game.firstPlayerIsMoving;
 			}
 
 			var data = GameUtil.GetDices(rngValue);
@@ -979,7 +976,7 @@ namespace HighLowGame
 				secondPlayerDiceController.RotateAll(data[0], data[1]);
 			}
 
-			game.gameState = "OpponentRoll";
+			game.gameState = GameState.OpponentRoll;
 			Invoke("ShowRerollInfo", 2f);
 			Invoke("HideRerollInfo", 4f);
 		}
@@ -1000,7 +997,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1004,
+				action_id = AMQPMessagesCodes.PLAYER_RATE,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = user_hash,
@@ -1052,43 +1049,43 @@ namespace HighLowGame
 				return;
 			}
 
-			var d = CalculateWin(game.playerRate,dice[0] + dice[1]);
-			LowWin = d[0];
-			HighWin = d[1];
+			var winnings = CalculateWin(game.playerRate,dice[0] + dice[1]);
+			LowWin = winnings[0];
+			HighWin = winnings[1];
 		}
 
-		public static float[] CalculateWin(float bet, int d)
+		public static float[] CalculateWin(float bet, int rolledSum)
 		{
-			var data = new float[2];
+			var winnings = new float[2];
 			var lowWinNum = 0;
 			var highWinNum = 0;
 
-			// Counts two-dice combinations strictly above the rolled sum d (a low bet loses) and
-			// strictly below it (a high bet loses); a tie counts for neither. Example: d = 7 gives
+			// Counts two-dice combinations strictly above rolledSum (a low bet loses) and
+			// strictly below it (a high bet loses); a tie counts for neither. Example: rolledSum = 7 gives
 			// 15 combinations on each side, so both payouts equal the bet.
-			for (var j = 2; j < 13; j++)
+			for (var sum = 2; sum < 13; sum++)
 			{
-				if (j > d)
+				if (sum > rolledSum)
 				{
-					lowWinNum += GetCombinationsCount(j);
+					lowWinNum += GetCombinationsCount(sum);
 				}
-				else if (j < d)
+				else if (sum < rolledSum)
 				{
-					highWinNum += GetCombinationsCount(j);
+					highWinNum += GetCombinationsCount(sum);
 				}
 			}
 
 			// Each payout is the ratio of the side's losing probability to its winning one, times
-			// the bet. Example: d = 4 gives 30 combinations above and 3 below, so bet 10 pays low
-			// 10*30/3 = 100 (99.99 once the float is truncated) and high 10*3/30 = 1. For d = 2 or
+			// the bet. Example: rolledSum = 4 gives 30 combinations above and 3 below, so bet 10 pays low
+			// 10*30/3 = 100 (99.99 once the float is truncated) and high 10*3/30 = 1. For rolledSum = 2 or
 			// 12 one side never wins: its payout is infinity, which no amount can pay, so the
 			// allow checks close it.
 			var probL = (float) lowWinNum / 36;
 			var probH = (float) highWinNum / 36;
-			data[0] = probH > 0 ? Truncate(probL / probH * bet) : float.PositiveInfinity;
-			data[1] = probL > 0 ? Truncate(probH / probL * bet) : float.PositiveInfinity;
+			winnings[0] = probH > 0 ? Truncate(probL / probH * bet) : float.PositiveInfinity;
+			winnings[1] = probL > 0 ? Truncate(probH / probL * bet) : float.PositiveInfinity;
 
-			return data;
+			return winnings;
 		}
 
 		public void Hi()
@@ -1123,7 +1120,7 @@ namespace HighLowGame
 			{
 				highSelected = highSelected,
 				rate = rate,
-				action_id = 1005,
+				action_id = AMQPMessagesCodes.PLAYER_BET,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = user_hash
@@ -1146,7 +1143,7 @@ namespace HighLowGame
 
 		private static int GetCombinationsCount(int value)
 		{
-			var res = 0;
+			var count = 0;
 
 			for (var i = 1; i < 7; i++)
 			{
@@ -1154,12 +1151,12 @@ namespace HighLowGame
 				{
 					if (j + i == value)
 					{
-						res++;
+						count++;
 					}
 				}
 			}
 
-			return res;
+			return count;
 		}
 
 		/// <summary>
@@ -1198,7 +1195,7 @@ namespace HighLowGame
 			
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1017,
+				action_id = AMQPMessagesCodes.ADD_MONEY_REQUEST,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1227,7 +1224,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1011,
+				action_id = AMQPMessagesCodes.ADD_MONEY,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash,
@@ -1241,7 +1238,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1014,
+				action_id = AMQPMessagesCodes.ADD_MONEY_DECLINE,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1279,24 +1276,24 @@ namespace HighLowGame
 				var playerAmount = LocalPlayerInitiator ? game.firstPlayerAmount : game.secondPlayerAmount;
 				var opponentPlayerAmount = LocalPlayerInitiator ? game.secondPlayerAmount : game.firstPlayerAmount;
 
-				var dd = CalculateWin(1, dice[0] + dice[1]);
-				var l = dd[0];
-				var h = dd[1];
+				var winnings = CalculateWin(1, dice[0] + dice[1]);
+				var lowWinning = winnings[0];
+				var highWinning = winnings[1];
 				// Chooses the side that pays more per unit bet, i.e. the less likely outcome.
-				var isHigh = l > h;
+				var isHigh = lowWinning > highWinning;
 
 				var bet = 1;
 
-				float condVal = 0;
+				float chosenWinning = 0;
 				// Raises the bet one unit at a time until it exceeds half the player's money, its
 				// payout reaches half the opponent's money, or it exceeds the bank; the decrement
 				// after the loop steps back to the last value that passed all three checks.
 				do
 				{
 					bet++;
-					dd = CalculateWin(bet, dice[0] + dice[1]);
-					condVal = isHigh ? dd[1] : dd[0];
-				} while (bet <= playerAmount / 2f && condVal < opponentPlayerAmount / 2f && bet <= game.bank);
+					winnings = CalculateWin(bet, dice[0] + dice[1]);
+					chosenWinning = isHigh ? winnings[1] : winnings[0];
+				} while (bet <= playerAmount / 2f && chosenWinning < opponentPlayerAmount / 2f && bet <= game.bank);
 
 				bet--;
 				if (bet > 0)
@@ -1324,22 +1321,21 @@ namespace HighLowGame
 			// belongs to whoever is betting.
 			var playerAmount = game.firstPlayerIsMoving ? game.firstPlayerAmount : game.secondPlayerAmount;
 			var opponentPlayerAmount = game.firstPlayerIsMoving ? game.secondPlayerAmount : game.firstPlayerAmount;
-			var data1 = CalculateWin(1, dice[0] + dice[1]);
 
 			var bet = 1;
 
-			float h = 0;
-			float l = 0;
+			float highWinning = 0;
+			float lowWinning = 0;
 			// Grows the bet while it fits the mover's money and at least one side still pays no
 			// more than the opponent holds; after the decrement the result is the largest such
 			// bet, capped by the bank.
 			do
 			{
 				bet++;
-				var data2 = CalculateWin(bet, dice[0] + dice[1]);
-				l = data2[0];
-				h = data2[1];
-			} while (bet <= playerAmount && (l <= opponentPlayerAmount || h <= opponentPlayerAmount));
+				var winnings = CalculateWin(bet, dice[0] + dice[1]);
+				lowWinning = winnings[0];
+				highWinning = winnings[1];
+			} while (bet <= playerAmount && (lowWinning <= opponentPlayerAmount || highWinning <= opponentPlayerAmount));
 
 			bet--;
 			// A zero result means even a bet of 1 fails the checks, so the slider maximum is left
@@ -1355,7 +1351,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1012,
+				action_id = AMQPMessagesCodes.CONFIRM_PLAYER,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1368,7 +1364,7 @@ namespace HighLowGame
 		{
 			var messageJson = JsonUtility.ToJson(new GameMessageData
 			{
-				action_id = 1013,
+				action_id = AMQPMessagesCodes.DECLINE_PLAYER,
 				game_id = gameId,
 				currency = GameUtil.GetLastGameCurrency(),
 				user_hash = UserInfo.UserHash
@@ -1388,7 +1384,7 @@ namespace HighLowGame
 		{
 			// Reason 8 when the local player is initiator, 7 otherwise; DelayedGameOver shows the
 			// left-the-game text from these codes.
-			GameOver(LocalPlayerInitiator ? 8 : 7);
+			GameOver(LocalPlayerInitiator ? HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME : HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME);
 		}
 
 		public void CheckOpponentConnection()

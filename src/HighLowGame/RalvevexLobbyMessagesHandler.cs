@@ -20,7 +20,7 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 1);
+            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()
@@ -46,7 +46,7 @@ namespace HighLowGame
 
             var gameCreateMessage = new CreateGameMessageData();
             gameCreateMessage.user_hash = GameController.user_hash;
-            gameCreateMessage.action_id = 2;
+            gameCreateMessage.action_id = AMQPMessagesCodes.NEW_GAME;
             gameCreateMessage.currencyCode = currencyCode;
             gameCreateMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
             gameCreateMessage.club_id = FindObjectOfType<ClubController>().ClubId;
@@ -68,7 +68,7 @@ namespace HighLowGame
         /// A reply to create. Re-enables the create button first, whatever the outcome, so the
         /// button does not stay locked after a failure.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 2)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.NEW_GAME)]
         public void NewGameCreated(string json)
         {
             GamesLobbyList gamesLobby = FindObjectOfType<GamesLobbyList>();
@@ -91,7 +91,7 @@ namespace HighLowGame
             {
                 // 1000 means the server is under maintenance; closing the dialog quits the
                 // application.
-                if(message.code == 1000)
+                if(message.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
                         LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + message.content, () =>
@@ -102,7 +102,7 @@ namespace HighLowGame
                 {
                     // 1050 means the user already has an unfinished game; its id, currency and
                     // club are saved so the game scene can resume it.
-                    if(message.code == 1050)
+                    if(message.code == AMQPMessagesCodes.GAME_IS_RESUMED)
                     {
                         ResumeMessageData resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
                         GameUtil.SetLastGameCurrency(resumeData.content.currency);
@@ -125,7 +125,7 @@ namespace HighLowGame
                         {
                             // 1055 is reported with the tournament's name, id and start time; any
                             // other code is shown as no funds.
-                            if(message.code == 1055)
+                            if(message.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
                             {
                                 error = LocalizationManager.LangDictionary["Tournament"] + ": " + message.tournament_name + "\nId: " + 
                                     message.tournament_id + "\n" + LocalizationManager.LangDictionary["StartTime2"] + ": " + 
@@ -158,17 +158,17 @@ namespace HighLowGame
             if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
                 return;
 
-            var gameCreateMessage = new BaseMessageData()
+            var pingMessage = new BaseMessageData()
             {
-                action_id = 1022,
+                action_id = AMQPMessagesCodes.PING_LOBBY,
                 user_hash = GameController.user_hash
             };
 
-            string jsonMsg = JsonUtility.ToJson(gameCreateMessage);
+            string jsonMsg = JsonUtility.ToJson(pingMessage);
             SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
         }
 
-        [AMQPMessageHandler(MessageID = 1022)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING_LOBBY)]
         public void EnteredToLobby(string json)
         {
             LobbyMessageData lobbyMessage = JsonUtility.FromJson<LobbyMessageData>(json);
@@ -183,7 +183,7 @@ namespace HighLowGame
             }
             else
             {
-                if (lobbyMessage.code == 1000)
+                if (lobbyMessage.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
                         LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () =>
@@ -198,7 +198,7 @@ namespace HighLowGame
         /// An incremental update: only the games it lists change in the cache, and the rest are
         /// kept.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 11)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.UPDATE_LOBBY)]
         public void UpdateLobby(string json)
         {
 
@@ -213,11 +213,11 @@ namespace HighLowGame
 
         public void OnRoomListUpdate(Game[] roomList)
         {
-            RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();
-            if (games != null)
+            RalvevexGamesList gamesList = FindObjectOfType<RalvevexGamesList>();
+            if (gamesList != null)
             {
                 // Marks the ping as answered for the visible list, if it is in the scene.
-                games.pingRecieved = true;
+                gamesList.pingRecieved = true;
             }
 
             if (roomList == null)
@@ -279,18 +279,18 @@ namespace HighLowGame
         /// </summary>
         public void JoinGame(long gameId, long clubId, int gameCurrency)
         {
-            var gameCreateMessage = new CreateGameMessageData();
-            gameCreateMessage.action_id = 3;
-            gameCreateMessage.game_id = gameId;
-            gameCreateMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-            gameCreateMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
-            gameCreateMessage.user_hash = GameController.user_hash;
-            gameCreateMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
-            gameCreateMessage.club_id = clubId;
+            var joinMessage = new CreateGameMessageData();
+            joinMessage.action_id = AMQPMessagesCodes.JOIN_GAME;
+            joinMessage.game_id = gameId;
+            joinMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
+            joinMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+            joinMessage.user_hash = GameController.user_hash;
+            joinMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+            joinMessage.club_id = clubId;
 
             GameUtil.SetLastGameCurrency(gameCurrency);
 
-            string jsonMsg = JsonUtility.ToJson(gameCreateMessage);
+            string jsonMsg = JsonUtility.ToJson(joinMessage);
             SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
         }
 
@@ -298,32 +298,32 @@ namespace HighLowGame
         /// On success, content is the joined game id. The failure branches mirror NewGameCreated,
         /// with extra code text.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 3)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME)]
         public void JoinedIntoGame(string json)
         {
-            NewGameDataMessage gameData = JsonUtility.FromJson<NewGameDataMessage>(json);
+            NewGameDataMessage message = JsonUtility.FromJson<NewGameDataMessage>(json);
 
-            if (gameData.success)
+            if (message.success)
             {
                 FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Clubs.GameEntry"]);
-                Debug.Log("Joined. Game Id: " + gameData.content);
-                PlayerPrefs.SetString("lastHighLowGameId", gameData.content.ToString());
+                Debug.Log("Joined. Game Id: " + message.content);
+                PlayerPrefs.SetString("lastHighLowGameId", message.content.ToString());
                 PlayerPrefs.Save();
                 SceneManager.LoadScene("HighLowGameScene");
             }
             else
             {
-                if (gameData.code == 1000)
+                if (message.code == ResponseCodes.UNDER_CONSTRUCTION)
                 {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                        LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameData.content, () =>
+                        LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + message.content, () =>
                         {
                             Application.Quit();
                         });
                 }
                 else
                 {
-                    if (gameData.code == 1050)
+                    if (message.code == AMQPMessagesCodes.GAME_IS_RESUMED)
                     {
                         ResumeMessageData resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
                         GameUtil.SetLastGameCurrency(resumeData.content.currency);
@@ -340,33 +340,33 @@ namespace HighLowGame
                     }
                     else
                     {
-                        RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();
-                        if (games != null)
+                        RalvevexGamesList gamesList = FindObjectOfType<RalvevexGamesList>();
+                        if (gamesList != null)
                         {
-                            games.EnterError();
+                            gamesList.EnterError();
                         }
 
-                        string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + gameData.content;
+                        string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + message.content;
                         string codeMessage = "\n";
                         // Known codes get their mapped text, and unknown ones show the raw number,
                         // e.g. "Error code 1234".
-                        if (RabbitResponseCodesMessage.messages.ContainsKey(gameData.code))
+                        if (RabbitResponseCodesMessage.messages.ContainsKey(message.code))
                         {
-                            codeMessage += RabbitResponseCodesMessage.messages[gameData.code];
+                            codeMessage += RabbitResponseCodesMessage.messages[message.code];
                         }
                         else
                         {
-                            codeMessage += LocalizationManager.LangDictionary["ErrorCode"] + " " + gameData.code;
+                            codeMessage += LocalizationManager.LangDictionary["ErrorCode"] + " " + message.code;
                         }
                         error += codeMessage;
                         // For 1055 the whole message is replaced by the mapped text, which assumes
                         // the map contains 1055.
-                        if (gameData.code == 1055)
+                        if (message.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
                         {
-                            error = RabbitResponseCodesMessage.messages[gameData.code];
+                            error = RabbitResponseCodesMessage.messages[message.code];
                         }
 
-                        Debug.Log("Can't join game " + gameData.content);
+                        Debug.Log("Can't join game " + message.content);
                         // Clears the saved game id so a game that could not be joined is not
                         // resumed later.
                         PlayerPrefs.SetString("lastHighLowGameId", "");
@@ -377,20 +377,20 @@ namespace HighLowGame
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1018)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_TO_ENDED_GAME_ERROR)]
         public void JoinToEndedGameError(string json)
         {
-            RalvevexGamesList games = FindObjectOfType<RalvevexGamesList>();
-            if (games != null)
+            RalvevexGamesList gamesList = FindObjectOfType<RalvevexGamesList>();
+            if (gamesList != null)
             {
-                games.EnterError();
+                gamesList.EnterError();
             }
 
             GameMessageData data = JsonUtility.FromJson<GameMessageData>(json);
 
             // 1016 means the game was cancelled. Otherwise content must be "True" or "False" (the
             // winner flag); any other text makes bool.Parse throw.
-            if (data.code == 1016)
+            if (data.code == AMQPMessagesCodes.GAME_CANCELLED)
             {
                 string error = LocalizationManager.LangDictionary["Different.UnableToConnectGame"] + data.game_id +
                                 "\n" + LocalizationManager.LangDictionary["Different.GameCanceled"];
@@ -417,19 +417,19 @@ namespace HighLowGame
         public void UnderConstructionMessageRacieved(string json)
         {
             routerUnderConstruction = true;
-            GameMessageData gameData = JsonUtility.FromJson<GameMessageData>(json);
+            GameMessageData message = JsonUtility.FromJson<GameMessageData>(json);
             
-            if(gameData.code == 1051)
+            if(message.code == ResponseCodes.UNDER_CONSTRUCTION_BI)
             {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                    LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + gameData.content, () =>
+                    LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_BI"] + message.content, () =>
                     {
                         SceneManager.LoadScene("menu");
                     });
             } else
             {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"],
-                    LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameData.content, () =>
+                    LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + message.content, () =>
                     {
                         Application.Quit();
                     });

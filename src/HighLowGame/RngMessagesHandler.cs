@@ -12,7 +12,7 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 1);
+            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()
@@ -20,7 +20,7 @@ namespace HighLowGame
             SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
         }
 
-        [AMQPMessageHandler(MessageID = 1019)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.SHOW_RNG_SLIDER)]
         public void ShowRndSlider(string dataJson)
         {
             var data = JsonUtility.FromJson<ShowRndMessageData>(dataJson);
