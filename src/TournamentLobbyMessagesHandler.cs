@@ -114,8 +114,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.user_hash = UserInfo.UserHash;
 		tournamentPing.action_id = 2008;
 		tournamentPing.send_data = sendData;
-		TournamentPing tournamentPing2 = tournamentPing;
-		string message = JsonUtility.ToJson(tournamentPing2);
+		string message = JsonUtility.ToJson(tournamentPing);
 		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
 	}
 
@@ -136,8 +135,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		registerTournamentMessageData.user_hash = UserInfo.UserHash;
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
-		RegisterTournamentMessageData registerTournamentMessageData2 = registerTournamentMessageData;
-		string message = JsonUtility.ToJson(registerTournamentMessageData2);
+		string message = JsonUtility.ToJson(registerTournamentMessageData);
 		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
 	}
 
@@ -149,8 +147,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		registerTournamentMessageData.user_hash = UserInfo.UserHash;
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
-		RegisterTournamentMessageData registerTournamentMessageData2 = registerTournamentMessageData;
-		string message = JsonUtility.ToJson(registerTournamentMessageData2);
+		string message = JsonUtility.ToJson(registerTournamentMessageData);
 		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
 	}
 
@@ -175,8 +172,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		createGameMessageData.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
 		createGameMessageData.currency_code = GameCurrencyCode.TOURNAMENT;
 		GameUtil.SetLastGameCurrency(GameCurrencyCode.TOURNAMENT);
-		CreateGameMessageDataShort createGameMessageData2 = createGameMessageData;
-		string message = JsonUtility.ToJson(createGameMessageData2);
+		string message = JsonUtility.ToJson(createGameMessageData);
 		// Game type 2 is routed to the long-backgammon queue and type 3 to the short-backgammon
 		// queue.
 		if (gameType == 2)
@@ -196,8 +192,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		BaseMessageData baseMessageData = new BaseMessageData();
 		baseMessageData.action_id = 2021;
 		baseMessageData.user_hash = UserInfo.UserHash;
-		BaseMessageData baseMessageData2 = baseMessageData;
-		string message = JsonUtility.ToJson(baseMessageData2);
+		string message = JsonUtility.ToJson(baseMessageData);
 		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
 	}
 
