@@ -83,7 +83,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	public void SendTournamentHallPing(bool sendData)
 	{
 		TournamentPing tournamentPing = new TournamentPing();
-		tournamentPing.action_id = 2004;
+		tournamentPing.action_id = TournamentMessagesCodes.PING_T_HALL;
 		tournamentPing.user_hash = UserInfo.UserHash;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
@@ -93,7 +93,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	public void SendTournamentLobbyPing(long tournamentId, bool sendData)
 	{
 		TournamentPing tournamentPing = new TournamentPing();
-		tournamentPing.action_id = 2006;
+		tournamentPing.action_id = TournamentMessagesCodes.PING_T_INFO;
 		tournamentPing.user_hash = UserInfo.UserHash;
 		tournamentPing.tournament_id = tournamentId;
 		tournamentPing.send_data = sendData;
@@ -112,7 +112,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.tournament_id = tournamentId;
 		tournamentPing.stage_id = stageId;
 		tournamentPing.user_hash = UserInfo.UserHash;
-		tournamentPing.action_id = 2008;
+		tournamentPing.action_id = TournamentMessagesCodes.PING_T_STAGE;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
 		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
@@ -131,7 +131,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		RegisterTournamentMessageData registerTournamentMessageData = new RegisterTournamentMessageData();
 		// One message type serves both directions: registration=true sends 2000 (REGISTER) and
 		// false sends 2001 (UNREGISTER).
-		registerTournamentMessageData.action_id = ((!registration) ? 2001 : 2000);
+		registerTournamentMessageData.action_id = registration ? TournamentMessagesCodes.REGISTER : TournamentMessagesCodes.UNREGISTER;
 		registerTournamentMessageData.user_hash = UserInfo.UserHash;
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
@@ -143,7 +143,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	{
 		Debug.Log("TournamentLobbyMessagesHandler.Rebuy() id = " + tournament_id);
 		RegisterTournamentMessageData registerTournamentMessageData = new RegisterTournamentMessageData();
-		registerTournamentMessageData.action_id = 2003;
+		registerTournamentMessageData.action_id = TournamentMessagesCodes.RE_BUY;
 		registerTournamentMessageData.user_hash = UserInfo.UserHash;
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
@@ -164,7 +164,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		// menu.
 		FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Different.EnteringAsObserver"] + "...");
 		CreateGameMessageDataShort createGameMessageData = new CreateGameMessageDataShort();
-		createGameMessageData.action_id = 1034;
+		createGameMessageData.action_id = AMQPMessagesCodes.JOIN_GAME_AS_SPECTATOR;
 		createGameMessageData.game_id = data.matchId;
 		createGameMessageData.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
 		createGameMessageData.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
@@ -175,12 +175,12 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		string message = JsonUtility.ToJson(createGameMessageData);
 		// Game type 2 is routed to the long-backgammon queue and type 3 to the short-backgammon
 		// queue.
-		if (gameType == 2)
+		if (gameType == Constants.GameTypes.LONG_BACKGAMMON)
 		{
 			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", message);
 			return;
 		}
-		if (gameType == 3)
+		if (gameType == Constants.GameTypes.SHORT_BACKGAMMON)
 		{
 			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-sb", message);
 			return;
@@ -190,13 +190,13 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	private void SendGeneralPing()
 	{
 		BaseMessageData baseMessageData = new BaseMessageData();
-		baseMessageData.action_id = 2021;
+		baseMessageData.action_id = TournamentMessagesCodes.GENERAL_PING;
 		baseMessageData.user_hash = UserInfo.UserHash;
 		string message = JsonUtility.ToJson(baseMessageData);
 		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
 	}
 
-	[AMQPMessageHandler(MessageID = 2004)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.PING_T_HALL)]
 	public void TournamentHallPingRecieved(string json)
 	{
 		TournamentHallMessagesData tournamentHallMessagesData = JsonUtility.FromJson<TournamentHallMessagesData>(json);
@@ -207,7 +207,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2005)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.UPDATE_T_HALL)]
 	public void TournamentHallUpdated(string json)
 	{
 		TournamentHallMessagesData tournamentHallMessagesData = JsonUtility.FromJson<TournamentHallMessagesData>(json);
@@ -217,7 +217,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2006)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.PING_T_INFO)]
 	public void TournamentPingRecieved(string json)
 	{
 		TournamentInfoMessageData tournamentInfoMessageData = JsonUtility.FromJson<TournamentInfoMessageData>(json);
@@ -227,7 +227,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2007)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.UPDATE_T_INFO)]
 	public void TournamentLobbyUpdated(string json)
 	{
 		TournamentInfoMessageData tournamentInfoMessageData = JsonUtility.FromJson<TournamentInfoMessageData>(json);
@@ -239,7 +239,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2008)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.PING_T_STAGE)]
 	public void TournamentStagePingRecieved(string json)
 	{
 		TournamentStagePingMessageData tournamentStagePingMessageData = JsonUtility.FromJson<TournamentStagePingMessageData>(json);
@@ -249,7 +249,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2009)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.UPDATE_T_STAGE)]
 	public void TournamentTourUpdateRecieved(string json)
 	{
 		TournamentStagePingMessageData tournamentStagePingMessageData = JsonUtility.FromJson<TournamentStagePingMessageData>(json);
@@ -259,7 +259,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2000)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.REGISTER)]
 	public void RegistrationInTournamentMessageRecieved(string json)
 	{
 		TournamentRegisterResponse tournamentRegisterResponse = JsonUtility.FromJson<TournamentRegisterResponse>(json);
@@ -283,7 +283,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		// The leading newline separates the error text from the popup title. Code 1055 replaces
 		// the whole message instead of appending to it.
 		string message = "\n";
-		if (tournamentRegisterResponse.code == 1055)
+		if (tournamentRegisterResponse.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
 		{
 			// The start time is shifted by the server clock offset before formatting. The date
 			// string goes on its own line after the ID.
@@ -308,7 +308,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2001)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.UNREGISTER)]
 	public void UnregistrationInTournamentMessageRecieved(string json)
 	{
 		// The unregister reply is parsed with the stage-ping type, and only its success and code
@@ -346,7 +346,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2003)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.RE_BUY)]
 	public void RebuyRecieved(string json)
 	{
 		RebuyDoneMessageData rebuyDoneMessageData = JsonUtility.FromJson<RebuyDoneMessageData>(json);
@@ -366,10 +366,10 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			// ALREADY_REGISTERED and 2008 is REBUY_PERIOD_ENDED.
 			switch (rebuyDoneMessageData.code)
 			{
-			case 2000:
+			case TournamentMessagesCodes.ALREADY_REGISTERED:
 				message = LocalizationManager.LangDictionary["UserIsAlreadyRegisteredInTheTournament"];
 				break;
-			case 2008:
+			case TournamentMessagesCodes.REBUY_PERIOD_ENDED:
 				message = LocalizationManager.LangDictionary["RebuyPeriodIsOver"];
 				break;
 			default:
@@ -403,7 +403,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2010)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.START_WARNING)]
 	public void TournamentReminderRecieved(string json)
 	{
 		TournamentReminderRecievedData tMessageData = JsonUtility.FromJson<TournamentReminderRecievedData>(json);
@@ -430,7 +430,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 				// Minutes are rounded up past 30 seconds: 4 min 40 s shows as 5, and 4 min 20 s
 				// shows as 4.
 				string text = $"{(int)value.TotalMinutes + ((value.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
-				string message = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + text + "\n" + LocalizationManager.LangDictionary["GameType"] + ": " + ((tMessageData.content.game_type == 2) ? LocalizationManager.LangDictionary["Longgammon"] : LocalizationManager.LangDictionary["Backgammon"]) + "\n" + LocalizationManager.LangDictionary["ConfirmParticipationInTheTournament"];
+				string message = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + text + "\n" + LocalizationManager.LangDictionary["GameType"] + ": " + ((tMessageData.content.game_type == Constants.GameTypes.LONG_BACKGAMMON) ? LocalizationManager.LangDictionary["Longgammon"] : LocalizationManager.LangDictionary["Backgammon"]) + "\n" + LocalizationManager.LangDictionary["ConfirmParticipationInTheTournament"];
 				// Both first-dialog buttons open a second confirmation. Inside it, "continue"
 				// unregisters from the tournament and "go" starts the tournament timer on the
 				// current board.
@@ -551,14 +551,14 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2011)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.INVITE_GAME)]
 	public void TournamentInvitationRecieved(string json)
 	{
 		TournamentInvitationRecievedData tournamentInvitationRecievedData = JsonUtility.FromJson<TournamentInvitationRecievedData>(json);
 		GameUtil.SetLastGameCurrency(tournamentInvitationRecievedData.content.currency);
 		// Game type 3 loads the short board and type 2 the long board; any other type changes only
 		// the stored currency.
-		if (tournamentInvitationRecievedData.content.game_type == 3)
+		if (tournamentInvitationRecievedData.content.game_type == Constants.GameTypes.SHORT_BACKGAMMON)
 		{
 			GameUtil.SetSBMatchPoints(tournamentInvitationRecievedData.content.matchPoints);
 			// The game ID is saved and flushed before the scene loads, because the new scene's
@@ -568,7 +568,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			ScreenOrientationManager.SetLandscapeOrientation();
 			SceneManager.LoadScene("ShortBackgammonGameScene");
 		}
-		else if (tournamentInvitationRecievedData.content.game_type == 2)
+		else if (tournamentInvitationRecievedData.content.game_type == Constants.GameTypes.LONG_BACKGAMMON)
 		{
 			GameUtil.SetLBMatchPoints(tournamentInvitationRecievedData.content.matchPoints);
 			PlayerPrefs.SetString("lastLongBackgammonGameId", tournamentInvitationRecievedData.content.game_id.ToString());
@@ -578,7 +578,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2014)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.TRANSITION_NEXT_STAGE)]
 	public void TransitionToNextStage(string json)
 	{
 		TournamentReminderRecievedData tournamentReminderRecievedData = JsonUtility.FromJson<TournamentReminderRecievedData>(json);
@@ -596,7 +596,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2017)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.DEFER_TOURNAMENT)]
 	public void TournamentDelay(string json)
 	{
 		TournamentReminderRecievedData tournamentReminderRecievedData = JsonUtility.FromJson<TournamentReminderRecievedData>(json);
@@ -610,7 +610,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2018)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.CANCEL_TOURNAMENT)]
 	public void TournamentCancel(string json)
 	{
 		TournamentReminderRecievedData tournamentReminderRecievedData = JsonUtility.FromJson<TournamentReminderRecievedData>(json);
@@ -622,7 +622,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2019)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.WIN_TOURNAMENT)]
 	public void TournamentWinMessageRecieved(string json)
 	{
 		WinMessageData data = JsonUtility.FromJson<WinMessageData>(json);
@@ -651,7 +651,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 	}
 
-	[AMQPMessageHandler(MessageID = 2020)]
+	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.STAGE_FINISHED)]
 	public void TournamentStageFinished(string json)
 	{
 		RebuyStartedInfo data = JsonUtility.FromJson<RebuyStartedInfo>(json);
