@@ -412,7 +412,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tReminderData = tMessageData;
 		// Time left until start in local time. For example, a start 4 min 40 s ahead gives a value
 		// of 00:04:40.
-		TimeSpan value = TournamentUtilit.ConvertUnixTime(tMessageData.content.ts_start + CurrentMillis.TimeDifferencesWithServer) - DateTime.Now;
+		TimeSpan timeLeft = TournamentUtilit.ConvertUnixTime(tMessageData.content.ts_start + CurrentMillis.TimeDifferencesWithServer) - DateTime.Now;
 		GameController gameController = FindObjectOfType<GameController>();
 		ShortBackgammonGameController shortGameController = FindObjectOfType<ShortBackgammonGameController>();
 		LongBackgammonGameController longGameController = FindObjectOfType<LongBackgammonGameController>();
@@ -421,7 +421,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		if (tMessageData.content.inviteNumber == 1)
 		{
 			// A tournament that has already started gets no first invite.
-			if (value <= TimeSpan.Zero)
+			if (timeLeft <= TimeSpan.Zero)
 			{
 				return;
 			}
@@ -429,8 +429,8 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			{
 				// Minutes are rounded up past 30 seconds: 4 min 40 s shows as 5, and 4 min 20 s
 				// shows as 4.
-				string text = $"{(int)value.TotalMinutes + ((value.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
-				string message = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + text + "\n" + LocalizationManager.LangDictionary["GameType"] + ": " + ((tMessageData.content.game_type == Constants.GameTypes.LONG_BACKGAMMON) ? LocalizationManager.LangDictionary["Longgammon"] : LocalizationManager.LangDictionary["Backgammon"]) + "\n" + LocalizationManager.LangDictionary["ConfirmParticipationInTheTournament"];
+				string timeLeftText = $"{(int)timeLeft.TotalMinutes + ((timeLeft.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
+				string message = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + timeLeftText + "\n" + LocalizationManager.LangDictionary["GameType"] + ": " + ((tMessageData.content.game_type == Constants.GameTypes.LONG_BACKGAMMON) ? LocalizationManager.LangDictionary["Longgammon"] : LocalizationManager.LangDictionary["Backgammon"]) + "\n" + LocalizationManager.LangDictionary["ConfirmParticipationInTheTournament"];
 				// Both first-dialog buttons open a second confirmation. Inside it, "continue"
 				// unregisters from the tournament and "go" starts the tournament timer on the
 				// current board.
@@ -472,7 +472,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 					}, 0f, LocalizationManager.LangDictionary["TimeBeforeTournamentStart"] + ": ");
 				}, delegate
 				{
-				}, (float)value.TotalSeconds, LocalizationManager.LangDictionary["TimeBeforeTournamentStart"] + ": ");
+				}, (float)timeLeft.TotalSeconds, LocalizationManager.LangDictionary["TimeBeforeTournamentStart"] + ": ");
 				return;
 			}
 		}
@@ -492,10 +492,10 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			}
 			else if (shortGameController != null && shortGameController.uiController.playerWinPopup.gameObject.activeInHierarchy && !shortGameController.uiController.playerWinPopup.animationDone)
 			{
-				PlayerWinPopup playerWinPopup2 = shortGameController.uiController.playerWinPopup;
-				playerWinPopup2.tournamentLastReminder = tournamentLastReminder;
-				playerWinPopup2.ts_start = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
-				playerWinPopup2.tournamentName = tMessageData.content.tournamentName;
+				PlayerWinPopup playerWinPopup = shortGameController.uiController.playerWinPopup;
+				playerWinPopup.tournamentLastReminder = tournamentLastReminder;
+				playerWinPopup.ts_start = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
+				playerWinPopup.tournamentName = tMessageData.content.tournamentName;
 			}
 			else if (gameController != null && gameController.ui.gameOverPopup.gameObject.activeInHierarchy && (!gameController.ui.gameOverPopup.firstTransitionDone || !gameController.ui.gameOverPopup.secondTransitionDone))
 			{
@@ -510,8 +510,8 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 				{
 					// For stage 1 the tournament start is reported; for later stages the stage
 					// start time is reported instead.
-					long obj = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
-					tournamentLastReminder(obj, tMessageData.content.tournamentName);
+					long startTime = (tMessageData.content.stage != 1) ? tMessageData.content.stageStartTime : tMessageData.content.ts_start;
+					tournamentLastReminder(startTime, tMessageData.content.tournamentName);
 				}
 			}
 		}
@@ -520,32 +520,31 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 			if (showInfoPopup != null)
 			{
 				string title = LocalizationManager.LangDictionary["Reminder"];
-				string message2 = string.Empty;
-				string text2;
+				string timeLeftText;
 				// Under one hour only minutes are shown. The 59-minute case goes to the hour
 				// branch so that 59 min 40 s rolls over to 1h0m instead of reading 60m.
-				if ((int)value.TotalHours == 0 && value.Minutes != 59)
+				if ((int)timeLeft.TotalHours == 0 && timeLeft.Minutes != 59)
 				{
-					text2 = $"{value.Minutes + ((value.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
+					timeLeftText = $"{timeLeft.Minutes + ((timeLeft.Seconds > 30) ? 1 : 0)}{LocalizationManager.LangDictionary["MinutesShort"]}";
 				}
 				else
 				{
-					int num = (int)value.TotalHours;
-					int num2 = value.Minutes;
-					if (value.Minutes == 59 && value.Seconds > 30)
+					int hours = (int)timeLeft.TotalHours;
+					int minutes = timeLeft.Minutes;
+					if (timeLeft.Minutes == 59 && timeLeft.Seconds > 30)
 					{
 						// Carry into hours: 0 h 59 min 45 s becomes 1 hour and 0 minutes.
-						num++;
-						num2 = 0;
+						hours++;
+						minutes = 0;
 					}
-					else if (value.Seconds > 30)
+					else if (timeLeft.Seconds > 30)
 					{
-						num2++;
+						minutes++;
 					}
-					text2 = $"{num}{LocalizationManager.LangDictionary["HoursShort"]}{num2}{LocalizationManager.LangDictionary["MinutesShort"]}";
+					timeLeftText = $"{hours}{LocalizationManager.LangDictionary["HoursShort"]}{minutes}{LocalizationManager.LangDictionary["MinutesShort"]}";
 				}
-				message2 = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + text2;
-				showInfoPopup(title, message2, 0f, null);
+				string message = LocalizationManager.LangDictionary["Tournament"] + ": " + tMessageData.content.tournamentName + "\n" + LocalizationManager.LangDictionary["WillStartIn"] + " " + timeLeftText;
+				showInfoPopup(title, message, 0f, null);
 			}
 			return;
 		}
