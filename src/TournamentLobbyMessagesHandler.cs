@@ -669,7 +669,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		// The cost line is added only for players who lost.
 		if (data.content.costReBuy != 0)
 		{
-			message = ((!data.content.playerLose) ? (message + LocalizationManager.LangDictionary["RebuyPeriodStarted30s"]) : (message + LocalizationManager.LangDictionary["RebuyPeriodStarted30s"] + "\n" + LocalizationManager.LangDictionary["ReBuyCost"] + ": " + data.content.costReBuy));
+			message = data.content.playerLose ? (message + LocalizationManager.LangDictionary["RebuyPeriodStarted30s"] + "\n" + LocalizationManager.LangDictionary["ReBuyCost"] + ": " + data.content.costReBuy) : (message + LocalizationManager.LangDictionary["RebuyPeriodStarted30s"]);
 		}
 		else
 		{
