@@ -125,7 +125,7 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
                 // Computed before adding items so the view can return near where the old list
                 // ended. Example: with 5 items, 5 - (1 - 0.5) = 4.5; after 5 more arrive this is
                 // divided by 10, giving 0.45.
-                float scrollPos = data.Count != 0 ? (float)(data.Count - (1 - 0.1f * data.Count)) : 0;
+                float scrollPos = data.Count != 0 ? data.Count - (1 - 0.1f * data.Count) : 0;
 
                 // Cells are cleared before the data changes so the scroller does not reuse views
                 // bound to old indices.
