@@ -41,7 +41,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
         // leading space, is removed from the dropdown.
         var gameTypes = SingletonBehaviour<UserDataManager>.Instance.game_types.ToList();
         optionGameTypes = Enumerable.Range(0, gameTypeDropdown.options.Count).ToList();
-        if (!gameTypes.Contains(3))
+        if (!gameTypes.Contains(Constants.GameTypes.SHORT_BACKGAMMON))
         {
             for (int i = 0; i < gameTypeDropdown.options.Count; i++)
             {
@@ -144,7 +144,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
 
                 // With game type 1 the results of both earlier services are dropped, and only the
                 // Ralvevex games added below remain.
-                if(SelectedGameType == 1)
+                if(SelectedGameType == Constants.GameTypes.RALVEVEX)
                 {
                     gamesData.Clear();
                 }
@@ -154,7 +154,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                     Debug.Log(response2);
                     loadingIndicator.SetActive(false);
                     // Ralvevex games are added only for the options of game types 0 and 1.
-                    if (SelectedGameType == 0 || SelectedGameType == 1)
+                    if (SelectedGameType == 0 || SelectedGameType == Constants.GameTypes.RALVEVEX)
                     {
                         long userId = SingletonBehaviour<UserDataManager>.Instance.id;
                         RalvevexGamesServerResponse ralvevexHistoryFromServer = JsonUtility.FromJson<RalvevexGamesServerResponse>(response2);
@@ -168,7 +168,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                             time = time.AddSeconds(Convert.ToDouble(model.ts_end) / 1000);
                             // A zero change counts as a win. Currency code 1 maps to Diamond, and
                             // any other code to Gold.
-                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, initiatorOpponentId.ToString(), initiatorBalanceChange >= 0, Math.Abs(initiatorBalanceChange).Amount(2), model.currency == 1 ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
+                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, initiatorOpponentId.ToString(), initiatorBalanceChange >= 0, Math.Abs(initiatorBalanceChange).Amount(2), model.currency == GameCurrencyCode.DIAMONDS ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
                         }
                     }
 

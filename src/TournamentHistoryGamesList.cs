@@ -102,15 +102,15 @@ public class TournamentHistoryGamesList : MonoBehaviour
         // Any type other than 1, 2 or 3 keeps the previous label.
         switch (GameType)
         {
-            case 1:
+            case Constants.GameTypes.RALVEVEX:
                 gameType.text = "Ralvevex";
                 break;
 
-            case 2:
+            case Constants.GameTypes.LONG_BACKGAMMON:
                 gameType.text = LocalizationManager.LangDictionary["Longgammon"];
                 break;
 
-            case 3:
+            case Constants.GameTypes.SHORT_BACKGAMMON:
                 gameType.text = LocalizationManager.LangDictionary["Backgammon"];
                 break;
         }
