@@ -98,9 +98,9 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
         // Both dates go to the server as "dd.MM.yyyy" strings.
         requestData.date_start = fromDate.ToString("dd.MM.yyyy");
         requestData.date_end = toDate.ToString("dd.MM.yyyy");
-        string jsongetHistory = JsonUtility.ToJson(requestData);
+        string requestJson = JsonUtility.ToJson(requestData);
         List<GameHistoryData> gamesData = new List<GameHistoryData>();
-        StartCoroutine(networkHelper.Post("service/client/get_game_history", jsongetHistory, (response) =>
+        StartCoroutine(networkHelper.Post("service/client/get_game_history", requestJson, (response) =>
         {
             loadingIndicator.SetActive(false);
             Debug.Log(response);
@@ -127,11 +127,11 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                 }
             }
 
-            StartCoroutine(networkHelper.Post("service/gold/get_game_history", jsongetHistory, (response1) =>
+            StartCoroutine(networkHelper.Post("service/gold/get_game_history", requestJson, (goldResponse) =>
             {
-                Debug.Log(response1);
+                Debug.Log(goldResponse);
                 loadingIndicator.SetActive(false);
-                historyFromServer = JsonUtility.FromJson<GamesServerResponse>(response1);
+                historyFromServer = JsonUtility.FromJson<GamesServerResponse>(goldResponse);
                 foreach (HistoryModel model in historyFromServer.content)
                 {
                     if (SelectedGameType == 0 || model.game_type == SelectedGameType)
@@ -149,26 +149,26 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                     gamesData.Clear();
                 }
 
-                StartCoroutine(networkHelper.Post("service/ralvevex/get_games_list", jsongetHistory, (response2) =>
+                StartCoroutine(networkHelper.Post("service/ralvevex/get_games_list", requestJson, (ralvevexResponse) =>
                 {
-                    Debug.Log(response2);
+                    Debug.Log(ralvevexResponse);
                     loadingIndicator.SetActive(false);
                     // Ralvevex games are added only for the options of game types 0 and 1.
                     if (SelectedGameType == 0 || SelectedGameType == Constants.GameTypes.RALVEVEX)
                     {
                         long userId = SingletonBehaviour<UserDataManager>.Instance.id;
-                        RalvevexGamesServerResponse ralvevexHistoryFromServer = JsonUtility.FromJson<RalvevexGamesServerResponse>(response2);
+                        RalvevexGamesServerResponse ralvevexHistoryFromServer = JsonUtility.FromJson<RalvevexGamesServerResponse>(ralvevexResponse);
                         foreach (RalvevexGameData model in ralvevexHistoryFromServer.content)
                         {
                             // The opponent is whichever side is not the local user.
-                            long initiatorOpponentId = (model.ini_user_id == userId) ? model.join_user_id : model.ini_user_id;
+                            long opponentId = (model.ini_user_id == userId) ? model.join_user_id : model.ini_user_id;
                             // The balance change comes from the local user's side.
-                            float initiatorBalanceChange = (model.ini_user_id == userId) ? model.amount_ini_user : model.amount_join_user;
+                            float balanceChange = (model.ini_user_id == userId) ? model.amount_ini_user : model.amount_join_user;
                             DateTime time = new DateTime(1970, 1, 1, 0, 0, 0);
                             time = time.AddSeconds(Convert.ToDouble(model.ts_end) / 1000);
                             // A zero change counts as a win. Currency code 1 maps to Diamond, and
                             // any other code to Gold.
-                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, initiatorOpponentId.ToString(), initiatorBalanceChange >= 0, Math.Abs(initiatorBalanceChange).Amount(2), model.currency == GameCurrencyCode.DIAMONDS ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
+                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, opponentId.ToString(), balanceChange >= 0, Math.Abs(balanceChange).Amount(2), model.currency == GameCurrencyCode.DIAMONDS ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
                         }
                     }
 
