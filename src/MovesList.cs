@@ -145,20 +145,20 @@ public class MovesList : MonoBehaviour, IEnhancedScrollerDelegate
         loadingIndicator.SetActive(true);
         string user_hash = UserInfo.UserHash;
         MovesListRequest requestData = new MovesListRequest() { user_hash = user_hash, game_id = item.GameId, game_type = item.gameType };
-        string jsongame_id = JsonUtility.ToJson(requestData);
+        string requestJson = JsonUtility.ToJson(requestData);
         // Diamond games are fetched from the rng service; everything else from the gold service.
         string url = item.Currency == GameCurrency.Diamond ? "service/rng/get_moves_list" : "service/gold/get_moves_list";
-        StartCoroutine(networkHelper.Post(url, jsongame_id, (response) => 
+        StartCoroutine(networkHelper.Post(url, requestJson, (response) => 
         {
             MovesListResponse resp = JsonUtility.FromJson<MovesListResponse>(response);
-            int num = 0;
+            int partyNumber = 0;
             foreach (MoveData data in resp.content)
             {
                 // Party-end rows are numbered 1, 2, … in the order the server returns them.
                 if (data.result == 0)
                 {
-                    num++;
-                    data.partyGameNumber = num;
+                    partyNumber++;
+                    data.partyGameNumber = partyNumber;
                 }
                 _data.Add(data);
             }

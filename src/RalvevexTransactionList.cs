@@ -140,12 +140,12 @@ public class RalvevexTransactionList : MonoBehaviour, IEnhancedScrollerDelegate
         loadingIndicator.SetActive(true);
         string user_hash = UserInfo.UserHash;
         TransactionListRequest requestData = new TransactionListRequest() { user_hash = user_hash, game_id = item.GameId };
-        string jsongame_id = JsonUtility.ToJson(requestData);
-        StartCoroutine(networkHelper.Post("service/ralvevex/get_game_transactions", jsongame_id, (response) =>
+        string requestJson = JsonUtility.ToJson(requestData);
+        StartCoroutine(networkHelper.Post("service/ralvevex/get_game_transactions", requestJson, (response) =>
         {
             // This response type is the nested one in this class, holding transaction rows. It is
             // not the one in MovesList.
-            MovesListResponse resp = JsonUtility.FromJson<MovesListResponse>(response);
+            TransactionListResponse resp = JsonUtility.FromJson<TransactionListResponse>(response);
 
             foreach (RalvevexTransactionData data in resp.content)
             {
@@ -193,7 +193,7 @@ public class RalvevexTransactionList : MonoBehaviour, IEnhancedScrollerDelegate
     }
 
     [Serializable]
-    class MovesListResponse : ServerResponse
+    class TransactionListResponse : ServerResponse
     {
         public RalvevexTransactionData[] content;
     }
