@@ -119,15 +119,15 @@ public class MessageForm : PopupComponent
         content.SetActive(false);
         string club_hash = messageClubHash;
         string user_hash = UserInfo.UserHash;
-        string regRequestJSON = JsonUtility.ToJson(new EditMessageRequest()
+        string requestJson = JsonUtility.ToJson(new EditMessageRequest()
         {
             user_hash = user_hash, club_hash = club_hash, message_id = messageId,
             subject = subjectInputField.text, message = messageInputField.text, only_agents = onlyAgents
         });
-        StartCoroutine(networkHelper.Post("service/client/edit_club_message", regRequestJSON, response =>
+        StartCoroutine(networkHelper.Post("service/client/edit_club_message", requestJson, response =>
         {
-            ServerResponse sr = JsonUtility.FromJson<ServerResponse>(response);
-            if (sr.success)
+            ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
+            if (serverResponse.success)
             {
                 onMessageSend?.Invoke();
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Succesfully"], LocalizationManager.LangDictionary["MessageModified"]);
@@ -137,7 +137,7 @@ public class MessageForm : PopupComponent
             {
                 // The error text is looked up by the server's response code, so that code must be
                 // a key in ResponseCodesMessages.messages.
-                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[sr.code]);
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[serverResponse.code]);
             }
 
             // The popup closes after both success and failure, which runs OnDisable and resets all
@@ -152,22 +152,22 @@ public class MessageForm : PopupComponent
         content.SetActive(false);
         string club_hash = messageClubHash;
         string user_hash = UserInfo.UserHash;
-        string regRequestJSON = JsonUtility.ToJson(new SendMessageRequest()
+        string requestJson = JsonUtility.ToJson(new SendMessageRequest()
         {
             user_hash = user_hash, club_hash = club_hash, 
             subject = subjectInputField.text, message = messageInputField.text, only_agents = onlyAgents
         });
-        StartCoroutine(networkHelper.Post("service/client/send_club_message", regRequestJSON, response =>
+        StartCoroutine(networkHelper.Post("service/client/send_club_message", requestJson, response =>
         {
-            ServerResponse sr = JsonUtility.FromJson<ServerResponse>(response);
-            if (sr.success)
+            ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
+            if (serverResponse.success)
             {
                 onMessageSend?.Invoke();
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Succesfully"], LocalizationManager.LangDictionary["MessageSent"]);
             }
             else
             {
-                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[sr.code]);
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[serverResponse.code]);
             }
 
             gameObject.SetActive(false);
