@@ -21,14 +21,14 @@ public class TransferUIView : EnhancedScrollerCellView
     {
         // If the current user started the transfer, the counterpart is the referral side, so its
         // id, name and avatar are shown.
-        bool trueData = initiator_id != SingletonBehaviour<UserDataManager>.Instance.id;
+        bool initiatorIsCounterpart = initiator_id != SingletonBehaviour<UserDataManager>.Instance.id;
 
-        long idShow = trueData ? initiator_id : referal_id;
+        long counterpartId = initiatorIsCounterpart ? initiator_id : referal_id;
 
         headerText.text = (amount > 0 ? LocalizationManager.LangDictionary["Return2"] : LocalizationManager.LangDictionary["Issued"]);
         // Id 0 marks the platform as the counterpart.
-        NameText.text = (idShow == 0) ? LocalizationManager.LangDictionary["Platform"] : (trueData ? name : referal_name);
-        idText.text = (idShow == 0) ? "" : LocalizationManager.LangDictionary["TopMenu.ParticipantID"] + idShow;
+        NameText.text = (counterpartId == 0) ? LocalizationManager.LangDictionary["Platform"] : (initiatorIsCounterpart ? name : referal_name);
+        idText.text = (counterpartId == 0) ? "" : LocalizationManager.LangDictionary["TopMenu.ParticipantID"] + counterpartId;
 
         DateTime readDateTime = new DateTime(1970, 1, 1, 0, 0, 0);
         readDateTime = readDateTime.AddSeconds(Convert.ToDouble(ts) / 1000);
@@ -45,6 +45,6 @@ public class TransferUIView : EnhancedScrollerCellView
         // loads; the path is cleared too, or the same avatar would not be loaded again.
         avatarLoader.LoadAvatar(null);
         avatarLoader.avatarPath = null;
-        avatarLoader.LoadAvatar(trueData ? avatar : referal_avatar);
+        avatarLoader.LoadAvatar(initiatorIsCounterpart ? avatar : referal_avatar);
     }
 }
