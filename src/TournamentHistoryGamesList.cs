@@ -55,11 +55,11 @@ public class TournamentHistoryGamesList : MonoBehaviour
     {
         Debug.Log("TournamentHistoryGamesList.GetHistory()");
 
-        TournamentGamesHistoryRequest tghr = new TournamentGamesHistoryRequest();
-        tghr.tournament_id = TournamentID;
-        tghr.user_hash = UserInfo.UserHash;
+        TournamentGamesHistoryRequest request = new TournamentGamesHistoryRequest();
+        request.tournament_id = TournamentID;
+        request.user_hash = UserInfo.UserHash;
 
-        string jsonData = JsonUtility.ToJson(tghr);
+        string jsonData = JsonUtility.ToJson(request);
 
         // OnEnable can call GetHistory before Start has run, so the helper is created here if it
         // is still missing.
@@ -72,16 +72,16 @@ public class TournamentHistoryGamesList : MonoBehaviour
             {
                 loadingIndicator.SetActive(false);
                 Debug.Log(response);
-                TournamentGamesHistory tch = JsonUtility.FromJson<TournamentGamesHistory>(response);
+                TournamentGamesHistory history = JsonUtility.FromJson<TournamentGamesHistory>(response);
 
-                Debug.Log(tch);
+                Debug.Log(history);
 
                 // Rows are only appended. The old rows are removed in OnEnable before the request,
                 // so a second load does not stack on the first.
-                for (int i = 0; i < tch.content.Count; i++)
+                for (int i = 0; i < history.content.Count; i++)
                 {
-                    TournamentGameHistoryItem tghistory = Instantiate(itemPrefab, content.transform).GetComponent<TournamentGameHistoryItem>();
-                    tghistory.SetView(tch.content[i], tGameRngHistory, this);
+                    TournamentGameHistoryItem item = Instantiate(itemPrefab, content.transform).GetComponent<TournamentGameHistoryItem>();
+                    item.SetView(history.content[i], tGameRngHistory, this);
                 }
             },
             null));
