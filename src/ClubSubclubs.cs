@@ -70,13 +70,13 @@ public class ClubSubclubs : MonoBehaviour
             networkHelper.Post("service/client/subclubs/get_clubs", json, response =>
             {
                 loadingIndicator.SetActive(false);
-                SubclubsResponse ServerResponse = JsonUtility.FromJson<SubclubsResponse>(response);
+                SubclubsResponse subclubsResponse = JsonUtility.FromJson<SubclubsResponse>(response);
 
                 // A missing "content" key would leave the array null and throw here; an empty
                 // array shows the no-subclubs text instead.
-                if (ServerResponse.content.Length != 0)
+                if (subclubsResponse.content.Length != 0)
                 {
-                    CreateSubclubsUI(ServerResponse.content);
+                    CreateSubclubsUI(subclubsResponse.content);
                 }
                 else
                 {

@@ -236,9 +236,9 @@ public class ClubsScreenController : ScreenComponent
                     joinCLubButton.gameObject.SetActive(true);
                     joinCLubLoadingIndicator.SetActive(false);
 
-                    ServerResponse ServerResponse = JsonUtility.FromJson<ServerResponse>(response);
+                    ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
 
-                    if (ServerResponse.success)
+                    if (serverResponse.success)
                     {
                         PopupsController.GetPopup<InfoPopup>()
                             .ShowDialog(LocalizationManager.LangDictionary["Succesfully"], LocalizationManager.LangDictionary["Different.SuccessfullyJoinedClub"]);
@@ -249,7 +249,7 @@ public class ClubsScreenController : ScreenComponent
                         // unknown code would throw.
                         PopupsController.GetPopup<InfoPopup>()
                             .ShowDialog(LocalizationManager.LangDictionary["Error"],
-                                ResponseCodesMessages.messages[ServerResponse.code]);
+                                ResponseCodesMessages.messages[serverResponse.code]);
                     }
 
                     HideJoinClubPopup();
@@ -285,19 +285,19 @@ public class ClubsScreenController : ScreenComponent
             {
                 loadingIndicator.SetActive(false);
 
-                ClubsFromServer ServerResponse = JsonUtility.FromJson<ClubsFromServer>(response);
-                CreateClubsUI(ServerResponse.content, prefabClubItem);
+                ClubsFromServer clubsResponse = JsonUtility.FromJson<ClubsFromServer>(response);
+                CreateClubsUI(clubsResponse.content, prefabClubItem);
                 TournamentHallActivator tournamentHallActivator = FindObjectOfType<TournamentHallActivator>();
 
                 // A pending tournament-hall request from elsewhere jumps straight into that club's
                 // tournament hall after loading.
                 if (tournamentHallActivator != null && tournamentHallActivator.goToTournamentHall)
                 {
-                    for (int i = 0; i < ServerResponse.content.Length; i++)
+                    for (int i = 0; i < clubsResponse.content.Length; i++)
                     {
-                        if (tournamentHallActivator.club_id == ServerResponse.content[i].club_id)
+                        if (tournamentHallActivator.club_id == clubsResponse.content[i].club_id)
                         {
-                            selectedClub = ServerResponse.content[i];
+                            selectedClub = clubsResponse.content[i];
                             break;
                         }
                     }
@@ -390,8 +390,8 @@ public class ClubsScreenController : ScreenComponent
 
     private void InitializeClubView(GameObject clubGameObject, ClubModel club)
     {
-        var queryPasser = clubGameObject.GetComponent<ClubUIView>();
-        queryPasser.FillData(club);
+        var clubView = clubGameObject.GetComponent<ClubUIView>();
+        clubView.FillData(club);
     }
 
     public void ClubSelected(ClubModel clubModel)

@@ -83,11 +83,11 @@ public class ManageClub : MonoBehaviour
         string json = JsonUtility.ToJson(c);
         StartCoroutine(networkHelper.Post("service/clubs/delete_club", json, response =>
                 {
-                    ServerResponse ServerResponse = JsonUtility.FromJson<ServerResponse>(response);
+                    ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
 
                     // On failure nothing is shown to the user; on success it navigates back and
                     // refreshes user data so the deleted club goes away.
-                    if (ServerResponse.success)
+                    if (serverResponse.success)
                     {
                         backButton.onClick.Invoke();
                         SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
