@@ -156,9 +156,9 @@ public class MessagesList : MonoBehaviour, IEnhancedScrollerDelegate
             // Read ids come from PlayerPrefs for every club; matching uses message id only, not
             // ClubId.
             readedMessages.Clear();
-            foreach (var idx in GetReadMessagesIds())
+            foreach (var readData in GetReadMessagesIds())
             {
-                readedMessages.Add(idx.MessageId);
+                readedMessages.Add(readData.MessageId);
             }
             MessagesListResponse server_response = JsonUtility.FromJson<MessagesListResponse>(response);
             // Two passes: first unread, then read, so unread messages appear at the top.
@@ -227,17 +227,17 @@ public class MessagesList : MonoBehaviour, IEnhancedScrollerDelegate
     /// </summary>
     public void ReadMessage(long id)
     {
-        ReadMessagesList temp = new ReadMessagesList();
+        ReadMessagesList readMessages = new ReadMessagesList();
         string json = PlayerPrefs.GetString("readMessagesIds");
         if (!string.IsNullOrEmpty(json))
         {
-            temp = JsonUtility.FromJson<ReadMessagesList>(json);
+            readMessages = JsonUtility.FromJson<ReadMessagesList>(json);
         }
         var readData = new ReadMessageData();
         readData.ClubId = GetComponentInParent<ClubController>().ClubId;
         readData.MessageId = id;
-        temp.list.Add(readData);
-        PlayerPrefs.SetString("readMessagesIds", JsonUtility.ToJson(temp));
+        readMessages.list.Add(readData);
+        PlayerPrefs.SetString("readMessagesIds", JsonUtility.ToJson(readMessages));
 
         ClubController clubController = GetComponentInParent<ClubController>();
         // The count is computed from the club's message ids and the stored read markers that were
