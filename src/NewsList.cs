@@ -112,12 +112,12 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
         StartCoroutine(networkHelper.Post("service/client/get_news", json, (string response) =>
         {
             loadingIndicator.SetActive(false);
-            NewsServerResponse dataSetServerResponse = JsonUtility.FromJson<NewsServerResponse>(response);
-            if (dataSetServerResponse.success)
+            NewsServerResponse newsResponse = JsonUtility.FromJson<NewsServerResponse>(response);
+            if (newsResponse.success)
             {
                 // An empty page leaves the list and scroll position untouched, which is how the
                 // end of the feed is handled.
-                if (dataSetServerResponse.content.Length == 0)
+                if (newsResponse.content.Length == 0)
                 {
                     return;
                 }
@@ -133,9 +133,9 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
 
                 if (after)
                 {
-                    for (int i = 0; i < dataSetServerResponse.content.Length; i++)
+                    for (int i = 0; i < newsResponse.content.Length; i++)
                     {
-                        data.Add(dataSetServerResponse.content[i]);
+                        data.Add(newsResponse.content[i]);
                     }
                     lastNewsID = data[data.Count - 1].id;
                 }
@@ -143,9 +143,9 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
                 {
                     // Iterates backwards while inserting at index 0 so the prepended block keeps
                     // the server's order.
-                    for (int i = dataSetServerResponse.content.Length - 1; i > -1; i--)
+                    for (int i = newsResponse.content.Length - 1; i > -1; i--)
                     {
-                        data.Insert(dataSetServerResponse.content[i], 0);
+                        data.Insert(newsResponse.content[i], 0);
                     }
                 }
 

@@ -56,16 +56,16 @@ public class SingleNews : MonoBehaviour
         {
             loadingIndicator.SetActive(false);
             Debug.Log(response);
-            NewsServerResponse dataSetServerResponse = JsonUtility.FromJson<NewsServerResponse>(response);
-            if (dataSetServerResponse.success)
+            NewsServerResponse newsResponse = JsonUtility.FromJson<NewsServerResponse>(response);
+            if (newsResponse.success)
             {
                 // With an empty result the previous item's text and picture are cleared (an empty
                 // path loads the default picture below).
-                if (dataSetServerResponse.content.Length != 0)
+                if (newsResponse.content.Length != 0)
                 {
-                    Subject = dataSetServerResponse.content[0].news_head;
-                    Message = dataSetServerResponse.content[0].news_text;
-                    avatarLoader.LoadAvatar(dataSetServerResponse.content[0].news_picture);
+                    Subject = newsResponse.content[0].news_head;
+                    Message = newsResponse.content[0].news_text;
+                    avatarLoader.LoadAvatar(newsResponse.content[0].news_picture);
                 }
                 else
                 {
