@@ -69,7 +69,7 @@ public class TournamentHistoryController : HistoryController, IEnhancedScrollerD
 
                 // Sorting happens before copying, so row order follows start time from newest to
                 // oldest.
-                historyResponse.content.Sort(tHDC);
+                historyResponse.content.Sort(historyComparer);
 
                 for (int i = 0; i < historyResponse.content.Count; i++)
                 {
@@ -84,7 +84,7 @@ public class TournamentHistoryController : HistoryController, IEnhancedScrollerD
     }
 
     SmallList<TournamentHistoryContentData> data = new SmallList<TournamentHistoryContentData>();
-    TournamentHistoryDataComparer tHDC = new TournamentHistoryDataComparer();
+    TournamentHistoryDataComparer historyComparer = new TournamentHistoryDataComparer();
 
     public EnhancedScrollerCellView GetCellView(EnhancedScroller scroller, int dataIndex, int cellIndex)
     {
