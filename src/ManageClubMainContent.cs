@@ -272,18 +272,18 @@ public class ManageClubMainContent : DynamicClubInfo
         if (dropdownController.selectedIndex == 0)
         {
             ClubInfoGamesItem item = clubInfo.games_by_dates[position];
-            DateTime temp = new DateTime(1970, 1, 1, 0, 0, 0);
+            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0);
             // game_date is milliseconds since the Unix epoch; dividing by 1000 gives seconds, e.g.
             // "86400000" gives 02.01.1970.
-            temp = temp.AddSeconds(System.Convert.ToDouble(item.game_date) / 1000);
-            label = String.Format(LocalizationManager.LangDictionary["Date"] + ": {0}\n" + LocalizationManager.LangDictionary["TotalGames"] + ": {1}\n" + LocalizationManager.LangDictionary["Clubs.Won"] + ": {2}", temp.ToString("dd.MM.yyyy"), item.games_count, item.games_win);
+            date = date.AddSeconds(System.Convert.ToDouble(item.game_date) / 1000);
+            label = String.Format(LocalizationManager.LangDictionary["Date"] + ": {0}\n" + LocalizationManager.LangDictionary["TotalGames"] + ": {1}\n" + LocalizationManager.LangDictionary["Clubs.Won"] + ": {2}", date.ToString("dd.MM.yyyy"), item.games_count, item.games_win);
         }
         else
         {
             ClubInfoRakeItem item = clubInfo.rake_by_dates[position];
-            DateTime temp = new DateTime(1970, 1, 1, 0, 0, 0);
-            temp = temp.AddSeconds(System.Convert.ToDouble(item.game_date) / 1000);
-            label = String.Format(LocalizationManager.LangDictionary["Date"] + ": {0}\nRake: {1}", temp.ToString("dd.MM.yyyy"), item.rake);
+            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0);
+            date = date.AddSeconds(System.Convert.ToDouble(item.game_date) / 1000);
+            label = String.Format(LocalizationManager.LangDictionary["Date"] + ": {0}\nRake: {1}", date.ToString("dd.MM.yyyy"), item.rake);
         }
 
         return label;
@@ -331,13 +331,13 @@ public class ManageClubMainContent : DynamicClubInfo
         // Old sets are cleared so that switching tabs does not stack lines.
         chart.GetChartData().DataSets.Clear();
 
-		var lineDataSet = new LineDataSet();
-        lineDataSet.LineColor = firstColor;
-		lineDataSet.FillColor = firstColor;
+		var gamesDataSet = new LineDataSet();
+        gamesDataSet.LineColor = firstColor;
+		gamesDataSet.FillColor = firstColor;
 
-        var lineDataSet2 = new LineDataSet();
-        lineDataSet2.LineColor = secondColor;
-		lineDataSet2.FillColor = secondColor;
+        var winsDataSet = new LineDataSet();
+        winsDataSet.LineColor = secondColor;
+		winsDataSet.FillColor = secondColor;
 
         List<string> customLabels = new List<string>();
 
@@ -345,19 +345,19 @@ public class ManageClubMainContent : DynamicClubInfo
         {
             ClubInfoGamesItem eachItem = data[i];
 
-            lineDataSet.AddEntry(new LineEntry(i, eachItem.games_count));
-            lineDataSet2.AddEntry(new LineEntry(i, eachItem.games_win));
+            gamesDataSet.AddEntry(new LineEntry(i, eachItem.games_count));
+            winsDataSet.AddEntry(new LineEntry(i, eachItem.games_win));
             
-            DateTime temp = new DateTime(1970, 1, 1, 0, 0, 0);
-            temp = temp.AddSeconds(System.Convert.ToDouble(eachItem.game_date) / 1000);
-            customLabels.Add(temp.ToString("dd/MM"));
+            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0);
+            date = date.AddSeconds(System.Convert.ToDouble(eachItem.game_date) / 1000);
+            customLabels.Add(date.ToString("dd/MM"));
         }
 
         // One vertical line per day, replacing the 12 set in ConfigChart.
         chart.XAxis.LinesCount = data.Length;
 
-        chart.GetChartData().DataSets.Add(lineDataSet);
-		chart.GetChartData().DataSets.Add(lineDataSet2);
+        chart.GetChartData().DataSets.Add(gamesDataSet);
+		chart.GetChartData().DataSets.Add(winsDataSet);
         chart.GetChartData().CustomLables = customLabels;
 
         chart.SetDirty();
@@ -387,9 +387,9 @@ public class ManageClubMainContent : DynamicClubInfo
 
             lineDataSet.AddEntry(new LineEntry(i, eachItem.rake));
 				
-            DateTime temp = new DateTime(1970, 1, 1, 0, 0, 0);
-            temp = temp.AddSeconds(System.Convert.ToDouble(eachItem.game_date) / 1000);
-            customLabels.Add(temp.ToString("dd/MM"));
+            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0);
+            date = date.AddSeconds(System.Convert.ToDouble(eachItem.game_date) / 1000);
+            customLabels.Add(date.ToString("dd/MM"));
         }
 
         chart.XAxis.LinesCount = data.Length;
