@@ -117,11 +117,9 @@ public class MessageForm : PopupComponent
         // The form is hidden while the request runs so it cannot be pressed a second time.
         loadingIndicator.SetActive(true);
         content.SetActive(false);
-        string club_hash = messageClubHash;
-        string user_hash = UserInfo.UserHash;
         string requestJson = JsonUtility.ToJson(new EditMessageRequest()
         {
-            user_hash = user_hash, club_hash = club_hash, message_id = messageId,
+            user_hash = UserInfo.UserHash, club_hash = messageClubHash, message_id = messageId,
             subject = subjectInputField.text, message = messageInputField.text, only_agents = onlyAgents
         });
         StartCoroutine(networkHelper.Post("service/client/edit_club_message", requestJson, response =>
@@ -150,11 +148,9 @@ public class MessageForm : PopupComponent
     {
         loadingIndicator.SetActive(true);
         content.SetActive(false);
-        string club_hash = messageClubHash;
-        string user_hash = UserInfo.UserHash;
         string requestJson = JsonUtility.ToJson(new SendMessageRequest()
         {
-            user_hash = user_hash, club_hash = club_hash, 
+            user_hash = UserInfo.UserHash, club_hash = messageClubHash, 
             subject = subjectInputField.text, message = messageInputField.text, only_agents = onlyAgents
         });
         StartCoroutine(networkHelper.Post("service/client/send_club_message", requestJson, response =>
