@@ -645,8 +645,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		}
 		else
 		{
-			TournamentPrizePopupController popup = PopupsController.GetPopup<TournamentPrizePopupController>();
-			popup.ShowPopup(data);
+			PopupsController.GetPopup<TournamentPrizePopupController>().ShowPopup(data);
 		}
 	}
 
