@@ -174,7 +174,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
 
                     // The comparison is reversed for a descending sort, newest first. List.Sort is
                     // unstable, so games with equal dates may appear in any order.
-                    gamesData.Sort((data, data1) => data1.date.CompareTo(data.date));
+                    gamesData.Sort((x, y) => y.date.CompareTo(x.date));
 
                     foreach (var data in gamesData)
                     {
