@@ -117,17 +117,15 @@ public class MessageForm : PopupComponent
         // The form is hidden while the request runs so it cannot be pressed a second time.
         loadingIndicator.SetActive(true);
         content.SetActive(false);
-        string club_hash = messageClubHash;
-        string user_hash = UserInfo.UserHash;
-        string regRequestJSON = JsonUtility.ToJson(new EditMessageRequest()
+        string requestJson = JsonUtility.ToJson(new EditMessageRequest()
         {
-            user_hash = user_hash, club_hash = club_hash, message_id = messageId,
+            user_hash = UserInfo.UserHash, club_hash = messageClubHash, message_id = messageId,
             subject = subjectInputField.text, message = messageInputField.text, only_agents = onlyAgents
         });
-        StartCoroutine(networkHelper.Post("service/client/edit_club_message", regRequestJSON, response =>
+        StartCoroutine(networkHelper.Post("service/client/edit_club_message", requestJson, response =>
         {
-            ServerResponse sr = JsonUtility.FromJson<ServerResponse>(response);
-            if (sr.success)
+            ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
+            if (serverResponse.success)
             {
                 onMessageSend?.Invoke();
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Succesfully"], LocalizationManager.LangDictionary["MessageModified"]);
@@ -137,7 +135,7 @@ public class MessageForm : PopupComponent
             {
                 // The error text is looked up by the server's response code, so that code must be
                 // a key in ResponseCodesMessages.messages.
-                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[sr.code]);
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[serverResponse.code]);
             }
 
             // The popup closes after both success and failure, which runs OnDisable and resets all
@@ -150,24 +148,22 @@ public class MessageForm : PopupComponent
     {
         loadingIndicator.SetActive(true);
         content.SetActive(false);
-        string club_hash = messageClubHash;
-        string user_hash = UserInfo.UserHash;
-        string regRequestJSON = JsonUtility.ToJson(new SendMessageRequest()
+        string requestJson = JsonUtility.ToJson(new SendMessageRequest()
         {
-            user_hash = user_hash, club_hash = club_hash, 
+            user_hash = UserInfo.UserHash, club_hash = messageClubHash, 
             subject = subjectInputField.text, message = messageInputField.text, only_agents = onlyAgents
         });
-        StartCoroutine(networkHelper.Post("service/client/send_club_message", regRequestJSON, response =>
+        StartCoroutine(networkHelper.Post("service/client/send_club_message", requestJson, response =>
         {
-            ServerResponse sr = JsonUtility.FromJson<ServerResponse>(response);
-            if (sr.success)
+            ServerResponse serverResponse = JsonUtility.FromJson<ServerResponse>(response);
+            if (serverResponse.success)
             {
                 onMessageSend?.Invoke();
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Succesfully"], LocalizationManager.LangDictionary["MessageSent"]);
             }
             else
             {
-                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[sr.code]);
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], ResponseCodesMessages.messages[serverResponse.code]);
             }
 
             gameObject.SetActive(false);

@@ -112,12 +112,12 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
         StartCoroutine(networkHelper.Post("service/client/get_news", json, (string response) =>
         {
             loadingIndicator.SetActive(false);
-            NewsServerResponse dataSetServerResponse = JsonUtility.FromJson<NewsServerResponse>(response);
-            if (dataSetServerResponse.success)
+            NewsServerResponse newsResponse = JsonUtility.FromJson<NewsServerResponse>(response);
+            if (newsResponse.success)
             {
                 // An empty page leaves the list and scroll position untouched, which is how the
                 // end of the feed is handled.
-                if (dataSetServerResponse.content.Length == 0)
+                if (newsResponse.content.Length == 0)
                 {
                     return;
                 }
@@ -125,7 +125,7 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
                 // Computed before adding items so the view can return near where the old list
                 // ended. Example: with 5 items, 5 - (1 - 0.5) = 4.5; after 5 more arrive this is
                 // divided by 10, giving 0.45.
-                float scrollPos = data.Count != 0 ? (float)(data.Count - (1 - 0.1f * data.Count)) : 0;
+                float scrollPos = data.Count != 0 ? data.Count - (1 - 0.1f * data.Count) : 0;
 
                 // Cells are cleared before the data changes so the scroller does not reuse views
                 // bound to old indices.
@@ -133,9 +133,9 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
 
                 if (after)
                 {
-                    for (int i = 0; i < dataSetServerResponse.content.Length; i++)
+                    for (int i = 0; i < newsResponse.content.Length; i++)
                     {
-                        data.Add(dataSetServerResponse.content[i]);
+                        data.Add(newsResponse.content[i]);
                     }
                     lastNewsID = data[data.Count - 1].id;
                 }
@@ -143,9 +143,9 @@ public class NewsList : MonoBehaviour, IEnhancedScrollerDelegate
                 {
                     // Iterates backwards while inserting at index 0 so the prepended block keeps
                     // the server's order.
-                    for (int i = dataSetServerResponse.content.Length - 1; i > -1; i--)
+                    for (int i = newsResponse.content.Length - 1; i > -1; i--)
                     {
-                        data.Insert(dataSetServerResponse.content[i], 0);
+                        data.Insert(newsResponse.content[i], 0);
                     }
                 }
 
