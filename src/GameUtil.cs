@@ -14,13 +14,13 @@ public static class GameUtil
 		{
 			return null;
 		}
-		string text = value.ToString();
-		int[] array = new int[text.Length];
-		for (int i = 0; i < array.Length; i++)
+		string digits = value.ToString();
+		int[] dices = new int[digits.Length];
+		for (int i = 0; i < dices.Length; i++)
 		{
-			array[i] = int.Parse(text[i].ToString());
+			dices[i] = int.Parse(digits[i].ToString());
 		}
-		return array;
+		return dices;
 	}
 
 	/// <summary>
@@ -28,17 +28,16 @@ public static class GameUtil
 	/// </summary>
 	public static List<DiceNumber> GetDiceNumbers(int value)
 	{
-		List<DiceNumber> list = new List<DiceNumber>();
+		List<DiceNumber> diceNumbers = new List<DiceNumber>();
 		if (value == 0)
 		{
-			return list;
+			return diceNumbers;
 		}
-		int[] dices = GetDices(value);
-		foreach (int number in dices)
+		foreach (int number in GetDices(value))
 		{
-			list.Add(new DiceNumber(number));
+			diceNumbers.Add(new DiceNumber(number));
 		}
-		return list;
+		return diceNumbers;
 	}
 
 	public static void SetLastClubId(long clubId)
@@ -118,35 +117,35 @@ public static class GameUtil
 	/// </summary>
 	public static int GetPlayerLossFactor(ShortBackgammonGame game, bool firstPlayerLose)
 	{
-		int num = ((!firstPlayerLose) ? 1 : 0);
-		int[] array = ((!firstPlayerLose) ? game.boardData.firstPlayerHouseIndices : game.boardData.secondPlayerHouseIndices);
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		foreach (ChipData chipsDatum in game.boardData.chipsData)
+		int loserColor = firstPlayerLose ? 0 : 1;
+		int[] winnerHouseIndices = firstPlayerLose ? game.boardData.secondPlayerHouseIndices : game.boardData.firstPlayerHouseIndices;
+		bool anyBorneOff = false;
+		bool anyInWinnerHouse = false;
+		bool anyOnBar = false;
+		foreach (ChipData chipData in game.boardData.chipsData)
 		{
-			if (chipsDatum.chipColor != num)
+			if (chipData.chipColor != loserColor)
 			{
 				continue;
 			}
-			if (chipsDatum.cellIndex == -2)
+			if (chipData.cellIndex == -2)
 			{
-				flag3 = true;
+				anyOnBar = true;
 			}
-			if (!flag && chipsDatum.cellIndex == -1)
+			if (!anyBorneOff && chipData.cellIndex == -1)
 			{
-				flag = true;
+				anyBorneOff = true;
 			}
-			if (!flag2 && array.Contains(chipsDatum.cellIndex))
+			if (!anyInWinnerHouse && winnerHouseIndices.Contains(chipData.cellIndex))
 			{
-				flag2 = true;
+				anyInWinnerHouse = true;
 			}
 		}
-		if (flag)
+		if (anyBorneOff)
 		{
 			return 1;
 		}
-		if (flag2 || flag3)
+		if (anyInWinnerHouse || anyOnBar)
 		{
 			return 3;
 		}
@@ -158,17 +157,17 @@ public static class GameUtil
 	/// </summary>
 	public static int GetPlayerLossFactor(LongBackgammonGame game, bool firstPlayerLose)
 	{
-		int num = ((!firstPlayerLose) ? 1 : 0);
-		bool flag = false;
-		foreach (ChipData chipsDatum in game.boardData.chipsData)
+		int loserColor = firstPlayerLose ? 0 : 1;
+		bool anyBorneOff = false;
+		foreach (ChipData chipData in game.boardData.chipsData)
 		{
-			if (chipsDatum.chipColor == num && !flag && chipsDatum.cellIndex == -1)
+			if (chipData.chipColor == loserColor && !anyBorneOff && chipData.cellIndex == -1)
 			{
-				flag = true;
+				anyBorneOff = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!anyBorneOff)
 		{
 			return 2;
 		}

@@ -43,10 +43,10 @@ public class TimerFillamount : MonoBehaviour
 			return;
 		}
 		currentTimerAmount -= Time.deltaTime;
-		float num = currentTimerAmount / fullTimerAmount;
+		float fillAmount = currentTimerAmount / fullTimerAmount;
 		// Both actions fire once on reaching zero. StartTimer never replaces
 		// expiredActionAdditional.
-		if (num <= 0f)
+		if (fillAmount <= 0f)
 		{
 			animatedImage.fillAmount = 0f;
 			timerText.text = 0.ToString();
@@ -63,7 +63,7 @@ public class TimerFillamount : MonoBehaviour
 		}
 		else
 		{
-			animatedImage.fillAmount = num;
+			animatedImage.fillAmount = fillAmount;
 			// Convert.ToInt32 rounds half to even, so 2.5 shows 2 and 2.6 shows 3.
 			timerText.text = Convert.ToInt32(currentTimerAmount).ToString();
 		}
