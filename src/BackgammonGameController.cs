@@ -102,7 +102,7 @@ public class BackgammonGameController : MonoBehaviour
         // game currency, not from the currency field.
         string confirmMessage = JsonUtility.ToJson(new GameMessageData
         {
-            action_id = 1012,
+            action_id = AMQPMessagesCodes.CONFIRM_PLAYER,
             game_id = gameId,
             currency = GameUtil.GetLastGameCurrency(),
             user_hash = UserInfo.UserHash
@@ -116,7 +116,7 @@ public class BackgammonGameController : MonoBehaviour
         // Action 1013 rejects the opponent who joined.
         string confirmMessage = JsonUtility.ToJson(new GameMessageData
         {
-            action_id = 1013,
+            action_id = AMQPMessagesCodes.DECLINE_PLAYER,
             game_id = gameId,
             currency = GameUtil.GetLastGameCurrency(),
             user_hash = UserInfo.UserHash
@@ -128,12 +128,12 @@ public class BackgammonGameController : MonoBehaviour
     {
         // The button is disabled before sending so the player cannot repeat the revenge request.
         uiController.playerWinPopup.DisableRevengeButton();
-        SendGameMessage(1024);
+        SendGameMessage(AMQPMessagesCodes.REVENGE_REQUEST);
     }
 
     public void CancelGame()
     {
-        SendGameMessage(5);
+        SendGameMessage(AMQPMessagesCodes.CANCEL_GAME);
     }
 
     // Выбираем фигурку кликом
@@ -159,7 +159,7 @@ public class BackgammonGameController : MonoBehaviour
         {
             string message = JsonUtility.ToJson(new ChipDiscardRequestData
             {
-                action_id = 1036,
+                action_id = AMQPMessagesCodes.CHIP_DISCARD_REQUEST,
                 game_id = gameId,
                 currency = GameUtil.GetLastGameCurrency(),
                 user_hash = UserInfo.UserHash,
@@ -229,7 +229,7 @@ public class BackgammonGameController : MonoBehaviour
         
         string message = JsonUtility.ToJson(new ChipMoveRequestData
         {
-            action_id = 1023,
+            action_id = AMQPMessagesCodes.CHIP_MOVE_REQUEST,
             game_id = gameId,
             currency = GameUtil.GetLastGameCurrency(),
             user_hash = UserInfo.UserHash,
@@ -401,7 +401,7 @@ public class BackgammonGameController : MonoBehaviour
             //когда игрок вышел в область ожидания
             uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () =>
             {
-                this.SendGameMessage(1035);
+                this.SendGameMessage(AMQPMessagesCodes.EXIT_GAME_AS_SPECTATOR);
             });
         }
         else
@@ -433,7 +433,7 @@ public class BackgammonGameController : MonoBehaviour
         // An undo request is sent only on the local player's own turn.
         if (!LocalPlayerIsMoving) return;
 
-        SendGameMessage(1031);
+        SendGameMessage(AMQPMessagesCodes.UNDO_MOVE);
     }
 
     public virtual void GameOver()
@@ -468,21 +468,21 @@ public class BackgammonGameController : MonoBehaviour
         uiController.playerWinPopup.gameObject.SetActive(false);
         uiController.revengeWaitPopup.SetActive(false);
 
-        if (errorCode == 1012)
+        if (errorCode == ResponseCodes.GAME_NOT_EXISTS)
         {
             uiController.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
                 LocalizationManager.LangDictionary["Different.OpponentCameOut"],
                 LeaveGame, 10
             );
         }
-        else if (errorCode == 1047)
+        else if (errorCode == ResponseCodes.NO_FUNDS)
         {
             uiController.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
                 LocalizationManager.LangDictionary["Different.OnePlayerNoFunds"],
                 LeaveGame, 10
             );
         }
-        else if (errorCode == 1000)
+        else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION)
         {
             // Code 1000 quits the application when confirmed or when the 10-second countdown ends.
             uiController.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
@@ -491,14 +491,14 @@ public class BackgammonGameController : MonoBehaviour
                 10
             );
         }
-        else if (errorCode == 1053)
+        else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION_SB)
         {
             uiController.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
                 LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_SB"] + content,
                 LeaveGame, 10
             );
         }
-        else if (errorCode == 1052)
+        else if (errorCode == ResponseCodes.UNDER_CONSTRUCTION_LB)
         {
             uiController.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
                 LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_LB"] + content,
@@ -639,7 +639,7 @@ public class BackgammonGameController : MonoBehaviour
         var toCellIndex = chain[chain.Count - 1].endCell;
         string message = JsonUtility.ToJson(new ChipMoveRequestData
         {
-            action_id = 1023,
+            action_id = AMQPMessagesCodes.CHIP_MOVE_REQUEST,
             game_id = gameId,
             currency = GameUtil.GetLastGameCurrency(),
             user_hash = UserInfo.UserHash,

@@ -58,7 +58,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
             return;
         }
 
-        var msgData = new BaseMessageData { action_id = 1022, user_hash = UserInfo.UserHash };
+        var msgData = new BaseMessageData { action_id = AMQPMessagesCodes.PING_LOBBY, user_hash = UserInfo.UserHash };
 
         var json = JsonUtility.ToJson(msgData);
         SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
@@ -78,7 +78,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         {
             game_id = UnityEngine.Random.Range(1, 100000),
             user_hash = UserInfo.UserHash,
-            action_id = 2,
+            action_id = AMQPMessagesCodes.NEW_GAME,
             user_id = SingletonBehaviour<UserDataManager>.Instance.id,
             club_id = UnityEngine.Object.FindObjectOfType<ClubController>().ClubId,
             nickname = SingletonBehaviour<UserDataManager>.Instance.userName,
@@ -107,7 +107,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
     }
 
-    [AMQPMessageHandler(MessageID = 2)]
+    [AMQPMessageHandler(MessageID = AMQPMessagesCodes.NEW_GAME)]
     public void NewGameCreated(string json)
     {
         ShortBackgammon.CreateGameMessageDataShort responseMessage = JsonUtility.FromJson<ShortBackgammon.CreateGameMessageDataShort>(json);
@@ -115,20 +115,20 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         Debug.Log("New game created. Game Id: " + responseMessage.content);
         if (responseMessage.success)
         {
-            UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show((string)LocalizationManager.LangDictionary["GameCreation"] + "...");
+            UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
             PlayerPrefs.SetString("lastLongBackgammonGameId", responseMessage.content);
             PlayerPrefs.Save();
             ScreenOrientationManager.SetLandscapeOrientation();
             SceneManager.LoadScene("LongBackgammonGameScene");
         }
-        else if (responseMessage.code == 1000)
+        else if (responseMessage.code == ResponseCodes.UNDER_CONSTRUCTION)
         {
-            PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["TopMenu.Error"], (string)LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + responseMessage.content, () =>
+            PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["TopMenu.Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + responseMessage.content, () =>
             {
                 Application.Quit();
             }, 5f);
         }
-		else if (responseMessage.code == 1050) // join already joined game
+		else if (responseMessage.code == AMQPMessagesCodes.GAME_IS_RESUMED) // join already joined game
 		{
 			var resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
 
@@ -142,7 +142,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
 
 			PopupsController.GetPopup<JoinGamePopup>().ShowDialog(resumeData.content.game_id.ToString(), () =>
 			{
-				UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show((string)LocalizationManager.LangDictionary["GameCreation"] + "...");
+				UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
 				ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("LongBackgammonGameScene");
 			}, 3f);
@@ -183,7 +183,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
     public void JoinGame(long gameId, long clubId, int currency)
     {
         var msgData = new ShortBackgammon.CreateGameMessageDataShort();
-        msgData.action_id = 3;
+        msgData.action_id = AMQPMessagesCodes.JOIN_GAME;
         msgData.game_id = gameId;
         msgData.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
         msgData.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
@@ -204,9 +204,9 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
     /// </summary>
     public void JoinGameAsSpectator(long gameId, int currency)
     {
-        UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show((string)LocalizationManager.LangDictionary["Different.EnteringAsObserver"]);
+        UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Different.EnteringAsObserver"]);
         var msgData = new ShortBackgammon.CreateGameMessageDataShort();
-        msgData.action_id = 1034;
+        msgData.action_id = AMQPMessagesCodes.JOIN_GAME_AS_SPECTATOR;
         msgData.game_id = gameId;
         msgData.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
         msgData.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
@@ -220,11 +220,11 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
     }
 
-    [AMQPMessageHandler(MessageID = 3)]
+    [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME)]
     public void JoinedIntoGame(string json)
 	{
         var newGameDataMessage = JsonUtility.FromJson<NewGameDataMessage>(json);
-		if (!newGameDataMessage.success && newGameDataMessage.code == 1050) // join already joined game
+		if (!newGameDataMessage.success && newGameDataMessage.code == AMQPMessagesCodes.GAME_IS_RESUMED) // join already joined game
 		{
 			var resumeData = JsonUtility.FromJson<ResumeMessageData>(json);
 
@@ -238,19 +238,19 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
 
 			PopupsController.GetPopup<JoinGamePopup>().ShowDialog(resumeData.content.game_id.ToString(), () =>
 			{
-				UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show((string)LocalizationManager.LangDictionary["Clubs.GameEntry"]);
+				UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Clubs.GameEntry"]);
 				ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("LongBackgammonGameScene");
 			}, 3f);
 		}
 		else
 		{
-            UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show((string)LocalizationManager.LangDictionary["Clubs.GameEntry"]);
+            UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Clubs.GameEntry"]);
             JoinedIntoGame(newGameDataMessage, true);
         }
     }
 
-    [AMQPMessageHandler(MessageID = 1034)]
+    [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME_AS_SPECTATOR)]
     public void JoinedIntoGameAsSpectator(string json)
     {
         var newGameDataMessage = JsonUtility.FromJson<NewGameDataMessage>(json);
@@ -282,9 +282,9 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         }
         else
         {
-            if (newGameData.code == 1000)
+            if (newGameData.code == ResponseCodes.UNDER_CONSTRUCTION)
             {
-                PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["Error"], (string)LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + newGameData.content, () =>
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + newGameData.content, () =>
                 {
                     Application.Quit();
                 }, 5f);
@@ -325,12 +325,12 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
                 PlayerPrefs.SetString("lastLongBackgammonGameId", "");
                 PlayerPrefs.SetString("lastLongBackgammonSpectatorGameId", "");
                 UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Hide();
-                PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["TopMenu.Error"], message, null, 0f);
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["TopMenu.Error"], message, null, 0f);
             }
         }
     }
 
-    [AMQPMessageHandler(MessageID = 1022)]
+    [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING_LOBBY)]
     public void EnteredToLobby(string json)
     {
         lastPingAnswerTime = Time.time;
@@ -342,9 +342,9 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         }
         else
         {
-            if (data.code == 1000)
+            if (data.code == ResponseCodes.UNDER_CONSTRUCTION)
             {
-                PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["TopMenu.Error"], (string)LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () =>
+                PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["TopMenu.Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () =>
                 {
                     Application.Quit();
                 }, 5f);
@@ -352,7 +352,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         }
     }
 
-    [AMQPMessageHandler(MessageID = 11)]
+    [AMQPMessageHandler(MessageID = AMQPMessagesCodes.UPDATE_LOBBY)]
     public void UpdateLobby(string json)
     {
         lastPingAnswerTime = Time.time;
@@ -364,21 +364,21 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         OnRoomListUpdate(data.content);
     }
 
-    [AMQPMessageHandler(MessageID = 1000)]
+    [AMQPMessageHandler(MessageID = ResponseCodes.UNDER_CONSTRUCTION)]
     public void UnderConstructionMessageRacieved(string json)
     {
         routerUnderConstruction = true;
         GameMessageData data = JsonUtility.FromJson<GameMessageData>(json);
-        if (data.code == 1052)
+        if (data.code == ResponseCodes.UNDER_CONSTRUCTION_LB)
         {
-            PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["Error"], (string)LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_LB"] + data.content, () =>
+            PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_LB"] + data.content, () =>
             {
                 SceneManager.LoadScene("menu");
             }, 5f);
         }
         else
         {
-            PopupsController.GetPopup<InfoPopup>().ShowDialog((string)LocalizationManager.LangDictionary["Error"], (string)LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + data.content, () =>
+            PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + data.content, () =>
             {
                 Application.Quit();
             }, 5f);

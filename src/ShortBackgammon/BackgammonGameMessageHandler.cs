@@ -27,7 +27,7 @@ namespace ShortBackgammon
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1009)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.UPDATE_GAME)]
         public void UpdateGame(string json)
         {
             // The update payload type depends on the controller type; gc must be either the long
@@ -44,13 +44,13 @@ namespace ShortBackgammon
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1013)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.DECLINE_PLAYER)]
         public void PlayerDeclined(string json)
         {
             gc.PlayerDeclined();
         }
 
-        [AMQPMessageHandler(MessageID = 1008)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REROLL)]
         public void Reroll(string json)
         {
             var reroll = JsonUtility.FromJson<GameMessageData>(json);
@@ -58,14 +58,14 @@ namespace ShortBackgammon
             gc.Reroll(int.Parse(reroll.content));
         }
 
-        [AMQPMessageHandler(MessageID = 1037)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.NO_MOVES_MESSAGE)]
         public void NoMoves(string json)
         {
             var messageData = JsonUtility.FromJson<GameMessageData>(json);
             gc.NoMoves();
         }
 
-        [AMQPMessageHandler(MessageID = 1038)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REQUEST_DOUBLE)]
         public void DoubleMessage(string json)
         {
             var messageData = JsonUtility.FromJson<GameMessageData>(json);
@@ -91,13 +91,13 @@ namespace ShortBackgammon
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1035)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.EXIT_GAME_AS_SPECTATOR)]
         public void ExitGameAsSpectator(string json)
         {
             gc.GameOver();
         }
 
-        [AMQPMessageHandler(MessageID = 1024)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REVENGE_REQUEST)]
         public void RevengeRequested(string json)
         {
             var messageData = JsonUtility.FromJson<GameMessageData>(json);
@@ -107,7 +107,7 @@ namespace ShortBackgammon
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1025)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.REVENGE_CONFIRM)]
         public void RevengeConfirmed(string json)
         {
             var messageData = JsonUtility.FromJson<GameMessageData>(json);
@@ -122,7 +122,7 @@ namespace ShortBackgammon
             }
         }
 
-        [AMQPMessageHandler(MessageID = 1040)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.RNG_ERROR)]
         public void RngError(string json)
         {
             // The message is shown only when auto random is off and the slider's panel is hidden.

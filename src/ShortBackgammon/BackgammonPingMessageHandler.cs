@@ -31,7 +31,7 @@ namespace ShortBackgammon
             AMQPConnectionManager.Instance.Disconnected -= DisconnectedFromAmqp;
         }
 
-        [AMQPMessageHandler(MessageID = 1010)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING)]
         public void PingHandler(string json)
         {
             GameMessageData gameMessageData = JsonUtility.FromJson<GameMessageData>(json);
@@ -120,7 +120,7 @@ namespace ShortBackgammon
         {
             string rngHash = RngController.HashForSecretString(userNumbers);
             GameMessageData gameMessage = new GameMessageData();
-            gameMessage.action_id = 1001;
+            gameMessage.action_id = AMQPMessagesCodes.SEND_PLAYER_RNG_HASH;
             gameMessage.game_id = gameController.GameId;
             gameMessage.currency = GameUtil.GetLastGameCurrency();
             gameMessage.user_hash = UserInfo.UserHash;
@@ -142,7 +142,7 @@ namespace ShortBackgammon
             if (localNumbers == "")
                 return;
             GameMessageData gameMessage = new GameMessageData();
-            gameMessage.action_id = 1002;
+            gameMessage.action_id = AMQPMessagesCodes.SEND_PLAYER_RNG_NUBMER;
             gameMessage.game_id = gameController.GameId;
             gameMessage.currency = GameUtil.GetLastGameCurrency();
             gameMessage.user_hash = UserInfo.UserHash;
@@ -185,7 +185,7 @@ namespace ShortBackgammon
         /// Forwards the server's value and generation code for message 1019 to the controller's
         /// slider display.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 1019)]
+        [AMQPMessageHandler(MessageID = AMQPMessagesCodes.SHOW_RNG_SLIDER)]
         public void ShowRndSlider(string dataJson)
         {
             ShowRndMessageData data = JsonUtility.FromJson<ShowRndMessageData>(dataJson);

@@ -137,7 +137,7 @@ namespace ShortBackgammon
 
             Logger.Log("Send PLAYER_IN_GAME", gameId);
             // The join message carries the salt that goes into the shared RNG seed.
-            SendGameMessage(1003, salt);
+            SendGameMessage(AMQPMessagesCodes.PLAYER_IN_GAME, salt);
 
             // Start runs again for a rematch, so the listeners are added once only.
             uiController.DoubleButton.onClick.RemoveListener(DoubleButtonAction);
@@ -152,7 +152,7 @@ namespace ShortBackgammon
 
             if (!LocalPlayerInGame)
             {
-                uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () => { SendGameMessage(1035, ""); });
+                uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () => { SendGameMessage(AMQPMessagesCodes.EXIT_GAME_AS_SPECTATOR, ""); });
                 return;
             }
 
@@ -177,16 +177,16 @@ namespace ShortBackgammon
             {
                 UIController controller = UnityEngine.Object.FindObjectOfType<UIController>();
                 controller.gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + ingameReasonText, mult,
-                    () => { SendGameMessage(1016, ""); });
+                    () => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, ""); });
             }
             else
             {
                 UIController controller = UnityEngine.Object.FindObjectOfType<UIController>();
-                controller.ShowMatchGaveUpPopup(() => { SendGameMessage(1016, ""); },
+                controller.ShowMatchGaveUpPopup(() => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, ""); },
                     () =>
                     {
                         UIController uiController = UnityEngine.Object.FindObjectOfType<UIController>();
-                        uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"] + ".", () => { SendGameMessage(1016, "match"); });
+                        uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"] + ".", () => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, "match"); });
                     });
             }
         }
@@ -846,7 +846,7 @@ namespace ShortBackgammon
             if (pingTimer >= 2f)
             {
                 pingTimer = 0;
-                SendGameMessage(1010, "");
+                SendGameMessage(AMQPMessagesCodes.PING, "");
             }
         }
 
@@ -1265,7 +1265,7 @@ namespace ShortBackgammon
         {
             string req = JsonUtility.ToJson(new ChipMoveRequestData()
             {
-                action_id = 1023,
+                action_id = AMQPMessagesCodes.CHIP_MOVE_REQUEST,
                 game_id = gameId,
                 currency = GameUtil.GetLastGameCurrency(),
                 user_hash = UserInfo.UserHash,
@@ -1649,22 +1649,22 @@ namespace ShortBackgammon
 
         public void DoubleRateRequest()
         {
-            SendGameMessage(1038, "");
+            SendGameMessage(AMQPMessagesCodes.REQUEST_DOUBLE, "");
         }
 
         public void DoubleRateConfirm()
         {
-            SendGameMessage(1027, "");
+            SendGameMessage(AMQPMessagesCodes.CONFIRM_DOUBLE, "");
         }
 
         public void DoubleRateDecline()
         {
-            SendGameMessage(1028, "");
+            SendGameMessage(AMQPMessagesCodes.DECLINE_DOUBLE, "");
         }
 
         public void RedoubleRequest()
         {
-            SendGameMessage(1033, "");
+            SendGameMessage(AMQPMessagesCodes.REQUEST_REDOUBLE, "");
         }
 
         public override void TimeBankUsed(bool firstPlayer, int timeBankLeft)
@@ -1695,12 +1695,12 @@ namespace ShortBackgammon
 
         public void RevengeDecline()
         {
-            SendGameMessage(1026, "");
+            SendGameMessage(AMQPMessagesCodes.REVENGE_DECLINE, "");
         }
 
         public void RevengeConfirm()
         {
-            SendGameMessage(1025, "");
+            SendGameMessage(AMQPMessagesCodes.REVENGE_CONFIRM, "");
         }
 
         /// <summary>

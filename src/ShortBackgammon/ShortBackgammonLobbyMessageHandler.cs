@@ -96,11 +96,11 @@ namespace ShortBackgammon {
                 PlayerPrefs.Save();
                 ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("ShortBackgammonGameScene");
-            } else if (gameReadyData.code == 1000) {
+            } else if (gameReadyData.code == ResponseCodes.UNDER_CONSTRUCTION) {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameReadyData.content, () => {
                     Application.Quit();
                 }, 5f, 0);
-            } else if (gameReadyData.code == 1050) {
+            } else if (gameReadyData.code == AMQPMessagesCodes.GAME_IS_RESUMED) {
                 // A code 1050 reply is parsed again as ResumeMessageData because its content
                 // carries game details rather than a plain string.
                 ResumeMessageData data = JsonUtility.FromJson<ResumeMessageData>(json);
@@ -180,7 +180,7 @@ namespace ShortBackgammon {
 			NewGameDataMessage newGameMessageData = JsonUtility.FromJson<NewGameDataMessage>(json);
 			// A resume reply returns early, before the shared handler, so the stored game ids are
 			// not cleared on this path.
-			if (!newGameMessageData.success && newGameMessageData.code == 1050) {
+			if (!newGameMessageData.success && newGameMessageData.code == AMQPMessagesCodes.GAME_IS_RESUMED) {
                 ResumeMessageData data = JsonUtility.FromJson<ResumeMessageData>(json);
                 Debug.Log("Resumed. Game Id: " + data.content.game_id);
                 GameUtil.SetLastGameCurrency(data.content.currency);
@@ -220,7 +220,7 @@ namespace ShortBackgammon {
 				PlayerPrefs.Save();
 				ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("ShortBackgammonGameScene");
-			} else if (newGameData.code == 1000) {
+			} else if (newGameData.code == ResponseCodes.UNDER_CONSTRUCTION) {
 				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + newGameData.content, () => {
 					Application.Quit();
 				}, 5f, 0);
@@ -270,7 +270,7 @@ namespace ShortBackgammon {
 			if (lobbyData.success) {
 				OnRoomListUpdate(lobbyData.content);
 			} else {
-                if (lobbyData.code == 1000) {
+                if (lobbyData.code == ResponseCodes.UNDER_CONSTRUCTION) {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () => {
                         Application.Quit();
                     }, 5f, 0);
@@ -295,7 +295,7 @@ namespace ShortBackgammon {
 			routerUnderConstruction = true;
 
 			var underConstructionData = JsonUtility.FromJson<GameMessageData>(json);
-			if (underConstructionData.code == 1053) {
+			if (underConstructionData.code == ResponseCodes.UNDER_CONSTRUCTION_SB) {
 				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_SB"] + underConstructionData.content, () => {
 					SceneManager.LoadScene("menu");
 				}, 5f, 0);
