@@ -35,7 +35,7 @@ namespace LongBackgammon
 		bool tournamentHallActivatorSwitched = false;
 
 		public override string IncomingQueue { get { return "incoming-lb"; } }
-		public override bool GameIsActive { get { return game != null && game.status == (int)GameStatus.Active; } }
+		public override bool GameIsActive { get { return game != null && game.status == GameStatus.Active; } }
 		
 		public override string FirstPlayerRngHash { get { return game.firstPlayerRngHash; } }
 		public override string SecondPlayerRngHash { get { return game.secondPlayerRngHash; } }
@@ -232,7 +232,7 @@ namespace LongBackgammon
 				LocalPlayerConnected();
 			}
 
-			if (game.status == (int)GameStatus.Active && game.gameState == "MatchGameEnded")
+			if (game.status == GameStatus.Active && game.gameState == "MatchGameEnded")
 			{// Выводим результат отдельной сыгранной партии
 				string playerName = "";
 				string playerAvatar = "";
@@ -354,7 +354,7 @@ namespace LongBackgammon
 				CheckGamersConnection();
 			}
 			
-			if (game.status == (int)GameStatus.Active)
+			if (game.status == GameStatus.Active)
 			{
 				// While the local participant is marked disconnected, none of the active-game UI
 				// is touched. That includes RNG, timers, doubling and undo. The
@@ -482,7 +482,7 @@ namespace LongBackgammon
 					uiController.HideUndoButton();
 				}
 			}
-			else if (game.status == (int)GameStatus.Ended)
+			else if (game.status == GameStatus.Ended)
 			{
 				uiController.confirmDialog.gameObject.SetActive(false);
 
@@ -599,7 +599,7 @@ namespace LongBackgammon
 						break;
 				}
 			}
-			else if (game.status == (int)GameStatus.Canceled)
+			else if (game.status == GameStatus.Canceled)
 			{
 				uiController.confirmDialog.gameObject.SetActive(false);
 
@@ -1301,7 +1301,7 @@ namespace LongBackgammon
 		public override void CheckOpponentConnection()
 		{
 			//Проверка подсключения оппонента
-			bool opponentIsConnected = OpponentConnected(game) || game.status != (int)GameStatus.Active;
+			bool opponentIsConnected = OpponentConnected(game) || game.status != GameStatus.Active;
 			if (opponentWasDisconnected && opponentIsConnected)
 			{// if он был разъединен, но сейчас подсоединился, то пока что скрываем и запускаем таймер хода
 				opponentWasDisconnected = false;
@@ -1325,7 +1325,7 @@ namespace LongBackgammon
 		/// </summary>
 		public override void CheckGamersConnection()
 		{
-			if (game.status != (int)GameStatus.Active)
+			if (game.status != GameStatus.Active)
 			{
 				return;
 			}
@@ -1419,7 +1419,7 @@ namespace LongBackgammon
 
 		public override void LocalPlayerDisconnected()
 		{
-			if (game.status != (int)GameStatus.Active)
+			if (game.status != GameStatus.Active)
 			{
 				return;
 			}
@@ -1450,7 +1450,7 @@ namespace LongBackgammon
 				return;
 			}
 
-			if (game.status != (int)GameStatus.Active)
+			if (game.status != GameStatus.Active)
 			{
 				return;
 			}
