@@ -36,7 +36,7 @@ namespace ShortBackgammon
         {
             // Status 0 means the game is running, 1 means it ended normally and 2 means it was
             // cancelled.
-            get { return game != null && game.status == 0; }
+            get { return game != null && game.status == GameStatus.Active; }
         }
 
         public override string FirstPlayerRngHash
@@ -248,7 +248,7 @@ namespace ShortBackgammon
 
             // A finished game inside a match still has status 0. It shows the match result and
             // player info, then returns before any board or timer update runs.
-            if (game.status == 0 && game.gameState == "MatchGameEnded")
+            if (game.status == GameStatus.Active && game.gameState == "MatchGameEnded")
             {
                 string winnerName = "";
                 string avatar = "";
@@ -378,7 +378,7 @@ namespace ShortBackgammon
             // Everything in this block applies only while the game is running. If the local
             // participant is shown as not connected, the rest of the running-game UI is skipped
             // until a later update.
-            if (game.status == 0)
+            if (game.status == GameStatus.Active)
             {
                 if (!game.GetLocalParticipant().connected)
                 {
@@ -513,7 +513,7 @@ namespace ShortBackgammon
                 return;
             }
 
-            if (game.status == 1)
+            if (game.status == GameStatus.Ended)
             { //End
 
                 // Status 1 is a normal end. Open dialogs, highlights, the undo button and the
@@ -604,20 +604,20 @@ namespace ShortBackgammon
 
                         Participant opponent = game.GetLocalParticipant().initiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
                         bool tournamentGame = game.tournamentData.tournamentId != 0;
-                        bool backgammon = game.endGameReason == 2 || game.endGameReason == 3;
-                        bool gammon = game.endGameReason == 7 || game.endGameReason == 8;
-                        bool normal = game.endGameReason == 4 || game.endGameReason == 5;
+                        bool gaveUp = game.endGameReason == ShortBackgammonEndGameReason.FIRST_PLAYER_GAVE_UP || game.endGameReason == ShortBackgammonEndGameReason.SECOND_PLAYER_GAVE_UP;
+                        bool leftGame = game.endGameReason == ShortBackgammonEndGameReason.FIRST_PLAYER_LEFT_GAME || game.endGameReason == ShortBackgammonEndGameReason.SECOND_PLAYER_LEFT_GAME;
+                        bool timeOut = game.endGameReason == ShortBackgammonEndGameReason.FIRST_PLAYER_TIME_OUT || game.endGameReason == ShortBackgammonEndGameReason.SECOND_PLAYER_TIME_OUT;
 
                         if (!tournamentGame)
                         {
                             uiController.bothPlayersDisconnectedPopup.Hide();
-                            uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, normalWin, (int)winAmountForRevenge, (int)winAmount, game.lossFactor, game.currency, LocalPlayerInGame, backgammon, gammon, normal, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
+                            uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, normalWin, (int)winAmountForRevenge, (int)winAmount, game.lossFactor, game.currency, LocalPlayerInGame, gaveUp, leftGame, timeOut, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
                         }
                         else
                         {
                             uiController.tWelcomeWindow.Hide();
                             uiController.bothPlayersDisconnectedPopup.Hide();
-                            uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, backgammon, gammon, normal, game.lossFactor, game.matchData, game.tournamentData);
+                            uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, gaveUp, leftGame, timeOut, game.lossFactor, game.matchData, game.tournamentData);
                         }
                     }
                 }
@@ -626,7 +626,7 @@ namespace ShortBackgammon
                     GameOver();
                 }
             }
-            else if (game.status == 2)
+            else if (game.status == GameStatus.Canceled)
             {
                 uiController.confirmDialog.gameObject.SetActive(false);
                 board.ResetAvailableMovesHighlight();
@@ -653,7 +653,7 @@ namespace ShortBackgammon
                             GameOver();
                         }
                         break;
-                    case 17:
+                    case ShortBackgammonEndGameReason.BOTH_PLAYERS_GO_TO_TOURNAMENT:
                         string title = "Внимание";
                         string text = "Оба игрока переходят в турнир\nИгра отменена, ставки возвращены игрокам.";
                         uiController.ShowInfoPopup(title, text);
@@ -1467,7 +1467,7 @@ namespace ShortBackgammon
         {
             // Once the game has ended, the opponent counts as connected so no disconnect timer
             // starts.
-            bool opponentIsConnected = OpponentConnected(game) || game.status != 0;
+            bool opponentIsConnected = OpponentConnected(game) || game.status != GameStatus.Active;
 
             if (opponentWasDisconnected && opponentIsConnected) //Opponent connected
             {
@@ -1494,7 +1494,7 @@ namespace ShortBackgammon
             //This methods called when spectator.
             //Spectator can see this timer, when bouth gamers disconnected, or one of them disconnected
 
-            if (game.status != 0) return; //ignore if game ended
+            if (game.status != GameStatus.Active) return; //ignore if game ended
 
             List<Participant> gamers = game.GetGamers();
             Participant disconnectedParticipant = null;
@@ -1596,7 +1596,7 @@ namespace ShortBackgammon
         public override void LocalPlayerDisconnected()
         {
             // A dropped connection after the game ends is ignored so the result screens stay up.
-            if (game.status != 0) return;
+            if (game.status != GameStatus.Active) return;
 
             Logger.Log("Local player disconnected", gameId);
 
@@ -1625,7 +1625,7 @@ namespace ShortBackgammon
         void DoubleButtonAction()
         {
             if (!LocalPlayerInGame) return;
-            if (game.status != 0) return;
+            if (game.status != GameStatus.Active) return;
 
             // The double button is disabled and the RNG input closed before the dialog opens, so
             // the roll cannot go ahead while the double is being decided.

@@ -328,7 +328,7 @@ namespace ShortBackgammon {
 			foreach (SBLobbyGame game in roomList) {
 				SBLobbyGame cachedRoom = GetCachedRoom(game.game_id, game.currency);
 
-				bool needToRemove = game.status != 0 || game.gameState == "OpponentConfirmation";
+				bool needToRemove = game.status != GameStatus.WAITING || game.gameState == "OpponentConfirmation";
 
 				if (needToRemove) {
 					if (cachedRoom != null) {
