@@ -140,7 +140,7 @@ namespace LongBackgammon
 				uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SPECTATOR_QUIT_REQUEST, ""); });
 				return;
 			}
-			string additionialMessage = "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"];
+			string additionalMessage = "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"];
 			
 			int lostFactor = 1;
 
@@ -163,7 +163,7 @@ namespace LongBackgammon
 			
 			if (game.matchData.maxPoints == 0)
 			{
-				FindObjectOfType<UIController>().gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + additionialMessage, lostFactor, () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED, ""); });
+				FindObjectOfType<UIController>().gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + additionalMessage, lostFactor, () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED, ""); });
 			}
 			else
 			{
@@ -198,19 +198,19 @@ namespace LongBackgammon
 				// checked.
 				tournamentHallActivatorSwitched = true;
 
-				TournamentHallActivator thA = FindObjectOfType<TournamentHallActivator>();
+				TournamentHallActivator hallActivator = FindObjectOfType<TournamentHallActivator>();
 
-				if (thA != null)
+				if (hallActivator != null)
 				{
 					if (game.tournamentData.tournamentId == 0)
 					{
-						thA.goToTournamentHall = false;
+						hallActivator.goToTournamentHall = false;
 					}
 					else
 					{
-						thA.goToTournamentHall = true;
-						thA.tournament_id = game.tournamentData.tournamentId;
-						thA.club_id = game.GetLocalParticipant().club_id;
+						hallActivator.goToTournamentHall = true;
+						hallActivator.tournament_id = game.tournamentData.tournamentId;
+						hallActivator.club_id = game.GetLocalParticipant().club_id;
 					}
 				}
 			}
@@ -542,8 +542,8 @@ namespace LongBackgammon
 					default:
 						if (!uiController.playerWinPopup.gameObject.activeInHierarchy)
 						{
-							Participant pI = game.GetInitiatorParticipant();
-							Participant pJ = game.GetJoinParticipant();
+							Participant initiator = game.GetInitiatorParticipant();
+							Participant joiner = game.GetJoinParticipant();
 							// For money games the displayed winnings are the base stake plus the
 							// opponent's stake. The opponent's stake is startRate × rateFactor ×
 							// lossFactor, capped at startRate × maxRateFactor. For example, 10 × 4
@@ -558,14 +558,14 @@ namespace LongBackgammon
 								game.lossFactor = 1;
 							}
 
-							float _opponentScorce = game.startRate * game.rateFactor * game.lossFactor;
+							float opponentStake = game.startRate * game.rateFactor * game.lossFactor;
 
-							if (game.maxRateFactor > 1 && _opponentScorce > game.startRate * game.maxRateFactor)
+							if (game.maxRateFactor > 1 && opponentStake > game.startRate * game.maxRateFactor)
 							{
-								_opponentScorce = game.startRate * game.maxRateFactor;
+								opponentStake = game.startRate * game.maxRateFactor;
 							}
 
-							float localPlayerWinning = _opponentScorce + game.startRate * game.rateFactor;
+							float localPlayerWinning = opponentStake + game.startRate * game.rateFactor;
 
 							// Match games show the plain startRate. The capped value has already
 							// gone into localPlayerWinning, so this only changes the bet and
@@ -573,10 +573,10 @@ namespace LongBackgammon
 							if (game.matchData.maxPoints != 0)
 							{
 								localBet = (int)game.startRate;
-								_opponentScorce = game.startRate;
+								opponentStake = game.startRate;
 							}
 
-							Participant opponentP = game.GetLocalParticipant().initiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
+							Participant opponent = game.GetLocalParticipant().initiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
 
 							bool isTournamentGame = game.tournamentData.tournamentId != 0;
 							bool isWinByCanceling = game.endGameReason == (int)BackgammonErrorCode.GAME_WIN_BY_FAILED_REALIZE || game.endGameReason == (int)BackgammonErrorCode.GAME_WIN_BY_FIVE_ROLL;
@@ -587,13 +587,13 @@ namespace LongBackgammon
 							if (!isTournamentGame)
 							{
 								uiController.bothPlayersDisconnectedPopup.Hide();
-								uiController.playerWinPopup.ShowPopup(pI.user_id == game.winnerId, LocalPlayerInitiator, localBet, (int)localPlayerWinning, (int)_opponentScorce, game.lossFactor, game.currency, LocalPlayerInGame, isWinByCanceling, isWinByFlag, isWinByGivingUp, pI.nickname, pJ.nickname, pI.user_id, pJ.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponentP.user_id));
+								uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, localBet, (int)localPlayerWinning, (int)opponentStake, game.lossFactor, game.currency, LocalPlayerInGame, isWinByCanceling, isWinByFlag, isWinByGivingUp, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
 							}
 							else
 							{
 								uiController.tWelcomeWindow.Hide();
 								uiController.bothPlayersDisconnectedPopup.Hide();
-								uiController.tWinPopup.ShowPopup(pI.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, pI.nickname, pJ.nickname, pI.user_id, pJ.user_id, isWinByCanceling, isWinByFlag, isWinByGivingUp, game.lossFactor, game.matchData, game.tournamentData);
+								uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, isWinByCanceling, isWinByFlag, isWinByGivingUp, game.lossFactor, game.matchData, game.tournamentData);
 							}
 						}
 						break;
@@ -771,14 +771,14 @@ namespace LongBackgammon
 			float time = 0f;
 			float duration = 0f;
 			float initialOffset = 0f;
-			bool timeBankIsth = false;
+			bool overTime = false;
 			// The timers are started with a back-dated start (initialOffset) so the ring shows the
 			// elapsed fraction. For example, with moveTime 20 s and 15 s left, the timer starts 5
 			// s in the past.
 			if (moveEndTime <= currentTime) // время тайм-банка
 			{
 				time = timeBankLeft / 1000f;				
-				timeBankIsth = true;
+				overTime = true;
 				initialOffset = Time.time - (game.gameTimeBank / 1000f - time);
 				duration = (float)game.gameTimeBank / 1000f;
 			}
@@ -794,9 +794,9 @@ namespace LongBackgammon
 			if (time > 0f)
 			{
 				uiController.moveTimer.StartTimer(movingPlayerTimerObject, initialOffset, duration,
-										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, timeBankIsth);
+										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, overTime);
 				uiController.moveTimerNew.StartTimer(movingPlayerTimerObjectNew, initialOffset, duration,
-										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, timeBankIsth);
+										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, overTime);
 				
 			}
 			else
@@ -826,14 +826,14 @@ namespace LongBackgammon
 
 		void SetPlayerConfirmationUI()
 		{
-			Participant initiatorP = game.GetInitiatorParticipant();
-			Participant joinP = game.GetJoinParticipant();
+			Participant initiator = game.GetInitiatorParticipant();
+			Participant joiner = game.GetJoinParticipant();
 
-			if (initiatorP.user_id == UserDataManager.Instance.id)
+			if (initiator.user_id == UserDataManager.Instance.id)
 			{
-				uiController.ShowRemotePlayerConfirmationPopup(joinP.user_id, joinP.avatar, joinP.nickname, joinP.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
+				uiController.ShowRemotePlayerConfirmationPopup(joiner.user_id, joiner.avatar, joiner.nickname, joiner.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
 			}
-			else if (joinP.user_id == UserDataManager.Instance.id)
+			else if (joiner.user_id == UserDataManager.Instance.id)
 			{
 				uiController.ShowRemotePlayerConfirmationWaitingPopup();
 			}
@@ -1314,8 +1314,8 @@ namespace LongBackgammon
 			else if (!opponentIsConnected)
 			{// если он отключен то мы устанавливаем флаг отключения и показываем таймер
 				opponentWasDisconnected = true;
-				Participant opponentP = LocalPlayerInitiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
-				ShowPlayerDisconnectTimer(opponentP);
+				Participant opponent = LocalPlayerInitiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
+				ShowPlayerDisconnectTimer(opponent);
 			}
 		}
 

@@ -1676,10 +1676,10 @@ namespace ShortBackgammon
                 UserDataManager.Instance.TimeBanksCount = timeBankLeft;
             }
 
-            SoundSheduler sScript = UnityEngine.Object.FindObjectOfType<SoundSheduler>();
-            if (sScript != null)
+            SoundSheduler soundSheduler = UnityEngine.Object.FindObjectOfType<SoundSheduler>();
+            if (soundSheduler != null)
             {
-                sScript.PlayOneShotSound("timer-begin");
+                soundSheduler.PlayOneShotSound("timer-begin");
             }
 
             uiController.AnimateTimeBank(LocalPlayerInGame, LocalPlayerIsMoving, game.firstPlayerIsMoving);
