@@ -30,7 +30,7 @@ public class TimerFillamount : MonoBehaviour
 		timerText.color = Color.white;
 		// Subtracts the time passed since currentTime, a Time.time stamp. For example, 30 s
 		// stamped at 10 s and started at 12 s leaves 28.
-		this.currentTimerAmount = currentTimerAmount - (float)((double)Time.time - currentTime);
+		this.currentTimerAmount = currentTimerAmount - (float)(Time.time - currentTime);
 		this.expiredAction = expiredAction;
 		active = true;
 		base.gameObject.SetActive(value: true);

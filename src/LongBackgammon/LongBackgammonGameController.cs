@@ -780,13 +780,13 @@ namespace LongBackgammon
 				time = timeBankLeft / 1000f;				
 				overTime = true;
 				initialOffset = Time.time - (game.gameTimeBank / 1000f - time);
-				duration = (float)game.gameTimeBank / 1000f;
+				duration = game.gameTimeBank / 1000f;
 			}
 			else
 			{
 				time = (moveEndTime - currentTime) / 1000f;
 				initialOffset = Time.time - (game.moveTime / 1000f - time);
-				duration = (float)game.moveTime / 1000f;
+				duration = game.moveTime / 1000f;
 			}
 
 			// If no time is left, or the bank is negative, nothing is shown rather than starting a
@@ -1356,7 +1356,7 @@ namespace LongBackgammon
 					bool joinMove = game.gameState == "PlayerMove" && !game.firstPlayerIsMoving;
 					
 					uiController.HidePlayerDisconnectedTimer();
-					uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), (float)game.gameTimeBank / 1000, initiatorMove, joinMove);
+					uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), game.gameTimeBank / 1000, initiatorMove, joinMove);
 				}
 			}
 			else
