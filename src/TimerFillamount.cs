@@ -33,7 +33,7 @@ public class TimerFillamount : MonoBehaviour
 		this.currentTimerAmount = currentTimerAmount - (float)(Time.time - currentTime);
 		this.expiredAction = expiredAction;
 		active = true;
-		base.gameObject.SetActive(value: true);
+		gameObject.SetActive(true);
 	}
 
 	private void Update()
