@@ -291,9 +291,9 @@ namespace LongBackgammon
 					if (!game.autoDoubleWasUsed)
 					{
 						bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
-						RectTransform localPlayerTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-						RectTransform opponentTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-						targetTransform = firstPlayerIsDoubleInitiator ? localPlayerTransform : opponentTransform;
+						RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+						RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+						targetTransform = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
 					}
 					
 					uiController.doubleDice.SetPosition(targetTransform);
@@ -661,9 +661,9 @@ namespace LongBackgammon
 						// who may redouble. lastDoubleByFirstPlayer = true sends it to the second
 						// player's side. After an automatic double it stays in the middle.
 						bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
-						RectTransform localPlayerTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-						RectTransform opponentTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-						targetTransform = firstPlayerIsDoubleInitiator ? localPlayerTransform : opponentTransform;
+						RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+						RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+						targetTransform = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
 					}
 					
 					uiController.doubleDice.SetPosition(targetTransform);

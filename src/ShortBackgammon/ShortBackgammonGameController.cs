@@ -314,10 +314,10 @@ namespace ShortBackgammon
                         // The flag is inverted on purpose. The cube is drawn on the side of the
                         // player who did not make the last double, and that player owns it. An
                         // auto double leaves it in the middle.
-                        bool lastDoubleByFirstPlayer = !game.lastDoubleByFirstPlayer;
-                        RectTransform pos1 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-                        RectTransform pos2 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-                        doubleDicePosition = lastDoubleByFirstPlayer ? pos1 : pos2;
+                        bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
+                        RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+                        RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+                        doubleDicePosition = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
                     }
 
                     uiController.doubleDice.SetPosition(doubleDicePosition);
@@ -687,10 +687,10 @@ namespace ShortBackgammon
 
                     if (!game.autoDoubleWasUsed)
                     {
-                        bool lastDoubleByFirstPlayer = !game.lastDoubleByFirstPlayer;
-                        RectTransform pos1 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-                        RectTransform pos2 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-                        doubleDicePosition = lastDoubleByFirstPlayer ? pos1 : pos2;
+                        bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
+                        RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+                        RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+                        doubleDicePosition = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
                     }
 
                     uiController.doubleDice.SetPosition(doubleDicePosition);
@@ -916,19 +916,19 @@ namespace ShortBackgammon
 
             // The local player may redouble only when the cube belongs to them, meaning the
             // opponent made the last double. After an auto double, either player may double.
-            bool lastDoubleWasByFirstPlayer = (LocalPlayerInitiator && !game.autoDoubleWasUsed && !game.lastDoubleByFirstPlayer)
+            bool lastDoubleUsedByOpponentPlayer = (LocalPlayerInitiator && !game.autoDoubleWasUsed && !game.lastDoubleByFirstPlayer)
                                            || (!LocalPlayerInitiator && !game.autoDoubleWasUsed && game.lastDoubleByFirstPlayer) || game.autoDoubleWasUsed;
 
             // Doubling needs the player's own dice-generation turn, a cube below the maximum, and
             // the toggle off. A cube of 1 can always be doubled.
             bool doublingAvailable = LocalPlayerIsMoving && game.maxRateFactor > 1 && game.gameState == "DiceGeneration" &&
-                                                       (game.rateFactor < game.maxRateFactor) && (game.rateFactor == 1 || lastDoubleWasByFirstPlayer) && !uiController.IsDoublingToggleOn;
+                                                       (game.rateFactor < game.maxRateFactor) && (game.rateFactor == 1 || lastDoubleUsedByOpponentPlayer) && !uiController.IsDoublingToggleOn;
             // In a match, doubling is blocked when the local player needs exactly one more point
             // to win.
             if (doublingAvailable && game.matchData != null && game.matchData.maxPoints != 0)
             {
-                Participant localP = game.GetLocalParticipant();
-                doublingAvailable = !(game.matchData.maxPoints - localP.winPoints == 1);
+                Participant localParticipant = game.GetLocalParticipant();
+                doublingAvailable = !(game.matchData.maxPoints - localParticipant.winPoints == 1);
             }
             // The double button stays open for 2 seconds. With auto-random on, the roll waits that
             // long so the player can still double.
