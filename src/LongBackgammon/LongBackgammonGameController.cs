@@ -683,8 +683,8 @@ namespace LongBackgammon
 		{
 			int firstPlayerPips = 0;
 			int secondPlayerPips = 0;
-			int firstPlayerChipsOut = 0;
-			int secondPlayerChipsOut = 0;
+			int firstPlayerChipsOnBoard = 0;
+			int secondPlayerChipsOnBoard = 0;
 
 			foreach (CellData cellData in game.boardData.cellsData)
 			{
@@ -697,13 +697,13 @@ namespace LongBackgammon
 					if (game.boardData.chipsData[cellData.LastChipIndex].chipColor == (int)ChipColor.White)
 					{
 						pips = 24 - cellData.index;
-						firstPlayerChipsOut += chipsCount;
+						firstPlayerChipsOnBoard += chipsCount;
 						firstPlayerPips += chipsCount * pips;
 					}
 					else
 					{
 						pips = 24 - (cellData.index >= 12 ? cellData.index - 12 : cellData.index + 12);
-						secondPlayerChipsOut += chipsCount;// количество фишек, находящихся на доске
+						secondPlayerChipsOnBoard += chipsCount;// количество фишек, находящихся на доске
 						secondPlayerPips += chipsCount * pips;
 					}
 				}
@@ -727,8 +727,8 @@ namespace LongBackgammon
 
 			// Each side has 15 chips. Any chip that is neither on a cell nor borne off (cellIndex
 			// −1) is counted at the full 25 pips.
-			int firstPlayerChipsInRemainings = 15 - firstPlayerChipsOut - firstPlayerChipsInDiscard;
-			int secondPlayerChipsInRemainings = 15 - secondPlayerChipsOut - secondPlayerChipsInDiscard;
+			int firstPlayerChipsInRemainings = 15 - firstPlayerChipsOnBoard - firstPlayerChipsInDiscard;
+			int secondPlayerChipsInRemainings = 15 - secondPlayerChipsOnBoard - secondPlayerChipsInDiscard;
 
 			firstPlayerPips += firstPlayerChipsInRemainings * 25;// пи - пипсов,сколько надо проходить на доске
 			secondPlayerPips += secondPlayerChipsInRemainings * 25;

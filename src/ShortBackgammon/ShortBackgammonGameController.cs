@@ -158,17 +158,17 @@ namespace ShortBackgammon
 
             string ingameReasonText = "\n" + LocalizationManager.LangDictionary["Different.CountedDefeat"];
 
-            int mult = 1;
+            int lossFactor = 1;
             // A money game with the Jacoby rule and an undoubled cube counts as a plain loss.
             // Otherwise the loss factor is looked up, where 2 and 3 add the matching text.
             if (!game.jacobyRule || game.rateFactor != 1)
             {
-                mult = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
+                lossFactor = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
             }
 
-            if (mult == 2)
+            if (lossFactor == 2)
                 ingameReasonText += " " + LocalizationManager.LangDictionary["Different.Mars"];
-            else if (mult == 3)
+            else if (lossFactor == 3)
                 ingameReasonText += " " + LocalizationManager.LangDictionary["Different.Coke"];
 
             // A single game confirms and gives up at once. In a match, the player chooses between
@@ -176,7 +176,7 @@ namespace ShortBackgammon
             if (game.matchData.maxPoints == 0)
             {
                 UIController controller = UnityEngine.Object.FindObjectOfType<UIController>();
-                controller.gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + ingameReasonText, mult,
+                controller.gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + ingameReasonText, lossFactor,
                     () => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, ""); });
             }
             else
@@ -750,11 +750,11 @@ namespace ShortBackgammon
             // Chips that are neither on a cell nor borne off (cell −1) are counted as on the bar
             // at 25 pips each. Example: 13 chips on cells and 1 borne off leaves 1 on the bar,
             // which adds 25.
-            int firstPlayerDistance = 15 - firstChips - firstOut;
-            int secondPlayerDistance = 15 - secondChips - secondOut;
+            int firstChipsOnBar = 15 - firstChips - firstOut;
+            int secondChipsOnBar = 15 - secondChips - secondOut;
 
-            firstPips += firstPlayerDistance * 25;
-            secondPips += secondPlayerDistance * 25;
+            firstPips += firstChipsOnBar * 25;
+            secondPips += secondChipsOnBar * 25;
 
             bool localPlayerIsSecond = LocalPlayerInGame && !LocalPlayerInitiator;
             uiController.boardsController.SetPlayerPips(firstPips, secondPips, localPlayerIsSecond, LocalPlayerInitiator, LocalPlayerInGame);
@@ -1134,7 +1134,7 @@ namespace ShortBackgammon
             {
                 foreach (List<ChipMove> chipMoves in cell)
                 {
-                    var bData = boardData.Copy();
+                    var boardCopy = boardData.Copy();
                     List<DiceNumber> diceNumbersCopy = new List<DiceNumber>(diceNumbers);
 
                     foreach (ChipMove chipMove in chipMoves)
@@ -1150,24 +1150,24 @@ namespace ShortBackgammon
                         }
                         else
                         {
-                            chipIndex = bData.cellsData[chipMove.startCell].chips[bData.cellsData[chipMove.startCell].chips.Count - 1];
+                            chipIndex = boardCopy.cellsData[chipMove.startCell].chips[boardCopy.cellsData[chipMove.startCell].chips.Count - 1];
                         }
 
-                        bData.MoveChipToCell(chipIndex, chipMove.endCell);
+                        boardCopy.MoveChipToCell(chipIndex, chipMove.endCell);
 
                         // One die of the used value is removed. With doubles, only one of the
                         // matching entries is taken.
                         DiceNumber usedNumber = diceNumbersCopy.Find(number => number.Value == chipMove.diceNumber);
                         diceNumbersCopy.Remove(usedNumber);
 
-                        if (ShortBackgammonRules.HasChipsOnBar(bData, game.firstPlayerIsMoving))
+                        if (ShortBackgammonRules.HasChipsOnBar(boardCopy, game.firstPlayerIsMoving))
                         {
-                            List<ChipMove> mvs = ShortBackgammonRules.GetDropChipFromBarMoves(bData, diceNumbersCopy, game.firstPlayerIsMoving);
-                            if (mvs.Count > 0)
+                            List<ChipMove> barMoves = ShortBackgammonRules.GetDropChipFromBarMoves(boardCopy, diceNumbersCopy, game.firstPlayerIsMoving);
+                            if (barMoves.Count > 0)
                             {
-                                foreach (var mv in mvs)
+                                foreach (var barMove in barMoves)
                                 {
-                                    if (mv.diceNumber != availableDice)
+                                    if (barMove.diceNumber != availableDice)
                                     {
                                         return true;
                                     }
@@ -1176,15 +1176,15 @@ namespace ShortBackgammon
                         }
                         else
                         {
-                            bool canRealizeAll = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(bData, diceNumbersCopy, game.firstPlayerIsMoving);
+                            bool canRealizeAll = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(boardCopy, diceNumbersCopy, game.firstPlayerIsMoving);
 
-                            foreach (CellData cellData in bData.cellsData)
+                            foreach (CellData cellData in boardCopy.cellsData)
                             {
                                 int movingPlayerChipColor = game.firstPlayerIsMoving ? 0 : 1;
-                                if (!cellData.IsEmpty && bData.chipsData[cellData.LastChipIndex].chipColor == movingPlayerChipColor)
+                                if (!cellData.IsEmpty && boardCopy.chipsData[cellData.LastChipIndex].chipColor == movingPlayerChipColor)
                                 {
                                     List<List<ChipMove>> chipMovesList;
-                                    if (ShortBackgammonRules.StartFindAvailableMoves(bData, diceNumbersCopy, game.firstPlayerIsMoving, cellData.index, out chipMovesList, canRealizeAll))
+                                    if (ShortBackgammonRules.StartFindAvailableMoves(boardCopy, diceNumbersCopy, game.firstPlayerIsMoving, cellData.index, out chipMovesList, canRealizeAll))
                                     {
                                         foreach (List<ChipMove> nextMoves in chipMovesList)
                                         {
@@ -1521,10 +1521,10 @@ namespace ShortBackgammon
                 {
                     bothPlayersWasDisconnected = true;
 
-                    bool firstPlayerShouldDecideDoubling = game.gameState == "PlayerMove" && game.firstPlayerIsMoving;
-                    bool secondPlayerShouldDecideDoubling = game.gameState == "PlayerMove" && !game.firstPlayerIsMoving;
+                    bool initiatorMove = game.gameState == "PlayerMove" && game.firstPlayerIsMoving;
+                    bool joinMove = game.gameState == "PlayerMove" && !game.firstPlayerIsMoving;
                     uiController.HidePlayerDisconnectedTimer();
-                    uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), game.gameTimeBank / 1000f, firstPlayerShouldDecideDoubling, secondPlayerShouldDecideDoubling);
+                    uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), game.gameTimeBank / 1000f, initiatorMove, joinMove);
                 }
             }
             else
