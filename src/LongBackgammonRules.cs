@@ -90,16 +90,16 @@ public class LongBackgammonRules : MonoBehaviour
                     int firstDice = movesChains[0][0].diceNumber;
                     int secondDice = movesChains[1][0].diceNumber;
 
-                    List<ChipMove> chipMoveForFor = firstDice < secondDice ? movesChains[0] : movesChains[1];
+                    List<ChipMove> badMovesChain = firstDice < secondDice ? movesChains[0] : movesChains[1];
 
                     var tempBoardData = boardData.Copy();
                         
                     List<DiceNumber> tempDices = new List<DiceNumber>(diceNumbers);
 
                     if (!AvailableMovesInBoardDataAfterMove(tempBoardData, tempDices,
-                        chipMoveForFor[0], firstPlayer))
+                        badMovesChain[0], firstPlayer))
                     {
-                            chainsForRemove.Add(chipMoveForFor);
+                            chainsForRemove.Add(badMovesChain);
                     }
                 }
             }
@@ -160,7 +160,7 @@ public class LongBackgammonRules : MonoBehaviour
             firstPlayer
                 ? boardData.firstPlayerCellsIndicesOrder
                 : boardData.secondPlayerCellsIndicesOrder;
-        List<List<ChipMove>> chips;
+        List<List<ChipMove>> movesChains;
         
         ChipColor playerColor = firstPlayer ? ChipColor.White : ChipColor.Yellow;
         foreach (var cellIndex in movedIndicesOrder)
@@ -172,7 +172,7 @@ public class LongBackgammonRules : MonoBehaviour
             
             var index = boardData.cellsData.IndexOf(cell);
             
-            if (FindAvailableMoves(boardData, dices, firstPlayer, index,out chips))
+            if (FindAvailableMoves(boardData, dices, firstPlayer, index,out movesChains))
             {
                 isMoves = true;
                 
@@ -381,7 +381,7 @@ public class LongBackgammonRules : MonoBehaviour
         int delta = movedIndicesOrder.Length - localCellIndex;
 
         int sumDice = 0;
-        List<DiceNumber> tempBounch = new List<DiceNumber>();
+        List<DiceNumber> roundDicesForDiscard = new List<DiceNumber>();
         DiceNumber maxUnusedNumber = null;
         foreach (var diceNumber in diceNumbers)
         {
@@ -416,7 +416,7 @@ public class LongBackgammonRules : MonoBehaviour
                 maxUnusedNumber = diceNumber;
             
             sumDice += diceNumber.Value;
-            tempBounch.Add(diceNumber);
+            roundDicesForDiscard.Add(diceNumber);
             
             if (sumDice == delta)
             {
@@ -424,7 +424,7 @@ public class LongBackgammonRules : MonoBehaviour
                 // distance was handled above.
                 if (sumDice != diceNumber.Value)
                 {
-                    availableNumbersForDiscard.AddRange(tempBounch);
+                    availableNumbersForDiscard.AddRange(roundDicesForDiscard);
 
                     bool check = CheckForOpponentChipsOnDiscardPath(boardData, movedIndicesOrder, localCellIndex,
                         availableNumbersForDiscard, (int) targetChipColor);

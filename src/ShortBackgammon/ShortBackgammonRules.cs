@@ -170,8 +170,8 @@ namespace ShortBackgammon
                         {
                             var board = boardData.Copy();
                             var dices = new List<DiceNumber>(diceNumbers);
-                            var ok2 = AvailableMovesInBoardDataAfterMove(board, dices, movesChain[0], firstPlayer);
-                            if (!ok2)
+                            var movesLeft = AvailableMovesInBoardDataAfterMove(board, dices, movesChain[0], firstPlayer);
+                            if (!movesLeft)
                             {
                                 badMovesChains.Add(movesChain);
                             }
@@ -424,7 +424,7 @@ namespace ShortBackgammon
 
             var roundDicesForDiscard = new List<DiceNumber>();
             var cellsOrder = firstPlayerIsMoving ? boardData.firstPlayerCellsIndicesOrder : boardData.secondPlayerCellsIndicesOrder;
-            var chipColorOpponent = firstPlayerIsMoving ? 0 : 1;
+            var movingChipColor = firstPlayerIsMoving ? 0 : 1;
             var localCellIndex = Array.IndexOf(cellsOrder, cellData.index);
             var diceMustHasValue = cellsOrder.Length - localCellIndex;
             var saveVal = 0;
@@ -444,8 +444,8 @@ namespace ShortBackgammon
                     {
                         var board = boardData.Copy();
                         var dices = new List<DiceNumber>(diceNumbers);
-                        var ok2 = AvailableMovesInBoardDataAfterMove(board, dices, move, firstPlayerIsMoving);
-                        if (!ok2)
+                        var movesLeft = AvailableMovesInBoardDataAfterMove(board, dices, move, firstPlayerIsMoving);
+                        if (!movesLeft)
                         {
                             ok = false;
                         }
@@ -477,14 +477,14 @@ namespace ShortBackgammon
                 chainDices.AddRange(roundDicesForDiscard);
                 // The path is tried in the rolled order and then in reverse; if both are blocked,
                 // the search stops.
-                var ok3 = CheckForOpponentChipsOnDiscardPath(boardData, cellsOrder, localCellIndex, chainDices, chipColorOpponent);
-                if (!ok3)
+                var pathFree = CheckForOpponentChipsOnDiscardPath(boardData, cellsOrder, localCellIndex, chainDices, movingChipColor);
+                if (!pathFree)
                 {
                     chainDices.Reverse();
-                    ok3 = CheckForOpponentChipsOnDiscardPath(boardData, cellsOrder, localCellIndex, chainDices, chipColorOpponent);
+                    pathFree = CheckForOpponentChipsOnDiscardPath(boardData, cellsOrder, localCellIndex, chainDices, movingChipColor);
                 }
 
-                if (!ok3)
+                if (!pathFree)
                 {
                     break;
                 }
@@ -514,24 +514,24 @@ namespace ShortBackgammon
             }
 
             // A larger die bears off only when no earlier house cell's first chip has the colour
-            // held in chipColorOpponent.
+            // held in movingChipColor.
             if (diceWithMaxValue != null)
             {
-                var canCheck = false;
+                var ownChipOnEarlierCell = false;
                 var houseIndices = firstPlayerIsMoving ? boardData.firstPlayerHouseIndices : boardData.secondPlayerHouseIndices;
                 var houseLocalIndicesOfCell = Array.IndexOf(houseIndices, cellData.index);
                 for (var i = 0; i < houseLocalIndicesOfCell; i++)
                 {
                     var houseCellIndex = houseIndices[i];
                     var chips = boardData.cellsData[houseCellIndex].chips;
-                    if (chips.Count > 0 && boardData.chipsData[chips[0]].chipColor == chipColorOpponent)
+                    if (chips.Count > 0 && boardData.chipsData[chips[0]].chipColor == movingChipColor)
                     {
-                        canCheck = true;
+                        ownChipOnEarlierCell = true;
                         break;
                     }
                 }
 
-                if (!canCheck)
+                if (!ownChipOnEarlierCell)
                 {
                     var move = new ChipMove(globalCellIndex, -1, diceWithMaxValue.Value);
                     movesForDiscard.Add(move);
