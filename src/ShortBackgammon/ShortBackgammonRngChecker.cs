@@ -235,30 +235,30 @@ namespace ShortBackgammon {
                         }
                         if (curIndex != lastIndex) {
                             int[] indices = lastGame.firstPlayerIsMoving ? lastGame.boardData.firstPlayerCellsIndicesOrder : lastGame.boardData.secondPlayerCellsIndicesOrder;
-                            int lastIndexIndex = Array.IndexOf(
+                            int lastPosition = Array.IndexOf(
                                 indices
                                 , lastIndex
                             );
-                            int curIndexIndex = Array.IndexOf(
+                            int curPosition = Array.IndexOf(
                                 indices
                                 , curIndex
                             );
 
                             // 0 means the first player is moving. Only chips whose color matches
                             // the mover count on entry and exit moves.
-                            int move = lastGame.firstPlayerIsMoving ? 0 : 1;
+                            int movingChipColor = lastGame.firstPlayerIsMoving ? 0 : 1;
                             // A chip coming from -2 used a die of its new position plus one. For
                             // example, position 4 uses a 5.
                             if (lastIndex == -2) {
-                                if (chip.chipColor == move) {
-                                    DiceNumber usedNumber = new DiceNumber(curIndexIndex + 1);
+                                if (chip.chipColor == movingChipColor) {
+                                    DiceNumber usedNumber = new DiceNumber(curPosition + 1);
                                     usedNumbers.Add(usedNumber);
                                 }
 
                                 continue;
                             } else if (curIndex == -2) {
-                                if (chip.chipColor == move) {
-                                    ChipUndo(new DiceNumber(lastIndexIndex + 1));
+                                if (chip.chipColor == movingChipColor) {
+                                    ChipUndo(new DiceNumber(lastPosition + 1));
                                 }
 
                                 continue;
@@ -267,7 +267,7 @@ namespace ShortBackgammon {
                             // The steps are the difference of positions in the mover's order. For
                             // example, moving from position 3 to 8 uses a 5. A zero or negative
                             // difference is treated as an undo.
-                            int diff = curIndexIndex - lastIndexIndex;
+                            int diff = curPosition - lastPosition;
                             if (diff > 0) {
                                 DiceNumber usedNumber = new DiceNumber(diff);
                                 usedNumbers.Add(usedNumber);
@@ -312,10 +312,10 @@ namespace ShortBackgammon {
 
             int usedChecked = 0;
             foreach (DiceNumber usedNumber in usedNumbers) {
-                bool findedEqual = false;
+                bool foundEqual = false;
                 foreach (DiceNumber availableDiceNumber in availableDiceNumbers) {
                     if (usedNumber.Value == availableDiceNumber.Value) {
-                        findedEqual = true;
+                        foundEqual = true;
                         usedChecked += 1;
                         checkedNumbers.Add(availableDiceNumber);
                         availableDiceNumbers.Remove(availableDiceNumber);
@@ -326,7 +326,7 @@ namespace ShortBackgammon {
 
                 // With no single die matching, dice are added in list order until the sum equals
                 // the move. For example, dice 3 and 4 cover a move of 7.
-                if (!findedEqual) {
+                if (!foundEqual) {
                     int sum = 0;
                     List<DiceNumber> findedNumbers = new List<DiceNumber>();
                     foreach (DiceNumber availableDiceNumber in availableDiceNumbers) {
