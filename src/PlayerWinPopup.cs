@@ -136,8 +136,7 @@ public class PlayerWinPopup : MonoBehaviour
         set
         {
 
-            string rakeT = LocalizationManager.LangDictionary["Charity"] + ": " + value;
-            rakeText.text = rakeT;
+            rakeText.text = LocalizationManager.LangDictionary["Charity"] + ": " + value;
         }
     }
 
@@ -630,10 +629,10 @@ public class PlayerWinPopup : MonoBehaviour
     /// </summary>
     void OnDisable()
     {
-        SoundSheduler shs = FindObjectOfType<SoundSheduler>();
-        if (shs != null)
+        SoundSheduler soundSheduler = FindObjectOfType<SoundSheduler>();
+        if (soundSheduler != null)
         {
-            shs.StopSound("money");
+            soundSheduler.StopSound("money");
         }
 
         confetti.SetActive(false);

@@ -98,11 +98,11 @@ public class RngController : MonoBehaviour
     {
         int[] rngResultArray = {1, 1};
 
-        string unioun = firstUserString + secondUserString;
+        string bothStrings = firstUserString + secondUserString;
 
         // Keeps only digits 1 to 6 of the SHA-1 hex. The first and last survivors become the two
         // dice. If none remain, indexing throws.
-        string hashResultString = Regex.Replace(Hash(unioun), "[^1-6]+", "");
+        string hashResultString = Regex.Replace(Hash(bothStrings), "[^1-6]+", "");
 
         // Always true for a two-element array.
         if (rngResultArray.Length > 1)

@@ -100,9 +100,9 @@ public class LongBackgammonGamesList : GamesList
         List<SBLobbyGame> filteredGames = new List<SBLobbyGame>();
         foreach (SBLobbyGame lgame in games)
         {
-            int cur = lgame.currency;
+            int currency = lgame.currency;
 
-            bool accepted = selectedTabIndex == cur;
+            bool accepted = selectedTabIndex == currency;
 
             if (accepted)
             {
@@ -115,7 +115,7 @@ public class LongBackgammonGamesList : GamesList
                     // A maxRateFactor above 1 means doubling is on. Only those tables are checked
                     // against the factor range and the beaver options.
                     bool doubling = lgame.maxRateFactor > 1;
-                    int maxFactorKoef = lgame.maxRateFactor;
+                    int maxRateFactor = lgame.maxRateFactor;
 
                     bool doubleType = (doubling && gamesFilterData.Doubling) || ((!doubling) && gamesFilterData.NoDoubling);
 
@@ -133,7 +133,7 @@ public class LongBackgammonGamesList : GamesList
                     {
                         bool beaverType = (lgame.beaverRule && gamesFilterData.BeaverOn) || ((!lgame.beaverRule) && gamesFilterData.BeaverOff);
 
-                        if (gamesFilterData.MinProschet > maxFactorKoef || gamesFilterData.MaxProschet < maxFactorKoef ||
+                        if (gamesFilterData.MinProschet > maxRateFactor || gamesFilterData.MaxProschet < maxRateFactor ||
                            !beaverType)
                         {
                             accepted = false;

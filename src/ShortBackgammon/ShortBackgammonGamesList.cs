@@ -113,7 +113,7 @@ namespace ShortBackgammon
                         var rate = (int) game.startRate;
                         // A game allows doubling only when the rate can grow past its start rate.
                         var doubling = game.maxRateFactor > 1;
-                        var maxpro = game.maxRateFactor;
+                        var maxRateFactor = game.maxRateFactor;
                         // A maxPoints of 0 means a single game, not a match.
                         var isMatch = game.matchData != null && game.matchData.maxPoints != 0;
                         
@@ -140,7 +140,7 @@ namespace ShortBackgammon
 
                             // Unlike the rate bounds, 0 is not treated as "no bound" here. Both
                             // proschet limits are always compared with maxRateFactor.
-                            if (filterData.MinProschet > maxpro || filterData.MaxProschet < maxpro || !jacobyOk || !beaverOk)
+                            if (filterData.MinProschet > maxRateFactor || filterData.MaxProschet < maxRateFactor || !jacobyOk || !beaverOk)
                             {
                                 gameIsVisible = false;
                             }

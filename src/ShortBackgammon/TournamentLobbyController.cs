@@ -185,10 +185,10 @@ namespace ShortBackgammon
                 else
                 {
                     // A free tournament shows only the label, with no amount and no diamond icon.
-                    string caeAmount = tournament.enterAmount != 0 ? " " + tournament.enterAmount : "";
+                    string enterAmountText = tournament.enterAmount != 0 ? " " + tournament.enterAmount : "";
 
                     diamondButtonReg.SetActive(tournament.enterAmount > 0);
-                    EnableRegistrationButton(LocalizationManager.LangDictionary["Registration"] + caeAmount, Registration);
+                    EnableRegistrationButton(LocalizationManager.LangDictionary["Registration"] + enterAmountText, Registration);
                 }
             }
             else if (tournament.status == TournamentStatus.InProcess || tournament.status == TournamentStatus.OnBreak) //  1 и 3 - в процессе или перерыв
