@@ -440,7 +440,7 @@ namespace ShortBackgammon
                     string betText = game.matchData.maxPoints == 0 ? LocalizationManager.LangDictionary["Different.NewBet"] + ": " + (game.startRate* (game.rateFactor*2)) : "";
                     string acceptDoublingText = LocalizationManager.LangDictionary["Different.AcceptDoubling"] + "?";
                     string refuseToDoubleText = "(" + LocalizationManager.LangDictionary["Different.RefuseToDouble"] + ")";
-                    string ingameReasonText = string.Format("{0}\n{1}\n{2}\n{3}",
+                    string doublingText = string.Format("{0}\n{1}\n{2}\n{3}",
                         opponentDoublesText, betText, acceptDoublingText, refuseToDoubleText);
 
                     // A beaver is allowed only if unused, enabled, and the cube after a redouble,
@@ -450,7 +450,7 @@ namespace ShortBackgammon
                     bool isMatch = game.matchData.maxPoints != 0;
                     float callAmount = isMatch ? game.rateFactor * 2 : game.startRate * (game.rateFactor * 2);
                     uiController.ShowDoublingConfirmDialog(LocalizationManager.LangDictionary["Doubling"],
-                        ingameReasonText,
+                        doublingText,
                         callAmount,
                         DoubleRateConfirm,
                         isMatch,
@@ -579,7 +579,7 @@ namespace ShortBackgammon
                     if (!uiController.playerWinPopup.gameObject.activeInHierarchy)
                     {
                         Participant initiator = game.GetInitiatorParticipant();
-                        Participant enemy = game.GetJoinParticipant();
+                        Participant joiner = game.GetJoinParticipant();
 
                         int normalWin = (int)game.startRate * game.rateFactor;
                         // Under the Jacoby rule with an undoubled cube, the win is paid at a
@@ -611,13 +611,13 @@ namespace ShortBackgammon
                         if (!tournamentGame)
                         {
                             uiController.bothPlayersDisconnectedPopup.Hide();
-                            uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, normalWin, (int)winAmountForRevenge, (int)winAmount, game.lossFactor, game.currency, LocalPlayerInGame, gaveUp, leftGame, timeOut, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
+                            uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, normalWin, (int)winAmountForRevenge, (int)winAmount, game.lossFactor, game.currency, LocalPlayerInGame, gaveUp, leftGame, timeOut, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
                         }
                         else
                         {
                             uiController.tWelcomeWindow.Hide();
                             uiController.bothPlayersDisconnectedPopup.Hide();
-                            uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, gaveUp, leftGame, timeOut, game.lossFactor, game.matchData, game.tournamentData);
+                            uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, gaveUp, leftGame, timeOut, game.lossFactor, game.matchData, game.tournamentData);
                         }
                     }
                 }
@@ -853,13 +853,13 @@ namespace ShortBackgammon
         void SetPlayerConfirmationUI()
         {
             Participant initiator = game.GetInitiatorParticipant();
-            Participant join = game.GetJoinParticipant();
+            Participant joiner = game.GetJoinParticipant();
 
             if (initiator.user_id == UserDataManager.Instance.id)
             {
-                uiController.ShowRemotePlayerConfirmationPopup(join.user_id, join.avatar, join.nickname, join.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
+                uiController.ShowRemotePlayerConfirmationPopup(joiner.user_id, joiner.avatar, joiner.nickname, joiner.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
             }
-            else if (join.user_id == UserDataManager.Instance.id)
+            else if (joiner.user_id == UserDataManager.Instance.id)
             {
                 uiController.ShowRemotePlayerConfirmationWaitingPopup();
             }
