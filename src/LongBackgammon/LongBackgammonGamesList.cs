@@ -93,7 +93,7 @@ public class LongBackgammonGamesList : GamesList
 
         // Tab 0 shows currency 2 and every other tab shows currency 1; the filter settings apply
         // only to currency 1.
-        int selectedTabIndex = gameLobbyList.tabsController.selectedIndex == 0 ? 2 : 1;
+        int selectedCurrency = gameLobbyList.tabsController.selectedIndex == 0 ? GameCurrencyCode.GOLD : GameCurrencyCode.DIAMONDS;
         GamesFilterData gamesFilterData = GamesFilter.GetGamesFilter();
         gameLobbyList.filterIsEnabled.SetActive(gamesFilterData.Enabled);
 
@@ -102,13 +102,13 @@ public class LongBackgammonGamesList : GamesList
         {
             int currency = lgame.currency;
 
-            bool accepted = selectedTabIndex == currency;
+            bool accepted = selectedCurrency == currency;
 
             if (accepted)
             {
                 // Zero MinRate or MaxRate means no bound. The startRate is cut to int, so 9.9
                 // counts as 9.
-                if (selectedTabIndex == 1 && gamesFilterData.Enabled)
+                if (selectedCurrency == GameCurrencyCode.DIAMONDS && gamesFilterData.Enabled)
                 {
                     bool inProcess = lgame.gameState != "OpponentWaiting" && lgame.gameState != "OpponentConfirmation";
                     int rate = (int)lgame.startRate;

@@ -95,7 +95,7 @@ namespace ShortBackgammon
 
             // Tab 0 lists currency 2 and tab 1 lists currency 1. The filter below only runs for
             // currency 1, so games on tab 0 are never filtered.
-            var currency = gameLobbyList.tabsController.selectedIndex == 0 ? 2 : 1;
+            var currency = gameLobbyList.tabsController.selectedIndex == 0 ? GameCurrencyCode.GOLD : GameCurrencyCode.DIAMONDS;
             var filterData = ShortBackgammonGamesFilter.GetGamesFilter();
             gameLobbyList.filterIsEnabled.SetActive(filterData.Enabled);
             
@@ -106,7 +106,7 @@ namespace ShortBackgammon
                 
                 if (gameIsVisible)
                 {
-                    if (currency == 1 && filterData.Enabled)
+                    if (currency == GameCurrencyCode.DIAMONDS && filterData.Enabled)
                     {
                         // Any state other than the two waiting states counts as in process.
                         var inProcess = game.gameState != "OpponentWaiting" && game.gameState != "OpponentConfirmation";
