@@ -72,10 +72,10 @@ namespace ShortBackgammon
             {
                 switch (value)
                 {
-                    case 2:
+                    case Constants.GameTypes.LONG_BACKGAMMON:
                         tournamentGameTypeText.text = LocalizationManager.LangDictionary["Longgammon"];
                         break;
-                    case 3:
+                    case Constants.GameTypes.SHORT_BACKGAMMON:
                         tournamentGameTypeText.text = LocalizationManager.LangDictionary["Backgammon"];
                         break;
                 }
