@@ -326,16 +326,16 @@ public class Board : MonoBehaviour
             else if (cData.cellIndex == -2)
             {
                 //Add to Bar
-                BoardBarView chipViewController = firstPlayerBarView;
+                BoardBarView barView = firstPlayerBarView;
                 if (chipView.CurrentChipColor == ChipColor.Black)
                 {
-                    chipViewController = secondPlayerBarView;
+                    barView = secondPlayerBarView;
                 }
 
-                if (chipView.Cell != chipViewController)
+                if (chipView.Cell != barView)
                 {
                     UnityEngine.Object.FindObjectOfType<SoundSheduler>().PlayOneShotSound(jumpTransitionSounds, 1f);
-                	chipViewController.AddChip(chipView, true, false);
+                	barView.AddChip(chipView, true, false);
                 }
             }
             else

@@ -64,30 +64,30 @@ public class OldBoardInfo : MonoBehaviour, IBoardInfo
         this.rateText.text = rate;
     }
     /// <summary>
-    /// The key names are crossed: pipsWhite starts with the PipsBlack label. They are swapped back
+    /// The key names are crossed: topPipsLabel starts with the PipsBlack label. They are swapped back
     /// only when the local player is second.
     /// </summary>
     public void SetPlayerPips(int firstPlayerPips, int secondPlayerPips, bool localPlayerIsSecond, bool localPlayerInitiator, bool localPlayerInGame)
     {
-        string pipsWhite = LocalizationManager.LangDictionary["Different.PipsBlack"];
-        string pipsBlack = LocalizationManager.LangDictionary["Different.PipsWhite"];
+        string topPipsLabel = LocalizationManager.LangDictionary["Different.PipsBlack"];
+        string bottomPipsLabel = LocalizationManager.LangDictionary["Different.PipsWhite"];
 
         if (localPlayerIsSecond)
         {
-            pipsWhite = LocalizationManager.LangDictionary["Different.PipsWhite"];
-            pipsBlack = LocalizationManager.LangDictionary["Different.PipsBlack"];
+            topPipsLabel = LocalizationManager.LangDictionary["Different.PipsWhite"];
+            bottomPipsLabel = LocalizationManager.LangDictionary["Different.PipsBlack"];
         }
         // The top and bottom placement follows the same rule as the other board layout: the
         // initiator or a spectator sees the second player at the top.
         if (localPlayerInitiator || !localPlayerInGame)
         {
-            this.topPlayerPipsText.text = pipsWhite + secondPlayerPips;
-            this.bottomPlayerPipsText.text = pipsBlack + firstPlayerPips;
+            this.topPlayerPipsText.text = topPipsLabel + secondPlayerPips;
+            this.bottomPlayerPipsText.text = bottomPipsLabel + firstPlayerPips;
         }
         else
         {
-            this.bottomPlayerPipsText.text = pipsBlack + secondPlayerPips;
-            this.topPlayerPipsText.text = pipsWhite + firstPlayerPips;
+            this.bottomPlayerPipsText.text = bottomPipsLabel + secondPlayerPips;
+            this.topPlayerPipsText.text = topPipsLabel + firstPlayerPips;
         }
     }
     /// <summary>
