@@ -116,7 +116,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         if (responseMessage.success)
         {
             UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
-            PlayerPrefs.SetString("lastLongBackgammonGameId", responseMessage.content);
+            PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_GAME_ID_KEY, responseMessage.content);
             PlayerPrefs.Save();
             ScreenOrientationManager.SetLandscapeOrientation();
             SceneManager.LoadScene("LongBackgammonGameScene");
@@ -137,7 +137,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
 			GameUtil.SetLastGameCurrency(resumeData.content.currency);
 			GameUtil.SetLastClubId(resumeData.content.club_id);
 
-			PlayerPrefs.SetString("lastLongBackgammonGameId", resumeData.content.game_id.ToString());
+			PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_GAME_ID_KEY, resumeData.content.game_id.ToString());
 			PlayerPrefs.Save();
 
 			PopupsController.GetPopup<JoinGamePopup>().ShowDialog(resumeData.content.game_id.ToString(), () =>
@@ -233,7 +233,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
 			GameUtil.SetLastGameCurrency(resumeData.content.currency);
 			GameUtil.SetLastClubId(resumeData.content.club_id);
 
-			PlayerPrefs.SetString("lastLongBackgammonGameId", resumeData.content.game_id.ToString());
+			PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_GAME_ID_KEY, resumeData.content.game_id.ToString());
 			PlayerPrefs.Save();
 
 			PopupsController.GetPopup<JoinGamePopup>().ShowDialog(resumeData.content.game_id.ToString(), () =>
@@ -269,11 +269,11 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
 
             if (asPlayer)
             {
-                PlayerPrefs.SetString("lastLongBackgammonGameId", newGameData.content.ToString());
+                PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_GAME_ID_KEY, newGameData.content.ToString());
             }
             else
             {
-                PlayerPrefs.SetString("lastLongBackgammonSpectatorGameId", newGameData.content.ToString());
+                PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_SPECTATOR_GAME_ID_KEY, newGameData.content.ToString());
             }
 
             PlayerPrefs.Save();
@@ -322,8 +322,8 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
 				Debug.Log("Can't join game " + newGameData.content);
                 // Both stored ids are cleared on any failed join, including a failed spectator
                 // join.
-                PlayerPrefs.SetString("lastLongBackgammonGameId", "");
-                PlayerPrefs.SetString("lastLongBackgammonSpectatorGameId", "");
+                PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_GAME_ID_KEY, "");
+                PlayerPrefs.SetString(LongBackgammonGameController.LAST_LONG_BACKGAMMON_SPECTATOR_GAME_ID_KEY, "");
                 UnityEngine.Object.FindObjectOfType<MainMenuController>().loadingOverlay.Hide();
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["TopMenu.Error"], message, null, 0f);
             }

@@ -45,7 +45,7 @@ namespace ShortBackgammon
                 // bool.Parse throws on anything else.
                 if (!gameMessageData.success)
                 {
-                    PlayerPrefs.DeleteKey(gc is LongBackgammon.LongBackgammonGameController ? "lastLongBackgammonGameId" : ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY);
+                    PlayerPrefs.DeleteKey(gc is LongBackgammon.LongBackgammonGameController ? LongBackgammon.LongBackgammonGameController.LAST_LONG_BACKGAMMON_GAME_ID_KEY : ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY);
                     GameMessageData content = JsonUtility.FromJson<GameMessageData>(json);
                     // Both components are disabled before the popup so no further game or ping
                     // handling runs during the two seconds before the menu loads.

@@ -92,7 +92,7 @@ namespace ShortBackgammon {
 				FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
                 // The game scene reads this key to know which game to open, so it is saved before
                 // the scene loads.
-                PlayerPrefs.SetString("lastShortBackgammonGameId", gameReadyData.content);
+                PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, gameReadyData.content);
                 PlayerPrefs.Save();
                 ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("ShortBackgammonGameScene");
@@ -107,7 +107,7 @@ namespace ShortBackgammon {
                 Debug.Log("Resumed. Game Id: " + data.content.game_id);
                 GameUtil.SetLastGameCurrency(data.content.currency);
                 GameUtil.SetLastClubId(data.content.club_id);
-                PlayerPrefs.SetString("lastShortBackgammonGameId", data.content.game_id.ToString());
+                PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, data.content.game_id.ToString());
                 PlayerPrefs.Save();
                 PopupsController.GetPopup<JoinGamePopup>().ShowDialog(data.content.game_id.ToString(), () => {
 					FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
@@ -185,7 +185,7 @@ namespace ShortBackgammon {
                 Debug.Log("Resumed. Game Id: " + data.content.game_id);
                 GameUtil.SetLastGameCurrency(data.content.currency);
                 GameUtil.SetLastClubId(data.content.club_id);
-                PlayerPrefs.SetString("lastShortBackgammonGameId", data.content.game_id.ToString());
+                PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, data.content.game_id.ToString());
                 PlayerPrefs.Save();
                 PopupsController.GetPopup<JoinGamePopup>().ShowDialog(data.content.game_id.ToString(), () => {
 					FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Clubs.GameEntry"]);
@@ -213,9 +213,9 @@ namespace ShortBackgammon {
 			if (newGameData.success) {
 				Debug.Log("Joined. Game Id: " + newGameData.content);
 				if (asPlayer) {
-					PlayerPrefs.SetString("lastShortBackgammonGameId", newGameData.content.ToString());
+					PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, newGameData.content.ToString());
 				} else {
-					PlayerPrefs.SetString("lastShortBackgammonSpectatorGameId", newGameData.content.ToString());
+					PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_SPECTATOR_GAME_ID_KEY, newGameData.content.ToString());
 				}
 				PlayerPrefs.Save();
 				ScreenOrientationManager.SetLandscapeOrientation();
@@ -252,8 +252,8 @@ namespace ShortBackgammon {
 				Debug.Log("Can't join game " + newGameData.content);
 				// Both stored ids are blanked so a failed join is not reopened later as a resume
 				// or spectate target.
-				PlayerPrefs.SetString("lastShortBackgammonGameId", "");
-				PlayerPrefs.SetString("lastShortBackgammonSpectatorGameId", "");
+				PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, "");
+				PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_SPECTATOR_GAME_ID_KEY, "");
 
 				FindObjectOfType<MainMenuController>().loadingOverlay.Hide();
 				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], msg, null, 0f, 0);
