@@ -66,8 +66,8 @@ namespace ShortBackgammon
             // No numbers set yet means nothing to fade.
             if (d1.Number == null || d2.Number == null)
                 return;
-            bool visibleEntryCell = false;
-            bool firstEntryCell = false;
+            bool firstDiceAvailable = false;
+            bool secondDiceAvailable = false;
             // With no playable values left, both dice are faded.
             if (availablesDice.Count == 0)
             {
@@ -78,13 +78,13 @@ namespace ShortBackgammon
             foreach (int item in availablesDice)
             {
                 if (d1.Number.Value == item)
-                    visibleEntryCell = true;
+                    firstDiceAvailable = true;
                 if (d2.Number.Value == item)
-                    firstEntryCell = true;
+                    secondDiceAvailable = true;
             }
-            if (!visibleEntryCell)
+            if (!firstDiceAvailable)
                 d1.Transparent(movingPlayerIsFirst);
-            if (!firstEntryCell)
+            if (!secondDiceAvailable)
                 d2.Transparent(movingPlayerIsFirst);
         }
 
