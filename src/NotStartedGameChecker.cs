@@ -24,10 +24,9 @@ public class NotStartedGameChecker : MonoBehaviour
     //Удаление игры
     public void KillGame(long gameId, string gameCurrency, KillGameStatus killGameStatus, System.Action<bool> killResponse = null)
     {
-        string user_hash = UserInfo.UserHash;
         string json = JsonUtility.ToJson(new DeleteGameRequest
         {
-            user_hash = user_hash,
+            user_hash = UserInfo.UserHash,
             game_id = gameId,
             code = (int)killGameStatus
         });
