@@ -378,7 +378,6 @@ namespace LongBackgammon
 						uiController.ShowTouranametWelcomePopup(game);
 					}
 				}
-				bool detectLocalPlayer = LocalPlayerInitiator;
 				
 				//Если оппонент не отправил confirmation (за проигрыш, за победу, за экстра ходы)
 				if (game.gameState == "OpponentConfirmation")
@@ -758,8 +757,8 @@ namespace LongBackgammon
 		{
 			long currentTime = CurrentMillis.Millis - serverTimeDiff;
 
-			bool detectLocalPlayer = LocalPlayerInitiator || !LocalPlayerInGame;
-			GameObject movingPlayerTimerObject = game.firstPlayerIsMoving ? (detectLocalPlayer ? uiController.bottomTimerGameObject : uiController.topTimerGameObject) : (detectLocalPlayer ? uiController.topTimerGameObject : uiController.bottomTimerGameObject);
+			bool firstPlayerAtBottom = LocalPlayerInitiator || !LocalPlayerInGame;
+			GameObject movingPlayerTimerObject = game.firstPlayerIsMoving ? (firstPlayerAtBottom ? uiController.bottomTimerGameObject : uiController.topTimerGameObject) : (firstPlayerAtBottom ? uiController.topTimerGameObject : uiController.bottomTimerGameObject);
 			GameObject movingPlayerTimerObjectNew = movingPlayerTimerObject == uiController.topTimerGameObject ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew ;
 			if (game.tournamentData.tournamentId == 0 && !timeBankUsed && LocalPlayerInGame && LocalPlayerIsMoving
 				&& UserDataManager.Instance.TimeBanksCount > 0)

@@ -783,10 +783,10 @@ namespace ShortBackgammon
         void ShowMoveTimer(long moveEndTime, long timeBankLeft)
         {
             var currentTime = CurrentMillis.Millis - serverTimeDiff;
-            var initiator = LocalPlayerInitiator || !LocalPlayerInGame;
+            var firstPlayerAtBottom = LocalPlayerInitiator || !LocalPlayerInGame;
             // The timer goes next to the mover's seat. The initiator, or player one for a
             // spectator, is drawn at the bottom.
-            var timerGameObject = game.firstPlayerIsMoving ? initiator ? uiController.bottomTimerGameObject : uiController.topTimerGameObject : initiator ? uiController.topTimerGameObject : uiController.bottomTimerGameObject;
+            var timerGameObject = game.firstPlayerIsMoving ? firstPlayerAtBottom ? uiController.bottomTimerGameObject : uiController.topTimerGameObject : firstPlayerAtBottom ? uiController.topTimerGameObject : uiController.bottomTimerGameObject;
             var timerGameObjectNew = timerGameObject == uiController.topTimerGameObject ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew;
 
             if (game.tournamentData.tournamentId == 0 && !timeBankUsed && LocalPlayerInGame && LocalPlayerIsMoving && UserDataManager.Instance.TimeBanksCount > 0)
