@@ -442,11 +442,11 @@ namespace LongBackgammon
 				}
 				#endregion
 
-				string hashToSend = LocalPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash;
-				string hashToConfirm = LocalPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash;
+				string opponentHash = LocalPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash;
+				string currentHash = LocalPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash;
 				// RNG numbers are sent only after both players' hashes have arrived and local
 				// numbers exist. This follows the commit-then-reveal order of the hashes.
-				if (hashToSend != "" && hashToConfirm != "" && rngController.localNumbers != "")
+				if (opponentHash != "" && currentHash != "" && rngController.localNumbers != "")
 				{
 					rngController.SendRngNumbers();
 				}
