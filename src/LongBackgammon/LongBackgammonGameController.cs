@@ -142,28 +142,28 @@ namespace LongBackgammon
 			}
 			string additionalMessage = "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"];
 			
-			int lostFactor = 1;
+			int lossFactor = 1;
 
 			// With the Jacoby rule and an unturned cube, loss is always 1. Otherwise the
 			// multiplier (2 = mars, 3 = coke) comes from GameUtil.
 			if (!game.jacobyRule || game.rateFactor != 1)
 			{
-				lostFactor = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
+				lossFactor = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
 			}
             string strFactor = "";
 
-			if (lostFactor == 2)
+			if (lossFactor == 2)
 			{
                 strFactor += LocalizationManager.LangDictionary["Different.Mars"];
             }
-			else if (lostFactor == 3)
+			else if (lossFactor == 3)
 			{
                 strFactor += LocalizationManager.LangDictionary["Different.Coke"];
             }
 			
 			if (game.matchData.maxPoints == 0)
 			{
-				FindObjectOfType<UIController>().gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + additionalMessage, lostFactor, () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED, ""); });
+				FindObjectOfType<UIController>().gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + additionalMessage, lossFactor, () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED, ""); });
 			}
 			else
 			{
