@@ -170,11 +170,10 @@ public class CellView : MonoBehaviour
 
 		if (movedByClick)
 		{
-			float yPosition = prevCellYPosition;
 			Vector3 moveEndPosition = transform.position;
-			bool isMiddleOfBoard = ((yPosition < 0 && moveEndPosition.y < 0)
-					|| (yPosition > 0 && moveEndPosition.y > 0));
-			chip.useParabolaCurve = isMiddleOfBoard;
+			bool sameHalfOfBoard = ((prevCellYPosition < 0 && moveEndPosition.y < 0)
+					|| (prevCellYPosition > 0 && moveEndPosition.y > 0));
+			chip.useParabolaCurve = sameHalfOfBoard;
 		}
     }
 
