@@ -35,7 +35,7 @@ namespace LongBackgammon
 		bool tournamentHallActivatorSwitched = false;
 
 		public override string IncomingQueue { get { return "incoming-lb"; } }
-		public override bool GameIsActive { get { return game != null && game.status == (int)GameStatus.Active; } }
+		public override bool GameIsActive { get { return game != null && game.status == GameStatus.Active; } }
 		
 		public override string FirstPlayerRngHash { get { return game.firstPlayerRngHash; } }
 		public override string SecondPlayerRngHash { get { return game.secondPlayerRngHash; } }
@@ -140,30 +140,30 @@ namespace LongBackgammon
 				uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SPECTATOR_QUIT_REQUEST, ""); });
 				return;
 			}
-			string additionialMessage = "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"];
+			string additionalMessage = "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"];
 			
-			int lostFactor = 1;
+			int lossFactor = 1;
 
 			// With the Jacoby rule and an unturned cube, loss is always 1. Otherwise the
 			// multiplier (2 = mars, 3 = coke) comes from GameUtil.
 			if (!game.jacobyRule || game.rateFactor != 1)
 			{
-				lostFactor = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
+				lossFactor = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
 			}
             string strFactor = "";
 
-			if (lostFactor == 2)
+			if (lossFactor == 2)
 			{
                 strFactor += LocalizationManager.LangDictionary["Different.Mars"];
             }
-			else if (lostFactor == 3)
+			else if (lossFactor == 3)
 			{
                 strFactor += LocalizationManager.LangDictionary["Different.Coke"];
             }
 			
 			if (game.matchData.maxPoints == 0)
 			{
-				FindObjectOfType<UIController>().gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + additionialMessage, lostFactor, () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED, ""); });
+				FindObjectOfType<UIController>().gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + additionalMessage, lossFactor, () => { SendGameMessage((int)GameMessageCode.LONG_BACKGAMMON_LOCAL_PLAYER_SURRENDERED, ""); });
 			}
 			else
 			{
@@ -198,19 +198,19 @@ namespace LongBackgammon
 				// checked.
 				tournamentHallActivatorSwitched = true;
 
-				TournamentHallActivator thA = FindObjectOfType<TournamentHallActivator>();
+				TournamentHallActivator hallActivator = FindObjectOfType<TournamentHallActivator>();
 
-				if (thA != null)
+				if (hallActivator != null)
 				{
 					if (game.tournamentData.tournamentId == 0)
 					{
-						thA.goToTournamentHall = false;
+						hallActivator.goToTournamentHall = false;
 					}
 					else
 					{
-						thA.goToTournamentHall = true;
-						thA.tournament_id = game.tournamentData.tournamentId;
-						thA.club_id = game.GetLocalParticipant().club_id;
+						hallActivator.goToTournamentHall = true;
+						hallActivator.tournament_id = game.tournamentData.tournamentId;
+						hallActivator.club_id = game.GetLocalParticipant().club_id;
 					}
 				}
 			}
@@ -232,7 +232,7 @@ namespace LongBackgammon
 				LocalPlayerConnected();
 			}
 
-			if (game.status == (int)GameStatus.Active && game.gameState == "MatchGameEnded")
+			if (game.status == GameStatus.Active && game.gameState == "MatchGameEnded")
 			{// Выводим результат отдельной сыгранной партии
 				string playerName = "";
 				string playerAvatar = "";
@@ -291,9 +291,9 @@ namespace LongBackgammon
 					if (!game.autoDoubleWasUsed)
 					{
 						bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
-						RectTransform localPlayerTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-						RectTransform opponentTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-						targetTransform = firstPlayerIsDoubleInitiator ? localPlayerTransform : opponentTransform;
+						RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+						RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+						targetTransform = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
 					}
 					
 					uiController.doubleDice.SetPosition(targetTransform);
@@ -354,7 +354,7 @@ namespace LongBackgammon
 				CheckGamersConnection();
 			}
 			
-			if (game.status == (int)GameStatus.Active)
+			if (game.status == GameStatus.Active)
 			{
 				// While the local participant is marked disconnected, none of the active-game UI
 				// is touched. That includes RNG, timers, doubling and undo. The
@@ -378,7 +378,6 @@ namespace LongBackgammon
 						uiController.ShowTouranametWelcomePopup(game);
 					}
 				}
-				bool detectLocalPlayer = LocalPlayerInitiator;
 				
 				//Если оппонент не отправил confirmation (за проигрыш, за победу, за экстра ходы)
 				if (game.gameState == "OpponentConfirmation")
@@ -443,11 +442,11 @@ namespace LongBackgammon
 				}
 				#endregion
 
-				string hashToSend = LocalPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash;
-				string hashToConfirm = LocalPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash;
+				string opponentHash = LocalPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash;
+				string currentHash = LocalPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash;
 				// RNG numbers are sent only after both players' hashes have arrived and local
 				// numbers exist. This follows the commit-then-reveal order of the hashes.
-				if (hashToSend != "" && hashToConfirm != "" && rngController.localNumbers != "")
+				if (opponentHash != "" && currentHash != "" && rngController.localNumbers != "")
 				{
 					rngController.SendRngNumbers();
 				}
@@ -482,7 +481,7 @@ namespace LongBackgammon
 					uiController.HideUndoButton();
 				}
 			}
-			else if (game.status == (int)GameStatus.Ended)
+			else if (game.status == GameStatus.Ended)
 			{
 				uiController.confirmDialog.gameObject.SetActive(false);
 
@@ -542,8 +541,8 @@ namespace LongBackgammon
 					default:
 						if (!uiController.playerWinPopup.gameObject.activeInHierarchy)
 						{
-							Participant pI = game.GetInitiatorParticipant();
-							Participant pJ = game.GetJoinParticipant();
+							Participant initiator = game.GetInitiatorParticipant();
+							Participant joiner = game.GetJoinParticipant();
 							// For money games the displayed winnings are the base stake plus the
 							// opponent's stake. The opponent's stake is startRate × rateFactor ×
 							// lossFactor, capped at startRate × maxRateFactor. For example, 10 × 4
@@ -558,14 +557,14 @@ namespace LongBackgammon
 								game.lossFactor = 1;
 							}
 
-							float _opponentScorce = game.startRate * game.rateFactor * game.lossFactor;
+							float opponentStake = game.startRate * game.rateFactor * game.lossFactor;
 
-							if (game.maxRateFactor > 1 && _opponentScorce > game.startRate * game.maxRateFactor)
+							if (game.maxRateFactor > 1 && opponentStake > game.startRate * game.maxRateFactor)
 							{
-								_opponentScorce = game.startRate * game.maxRateFactor;
+								opponentStake = game.startRate * game.maxRateFactor;
 							}
 
-							float localPlayerWinning = _opponentScorce + game.startRate * game.rateFactor;
+							float localPlayerWinning = opponentStake + game.startRate * game.rateFactor;
 
 							// Match games show the plain startRate. The capped value has already
 							// gone into localPlayerWinning, so this only changes the bet and
@@ -573,10 +572,10 @@ namespace LongBackgammon
 							if (game.matchData.maxPoints != 0)
 							{
 								localBet = (int)game.startRate;
-								_opponentScorce = game.startRate;
+								opponentStake = game.startRate;
 							}
 
-							Participant opponentP = game.GetLocalParticipant().initiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
+							Participant opponent = game.GetLocalParticipant().initiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
 
 							bool isTournamentGame = game.tournamentData.tournamentId != 0;
 							bool isWinByCanceling = game.endGameReason == (int)BackgammonErrorCode.GAME_WIN_BY_FAILED_REALIZE || game.endGameReason == (int)BackgammonErrorCode.GAME_WIN_BY_FIVE_ROLL;
@@ -587,19 +586,19 @@ namespace LongBackgammon
 							if (!isTournamentGame)
 							{
 								uiController.bothPlayersDisconnectedPopup.Hide();
-								uiController.playerWinPopup.ShowPopup(pI.user_id == game.winnerId, LocalPlayerInitiator, localBet, (int)localPlayerWinning, (int)_opponentScorce, game.lossFactor, game.currency, LocalPlayerInGame, isWinByCanceling, isWinByFlag, isWinByGivingUp, pI.nickname, pJ.nickname, pI.user_id, pJ.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponentP.user_id));
+								uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, localBet, (int)localPlayerWinning, (int)opponentStake, game.lossFactor, game.currency, LocalPlayerInGame, isWinByCanceling, isWinByFlag, isWinByGivingUp, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
 							}
 							else
 							{
 								uiController.tWelcomeWindow.Hide();
 								uiController.bothPlayersDisconnectedPopup.Hide();
-								uiController.tWinPopup.ShowPopup(pI.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, pI.nickname, pJ.nickname, pI.user_id, pJ.user_id, isWinByCanceling, isWinByFlag, isWinByGivingUp, game.lossFactor, game.matchData, game.tournamentData);
+								uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, isWinByCanceling, isWinByFlag, isWinByGivingUp, game.lossFactor, game.matchData, game.tournamentData);
 							}
 						}
 						break;
 				}
 			}
-			else if (game.status == (int)GameStatus.Canceled)
+			else if (game.status == GameStatus.Canceled)
 			{
 				uiController.confirmDialog.gameObject.SetActive(false);
 
@@ -661,9 +660,9 @@ namespace LongBackgammon
 						// who may redouble. lastDoubleByFirstPlayer = true sends it to the second
 						// player's side. After an automatic double it stays in the middle.
 						bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
-						RectTransform localPlayerTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-						RectTransform opponentTransform = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-						targetTransform = firstPlayerIsDoubleInitiator ? localPlayerTransform : opponentTransform;
+						RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+						RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+						targetTransform = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
 					}
 					
 					uiController.doubleDice.SetPosition(targetTransform);
@@ -683,8 +682,8 @@ namespace LongBackgammon
 		{
 			int firstPlayerPips = 0;
 			int secondPlayerPips = 0;
-			int firstPlayerChipsOut = 0;
-			int secondPlayerChipsOut = 0;
+			int firstPlayerChipsOnBoard = 0;
+			int secondPlayerChipsOnBoard = 0;
 
 			foreach (CellData cellData in game.boardData.cellsData)
 			{
@@ -697,13 +696,13 @@ namespace LongBackgammon
 					if (game.boardData.chipsData[cellData.LastChipIndex].chipColor == (int)ChipColor.White)
 					{
 						pips = 24 - cellData.index;
-						firstPlayerChipsOut += chipsCount;
+						firstPlayerChipsOnBoard += chipsCount;
 						firstPlayerPips += chipsCount * pips;
 					}
 					else
 					{
 						pips = 24 - (cellData.index >= 12 ? cellData.index - 12 : cellData.index + 12);
-						secondPlayerChipsOut += chipsCount;// количество фишек, находящихся на доске
+						secondPlayerChipsOnBoard += chipsCount;// количество фишек, находящихся на доске
 						secondPlayerPips += chipsCount * pips;
 					}
 				}
@@ -727,8 +726,8 @@ namespace LongBackgammon
 
 			// Each side has 15 chips. Any chip that is neither on a cell nor borne off (cellIndex
 			// −1) is counted at the full 25 pips.
-			int firstPlayerChipsInRemainings = 15 - firstPlayerChipsOut - firstPlayerChipsInDiscard;
-			int secondPlayerChipsInRemainings = 15 - secondPlayerChipsOut - secondPlayerChipsInDiscard;
+			int firstPlayerChipsInRemainings = 15 - firstPlayerChipsOnBoard - firstPlayerChipsInDiscard;
+			int secondPlayerChipsInRemainings = 15 - secondPlayerChipsOnBoard - secondPlayerChipsInDiscard;
 
 			firstPlayerPips += firstPlayerChipsInRemainings * 25;// пи - пипсов,сколько надо проходить на доске
 			secondPlayerPips += secondPlayerChipsInRemainings * 25;
@@ -758,8 +757,8 @@ namespace LongBackgammon
 		{
 			long currentTime = CurrentMillis.Millis - serverTimeDiff;
 
-			bool detectLocalPlayer = LocalPlayerInitiator || !LocalPlayerInGame;
-			GameObject movingPlayerTimerObject = game.firstPlayerIsMoving ? (detectLocalPlayer ? uiController.bottomTimerGameObject : uiController.topTimerGameObject) : (detectLocalPlayer ? uiController.topTimerGameObject : uiController.bottomTimerGameObject);
+			bool firstPlayerAtBottom = LocalPlayerInitiator || !LocalPlayerInGame;
+			GameObject movingPlayerTimerObject = game.firstPlayerIsMoving ? (firstPlayerAtBottom ? uiController.bottomTimerGameObject : uiController.topTimerGameObject) : (firstPlayerAtBottom ? uiController.topTimerGameObject : uiController.bottomTimerGameObject);
 			GameObject movingPlayerTimerObjectNew = movingPlayerTimerObject == uiController.topTimerGameObject ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew ;
 			if (game.tournamentData.tournamentId == 0 && !timeBankUsed && LocalPlayerInGame && LocalPlayerIsMoving
 				&& UserDataManager.Instance.TimeBanksCount > 0)
@@ -771,22 +770,22 @@ namespace LongBackgammon
 			float time = 0f;
 			float duration = 0f;
 			float initialOffset = 0f;
-			bool timeBankIsth = false;
+			bool overTime = false;
 			// The timers are started with a back-dated start (initialOffset) so the ring shows the
 			// elapsed fraction. For example, with moveTime 20 s and 15 s left, the timer starts 5
 			// s in the past.
 			if (moveEndTime <= currentTime) // время тайм-банка
 			{
 				time = timeBankLeft / 1000f;				
-				timeBankIsth = true;
+				overTime = true;
 				initialOffset = Time.time - (game.gameTimeBank / 1000f - time);
-				duration = (float)game.gameTimeBank / 1000f;
+				duration = game.gameTimeBank / 1000f;
 			}
 			else
 			{
 				time = (moveEndTime - currentTime) / 1000f;
 				initialOffset = Time.time - (game.moveTime / 1000f - time);
-				duration = (float)game.moveTime / 1000f;
+				duration = game.moveTime / 1000f;
 			}
 
 			// If no time is left, or the bank is negative, nothing is shown rather than starting a
@@ -794,9 +793,9 @@ namespace LongBackgammon
 			if (time > 0f)
 			{
 				uiController.moveTimer.StartTimer(movingPlayerTimerObject, initialOffset, duration,
-										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, timeBankIsth);
+										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, overTime);
 				uiController.moveTimerNew.StartTimer(movingPlayerTimerObjectNew, initialOffset, duration,
-										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, timeBankIsth);
+										UpdateMoveTimer, LocalPlayerInGame && LocalPlayerIsMoving, overTime);
 				
 			}
 			else
@@ -826,14 +825,14 @@ namespace LongBackgammon
 
 		void SetPlayerConfirmationUI()
 		{
-			Participant initiatorP = game.GetInitiatorParticipant();
-			Participant joinP = game.GetJoinParticipant();
+			Participant initiator = game.GetInitiatorParticipant();
+			Participant joiner = game.GetJoinParticipant();
 
-			if (initiatorP.user_id == UserDataManager.Instance.id)
+			if (initiator.user_id == UserDataManager.Instance.id)
 			{
-				uiController.ShowRemotePlayerConfirmationPopup(joinP.user_id, joinP.avatar, joinP.nickname, joinP.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
+				uiController.ShowRemotePlayerConfirmationPopup(joiner.user_id, joiner.avatar, joiner.nickname, joiner.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
 			}
-			else if (joinP.user_id == UserDataManager.Instance.id)
+			else if (joiner.user_id == UserDataManager.Instance.id)
 			{
 				uiController.ShowRemotePlayerConfirmationWaitingPopup();
 			}
@@ -1301,7 +1300,7 @@ namespace LongBackgammon
 		public override void CheckOpponentConnection()
 		{
 			//Проверка подсключения оппонента
-			bool opponentIsConnected = OpponentConnected(game) || game.status != (int)GameStatus.Active;
+			bool opponentIsConnected = OpponentConnected(game) || game.status != GameStatus.Active;
 			if (opponentWasDisconnected && opponentIsConnected)
 			{// if он был разъединен, но сейчас подсоединился, то пока что скрываем и запускаем таймер хода
 				opponentWasDisconnected = false;
@@ -1314,8 +1313,8 @@ namespace LongBackgammon
 			else if (!opponentIsConnected)
 			{// если он отключен то мы устанавливаем флаг отключения и показываем таймер
 				opponentWasDisconnected = true;
-				Participant opponentP = LocalPlayerInitiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
-				ShowPlayerDisconnectTimer(opponentP);
+				Participant opponent = LocalPlayerInitiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
+				ShowPlayerDisconnectTimer(opponent);
 			}
 		}
 
@@ -1325,7 +1324,7 @@ namespace LongBackgammon
 		/// </summary>
 		public override void CheckGamersConnection()
 		{
-			if (game.status != (int)GameStatus.Active)
+			if (game.status != GameStatus.Active)
 			{
 				return;
 			}
@@ -1356,7 +1355,7 @@ namespace LongBackgammon
 					bool joinMove = game.gameState == "PlayerMove" && !game.firstPlayerIsMoving;
 					
 					uiController.HidePlayerDisconnectedTimer();
-					uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), (float)game.gameTimeBank / 1000, initiatorMove, joinMove);
+					uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), game.gameTimeBank / 1000, initiatorMove, joinMove);
 				}
 			}
 			else
@@ -1419,7 +1418,7 @@ namespace LongBackgammon
 
 		public override void LocalPlayerDisconnected()
 		{
-			if (game.status != (int)GameStatus.Active)
+			if (game.status != GameStatus.Active)
 			{
 				return;
 			}
@@ -1450,7 +1449,7 @@ namespace LongBackgammon
 				return;
 			}
 
-			if (game.status != (int)GameStatus.Active)
+			if (game.status != GameStatus.Active)
 			{
 				return;
 			}

@@ -93,29 +93,29 @@ public class LongBackgammonGamesList : GamesList
 
         // Tab 0 shows currency 2 and every other tab shows currency 1; the filter settings apply
         // only to currency 1.
-        int selectedTabIndex = gameLobbyList.tabsController.selectedIndex == 0 ? 2 : 1;
+        int selectedCurrency = gameLobbyList.tabsController.selectedIndex == 0 ? GameCurrencyCode.GOLD : GameCurrencyCode.DIAMONDS;
         GamesFilterData gamesFilterData = GamesFilter.GetGamesFilter();
         gameLobbyList.filterIsEnabled.SetActive(gamesFilterData.Enabled);
 
         List<SBLobbyGame> filteredGames = new List<SBLobbyGame>();
         foreach (SBLobbyGame lgame in games)
         {
-            int cur = lgame.currency;
+            int currency = lgame.currency;
 
-            bool accepted = selectedTabIndex == cur;
+            bool accepted = selectedCurrency == currency;
 
             if (accepted)
             {
                 // Zero MinRate or MaxRate means no bound. The startRate is cut to int, so 9.9
                 // counts as 9.
-                if (selectedTabIndex == 1 && gamesFilterData.Enabled)
+                if (selectedCurrency == GameCurrencyCode.DIAMONDS && gamesFilterData.Enabled)
                 {
                     bool inProcess = lgame.gameState != "OpponentWaiting" && lgame.gameState != "OpponentConfirmation";
                     int rate = (int)lgame.startRate;
                     // A maxRateFactor above 1 means doubling is on. Only those tables are checked
                     // against the factor range and the beaver options.
                     bool doubling = lgame.maxRateFactor > 1;
-                    int maxFactorKoef = lgame.maxRateFactor;
+                    int maxRateFactor = lgame.maxRateFactor;
 
                     bool doubleType = (doubling && gamesFilterData.Doubling) || ((!doubling) && gamesFilterData.NoDoubling);
 
@@ -133,7 +133,7 @@ public class LongBackgammonGamesList : GamesList
                     {
                         bool beaverType = (lgame.beaverRule && gamesFilterData.BeaverOn) || ((!lgame.beaverRule) && gamesFilterData.BeaverOff);
 
-                        if (gamesFilterData.MinProschet > maxFactorKoef || gamesFilterData.MaxProschet < maxFactorKoef ||
+                        if (gamesFilterData.MinProschet > maxRateFactor || gamesFilterData.MaxProschet < maxRateFactor ||
                            !beaverType)
                         {
                             accepted = false;

@@ -36,7 +36,7 @@ namespace ShortBackgammon
         {
             // Status 0 means the game is running, 1 means it ended normally and 2 means it was
             // cancelled.
-            get { return game != null && game.status == 0; }
+            get { return game != null && game.status == GameStatus.Active; }
         }
 
         public override string FirstPlayerRngHash
@@ -137,7 +137,7 @@ namespace ShortBackgammon
 
             Logger.Log("Send PLAYER_IN_GAME", gameId);
             // The join message carries the salt that goes into the shared RNG seed.
-            SendGameMessage(1003, salt);
+            SendGameMessage(AMQPMessagesCodes.PLAYER_IN_GAME, salt);
 
             // Start runs again for a rematch, so the listeners are added once only.
             uiController.DoubleButton.onClick.RemoveListener(DoubleButtonAction);
@@ -152,23 +152,23 @@ namespace ShortBackgammon
 
             if (!LocalPlayerInGame)
             {
-                uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () => { SendGameMessage(1035, ""); });
+                uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGoOut"], () => { SendGameMessage(AMQPMessagesCodes.EXIT_GAME_AS_SPECTATOR, ""); });
                 return;
             }
 
             string ingameReasonText = "\n" + LocalizationManager.LangDictionary["Different.CountedDefeat"];
 
-            int mult = 1;
+            int lossFactor = 1;
             // A money game with the Jacoby rule and an undoubled cube counts as a plain loss.
             // Otherwise the loss factor is looked up, where 2 and 3 add the matching text.
             if (!game.jacobyRule || game.rateFactor != 1)
             {
-                mult = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
+                lossFactor = GameUtil.GetPlayerLossFactor(game, LocalPlayerInitiator);
             }
 
-            if (mult == 2)
+            if (lossFactor == 2)
                 ingameReasonText += " " + LocalizationManager.LangDictionary["Different.Mars"];
-            else if (mult == 3)
+            else if (lossFactor == 3)
                 ingameReasonText += " " + LocalizationManager.LangDictionary["Different.Coke"];
 
             // A single game confirms and gives up at once. In a match, the player chooses between
@@ -176,17 +176,17 @@ namespace ShortBackgammon
             if (game.matchData.maxPoints == 0)
             {
                 UIController controller = UnityEngine.Object.FindObjectOfType<UIController>();
-                controller.gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + ingameReasonText, mult,
-                    () => { SendGameMessage(1016, ""); });
+                controller.gamePopupController.ShowGiveUpConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + ingameReasonText, lossFactor,
+                    () => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, ""); });
             }
             else
             {
                 UIController controller = UnityEngine.Object.FindObjectOfType<UIController>();
-                controller.ShowMatchGaveUpPopup(() => { SendGameMessage(1016, ""); },
+                controller.ShowMatchGaveUpPopup(() => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, ""); },
                     () =>
                     {
                         UIController uiController = UnityEngine.Object.FindObjectOfType<UIController>();
-                        uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"] + ".", () => { SendGameMessage(1016, "match"); });
+                        uiController.ShowConfirmDialog(LocalizationManager.LangDictionary["Profile.Exit"], LocalizationManager.LangDictionary["Different.ShureGiveUp"] + "\n" + LocalizationManager.LangDictionary["Different.MatchDefeat"] + ".", () => { SendGameMessage(AMQPMessagesCodes.FORCE_END_GAME, "match"); });
                     });
             }
         }
@@ -248,7 +248,7 @@ namespace ShortBackgammon
 
             // A finished game inside a match still has status 0. It shows the match result and
             // player info, then returns before any board or timer update runs.
-            if (game.status == 0 && game.gameState == "MatchGameEnded")
+            if (game.status == GameStatus.Active && game.gameState == "MatchGameEnded")
             {
                 string winnerName = "";
                 string avatar = "";
@@ -314,10 +314,10 @@ namespace ShortBackgammon
                         // The flag is inverted on purpose. The cube is drawn on the side of the
                         // player who did not make the last double, and that player owns it. An
                         // auto double leaves it in the middle.
-                        bool lastDoubleByFirstPlayer = !game.lastDoubleByFirstPlayer;
-                        RectTransform pos1 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-                        RectTransform pos2 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-                        doubleDicePosition = lastDoubleByFirstPlayer ? pos1 : pos2;
+                        bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
+                        RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+                        RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+                        doubleDicePosition = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
                     }
 
                     uiController.doubleDice.SetPosition(doubleDicePosition);
@@ -378,7 +378,7 @@ namespace ShortBackgammon
             // Everything in this block applies only while the game is running. If the local
             // participant is shown as not connected, the rest of the running-game UI is skipped
             // until a later update.
-            if (game.status == 0)
+            if (game.status == GameStatus.Active)
             {
                 if (!game.GetLocalParticipant().connected)
                 {
@@ -440,7 +440,7 @@ namespace ShortBackgammon
                     string betText = game.matchData.maxPoints == 0 ? LocalizationManager.LangDictionary["Different.NewBet"] + ": " + (game.startRate* (game.rateFactor*2)) : "";
                     string acceptDoublingText = LocalizationManager.LangDictionary["Different.AcceptDoubling"] + "?";
                     string refuseToDoubleText = "(" + LocalizationManager.LangDictionary["Different.RefuseToDouble"] + ")";
-                    string ingameReasonText = string.Format("{0}\n{1}\n{2}\n{3}",
+                    string doublingText = string.Format("{0}\n{1}\n{2}\n{3}",
                         opponentDoublesText, betText, acceptDoublingText, refuseToDoubleText);
 
                     // A beaver is allowed only if unused, enabled, and the cube after a redouble,
@@ -450,7 +450,7 @@ namespace ShortBackgammon
                     bool isMatch = game.matchData.maxPoints != 0;
                     float callAmount = isMatch ? game.rateFactor * 2 : game.startRate * (game.rateFactor * 2);
                     uiController.ShowDoublingConfirmDialog(LocalizationManager.LangDictionary["Doubling"],
-                        ingameReasonText,
+                        doublingText,
                         callAmount,
                         DoubleRateConfirm,
                         isMatch,
@@ -513,7 +513,7 @@ namespace ShortBackgammon
                 return;
             }
 
-            if (game.status == 1)
+            if (game.status == GameStatus.Ended)
             { //End
 
                 // Status 1 is a normal end. Open dialogs, highlights, the undo button and the
@@ -579,7 +579,7 @@ namespace ShortBackgammon
                     if (!uiController.playerWinPopup.gameObject.activeInHierarchy)
                     {
                         Participant initiator = game.GetInitiatorParticipant();
-                        Participant enemy = game.GetJoinParticipant();
+                        Participant joiner = game.GetJoinParticipant();
 
                         int normalWin = (int)game.startRate * game.rateFactor;
                         // Under the Jacoby rule with an undoubled cube, the win is paid at a
@@ -604,20 +604,20 @@ namespace ShortBackgammon
 
                         Participant opponent = game.GetLocalParticipant().initiator ? game.GetJoinParticipant() : game.GetInitiatorParticipant();
                         bool tournamentGame = game.tournamentData.tournamentId != 0;
-                        bool backgammon = game.endGameReason == 2 || game.endGameReason == 3;
-                        bool gammon = game.endGameReason == 7 || game.endGameReason == 8;
-                        bool normal = game.endGameReason == 4 || game.endGameReason == 5;
+                        bool gaveUp = game.endGameReason == ShortBackgammonEndGameReason.FIRST_PLAYER_GAVE_UP || game.endGameReason == ShortBackgammonEndGameReason.SECOND_PLAYER_GAVE_UP;
+                        bool leftGame = game.endGameReason == ShortBackgammonEndGameReason.FIRST_PLAYER_LEFT_GAME || game.endGameReason == ShortBackgammonEndGameReason.SECOND_PLAYER_LEFT_GAME;
+                        bool timeOut = game.endGameReason == ShortBackgammonEndGameReason.FIRST_PLAYER_TIME_OUT || game.endGameReason == ShortBackgammonEndGameReason.SECOND_PLAYER_TIME_OUT;
 
                         if (!tournamentGame)
                         {
                             uiController.bothPlayersDisconnectedPopup.Hide();
-                            uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, normalWin, (int)winAmountForRevenge, (int)winAmount, game.lossFactor, game.currency, LocalPlayerInGame, backgammon, gammon, normal, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
+                            uiController.playerWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, normalWin, (int)winAmountForRevenge, (int)winAmount, game.lossFactor, game.currency, LocalPlayerInGame, gaveUp, leftGame, timeOut, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, game.matchData, game.commission, game.tournamentPlayers.Contains(UserDataManager.Instance.id), game.tournamentPlayers.Contains(opponent.user_id));
                         }
                         else
                         {
                             uiController.tWelcomeWindow.Hide();
                             uiController.bothPlayersDisconnectedPopup.Hide();
-                            uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, enemy.nickname, initiator.user_id, enemy.user_id, backgammon, gammon, normal, game.lossFactor, game.matchData, game.tournamentData);
+                            uiController.tWinPopup.ShowPopup(initiator.user_id == game.winnerId, LocalPlayerInitiator, LocalPlayerInGame, initiator.nickname, joiner.nickname, initiator.user_id, joiner.user_id, gaveUp, leftGame, timeOut, game.lossFactor, game.matchData, game.tournamentData);
                         }
                     }
                 }
@@ -626,7 +626,7 @@ namespace ShortBackgammon
                     GameOver();
                 }
             }
-            else if (game.status == 2)
+            else if (game.status == GameStatus.Canceled)
             {
                 uiController.confirmDialog.gameObject.SetActive(false);
                 board.ResetAvailableMovesHighlight();
@@ -653,7 +653,7 @@ namespace ShortBackgammon
                             GameOver();
                         }
                         break;
-                    case 17:
+                    case ShortBackgammonEndGameReason.BOTH_PLAYERS_GO_TO_TOURNAMENT:
                         string title = "Внимание";
                         string text = "Оба игрока переходят в турнир\nИгра отменена, ставки возвращены игрокам.";
                         uiController.ShowInfoPopup(title, text);
@@ -687,10 +687,10 @@ namespace ShortBackgammon
 
                     if (!game.autoDoubleWasUsed)
                     {
-                        bool lastDoubleByFirstPlayer = !game.lastDoubleByFirstPlayer;
-                        RectTransform pos1 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
-                        RectTransform pos2 = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
-                        doubleDicePosition = lastDoubleByFirstPlayer ? pos1 : pos2;
+                        bool firstPlayerIsDoubleInitiator = !game.lastDoubleByFirstPlayer;
+                        RectTransform firstPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.bottomDoubleDicePosition : uiController.topDoubleDicePosition;
+                        RectTransform secondPlayerPosition = LocalPlayerInitiator || !LocalPlayerInGame ? uiController.topDoubleDicePosition : uiController.bottomDoubleDicePosition;
+                        doubleDicePosition = firstPlayerIsDoubleInitiator ? firstPlayerPosition : secondPlayerPosition;
                     }
 
                     uiController.doubleDice.SetPosition(doubleDicePosition);
@@ -750,11 +750,11 @@ namespace ShortBackgammon
             // Chips that are neither on a cell nor borne off (cell −1) are counted as on the bar
             // at 25 pips each. Example: 13 chips on cells and 1 borne off leaves 1 on the bar,
             // which adds 25.
-            int firstPlayerDistance = 15 - firstChips - firstOut;
-            int secondPlayerDistance = 15 - secondChips - secondOut;
+            int firstChipsOnBar = 15 - firstChips - firstOut;
+            int secondChipsOnBar = 15 - secondChips - secondOut;
 
-            firstPips += firstPlayerDistance * 25;
-            secondPips += secondPlayerDistance * 25;
+            firstPips += firstChipsOnBar * 25;
+            secondPips += secondChipsOnBar * 25;
 
             bool localPlayerIsSecond = LocalPlayerInGame && !LocalPlayerInitiator;
             uiController.boardsController.SetPlayerPips(firstPips, secondPips, localPlayerIsSecond, LocalPlayerInitiator, LocalPlayerInGame);
@@ -783,10 +783,10 @@ namespace ShortBackgammon
         void ShowMoveTimer(long moveEndTime, long timeBankLeft)
         {
             var currentTime = CurrentMillis.Millis - serverTimeDiff;
-            var initiator = LocalPlayerInitiator || !LocalPlayerInGame;
+            var firstPlayerAtBottom = LocalPlayerInitiator || !LocalPlayerInGame;
             // The timer goes next to the mover's seat. The initiator, or player one for a
             // spectator, is drawn at the bottom.
-            var timerGameObject = game.firstPlayerIsMoving ? initiator ? uiController.bottomTimerGameObject : uiController.topTimerGameObject : initiator ? uiController.topTimerGameObject : uiController.bottomTimerGameObject;
+            var timerGameObject = game.firstPlayerIsMoving ? firstPlayerAtBottom ? uiController.bottomTimerGameObject : uiController.topTimerGameObject : firstPlayerAtBottom ? uiController.topTimerGameObject : uiController.bottomTimerGameObject;
             var timerGameObjectNew = timerGameObject == uiController.topTimerGameObject ? uiController.topTimerGameObjectNew : uiController.bottomTimerGameObjectNew;
 
             if (game.tournamentData.tournamentId == 0 && !timeBankUsed && LocalPlayerInGame && LocalPlayerIsMoving && UserDataManager.Instance.TimeBanksCount > 0)
@@ -846,20 +846,20 @@ namespace ShortBackgammon
             if (pingTimer >= 2f)
             {
                 pingTimer = 0;
-                SendGameMessage(1010, "");
+                SendGameMessage(AMQPMessagesCodes.PING, "");
             }
         }
 
         void SetPlayerConfirmationUI()
         {
             Participant initiator = game.GetInitiatorParticipant();
-            Participant join = game.GetJoinParticipant();
+            Participant joiner = game.GetJoinParticipant();
 
             if (initiator.user_id == UserDataManager.Instance.id)
             {
-                uiController.ShowRemotePlayerConfirmationPopup(join.user_id, join.avatar, join.nickname, join.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
+                uiController.ShowRemotePlayerConfirmationPopup(joiner.user_id, joiner.avatar, joiner.nickname, joiner.balance.Amount(), game.currency == GameCurrencyCode.DIAMONDS, Time.time);
             }
-            else if (join.user_id == UserDataManager.Instance.id)
+            else if (joiner.user_id == UserDataManager.Instance.id)
             {
                 uiController.ShowRemotePlayerConfirmationWaitingPopup();
             }
@@ -916,19 +916,19 @@ namespace ShortBackgammon
 
             // The local player may redouble only when the cube belongs to them, meaning the
             // opponent made the last double. After an auto double, either player may double.
-            bool lastDoubleWasByFirstPlayer = (LocalPlayerInitiator && !game.autoDoubleWasUsed && !game.lastDoubleByFirstPlayer)
+            bool lastDoubleUsedByOpponentPlayer = (LocalPlayerInitiator && !game.autoDoubleWasUsed && !game.lastDoubleByFirstPlayer)
                                            || (!LocalPlayerInitiator && !game.autoDoubleWasUsed && game.lastDoubleByFirstPlayer) || game.autoDoubleWasUsed;
 
             // Doubling needs the player's own dice-generation turn, a cube below the maximum, and
             // the toggle off. A cube of 1 can always be doubled.
             bool doublingAvailable = LocalPlayerIsMoving && game.maxRateFactor > 1 && game.gameState == "DiceGeneration" &&
-                                                       (game.rateFactor < game.maxRateFactor) && (game.rateFactor == 1 || lastDoubleWasByFirstPlayer) && !uiController.IsDoublingToggleOn;
+                                                       (game.rateFactor < game.maxRateFactor) && (game.rateFactor == 1 || lastDoubleUsedByOpponentPlayer) && !uiController.IsDoublingToggleOn;
             // In a match, doubling is blocked when the local player needs exactly one more point
             // to win.
             if (doublingAvailable && game.matchData != null && game.matchData.maxPoints != 0)
             {
-                Participant localP = game.GetLocalParticipant();
-                doublingAvailable = !(game.matchData.maxPoints - localP.winPoints == 1);
+                Participant localParticipant = game.GetLocalParticipant();
+                doublingAvailable = !(game.matchData.maxPoints - localParticipant.winPoints == 1);
             }
             // The double button stays open for 2 seconds. With auto-random on, the roll waits that
             // long so the player can still double.
@@ -1134,7 +1134,7 @@ namespace ShortBackgammon
             {
                 foreach (List<ChipMove> chipMoves in cell)
                 {
-                    var bData = boardData.Copy();
+                    var boardCopy = boardData.Copy();
                     List<DiceNumber> diceNumbersCopy = new List<DiceNumber>(diceNumbers);
 
                     foreach (ChipMove chipMove in chipMoves)
@@ -1150,24 +1150,24 @@ namespace ShortBackgammon
                         }
                         else
                         {
-                            chipIndex = bData.cellsData[chipMove.startCell].chips[bData.cellsData[chipMove.startCell].chips.Count - 1];
+                            chipIndex = boardCopy.cellsData[chipMove.startCell].chips[boardCopy.cellsData[chipMove.startCell].chips.Count - 1];
                         }
 
-                        bData.MoveChipToCell(chipIndex, chipMove.endCell);
+                        boardCopy.MoveChipToCell(chipIndex, chipMove.endCell);
 
                         // One die of the used value is removed. With doubles, only one of the
                         // matching entries is taken.
                         DiceNumber usedNumber = diceNumbersCopy.Find(number => number.Value == chipMove.diceNumber);
                         diceNumbersCopy.Remove(usedNumber);
 
-                        if (ShortBackgammonRules.HasChipsOnBar(bData, game.firstPlayerIsMoving))
+                        if (ShortBackgammonRules.HasChipsOnBar(boardCopy, game.firstPlayerIsMoving))
                         {
-                            List<ChipMove> mvs = ShortBackgammonRules.GetDropChipFromBarMoves(bData, diceNumbersCopy, game.firstPlayerIsMoving);
-                            if (mvs.Count > 0)
+                            List<ChipMove> barMoves = ShortBackgammonRules.GetDropChipFromBarMoves(boardCopy, diceNumbersCopy, game.firstPlayerIsMoving);
+                            if (barMoves.Count > 0)
                             {
-                                foreach (var mv in mvs)
+                                foreach (var barMove in barMoves)
                                 {
-                                    if (mv.diceNumber != availableDice)
+                                    if (barMove.diceNumber != availableDice)
                                     {
                                         return true;
                                     }
@@ -1176,15 +1176,15 @@ namespace ShortBackgammon
                         }
                         else
                         {
-                            bool canRealizeAll = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(bData, diceNumbersCopy, game.firstPlayerIsMoving);
+                            bool canRealizeAll = ShortBackgammonRules.CanRealizeAllDiceFromOneCell(boardCopy, diceNumbersCopy, game.firstPlayerIsMoving);
 
-                            foreach (CellData cellData in bData.cellsData)
+                            foreach (CellData cellData in boardCopy.cellsData)
                             {
                                 int movingPlayerChipColor = game.firstPlayerIsMoving ? 0 : 1;
-                                if (!cellData.IsEmpty && bData.chipsData[cellData.LastChipIndex].chipColor == movingPlayerChipColor)
+                                if (!cellData.IsEmpty && boardCopy.chipsData[cellData.LastChipIndex].chipColor == movingPlayerChipColor)
                                 {
                                     List<List<ChipMove>> chipMovesList;
-                                    if (ShortBackgammonRules.StartFindAvailableMoves(bData, diceNumbersCopy, game.firstPlayerIsMoving, cellData.index, out chipMovesList, canRealizeAll))
+                                    if (ShortBackgammonRules.StartFindAvailableMoves(boardCopy, diceNumbersCopy, game.firstPlayerIsMoving, cellData.index, out chipMovesList, canRealizeAll))
                                     {
                                         foreach (List<ChipMove> nextMoves in chipMovesList)
                                         {
@@ -1265,7 +1265,7 @@ namespace ShortBackgammon
         {
             string req = JsonUtility.ToJson(new ChipMoveRequestData()
             {
-                action_id = 1023,
+                action_id = AMQPMessagesCodes.CHIP_MOVE_REQUEST,
                 game_id = gameId,
                 currency = GameUtil.GetLastGameCurrency(),
                 user_hash = UserInfo.UserHash,
@@ -1467,7 +1467,7 @@ namespace ShortBackgammon
         {
             // Once the game has ended, the opponent counts as connected so no disconnect timer
             // starts.
-            bool opponentIsConnected = OpponentConnected(game) || game.status != 0;
+            bool opponentIsConnected = OpponentConnected(game) || game.status != GameStatus.Active;
 
             if (opponentWasDisconnected && opponentIsConnected) //Opponent connected
             {
@@ -1494,7 +1494,7 @@ namespace ShortBackgammon
             //This methods called when spectator.
             //Spectator can see this timer, when bouth gamers disconnected, or one of them disconnected
 
-            if (game.status != 0) return; //ignore if game ended
+            if (game.status != GameStatus.Active) return; //ignore if game ended
 
             List<Participant> gamers = game.GetGamers();
             Participant disconnectedParticipant = null;
@@ -1521,10 +1521,10 @@ namespace ShortBackgammon
                 {
                     bothPlayersWasDisconnected = true;
 
-                    bool firstPlayerShouldDecideDoubling = game.gameState == "PlayerMove" && game.firstPlayerIsMoving;
-                    bool secondPlayerShouldDecideDoubling = game.gameState == "PlayerMove" && !game.firstPlayerIsMoving;
+                    bool initiatorMove = game.gameState == "PlayerMove" && game.firstPlayerIsMoving;
+                    bool joinMove = game.gameState == "PlayerMove" && !game.firstPlayerIsMoving;
                     uiController.HidePlayerDisconnectedTimer();
-                    uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), game.gameTimeBank / 1000f, firstPlayerShouldDecideDoubling, secondPlayerShouldDecideDoubling);
+                    uiController.bothPlayersDisconnectedPopup.ShowDialog(game.GetInitiatorParticipant(), game.GetJoinParticipant(), game.gameTimeBank / 1000f, initiatorMove, joinMove);
                 }
             }
             else
@@ -1596,7 +1596,7 @@ namespace ShortBackgammon
         public override void LocalPlayerDisconnected()
         {
             // A dropped connection after the game ends is ignored so the result screens stay up.
-            if (game.status != 0) return;
+            if (game.status != GameStatus.Active) return;
 
             Logger.Log("Local player disconnected", gameId);
 
@@ -1625,7 +1625,7 @@ namespace ShortBackgammon
         void DoubleButtonAction()
         {
             if (!LocalPlayerInGame) return;
-            if (game.status != 0) return;
+            if (game.status != GameStatus.Active) return;
 
             // The double button is disabled and the RNG input closed before the dialog opens, so
             // the roll cannot go ahead while the double is being decided.
@@ -1649,22 +1649,22 @@ namespace ShortBackgammon
 
         public void DoubleRateRequest()
         {
-            SendGameMessage(1038, "");
+            SendGameMessage(AMQPMessagesCodes.REQUEST_DOUBLE, "");
         }
 
         public void DoubleRateConfirm()
         {
-            SendGameMessage(1027, "");
+            SendGameMessage(AMQPMessagesCodes.CONFIRM_DOUBLE, "");
         }
 
         public void DoubleRateDecline()
         {
-            SendGameMessage(1028, "");
+            SendGameMessage(AMQPMessagesCodes.DECLINE_DOUBLE, "");
         }
 
         public void RedoubleRequest()
         {
-            SendGameMessage(1033, "");
+            SendGameMessage(AMQPMessagesCodes.REQUEST_REDOUBLE, "");
         }
 
         public override void TimeBankUsed(bool firstPlayer, int timeBankLeft)
@@ -1676,10 +1676,10 @@ namespace ShortBackgammon
                 UserDataManager.Instance.TimeBanksCount = timeBankLeft;
             }
 
-            SoundSheduler sScript = UnityEngine.Object.FindObjectOfType<SoundSheduler>();
-            if (sScript != null)
+            SoundSheduler soundSheduler = UnityEngine.Object.FindObjectOfType<SoundSheduler>();
+            if (soundSheduler != null)
             {
-                sScript.PlayOneShotSound("timer-begin");
+                soundSheduler.PlayOneShotSound("timer-begin");
             }
 
             uiController.AnimateTimeBank(LocalPlayerInGame, LocalPlayerIsMoving, game.firstPlayerIsMoving);
@@ -1695,12 +1695,12 @@ namespace ShortBackgammon
 
         public void RevengeDecline()
         {
-            SendGameMessage(1026, "");
+            SendGameMessage(AMQPMessagesCodes.REVENGE_DECLINE, "");
         }
 
         public void RevengeConfirm()
         {
-            SendGameMessage(1025, "");
+            SendGameMessage(AMQPMessagesCodes.REVENGE_CONFIRM, "");
         }
 
         /// <summary>

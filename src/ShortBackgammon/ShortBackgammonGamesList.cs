@@ -95,7 +95,7 @@ namespace ShortBackgammon
 
             // Tab 0 lists currency 2 and tab 1 lists currency 1. The filter below only runs for
             // currency 1, so games on tab 0 are never filtered.
-            var currency = gameLobbyList.tabsController.selectedIndex == 0 ? 2 : 1;
+            var currency = gameLobbyList.tabsController.selectedIndex == 0 ? GameCurrencyCode.GOLD : GameCurrencyCode.DIAMONDS;
             var filterData = ShortBackgammonGamesFilter.GetGamesFilter();
             gameLobbyList.filterIsEnabled.SetActive(filterData.Enabled);
             
@@ -106,14 +106,14 @@ namespace ShortBackgammon
                 
                 if (gameIsVisible)
                 {
-                    if (currency == 1 && filterData.Enabled)
+                    if (currency == GameCurrencyCode.DIAMONDS && filterData.Enabled)
                     {
                         // Any state other than the two waiting states counts as in process.
                         var inProcess = game.gameState != "OpponentWaiting" && game.gameState != "OpponentConfirmation";
                         var rate = (int) game.startRate;
                         // A game allows doubling only when the rate can grow past its start rate.
                         var doubling = game.maxRateFactor > 1;
-                        var maxpro = game.maxRateFactor;
+                        var maxRateFactor = game.maxRateFactor;
                         // A maxPoints of 0 means a single game, not a match.
                         var isMatch = game.matchData != null && game.matchData.maxPoints != 0;
                         
@@ -140,7 +140,7 @@ namespace ShortBackgammon
 
                             // Unlike the rate bounds, 0 is not treated as "no bound" here. Both
                             // proschet limits are always compared with maxRateFactor.
-                            if (filterData.MinProschet > maxpro || filterData.MaxProschet < maxpro || !jacobyOk || !beaverOk)
+                            if (filterData.MinProschet > maxRateFactor || filterData.MaxProschet < maxRateFactor || !jacobyOk || !beaverOk)
                             {
                                 gameIsVisible = false;
                             }

@@ -92,22 +92,22 @@ namespace ShortBackgammon {
 				FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
                 // The game scene reads this key to know which game to open, so it is saved before
                 // the scene loads.
-                PlayerPrefs.SetString("lastShortBackgammonGameId", gameReadyData.content);
+                PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, gameReadyData.content);
                 PlayerPrefs.Save();
                 ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("ShortBackgammonGameScene");
-            } else if (gameReadyData.code == 1000) {
+            } else if (gameReadyData.code == ResponseCodes.UNDER_CONSTRUCTION) {
                 PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + gameReadyData.content, () => {
                     Application.Quit();
                 }, 5f, 0);
-            } else if (gameReadyData.code == 1050) {
+            } else if (gameReadyData.code == AMQPMessagesCodes.GAME_IS_RESUMED) {
                 // A code 1050 reply is parsed again as ResumeMessageData because its content
                 // carries game details rather than a plain string.
                 ResumeMessageData data = JsonUtility.FromJson<ResumeMessageData>(json);
                 Debug.Log("Resumed. Game Id: " + data.content.game_id);
                 GameUtil.SetLastGameCurrency(data.content.currency);
                 GameUtil.SetLastClubId(data.content.club_id);
-                PlayerPrefs.SetString("lastShortBackgammonGameId", data.content.game_id.ToString());
+                PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, data.content.game_id.ToString());
                 PlayerPrefs.Save();
                 PopupsController.GetPopup<JoinGamePopup>().ShowDialog(data.content.game_id.ToString(), () => {
 					FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["GameCreation"] + "...");
@@ -180,12 +180,12 @@ namespace ShortBackgammon {
 			NewGameDataMessage newGameMessageData = JsonUtility.FromJson<NewGameDataMessage>(json);
 			// A resume reply returns early, before the shared handler, so the stored game ids are
 			// not cleared on this path.
-			if (!newGameMessageData.success && newGameMessageData.code == 1050) {
+			if (!newGameMessageData.success && newGameMessageData.code == AMQPMessagesCodes.GAME_IS_RESUMED) {
                 ResumeMessageData data = JsonUtility.FromJson<ResumeMessageData>(json);
                 Debug.Log("Resumed. Game Id: " + data.content.game_id);
                 GameUtil.SetLastGameCurrency(data.content.currency);
                 GameUtil.SetLastClubId(data.content.club_id);
-                PlayerPrefs.SetString("lastShortBackgammonGameId", data.content.game_id.ToString());
+                PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, data.content.game_id.ToString());
                 PlayerPrefs.Save();
                 PopupsController.GetPopup<JoinGamePopup>().ShowDialog(data.content.game_id.ToString(), () => {
 					FindObjectOfType<MainMenuController>().loadingOverlay.Show(LocalizationManager.LangDictionary["Clubs.GameEntry"]);
@@ -213,14 +213,14 @@ namespace ShortBackgammon {
 			if (newGameData.success) {
 				Debug.Log("Joined. Game Id: " + newGameData.content);
 				if (asPlayer) {
-					PlayerPrefs.SetString("lastShortBackgammonGameId", newGameData.content.ToString());
+					PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, newGameData.content.ToString());
 				} else {
-					PlayerPrefs.SetString("lastShortBackgammonSpectatorGameId", newGameData.content.ToString());
+					PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_SPECTATOR_GAME_ID_KEY, newGameData.content.ToString());
 				}
 				PlayerPrefs.Save();
 				ScreenOrientationManager.SetLandscapeOrientation();
 				SceneManager.LoadScene("ShortBackgammonGameScene");
-			} else if (newGameData.code == 1000) {
+			} else if (newGameData.code == ResponseCodes.UNDER_CONSTRUCTION) {
 				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + newGameData.content, () => {
 					Application.Quit();
 				}, 5f, 0);
@@ -252,8 +252,8 @@ namespace ShortBackgammon {
 				Debug.Log("Can't join game " + newGameData.content);
 				// Both stored ids are blanked so a failed join is not reopened later as a resume
 				// or spectate target.
-				PlayerPrefs.SetString("lastShortBackgammonGameId", "");
-				PlayerPrefs.SetString("lastShortBackgammonSpectatorGameId", "");
+				PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_GAME_ID_KEY, "");
+				PlayerPrefs.SetString(ShortBackgammonGameController.LAST_SHORT_BACKGAMMON_SPECTATOR_GAME_ID_KEY, "");
 
 				FindObjectOfType<MainMenuController>().loadingOverlay.Hide();
 				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], msg, null, 0f, 0);
@@ -270,7 +270,7 @@ namespace ShortBackgammon {
 			if (lobbyData.success) {
 				OnRoomListUpdate(lobbyData.content);
 			} else {
-                if (lobbyData.code == 1000) {
+                if (lobbyData.code == ResponseCodes.UNDER_CONSTRUCTION) {
                     PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION"] + JsonUtility.FromJson<GameMessageData>(json).content, () => {
                         Application.Quit();
                     }, 5f, 0);
@@ -295,7 +295,7 @@ namespace ShortBackgammon {
 			routerUnderConstruction = true;
 
 			var underConstructionData = JsonUtility.FromJson<GameMessageData>(json);
-			if (underConstructionData.code == 1053) {
+			if (underConstructionData.code == ResponseCodes.UNDER_CONSTRUCTION_SB) {
 				PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["Error"], LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_SB"] + underConstructionData.content, () => {
 					SceneManager.LoadScene("menu");
 				}, 5f, 0);
@@ -328,7 +328,7 @@ namespace ShortBackgammon {
 			foreach (SBLobbyGame game in roomList) {
 				SBLobbyGame cachedRoom = GetCachedRoom(game.game_id, game.currency);
 
-				bool needToRemove = game.status != 0 || game.gameState == "OpponentConfirmation";
+				bool needToRemove = game.status != GameStatus.WAITING || game.gameState == "OpponentConfirmation";
 
 				if (needToRemove) {
 					if (cachedRoom != null) {
