@@ -107,7 +107,7 @@ public class BackgammonGameController : MonoBehaviour
             currency = GameUtil.GetLastGameCurrency(),
             user_hash = UserInfo.UserHash
         });
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(IncomingQueue, confirmMessage);
+        AMQPConnectionManager.Instance.Publish(IncomingQueue, confirmMessage);
     }
 
     public void DeclineOpponent()
@@ -121,7 +121,7 @@ public class BackgammonGameController : MonoBehaviour
             currency = GameUtil.GetLastGameCurrency(),
             user_hash = UserInfo.UserHash
         });
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(IncomingQueue, confirmMessage);
+        AMQPConnectionManager.Instance.Publish(IncomingQueue, confirmMessage);
     }
 
     public void RevengeRequest()
@@ -166,7 +166,7 @@ public class BackgammonGameController : MonoBehaviour
                 chipIndex = selectedChip.index
             });
 
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(IncomingQueue, message);
+            AMQPConnectionManager.Instance.Publish(IncomingQueue, message);
 
             ResetChipSelection();
 
@@ -237,7 +237,7 @@ public class BackgammonGameController : MonoBehaviour
             toCellIndex = cell.Index
         });
 
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(IncomingQueue, message);
+        AMQPConnectionManager.Instance.Publish(IncomingQueue, message);
 
         ResetChipSelection();
 
@@ -259,7 +259,7 @@ public class BackgammonGameController : MonoBehaviour
             content = content
         });
 
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(IncomingQueue, message);
+        AMQPConnectionManager.Instance.Publish(IncomingQueue, message);
     }
 
     public virtual void OneTouchChipMove(ChipView chipView)
@@ -647,6 +647,6 @@ public class BackgammonGameController : MonoBehaviour
             toCellIndex = toCellIndex
         });
 
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(IncomingQueue, message);
+        AMQPConnectionManager.Instance.Publish(IncomingQueue, message);
     }
 }

@@ -114,16 +114,16 @@ public class ClubsScreenController : ScreenComponent
     {
         UserDataUpdated();
         // Initial call first so the buttons are right before any update event fires.
-        SingletonBehaviour<UserDataManager>.Instance.userDataUpdated += UserDataUpdated;
+        UserDataManager.Instance.userDataUpdated += UserDataUpdated;
     }
 
     private void OnDestroy()
     {
         // The singleton may already be gone during scene teardown, so unsubscribe only if it still
         // exists.
-        if (SingletonBehaviour<UserDataManager>.Instance != null)
+        if (UserDataManager.Instance != null)
         {
-            SingletonBehaviour<UserDataManager>.Instance.userDataUpdated -= UserDataUpdated;
+            UserDataManager.Instance.userDataUpdated -= UserDataUpdated;
         }
     }
 
@@ -414,7 +414,7 @@ public class ClubsScreenController : ScreenComponent
     /// </summary>
     public void EnterClub()
     {
-        if (SingletonBehaviour<UserDataManager>.Instance.game_types.Length == 0)
+        if (UserDataManager.Instance.game_types.Length == 0)
         {
             PopupsController.GetPopup<InfoPopup>().ShowDialog(LocalizationManager.LangDictionary["TopMenu.Error"], LocalizationManager.LangDictionary["ResponseCodes.UNDER_CONSTRUCTION2"], null, 10);
             return;
@@ -426,7 +426,7 @@ public class ClubsScreenController : ScreenComponent
 
         bool agent = club.relation == "agent";
 
-        var game_types = SingletonBehaviour<UserDataManager>.Instance.game_types;
+        var game_types = UserDataManager.Instance.game_types;
 
         if (game_types == null || game_types.Length == 0)
         {

@@ -39,7 +39,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
 
         // If the user's game types lack 3, the option whose text matches exactly, including the
         // leading space, is removed from the dropdown.
-        var gameTypes = SingletonBehaviour<UserDataManager>.Instance.game_types.ToList();
+        var gameTypes = UserDataManager.Instance.game_types.ToList();
         optionGameTypes = Enumerable.Range(0, gameTypeDropdown.options.Count).ToList();
         if (!gameTypes.Contains(Constants.GameTypes.SHORT_BACKGAMMON))
         {
@@ -156,7 +156,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                     // Ralvevex games are added only for the options of game types 0 and 1.
                     if (SelectedGameType == 0 || SelectedGameType == Constants.GameTypes.RALVEVEX)
                     {
-                        long userId = SingletonBehaviour<UserDataManager>.Instance.id;
+                        long userId = UserDataManager.Instance.id;
                         RalvevexGamesServerResponse ralvevexHistoryFromServer = JsonUtility.FromJson<RalvevexGamesServerResponse>(ralvevexResponse);
                         foreach (RalvevexGameData model in ralvevexHistoryFromServer.content)
                         {
@@ -168,7 +168,7 @@ public class GamesHistoryController : HistoryController, IEnhancedScrollerDelega
                             time = time.AddSeconds(Convert.ToDouble(model.ts_end) / 1000);
                             // A zero change counts as a win. Currency code 1 maps to Diamond, and
                             // any other code to Gold.
-                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == SingletonBehaviour<UserDataManager>.Instance.id, time, opponentId.ToString(), balanceChange >= 0, Math.Abs(balanceChange).Amount(2), model.currency == GameCurrencyCode.DIAMONDS ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
+                            gamesData.Add(new GameHistoryData((int)GameType.Ralvevex, model.id, model.ini_user_id == UserDataManager.Instance.id, time, opponentId.ToString(), balanceChange >= 0, Math.Abs(balanceChange).Amount(2), model.currency == GameCurrencyCode.DIAMONDS ? GameCurrency.Diamond : GameCurrency.Gold, model.status, model.email_confirmed));
                         }
                     }
 

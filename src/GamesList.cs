@@ -15,7 +15,7 @@ public class GamesList : MonoBehaviour
     {
         // Time only builds up while connected. After a reconnect, the next ping waits for whatever
         // time is left.
-        if (SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+        if (AMQPConnectionManager.Instance.IsConnected)
         {
             lobbyPingTimer += Time.deltaTime;
 

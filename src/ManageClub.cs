@@ -90,7 +90,7 @@ public class ManageClub : MonoBehaviour
                     if (serverResponse.success)
                     {
                         backButton.onClick.Invoke();
-                        SingletonBehaviour<UserDataManager>.Instance.UpdateUserData();
+                        UserDataManager.Instance.UpdateUserData();
                     }
                 }
         ));

@@ -135,7 +135,7 @@ public class ManageClubMainContent : DynamicClubInfo
         // Removes the short backgammon option by its visible text when the user has no such game
         // type; the match must equal the option label exactly, leading space included.
         optionGameTypes = Enumerable.Range(0, gameTypeDropdown.options.Count).ToList();
-        if (!Array.Exists(SingletonBehaviour<UserDataManager>.Instance.game_types, item => item == Constants.GameTypes.SHORT_BACKGAMMON))
+        if (!Array.Exists(UserDataManager.Instance.game_types, item => item == Constants.GameTypes.SHORT_BACKGAMMON))
         {
             for (int i = 0; i < gameTypeDropdown.options.Count; i++)
             {

@@ -12,6 +12,6 @@ public class TournamentGameHistoryItem : MonoBehaviour
     public void SetView(TournamentGamesHistoryContentResponse data, TournamentGameRngHistory rngHistory, TournamentHistoryGamesList gamesList)
     {
         gameText.text = LocalizationManager.LangDictionary["Tour"] + " " + data.stage_id + ", ID: " + data.game_id + " " + data.match_score;
-        resultText.text = data.status == TournamentMatchStatus.Finished ? (data.winner_id == SingletonBehaviour<UserDataManager>.Instance.id ? "won" : "lost") : data.status.ToString();
+        resultText.text = data.status == TournamentMatchStatus.Finished ? (data.winner_id == UserDataManager.Instance.id ? "won" : "lost") : data.status.ToString();
     }
 }

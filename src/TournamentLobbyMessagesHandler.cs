@@ -56,12 +56,12 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 	{
 		// Registering in Start means the handler methods marked with AMQPMessageHandler get no
 		// messages that arrive before this object's first frame.
-		SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 4);
+		AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 4);
 	}
 
 	private void Update()
 	{
-		if (SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+		if (AMQPConnectionManager.Instance.IsConnected)
 		{
 			// The timer counts up only while connected, so time spent offline never adds up toward
 			// the next ping.
@@ -87,7 +87,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.user_hash = UserInfo.UserHash;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
-		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish("incoming-general", message);
 	}
 
 	public void SendTournamentLobbyPing(long tournamentId, bool sendData)
@@ -98,7 +98,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.tournament_id = tournamentId;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
-		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish("incoming-general", message);
 	}
 
 	/// <summary>
@@ -115,7 +115,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.action_id = TournamentMessagesCodes.PING_T_STAGE;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
-		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish("incoming-general", message);
 	}
 
 	public void RegisterInTournament(long tournament_id, long club_id, bool registration)
@@ -136,7 +136,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
 		string message = JsonUtility.ToJson(registerTournamentMessageData);
-		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish("incoming-general", message);
 	}
 
 	public void Rebuy(long tournament_id, long club_id)
@@ -148,7 +148,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
 		string message = JsonUtility.ToJson(registerTournamentMessageData);
-		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish("incoming-general", message);
 	}
 
 	/// <summary>
@@ -166,10 +166,10 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		CreateGameMessageDataShort createGameMessageData = new CreateGameMessageDataShort();
 		createGameMessageData.action_id = AMQPMessagesCodes.JOIN_GAME_AS_SPECTATOR;
 		createGameMessageData.game_id = data.matchId;
-		createGameMessageData.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-		createGameMessageData.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+		createGameMessageData.nickname = UserDataManager.Instance.userName;
+		createGameMessageData.avatar = UserDataManager.Instance.avatar;
 		createGameMessageData.user_hash = UserInfo.UserHash;
-		createGameMessageData.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+		createGameMessageData.user_id = UserDataManager.Instance.id;
 		createGameMessageData.currency_code = GameCurrencyCode.TOURNAMENT;
 		GameUtil.SetLastGameCurrency(GameCurrencyCode.TOURNAMENT);
 		string message = JsonUtility.ToJson(createGameMessageData);
@@ -177,12 +177,12 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		// queue.
 		if (gameType == Constants.GameTypes.LONG_BACKGAMMON)
 		{
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", message);
+			AMQPConnectionManager.Instance.Publish("incoming-lb", message);
 			return;
 		}
 		if (gameType == Constants.GameTypes.SHORT_BACKGAMMON)
 		{
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-sb", message);
+			AMQPConnectionManager.Instance.Publish("incoming-sb", message);
 			return;
 		}
 	}
@@ -193,7 +193,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		baseMessageData.action_id = TournamentMessagesCodes.GENERAL_PING;
 		baseMessageData.user_hash = UserInfo.UserHash;
 		string message = JsonUtility.ToJson(baseMessageData);
-		SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish("incoming-general", message);
 	}
 
 	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.PING_T_HALL)]

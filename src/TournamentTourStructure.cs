@@ -43,7 +43,7 @@ public class TournamentTourStructure : MonoBehaviour
     private void Update()
     {
         pingTimer += Time.deltaTime;
-        if (pingTimer >= 3 && SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+        if (pingTimer >= 3 && AMQPConnectionManager.Instance.IsConnected)
         {
             pingTimer = 0;
             lobbyMessagesHandler.SendStagePing(tournamentId, stageId, gameType, true);

@@ -21,7 +21,7 @@ public class TransferUIView : EnhancedScrollerCellView
     {
         // If the current user started the transfer, the counterpart is the referral side, so its
         // id, name and avatar are shown.
-        bool initiatorIsCounterpart = initiator_id != SingletonBehaviour<UserDataManager>.Instance.id;
+        bool initiatorIsCounterpart = initiator_id != UserDataManager.Instance.id;
 
         long counterpartId = initiatorIsCounterpart ? initiator_id : referal_id;
 

@@ -116,7 +116,7 @@ namespace HighLowGame
                         method.Invoke(pair.Value, new object[] { messageJson });
                 }
                 // Send acknowledgment to RabbitMQ
-                return SingletonBehaviour<AMQPConnectionManager>.Instance.BasicAck(deliveryTag, false);
+                return AMQPConnectionManager.Instance.BasicAck(deliveryTag, false);
             }
             catch (Exception e)
             {

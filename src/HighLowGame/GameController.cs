@@ -74,7 +74,7 @@ namespace HighLowGame
 		public Game game = new Game();
 
 
-		public bool LocalPlayerInitiator => game.initiatorId == SingletonBehaviour<UserDataManager>.Instance.id;
+		public bool LocalPlayerInitiator => game.initiatorId == UserDataManager.Instance.id;
 
 		public bool LocalPlayerIsMoving => game.firstPlayerIsMoving && LocalPlayerInitiator ||
 		                                   !game.firstPlayerIsMoving && !LocalPlayerInitiator;
@@ -149,7 +149,7 @@ namespace HighLowGame
 		/// </summary>
 		private void Update()
 		{
-			if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+			if (!AMQPConnectionManager.Instance.IsConnected)
 			{
 				return;
 			}
@@ -185,7 +185,7 @@ namespace HighLowGame
 
 			// Taken from the new snapshot: before the first one the placeholder game has no
 			// initiator.
-			var localPlayerInitiator = game.initiatorId == SingletonBehaviour<UserDataManager>.Instance.id;
+			var localPlayerInitiator = game.initiatorId == UserDataManager.Instance.id;
 			var prevGameState = this.game.gameState;
 			this.game = game;
 
@@ -336,7 +336,7 @@ namespace HighLowGame
 						break;
 					case GameState.OpponentConfirmation:
 					{
-						if (game.initiatorId == SingletonBehaviour<UserDataManager>.Instance.id)
+						if (game.initiatorId == UserDataManager.Instance.id)
 						{
 							var avatar = "";
 							var nickName = "";
@@ -388,7 +388,7 @@ namespace HighLowGame
 				// The IsConnected term makes the timer restart on every snapshot received while
 				// connected in Bet, not only on state change.
 				if ((prevGameState != game.gameState) || (opponentWasDisconnected && opponentConnected) ||
-				    SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+				    AMQPConnectionManager.Instance.IsConnected)
 				{
 					ResumeMoveTimer();
 				}
@@ -467,7 +467,7 @@ namespace HighLowGame
 		{
 			foreach (var participant in game.participants)
 			{
-				if (participant.gamer && participant.user_id != SingletonBehaviour<UserDataManager>.Instance.id)
+				if (participant.gamer && participant.user_id != UserDataManager.Instance.id)
 				{
 					return participant.connected;
 				}
@@ -652,7 +652,7 @@ namespace HighLowGame
 				content = content
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		public void GameOver(int endGameReason)
@@ -689,7 +689,7 @@ namespace HighLowGame
 			var firstPlayerResult = game.firstPlayerAmount - game.firstPlayerReservedAmount;
 			var secondPlayerResult = game.secondPlayerAmount - game.secondPlayerReservedAmount;
 
-			var isInitiatorPlayer = SingletonBehaviour<UserDataManager>.Instance.id == game.GetInitiatorParticipant().user_id;
+			var isInitiatorPlayer = UserDataManager.Instance.id == game.GetInitiatorParticipant().user_id;
 			var winnerIsInitiator = firstPlayerResult > secondPlayerResult;
 
 			var firstPlayer = game.GetInitiatorParticipant();
@@ -701,7 +701,7 @@ namespace HighLowGame
 			var secondPlayerReason = !winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
 				game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
 
-			var opponent = game.GetInitiatorParticipant().user_id == SingletonBehaviour<UserDataManager>.Instance.id
+			var opponent = game.GetInitiatorParticipant().user_id == UserDataManager.Instance.id
 				? game.GetOpponentParticipant()
 				: game.GetInitiatorParticipant();
 
@@ -711,7 +711,7 @@ namespace HighLowGame
 				firstPlayerResult,
 				secondPlayer.nickname, secondPlayer.avatar, secondPlayerReason, game.secondPlayerAmount,
 				secondPlayerResult, isInitiatorPlayer,
-				game.tournamentPlayers.Contains(SingletonBehaviour<UserDataManager>.Instance.id),
+				game.tournamentPlayers.Contains(UserDataManager.Instance.id),
 				game.tournamentPlayers.Contains(opponent.user_id));
 
 			if (game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_HASH_REPLACE_ERROR || game.endGameReason == HighLowEndGameReason.SECOND_PLAYER_HASH_REPLACE_ERROR ||
@@ -1004,7 +1004,7 @@ namespace HighLowGame
 				content = rate.ToString()
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		private void RateWasChanged(float rate)
@@ -1130,7 +1130,7 @@ namespace HighLowGame
 			
 			try
 			{
-				SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+				AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 			}
 			catch (Exception e)
 			{
@@ -1201,7 +1201,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		public void ShowAddMoneyWindow(float availableAmount)
@@ -1231,7 +1231,7 @@ namespace HighLowGame
 				content = value.ToString()
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		public void AddMoneyDecline()
@@ -1244,7 +1244,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		public void MoneyAdded(Game game)
@@ -1357,7 +1357,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		public void DeclineOpponent()
@@ -1370,7 +1370,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
 		}
 
 		public void PlayerDeclined()

@@ -12,15 +12,15 @@ namespace HighLowGame
         {
             // Registration must happen before any game message arrives, otherwise handlers for
             // this object are never invoked.
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()
         {
             // The connection manager may already be destroyed during scene teardown, so
             // unregistering is skipped when it is null.
-            if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
-                SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
+            if (AMQPConnectionManager.Instance != null)
+                AMQPConnectionManager.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
         }
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.UPDATE_GAME)]
         public void UpdateGame(string json)

@@ -11,16 +11,16 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Disconnected += DisconnectedFromAmqp;
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
+            AMQPConnectionManager.Instance.Disconnected += DisconnectedFromAmqp;
         }
 
         private void OnDestroy()
         {
-            if (SingletonBehaviour<AMQPConnectionManager>.Instance == null) return;
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler
+            if (AMQPConnectionManager.Instance == null) return;
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler
                 .UnregisterEventsHander(this);
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Disconnected -= DisconnectedFromAmqp;
+            AMQPConnectionManager.Instance.Disconnected -= DisconnectedFromAmqp;
         }
 
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING)]

@@ -30,8 +30,8 @@ namespace HighLowGame
             ClearRoomList();
             _ralvevexLobbyMessagesHandler = FindObjectOfType<RalvevexLobbyMessagesHandler>();
             SetRoomsInteractable(true);
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Connected += Connected;
-            if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+            AMQPConnectionManager.Instance.Connected += Connected;
+            if (!AMQPConnectionManager.Instance.IsConnected)
             {
                 Disconnected();
             }
@@ -45,7 +45,7 @@ namespace HighLowGame
 
             // Without full registration the tabs are hidden and forced to index 0, the gold tab,
             // and TabSelected is never subscribed.
-            if (SingletonBehaviour<UserDataManager>.Instance.FullRegistration)
+            if (UserDataManager.Instance.FullRegistration)
             {
                 gameLobbyList.tabsController.tabSelected += TabSelected;
                 gameLobbyList.tabsController.gameObject.SetActive(true);
@@ -80,9 +80,9 @@ namespace HighLowGame
             gameLobbyList.emptyGamesStatus.gameObject.SetActive(false);
             gameLobbyList.loadingGamesListIndicator.gameObject.SetActive(true);
             // The singleton may already be gone during teardown.
-            if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
+            if (AMQPConnectionManager.Instance != null)
             {
-                SingletonBehaviour<AMQPConnectionManager>.Instance.Connected -= Connected;
+                AMQPConnectionManager.Instance.Connected -= Connected;
             }
             if (_ralvevexLobbyMessagesHandler != null)
                 _ralvevexLobbyMessagesHandler.gamesListUpdated -= GamesListUpdated;
@@ -100,7 +100,7 @@ namespace HighLowGame
             Debug.Log("Connected");
             // The subscription button shows only on mobile, on tab 1 (currency 1), while
             // connected.
-            gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected);
+            gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && AMQPConnectionManager.Instance.IsConnected);
             gameLobbyList.filterButton.SetActive(false);
             gameLobbyList.SetObjectsVisibility(true);
         }
@@ -116,7 +116,7 @@ namespace HighLowGame
 
         private void GamesListUpdated(List<Game> games)
         {
-            gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected);
+            gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && AMQPConnectionManager.Instance.IsConnected);
 
             GamesFilterData filterOptions = GamesFilter.GetGamesFilter();
             gameLobbyList.filterIsEnabled.SetActive(filterOptions.Enabled);

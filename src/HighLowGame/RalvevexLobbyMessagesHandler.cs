@@ -20,16 +20,16 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()
         {
             // The connection manager may already be gone during scene teardown or shutdown, so
             // unregistering is skipped then.
-            if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
+            if (AMQPConnectionManager.Instance != null)
             {
-                SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
+                AMQPConnectionManager.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
             }
         }
 
@@ -38,7 +38,7 @@ namespace HighLowGame
         /// </summary>
         public void CreateGame(float rate, int movesCount, int currencyCode)
         {
-            if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+            if (!AMQPConnectionManager.Instance.IsConnected)
             {
                 Debug.Log("NOT CONNECTED");
                 return;
@@ -48,10 +48,10 @@ namespace HighLowGame
             gameCreateMessage.user_hash = GameController.user_hash;
             gameCreateMessage.action_id = AMQPMessagesCodes.NEW_GAME;
             gameCreateMessage.currencyCode = currencyCode;
-            gameCreateMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+            gameCreateMessage.user_id = UserDataManager.Instance.id;
             gameCreateMessage.club_id = FindObjectOfType<ClubController>().ClubId;
-            gameCreateMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-            gameCreateMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+            gameCreateMessage.nickname = UserDataManager.Instance.userName;
+            gameCreateMessage.avatar = UserDataManager.Instance.avatar;
             gameCreateMessage.bank = rate;
             gameCreateMessage.movesCount = movesCount;
 
@@ -61,7 +61,7 @@ namespace HighLowGame
             GameUtil.SetTimerTournamentData("");
 
             string jsonMsg = JsonUtility.ToJson(gameCreateMessage);
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
+            AMQPConnectionManager.Instance.Publish("incoming", jsonMsg);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace HighLowGame
             if (routerUnderConstruction)
                 return;
 
-            if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+            if (!AMQPConnectionManager.Instance.IsConnected)
                 return;
 
             var pingMessage = new BaseMessageData()
@@ -165,7 +165,7 @@ namespace HighLowGame
             };
 
             string jsonMsg = JsonUtility.ToJson(pingMessage);
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
+            AMQPConnectionManager.Instance.Publish("incoming", jsonMsg);
         }
 
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING_LOBBY)]
@@ -282,16 +282,16 @@ namespace HighLowGame
             var joinMessage = new CreateGameMessageData();
             joinMessage.action_id = AMQPMessagesCodes.JOIN_GAME;
             joinMessage.game_id = gameId;
-            joinMessage.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-            joinMessage.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+            joinMessage.nickname = UserDataManager.Instance.userName;
+            joinMessage.avatar = UserDataManager.Instance.avatar;
             joinMessage.user_hash = GameController.user_hash;
-            joinMessage.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+            joinMessage.user_id = UserDataManager.Instance.id;
             joinMessage.club_id = clubId;
 
             GameUtil.SetLastGameCurrency(gameCurrency);
 
             string jsonMsg = JsonUtility.ToJson(joinMessage);
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming", jsonMsg);
+            AMQPConnectionManager.Instance.Publish("incoming", jsonMsg);
         }
 
         /// <summary>

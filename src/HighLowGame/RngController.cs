@@ -43,7 +43,7 @@ namespace HighLowGame
             };
             string jsonMsg = JsonUtility.ToJson(message);
 
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(
+            AMQPConnectionManager.Instance.Publish(
                "incoming", jsonMsg);
             // Numbers are kept only after the publish call returns, so a throwing publish leaves
             // nothing to reveal.
@@ -71,7 +71,7 @@ namespace HighLowGame
 
             try
             {
-                SingletonBehaviour<AMQPConnectionManager>.Instance.Publish(
+                AMQPConnectionManager.Instance.Publish(
                    "incoming", jsonMsg);
 
                 // Cleared only after a successful publish, so a failed send can be retried with

@@ -12,12 +12,12 @@ namespace HighLowGame
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, Constants.GameTypes.RALVEVEX);
         }
 
         private void OnDestroy()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
         }
 
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.SHOW_RNG_SLIDER)]

@@ -30,9 +30,9 @@ public class LongBackgammonGamesList : GamesList
         ClearRoomList();
         SetRoomsInteractable(true);
 
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Connected += Connected;
+        AMQPConnectionManager.Instance.Connected += Connected;
 
-        if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+        if (!AMQPConnectionManager.Instance.IsConnected)
         {
             Disconnected();
         }
@@ -43,7 +43,7 @@ public class LongBackgammonGamesList : GamesList
             GamesListUpdated(lobbyMessageHandler.cachedGames);
         }
 
-        if (SingletonBehaviour<UserDataManager>.Instance.FullRegistration)
+        if (UserDataManager.Instance.FullRegistration)
         {
             gameLobbyList.tabsController.tabSelected += TabSelected;
             gameLobbyList.tabsController.gameObject.SetActive(true);
@@ -66,9 +66,9 @@ public class LongBackgammonGamesList : GamesList
         pingRecieved = false;
         gameLobbyList.emptyGamesStatus.gameObject.SetActive(false);
         gameLobbyList.loadingGamesListIndicator.gameObject.SetActive(true);
-        if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
+        if (AMQPConnectionManager.Instance != null)
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.Connected -= Connected;
+            AMQPConnectionManager.Instance.Connected -= Connected;
         }
         gameLobbyList.tabsController.tabSelected -= TabSelected;
         if (lobbyMessageHandler != null)
@@ -81,15 +81,15 @@ public class LongBackgammonGamesList : GamesList
     private void Connected()
     {
         Debug.Log("Connected");
-        gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected);
+        gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && AMQPConnectionManager.Instance.IsConnected);
         gameLobbyList.filterButton.SetActive(true);
         gameLobbyList.SetObjectsVisibility(true);
     }
 
     private void GamesListUpdated(List<SBLobbyGame> games)
     {
-        gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected);
-        gameLobbyList.filterButton.SetActive(gameLobbyList.tabsController.selectedIndex == 1 && SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected);
+        gameLobbyList.subscribtionButton.SetActive(DeviceInfo.IsMobilePlatform && gameLobbyList.tabsController.selectedIndex == 1 && AMQPConnectionManager.Instance.IsConnected);
+        gameLobbyList.filterButton.SetActive(gameLobbyList.tabsController.selectedIndex == 1 && AMQPConnectionManager.Instance.IsConnected);
 
         // Tab 0 shows currency 2 and every other tab shows currency 1; the filter settings apply
         // only to currency 1.

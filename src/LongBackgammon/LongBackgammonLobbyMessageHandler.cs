@@ -32,14 +32,14 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
     {
         // Registers under handler group 2; the game-screen handler registers under its own
         // gameType.
-        SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 2);
+        AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 2);
     }
 
     private void OnDestroy()
     {
-        if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
+        if (AMQPConnectionManager.Instance != null)
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
         }
     }
 
@@ -53,7 +53,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         {
             return;
         }
-        if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+        if (!AMQPConnectionManager.Instance.IsConnected)
         {
             return;
         }
@@ -61,12 +61,12 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         var msgData = new BaseMessageData { action_id = AMQPMessagesCodes.PING_LOBBY, user_hash = UserInfo.UserHash };
 
         var json = JsonUtility.ToJson(msgData);
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
     }
 
     public void CreateGame(float start_rate, int max_rate_factor, bool beaver_rule, bool private_game, int currency, int points)
     {
-        if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+        if (!AMQPConnectionManager.Instance.IsConnected)
         {
             Debug.Log("NOT CONNECTED");
             return;
@@ -79,10 +79,10 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
             game_id = UnityEngine.Random.Range(1, 100000),
             user_hash = UserInfo.UserHash,
             action_id = AMQPMessagesCodes.NEW_GAME,
-            user_id = SingletonBehaviour<UserDataManager>.Instance.id,
+            user_id = UserDataManager.Instance.id,
             club_id = UnityEngine.Object.FindObjectOfType<ClubController>().ClubId,
-            nickname = SingletonBehaviour<UserDataManager>.Instance.userName,
-            avatar = SingletonBehaviour<UserDataManager>.Instance.avatar,
+            nickname = UserDataManager.Instance.userName,
+            avatar = UserDataManager.Instance.avatar,
             start_rate = start_rate,
             max_rate_factor = max_rate_factor,
             beaver_rule = beaver_rule,
@@ -104,7 +104,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         Debug.Log("SEND CREATE GAME MESSAGE");
         var json = JsonUtility.ToJson(msgData);
 
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
     }
 
     [AMQPMessageHandler(MessageID = AMQPMessagesCodes.NEW_GAME)]
@@ -185,17 +185,17 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         var msgData = new ShortBackgammon.CreateGameMessageDataShort();
         msgData.action_id = AMQPMessagesCodes.JOIN_GAME;
         msgData.game_id = gameId;
-        msgData.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-        msgData.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+        msgData.nickname = UserDataManager.Instance.userName;
+        msgData.avatar = UserDataManager.Instance.avatar;
         msgData.user_hash = UserInfo.UserHash;
-        msgData.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+        msgData.user_id = UserDataManager.Instance.id;
         msgData.club_id = clubId;
         msgData.currency_code = currency;
 
         GameUtil.SetLastGameCurrency(currency);
         
         var json = JsonUtility.ToJson(msgData);
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
     }
 
     /// <summary>
@@ -208,16 +208,16 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         var msgData = new ShortBackgammon.CreateGameMessageDataShort();
         msgData.action_id = AMQPMessagesCodes.JOIN_GAME_AS_SPECTATOR;
         msgData.game_id = gameId;
-        msgData.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-        msgData.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+        msgData.nickname = UserDataManager.Instance.userName;
+        msgData.avatar = UserDataManager.Instance.avatar;
         msgData.user_hash = UserInfo.UserHash;
-        msgData.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+        msgData.user_id = UserDataManager.Instance.id;
         msgData.currency_code = currency;
 
         GameUtil.SetLastGameCurrency(currency);
 
         var json = JsonUtility.ToJson(msgData);
-        SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
     }
 
     [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME)]

@@ -87,7 +87,7 @@ namespace ShortBackgammon
         {
             foreach (Participant participant in participants)
             {
-                if (participant.user_id == SingletonBehaviour<UserDataManager>.Instance.id)
+                if (participant.user_id == UserDataManager.Instance.id)
                     return participant;
             }
             return null;

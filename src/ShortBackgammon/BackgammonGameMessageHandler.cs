@@ -16,14 +16,14 @@ namespace ShortBackgammon
 
         private void Start()
         {
-            SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, gameType);
+            AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, gameType);
         }
 
         private void OnDestroy()
         {
-            if (SingletonBehaviour<AMQPConnectionManager>.Instance != null)
+            if (AMQPConnectionManager.Instance != null)
             {
-                SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
+                AMQPConnectionManager.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
             }
         }
 

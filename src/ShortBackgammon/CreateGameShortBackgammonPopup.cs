@@ -43,8 +43,8 @@ namespace ShortBackgammon
 
 		private void OnEnable()
 		{
-			tabsController.gameObject.SetActive(SingletonBehaviour<UserDataManager>.Instance.FullRegistration);
-			if (SingletonBehaviour<UserDataManager>.Instance.FullRegistration)
+			tabsController.gameObject.SetActive(UserDataManager.Instance.FullRegistration);
+			if (UserDataManager.Instance.FullRegistration)
 			{
 				tabsController.tabSelected += OnGameTypeChange;
 				contentRect.sizeDelta = new Vector2(contentRect.sizeDelta.x, 1035);
@@ -53,8 +53,8 @@ namespace ShortBackgammon
 			{
 				contentRect.sizeDelta = new Vector2(contentRect.sizeDelta.x, 950);
 			}
-			currencyToggle.gameObject.SetActive(SingletonBehaviour<UserDataManager>.Instance.FullRegistration);
-			if (SingletonBehaviour<UserDataManager>.Instance == null) return;
+			currencyToggle.gameObject.SetActive(UserDataManager.Instance.FullRegistration);
+			if (UserDataManager.Instance == null) return;
 			// If sb_currency exists, all the other sb_ keys are assumed to exist too, because
 			// CreateGame writes them together.
 			if (PlayerPrefs.HasKey("sb_currency"))
@@ -186,7 +186,7 @@ namespace ShortBackgammon
 			} 
 
 			// Diamonds are sent only for fully registered users. Everyone else gets gold.
-			var currency = currencyToggle.SelectedCurrency == GameCurrencyCode.DIAMONDS && SingletonBehaviour<UserDataManager>.Instance.FullRegistration ? GameCurrencyCode.DIAMONDS : GameCurrencyCode.GOLD;
+			var currency = currencyToggle.SelectedCurrency == GameCurrencyCode.DIAMONDS && UserDataManager.Instance.FullRegistration ? GameCurrencyCode.DIAMONDS : GameCurrencyCode.GOLD;
 			
 			// With doubling off, the cap is 1 and all three rules are false.
 			FindObjectOfType<ShortBackgammonLobbyMessageHandler>().CreateGame(rate,

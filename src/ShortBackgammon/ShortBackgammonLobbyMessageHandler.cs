@@ -16,14 +16,14 @@ namespace ShortBackgammon {
 		public float lastPingAnswerTime;
 
 		void Start() {
-			SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 3);
+			AMQPConnectionManager.Instance.AmqpMessagesMainHandler.RegisterEventsHandler(this, 3);
 		}
 
 		void OnDestroy() {
 			// The connection manager may already be destroyed during scene or app teardown, so
 			// unregistering happens only when it still exists.
-			if (SingletonBehaviour<AMQPConnectionManager>.Instance != null) {
-				SingletonBehaviour<AMQPConnectionManager>.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
+			if (AMQPConnectionManager.Instance != null) {
+				AMQPConnectionManager.Instance.AmqpMessagesMainHandler.UnregisterEventsHander(this);
 			}
 		}
 
@@ -34,7 +34,7 @@ namespace ShortBackgammon {
 				return;
 			}
 
-			if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected) {
+			if (!AMQPConnectionManager.Instance.IsConnected) {
 				return;
 			}
 
@@ -43,11 +43,11 @@ namespace ShortBackgammon {
 			content.user_hash = UserInfo.UserHash;
 			string jsonToSend = JsonUtility.ToJson(content);
 
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
 		}
 
 		public void CreateGame(float start_rate, int rate_factor, bool private_game, int currency, bool jacoby_rule, bool beaver_rule, bool auto_double_rule, int points) {
-			if (!SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected) {
+			if (!AMQPConnectionManager.Instance.IsConnected) {
 				Debug.Log("NOT CONNECTED");
 				return;
 			}
@@ -58,10 +58,10 @@ namespace ShortBackgammon {
 			content.game_id = UnityEngine.Random.Range(1, 100000);
 			content.user_hash = UserInfo.UserHash;
 			content.action_id = (int)ShortBackgammonMessageTypes.CreateGame;
-			content.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+			content.user_id = UserDataManager.Instance.id;
 			content.club_id = FindObjectOfType<ClubController>().ClubId;
-			content.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-			content.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+			content.nickname = UserDataManager.Instance.userName;
+			content.avatar = UserDataManager.Instance.avatar;
 			content.start_rate = start_rate;
 			content.max_rate_factor = rate_factor;
 			content.jacoby_rule = jacoby_rule;
@@ -81,7 +81,7 @@ namespace ShortBackgammon {
 			Debug.Log("SEND CREATE GAME MESSAGE");
 
 			string jsonToSend = JsonUtility.ToJson(content);
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
 		}
 
 		[AMQPMessageHandler(MessageID = (int)ShortBackgammonMessageTypes.CreateGame)]
@@ -144,17 +144,17 @@ namespace ShortBackgammon {
 			CreateGameMessageDataShort content = new CreateGameMessageDataShort();
 			content.action_id = (int)ShortBackgammonMessageTypes.JoinGame;
 			content.game_id = gameId;
-			content.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-			content.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+			content.nickname = UserDataManager.Instance.userName;
+			content.avatar = UserDataManager.Instance.avatar;
 			content.user_hash = UserInfo.UserHash;
-			content.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+			content.user_id = UserDataManager.Instance.id;
 			content.club_id = clubId;
 			content.currency_code = currency;
 
 			GameUtil.SetLastGameCurrency(currency);
 
 			string jsonToSend = JsonUtility.ToJson(content);
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
 		}
 
 		public void JoinGameAsSpectator(long gameId, int currency) {
@@ -162,16 +162,16 @@ namespace ShortBackgammon {
 			CreateGameMessageDataShort content = new CreateGameMessageDataShort();
 			content.action_id = (int)ShortBackgammonMessageTypes.JoinGameAsSpectator;
 			content.game_id = gameId;
-			content.nickname = SingletonBehaviour<UserDataManager>.Instance.userName;
-			content.avatar = SingletonBehaviour<UserDataManager>.Instance.avatar;
+			content.nickname = UserDataManager.Instance.userName;
+			content.avatar = UserDataManager.Instance.avatar;
 			content.user_hash = UserInfo.UserHash;
-			content.user_id = SingletonBehaviour<UserDataManager>.Instance.id;
+			content.user_id = UserDataManager.Instance.id;
 			content.currency_code = currency;
 
 			GameUtil.SetLastGameCurrency(currency);
 
 			string jsonToSend = JsonUtility.ToJson(content);
-			SingletonBehaviour<AMQPConnectionManager>.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
 		}
 
 		[AMQPMessageHandler(MessageID = (int)ShortBackgammonMessageTypes.JoinGame)]

@@ -114,7 +114,7 @@ namespace ShortBackgammon
 
         private void Update()
         {
-            if (SingletonBehaviour<AMQPConnectionManager>.Instance.IsConnected)
+            if (AMQPConnectionManager.Instance.IsConnected)
             {
                 lobbyPingTimer += Time.deltaTime;
                 if (lobbyPingTimer >= lobbyPingDelay)
@@ -208,7 +208,7 @@ namespace ShortBackgammon
                     Participant thisPlayer = null;
                     for (int i = 0; i < tournament.participants.Count; i++)
                     {
-                        if (SingletonBehaviour<UserDataManager>.Instance.id == tournament.participants[i].user_id)
+                        if (UserDataManager.Instance.id == tournament.participants[i].user_id)
                         {
                             thisPlayer = tournament.participants[i];
                             break;
