@@ -87,7 +87,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.user_hash = UserInfo.UserHash;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
-		AMQPConnectionManager.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.tournamentIncomingQueue, message);
 	}
 
 	public void SendTournamentLobbyPing(long tournamentId, bool sendData)
@@ -98,7 +98,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.tournament_id = tournamentId;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
-		AMQPConnectionManager.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.tournamentIncomingQueue, message);
 	}
 
 	/// <summary>
@@ -115,7 +115,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		tournamentPing.action_id = TournamentMessagesCodes.PING_T_STAGE;
 		tournamentPing.send_data = sendData;
 		string message = JsonUtility.ToJson(tournamentPing);
-		AMQPConnectionManager.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.tournamentIncomingQueue, message);
 	}
 
 	public void RegisterInTournament(long tournament_id, long club_id, bool registration)
@@ -136,7 +136,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
 		string message = JsonUtility.ToJson(registerTournamentMessageData);
-		AMQPConnectionManager.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.tournamentIncomingQueue, message);
 	}
 
 	public void Rebuy(long tournament_id, long club_id)
@@ -148,7 +148,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		registerTournamentMessageData.club_id = club_id;
 		registerTournamentMessageData.tournament_id = tournament_id;
 		string message = JsonUtility.ToJson(registerTournamentMessageData);
-		AMQPConnectionManager.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.tournamentIncomingQueue, message);
 	}
 
 	/// <summary>
@@ -177,12 +177,12 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		// queue.
 		if (gameType == Constants.GameTypes.LONG_BACKGAMMON)
 		{
-			AMQPConnectionManager.Instance.Publish("incoming-lb", message);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.longBackgammonIncomingQueue, message);
 			return;
 		}
 		if (gameType == Constants.GameTypes.SHORT_BACKGAMMON)
 		{
-			AMQPConnectionManager.Instance.Publish("incoming-sb", message);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.backgammonIncomingQueue, message);
 			return;
 		}
 	}
@@ -193,7 +193,7 @@ public class TournamentLobbyMessagesHandler : MonoBehaviour, IAMQPMessageHandler
 		baseMessageData.action_id = TournamentMessagesCodes.GENERAL_PING;
 		baseMessageData.user_hash = UserInfo.UserHash;
 		string message = JsonUtility.ToJson(baseMessageData);
-		AMQPConnectionManager.Instance.Publish("incoming-general", message);
+		AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.tournamentIncomingQueue, message);
 	}
 
 	[AMQPMessageHandler(MessageID = TournamentMessagesCodes.PING_T_HALL)]

@@ -652,7 +652,7 @@ namespace HighLowGame
 				content = content
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		public void GameOver(int endGameReason)
@@ -1004,7 +1004,7 @@ namespace HighLowGame
 				content = rate.ToString()
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		private void RateWasChanged(float rate)
@@ -1130,7 +1130,7 @@ namespace HighLowGame
 			
 			try
 			{
-				AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+				AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 			}
 			catch (Exception e)
 			{
@@ -1201,7 +1201,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		public void ShowAddMoneyWindow(float availableAmount)
@@ -1231,7 +1231,7 @@ namespace HighLowGame
 				content = value.ToString()
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		public void AddMoneyDecline()
@@ -1244,7 +1244,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		public void MoneyAdded(Game game)
@@ -1357,7 +1357,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		public void DeclineOpponent()
@@ -1370,7 +1370,7 @@ namespace HighLowGame
 				user_hash = UserInfo.UserHash
 			});
 
-			AMQPConnectionManager.Instance.Publish("incoming", messageJson);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, messageJson);
 		}
 
 		public void PlayerDeclined()

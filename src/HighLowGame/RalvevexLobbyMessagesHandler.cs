@@ -61,7 +61,7 @@ namespace HighLowGame
             GameUtil.SetTimerTournamentData("");
 
             string jsonMsg = JsonUtility.ToJson(gameCreateMessage);
-            AMQPConnectionManager.Instance.Publish("incoming", jsonMsg);
+            AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, jsonMsg);
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace HighLowGame
             };
 
             string jsonMsg = JsonUtility.ToJson(pingMessage);
-            AMQPConnectionManager.Instance.Publish("incoming", jsonMsg);
+            AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, jsonMsg);
         }
 
         [AMQPMessageHandler(MessageID = AMQPMessagesCodes.PING_LOBBY)]
@@ -291,7 +291,7 @@ namespace HighLowGame
             GameUtil.SetLastGameCurrency(gameCurrency);
 
             string jsonMsg = JsonUtility.ToJson(joinMessage);
-            AMQPConnectionManager.Instance.Publish("incoming", jsonMsg);
+            AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.ralvevexIncomingQueue, jsonMsg);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace HighLowGame
             string jsonMsg = JsonUtility.ToJson(message);
 
             AMQPConnectionManager.Instance.Publish(
-               "incoming", jsonMsg);
+               AMQPConnectionManager.ralvevexIncomingQueue, jsonMsg);
             // Numbers are kept only after the publish call returns, so a throwing publish leaves
             // nothing to reveal.
             localNumbers = userNumbers;
@@ -72,7 +72,7 @@ namespace HighLowGame
             try
             {
                 AMQPConnectionManager.Instance.Publish(
-                   "incoming", jsonMsg);
+                   AMQPConnectionManager.ralvevexIncomingQueue, jsonMsg);
 
                 // Cleared only after a successful publish, so a failed send can be retried with
                 // the same numbers.

@@ -34,7 +34,7 @@ namespace LongBackgammon
 
 		bool tournamentHallActivatorSwitched = false;
 
-		public override string IncomingQueue { get { return "incoming-lb"; } }
+		public override string IncomingQueue { get { return AMQPConnectionManager.longBackgammonIncomingQueue; } }
 		public override bool GameIsActive { get { return game != null && game.status == GameStatus.Active; } }
 		
 		public override string FirstPlayerRngHash { get { return game.firstPlayerRngHash; } }

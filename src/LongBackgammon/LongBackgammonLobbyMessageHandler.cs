@@ -61,7 +61,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         var msgData = new BaseMessageData { action_id = AMQPMessagesCodes.PING_LOBBY, user_hash = UserInfo.UserHash };
 
         var json = JsonUtility.ToJson(msgData);
-        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.longBackgammonIncomingQueue, json);
     }
 
     public void CreateGame(float start_rate, int max_rate_factor, bool beaver_rule, bool private_game, int currency, int points)
@@ -104,7 +104,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         Debug.Log("SEND CREATE GAME MESSAGE");
         var json = JsonUtility.ToJson(msgData);
 
-        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.longBackgammonIncomingQueue, json);
     }
 
     [AMQPMessageHandler(MessageID = AMQPMessagesCodes.NEW_GAME)]
@@ -195,7 +195,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         GameUtil.SetLastGameCurrency(currency);
         
         var json = JsonUtility.ToJson(msgData);
-        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.longBackgammonIncomingQueue, json);
     }
 
     /// <summary>
@@ -217,7 +217,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
         GameUtil.SetLastGameCurrency(currency);
 
         var json = JsonUtility.ToJson(msgData);
-        AMQPConnectionManager.Instance.Publish("incoming-lb", json);
+        AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.longBackgammonIncomingQueue, json);
     }
 
     [AMQPMessageHandler(MessageID = AMQPMessagesCodes.JOIN_GAME)]

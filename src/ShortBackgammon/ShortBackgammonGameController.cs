@@ -29,7 +29,7 @@ namespace ShortBackgammon
 
         public override string IncomingQueue
         {
-            get { return "incoming-sb"; }
+            get { return AMQPConnectionManager.backgammonIncomingQueue; }
         }
 
         public override bool GameIsActive

@@ -43,7 +43,7 @@ namespace ShortBackgammon {
 			content.user_hash = UserInfo.UserHash;
 			string jsonToSend = JsonUtility.ToJson(content);
 
-			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.backgammonIncomingQueue, jsonToSend);
 		}
 
 		public void CreateGame(float start_rate, int rate_factor, bool private_game, int currency, bool jacoby_rule, bool beaver_rule, bool auto_double_rule, int points) {
@@ -81,7 +81,7 @@ namespace ShortBackgammon {
 			Debug.Log("SEND CREATE GAME MESSAGE");
 
 			string jsonToSend = JsonUtility.ToJson(content);
-			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.backgammonIncomingQueue, jsonToSend);
 		}
 
 		[AMQPMessageHandler(MessageID = (int)ShortBackgammonMessageTypes.CreateGame)]
@@ -154,7 +154,7 @@ namespace ShortBackgammon {
 			GameUtil.SetLastGameCurrency(currency);
 
 			string jsonToSend = JsonUtility.ToJson(content);
-			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.backgammonIncomingQueue, jsonToSend);
 		}
 
 		public void JoinGameAsSpectator(long gameId, int currency) {
@@ -171,7 +171,7 @@ namespace ShortBackgammon {
 			GameUtil.SetLastGameCurrency(currency);
 
 			string jsonToSend = JsonUtility.ToJson(content);
-			AMQPConnectionManager.Instance.Publish("incoming-sb", jsonToSend);
+			AMQPConnectionManager.Instance.Publish(AMQPConnectionManager.backgammonIncomingQueue, jsonToSend);
 		}
 
 		[AMQPMessageHandler(MessageID = (int)ShortBackgammonMessageTypes.JoinGame)]
