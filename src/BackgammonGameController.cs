@@ -504,7 +504,7 @@ public class BackgammonGameController : MonoBehaviour
                 LocalizationManager.LangDictionary["UNDER_CONSTRUCTION_LB"] + content,
                 LeaveGame, 10
             );
-        } else if (errorCode == 1055)
+        } else if (errorCode == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
         {
             uiController.infoPopup.ShowDialog(LocalizationManager.LangDictionary["Different.RevengeCancellation"],
             "В ближайшее время начнется турнир, вы не можете начать новую игру",

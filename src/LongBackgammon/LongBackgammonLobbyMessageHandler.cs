@@ -155,7 +155,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
             {
 				// 1055 carries the blocking tournament's name, id and start time, and the popup
 				// shows them.
-				if (responseMessage.code == 1055)
+				if (responseMessage.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
 				{
 					string errorMessage = "";
 					errorMessage = LocalizationManager.LangDictionary["Tournament"] + ": " + responseMessage.tournament_name + "\nId: " + responseMessage.tournament_id + "\n" + LocalizationManager.LangDictionary["StartTime2"] + ": " + TournamentUtilit.ConvertUnixTime (responseMessage.tournament_start).ToString ("dd:MM:yyyy -HH:mm");
@@ -314,7 +314,7 @@ public class LongBackgammonLobbyMessageHandler : MonoBehaviour, IAMQPMessageHand
                 message += partMessage;
 				// For 1055 the whole message is replaced by the mapped text; this assumes
 				// RabbitResponseCodesMessage holds key 1055.
-				if (newGameData.code == 1055)
+				if (newGameData.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON)
 				{
 					message = RabbitResponseCodesMessage.messages [newGameData.code];
 				}

@@ -119,7 +119,7 @@ namespace ShortBackgammon {
                 if (!gameReadyData.success) {
                     // Code 1055 builds tournament details (name, id, start time) into the message.
                     // Every other failure shows the no-funds text.
-                    if (gameReadyData.code == 1055) {
+                    if (gameReadyData.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON) {
                         msg = LocalizationManager.LangDictionary["Tournament"] + ": " + gameReadyData.tournament_name +
                               "\nId: " + gameReadyData.tournament_id + "\n" + LocalizationManager.LangDictionary["StartTime2"] + ": " + TournamentUtilit.ConvertUnixTime(gameReadyData.tournament_start).ToString("dd:MM:yyyy -HH:mm");
                     } else {
@@ -245,7 +245,7 @@ namespace ShortBackgammon {
 				msg += codeMsg;
 				// For 1055 the whole message is replaced by the mapped text. The indexer requires
 				// that key to be present in the messages table.
-				if (newGameData.code == 1055) {
+				if (newGameData.code == TournamentMessagesCodes.TOURNAMENT_IS_SOON) {
 					msg = RabbitResponseCodesMessage.messages[newGameData.code];
 				}
 
