@@ -11,9 +11,9 @@ public class PlayerDisconnectedTimer : TextTimer
     /// The localized text is appended straight after the name, so it must carry its own leading
     /// space.
     /// </summary>
-    public void StartTimer(float countdown, string playerName, double startPhotonTime, Action expiredAction)
+    public void StartTimer(float countdown, string playerName, double startTime, Action expiredAction)
     {
-        StartTimer(countdown, startPhotonTime, expiredAction);
+        StartTimer(countdown, startTime, expiredAction);
         messageText.text = playerName + LocalizationManager.LangDictionary["LongBackgammon.PlayerDisconnected"];
     }
 
@@ -21,11 +21,11 @@ public class PlayerDisconnectedTimer : TextTimer
     /// A negative countdown means nothing to wait for: the expiry callback is dropped, the timer
     /// stops and the time text is cleared, but the message still shows.
     /// </summary>
-    public void StartTimerForBothPlayersDisconnection(float countdown, double startPhotonTime,
+    public void StartTimerForBothPlayersDisconnection(float countdown, double startTime,
         Action expiredAction)
     {
         if(countdown >= 0)
-            StartTimer(countdown, startPhotonTime, expiredAction);
+            StartTimer(countdown, startTime, expiredAction);
         else
         {
             TimerHasExpired = null;
