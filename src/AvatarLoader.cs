@@ -66,11 +66,7 @@ public class AvatarLoader : MonoBehaviour
         // Coroutines cannot start on an inactive object, so the download waits for OnEnable.
         if (gameObject.activeInHierarchy)
         {
-            StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + avatarPath, sprite =>
-            {
-                // A download that a newer path has overtaken is dropped, so it neither shows nor caches.
-                if (avatarPath == this.avatarPath) AvatarLoaded(sprite);
-            }));
+            DownloadAvatar();
         }
         else
         {
@@ -101,12 +97,18 @@ public class AvatarLoader : MonoBehaviour
         {
             loadAvatarOnEnable = false;
             Debug.Log(NetworkHelper.avatarLoadPath + avatarPath);
-            string path = avatarPath;
-            StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + avatarPath, sprite =>
-            {
-                if (path == avatarPath) AvatarLoaded(sprite);
-            }));
+            DownloadAvatar();
         }
+    }
+
+    private void DownloadAvatar()
+    {
+        string path = avatarPath;
+        StartCoroutine(networkHelper.LoadFile(NetworkHelper.avatarLoadPath + path, sprite =>
+        {
+            // A download that a newer path has overtaken is dropped, so it neither shows nor caches.
+            if (path == avatarPath) AvatarLoaded(sprite);
+        }));
     }
 
     private void AvatarLoaded(Sprite sprite)
