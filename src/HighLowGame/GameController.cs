@@ -183,9 +183,6 @@ namespace HighLowGame
 				ui.rateSlider.SetAnimatedValue(game.playerRate);
 			}
 
-			// Taken from the new snapshot: before the first one the placeholder game has no
-			// initiator.
-			var localPlayerInitiator = game.initiatorId == UserDataManager.Instance.id;
 			var prevGameState = this.game.gameState;
 			this.game = game;
 
@@ -197,8 +194,8 @@ namespace HighLowGame
 
 			if (game.gameState == GameState.InitiatorRevenge || game.gameState == GameState.JoinRevenge)
 			{
-				if ((localPlayerInitiator && game.gameState == GameState.InitiatorRevenge) ||
-				    (!localPlayerInitiator && game.gameState == GameState.JoinRevenge))
+				if ((LocalPlayerInitiator && game.gameState == GameState.InitiatorRevenge) ||
+				    (!LocalPlayerInitiator && game.gameState == GameState.JoinRevenge))
 				{
 					ui.revengeWaiting.Show();
 				}
@@ -217,8 +214,8 @@ namespace HighLowGame
 					if (prevGameState == GameState.InitiatorRevenge || prevGameState == GameState.JoinRevenge)
 					{
 						var localRevengeRequested =
-							(localPlayerInitiator && prevGameState == GameState.InitiatorRevenge) ||
-							(!localPlayerInitiator && prevGameState == GameState.JoinRevenge);
+							(LocalPlayerInitiator && prevGameState == GameState.InitiatorRevenge) ||
+							(!LocalPlayerInitiator && prevGameState == GameState.JoinRevenge);
 
 						if (!OpponentConnected(game))
 						{
@@ -293,8 +290,8 @@ namespace HighLowGame
 
 			// The shared salt is the concatenation of both players' salts, first player first.
 			global::RngController.GameRngSalt = game.firstPlayerSalt + game.secondPlayerSalt;
-			var opponentRngHash = (localPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash);
-			var localPlayerRngHash = (localPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash);
+			var opponentRngHash = (LocalPlayerInitiator ? game.secondPlayerRngHash : game.firstPlayerRngHash);
+			var localPlayerRngHash = (LocalPlayerInitiator ? game.firstPlayerRngHash : game.secondPlayerRngHash);
 			// Numbers are sent only once both hashes exist and local numbers have been generated.
 			if (opponentRngHash != "" && localPlayerRngHash != "" && rngController.localNumbers != "")
 			{
@@ -689,11 +686,11 @@ namespace HighLowGame
 			var firstPlayerResult = game.firstPlayerAmount - game.firstPlayerReservedAmount;
 			var secondPlayerResult = game.secondPlayerAmount - game.secondPlayerReservedAmount;
 
-			var isInitiatorPlayer = UserDataManager.Instance.id == game.GetInitiatorParticipant().user_id;
 			var winnerIsInitiator = firstPlayerResult > secondPlayerResult;
 
 			var firstPlayer = game.GetInitiatorParticipant();
 			var secondPlayer = game.GetOpponentParticipant();
+			var isInitiatorPlayer = UserDataManager.Instance.id == firstPlayer.user_id;
 
 			var firstPlayerReason = winnerIsInitiator ? LocalizationManager.LangDictionary["Wins2"] :
 				game.endGameReason == HighLowEndGameReason.FIRST_PLAYER_LEFT_GAME ? LocalizationManager.LangDictionary["LeftTheGame"] : LocalizationManager.LangDictionary["Loses"];
