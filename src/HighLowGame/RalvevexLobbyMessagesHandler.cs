@@ -413,7 +413,7 @@ namespace HighLowGame
         /// Sets the flag before showing the dialog so lobby pings stop at once. Code 1051 returns
         /// to the menu, and any other code quits.
         /// </summary>
-        [AMQPMessageHandler(MessageID = 1000)]
+        [AMQPMessageHandler(MessageID = ResponseCodes.UNDER_CONSTRUCTION)]
         public void UnderConstructionMessageRacieved(string json)
         {
             routerUnderConstruction = true;
